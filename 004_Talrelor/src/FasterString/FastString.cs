@@ -1,0 +1,44 @@
+using System;
+using Talrelor.IADBs;
+
+namespace FasterString
+{
+    static class FastString
+    {
+        public static int FastIndexOf(this string str, string value)
+        {
+            // max becomes the count of valid start positions; for str of length 10 and value of
+            // length 3 it is 8, so starts 0 through 7 are tried.
+            int max = str.Length - value.Length;
+            if (max < 0) return -1;
+            max++;
+            int num = 0;
+            while (true)
+            {
+                num = str.IndexOf(value[0], num, max - num);
+                // Only the first character is found by IndexOf; the remaining Length - 1
+                // characters are compared ordinally from offset 1, and a single-character value
+                // compares zero characters and matches at once.
+                if (num == -1 || String.CompareOrdinal(str, (1 + num), value, 1, value.Length - 1) == 0) break;
+                num++;
+            }
+            return num;
+        }
+
+        public static int FastIndexOf(this string str, ProteinData.SubSequence value)
+        {
+            int max = str.Length - value.Length;
+            if (max < 0) return -1;
+            max++;
+            int num = 0;
+            while (true)
+            {
+                num = str.IndexOf(value[0], num, max - num);
+                if (num == -1 ||
+                    String.CompareOrdinal(str, (1 + num), value.Protein.Sequence, (1 + value.Start), value.Length - 1) == 0) break;
+                num++;
+            }
+            return num;
+        }
+    }
+}

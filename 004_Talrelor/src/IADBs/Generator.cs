@@ -1,0 +1,5 @@
+namespace Talrelor.IADBs
+{
+    /// <summary>Produces a new value of the given type.</summary>
+    public delegate T Generator<T>();
+}

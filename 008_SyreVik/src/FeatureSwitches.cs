@@ -1,0 +1,21 @@
+using Extensions.SharedComponents;
+
+namespace SyreVik
+{
+    public class FeatureSwitches : IFeatureSwitches
+    {
+        /// <summary>
+        /// Read from app config each time the property is accessed, so it is not cached.
+        /// </summary>
+        public bool PlgsRollbackEnabled
+        {
+            get
+            {
+                // Contains the BIN_INTEN threshold parameter.
+                var binInten = "IonAccountingRollback-DBD484CF-940B-4B21-830A-392CBC2DF483";
+
+                return AppConfigHelper.IsFeatureEnabledInAppConfig(binInten);
+            }
+        }
+    }
+}

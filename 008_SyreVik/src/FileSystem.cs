@@ -1,0 +1,6 @@
+namespace SyreVik
+{
+    internal class FileSystem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Nonlinear.Rothbury.Core;
+
+namespace SyreVik
+{
+    public interface IAssemblyInfo
+    {
+        IDirectoryInfo Directory { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SyreVik
+{
+    public interface IFeatureSwitches
+    {
+        /// <summary>
+        /// Switch that enables PLGS rollback behaviour.
+        /// </summary>
+        bool PlgsRollbackEnabled { get; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace SyreVik
+{
+    /// <summary>
+    /// Wraps the static Environment property behind IEnvironment so callers can substitute it.
+    /// </summary>
+    public class SystemEnvironment : IEnvironment
+    {
+        public bool Is64BitOperatingSystem
+        {
+            get { return Environment.Is64BitOperatingSystem; }
+        }
+    }
+}
