@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Media;
+using System.Drawing;
+using Colors = System.Drawing.Color;
 
 namespace Nonlinear.Darlington.Parser
 {
@@ -891,11 +892,11 @@ namespace Nonlinear.Darlington.Parser
                 Xe = e;
             }
             {
-                // FromRgb always gives full opacity, so this matches the alpha-255 form used for
+                // FromArgb with three bytes gives full opacity, so this matches the alpha-255 form used for
                 // S.
                 e = new Element
                 {
-                    CPKColoring = Color.FromRgb(87, 89, 97),
+                    CPKColoring = Color.FromArgb(87, 89, 97),
                     Isotopes =
                         new[]
                         {

@@ -1,5 +1,3 @@
-using Nonlinear.Darlington.Spectroscopy;
-
 namespace Nonlinear.Darlington.Parser
 {
     public class ExperimentMsmsFragment : MsmsFragment
