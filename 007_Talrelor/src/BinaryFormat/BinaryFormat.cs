@@ -19,6 +19,7 @@ namespace BinaryFormat
 
 		public const int DATA_MAJOR = 1;
 		public const int DATA_MINOR = 0;
+	}
 
 		/// <summary>
 		/// Pack=1 removes padding, so field order and size must match the bytes on disk exactly.
@@ -136,5 +137,4 @@ namespace BinaryFormat
 			public long    schemaOffset;
 			public long    dataOffset;
 		}
-	}
 }

@@ -4,12 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Reflection;
 using SellaTra.Collections;
-using ForeignKeyAttribute = BinaryFormat.Attributes.ForeignKeyAttribute;
-using TableNameAttribute = BinaryFormat.Attributes.TableNameAttribute;
-using TableVersionAttribute = BinaryFormat.Attributes.TableVersionAttribute;
-using FieldPropertiesAttribute = BinaryFormat.Attributes.FieldPropertiesAttribute;
-using ColumnNameAttribute = BinaryFormat.Attributes.ColumnNameAttribute;
-using StringColumnLengthAttribute = BinaryFormat.Attributes.StringColumnLengthAttribute;
 
 namespace BinaryFormat
 {

@@ -652,7 +652,7 @@ namespace Talrelor.Select3D
                         char lastChar = outputDir[lastCharIdx];
                         if (lastChar != '\\' && lastChar != '/')
                         {
-                            outputDir += '\\';
+                            outputDir += Path.DirectorySeparatorChar;
                         }
                     }
 
@@ -669,7 +669,7 @@ namespace Talrelor.Select3D
                         char lastChar = outputDir[lastCharIdx];
                         if (lastChar != '\\' && lastChar != '/')
                         {
-                            outputDir += '\\';
+                            outputDir += Path.DirectorySeparatorChar;
                         }
                     }
 
@@ -994,6 +994,36 @@ namespace Talrelor.Select3D
                         IsValid = false;
                     }
                     MinHeCenterPixels = intParam;
+                }
+                else if ( 0 == string.Compare( item.Key, "-minSumCenterCounts", true ) ) // overrides -minLESumCenterCounts, -minHESumCenterCounts
+                {
+                    if ( item.Value.Length == 0 || !int.TryParse( item.Value, out intParam ) )
+                    {
+                        _errorStream.AppendFormat( "Unable to convert {0} argument '{1}' to integer.", item.Key, item.Value );
+                        _errorStream.AppendLine();
+                        IsValid = false;
+                    }
+                    MinLeSumCenterCounts = MinHeSumCenterCounts = intParam;
+                }
+                else if ( 0 == string.Compare( item.Key, "-minLESumCenterCounts", true ) )
+                {
+                    if ( item.Value.Length == 0 || !int.TryParse( item.Value, out intParam ) )
+                    {
+                        _errorStream.AppendFormat( "Unable to convert {0} argument '{1}' to integer.", item.Key, item.Value );
+                        _errorStream.AppendLine();
+                        IsValid = false;
+                    }
+                    MinLeSumCenterCounts = intParam;
+                }
+                else if ( 0 == string.Compare( item.Key, "-minHESumCenterCounts", true ) )
+                {
+                    if ( item.Value.Length == 0 || !int.TryParse( item.Value, out intParam ) )
+                    {
+                        _errorStream.AppendFormat( "Unable to convert {0} argument '{1}' to integer.", item.Key, item.Value );
+                        _errorStream.AppendLine();
+                        IsValid = false;
+                    }
+                    MinHeSumCenterCounts = intParam;
                 }
                 else if ( 0 == string.Compare( item.Key, "-function", true ) )
                 {

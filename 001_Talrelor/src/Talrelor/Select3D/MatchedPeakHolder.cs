@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Talrelor.Processing.Math.Peak;
 
 namespace Talrelor.Select3D
 {

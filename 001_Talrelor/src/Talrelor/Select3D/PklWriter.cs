@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Talrelor.Processing.Math.Isotope3D;
-using Talrelor.Processing.Math.Peak;
 using Talrelor.Utilities;
 
 namespace Talrelor.Select3D

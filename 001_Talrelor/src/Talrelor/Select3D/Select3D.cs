@@ -7,13 +7,9 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Talrelor.IADBs;
-using Talrelor.MSIU.FsiVer2;
-using Talrelor.ProductFactory.FourDEngine;
-using Talrelor.Processing.Math.Calibration.Adc;
 using Talrelor.Processing.Math.Isotope3D;
 using Talrelor.Schema;
 using Talrelor.Utilities;
-using BinaryFormat = Talrelor.IADBs.BinaryFormat;
 
 
 namespace Talrelor.Select3D
