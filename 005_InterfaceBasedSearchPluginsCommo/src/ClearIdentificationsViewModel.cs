@@ -21,7 +21,7 @@ namespace InterfaceBasedSearchPluginsCommon
         private bool canClearIdentifications;
         private IEnumerable<Control> clearIdentificationsMenuItems;
         private readonly ISubject<IPeptideSearchDescription> clearIdentificationsRequests = new Subject<IPeptideSearchDescription>();
-        private readonly ReactiveCommand<object> clearIdentificationsCommand = ReactiveCommand.Create();
+        private readonly ReactiveCommand<object, object> clearIdentificationsCommand = ReactiveCommand.Create<object, object>(parameter => parameter);
         private string defaultButtonText = "Clear identifications";
         private IEnumerable<IPeptideSearchDescription> peptideSearches = new IPeptideSearchDescription[0];
 

@@ -1,4 +1,3 @@
-using Apex.Multiplexing.Profiler;
 using Nonlinear.Rothbury.Core;
 
 namespace SyreVik

@@ -45,9 +45,8 @@ namespace SyreVik
 		{
 			get
 			{
-				// Any result other than False, including an undetermined one, keeps the page in
-				// the wizard.
-				return _parameters.AvailableProcessingOptions.CanFoldersBeDeadTimeCorrected != CheckResult.False;
+				// Any coverage other than None keeps the page in the wizard.
+				return _parameters.AvailableProcessingOptions.CanFoldersBeDeadTimeCorrected != Coverage.None;
 			}
 		}
 
@@ -130,9 +129,9 @@ namespace SyreVik
 		private void ShowMissingParameters()
 		{
 			var options = _parameters.AvailableProcessingOptions;
-			_effectiveTubeLengthPanel.Visible = options.AreFoldersMissingLteff != CheckResult.False;
-			_effectiveVoltagePanel.Visible = options.AreFoldersMissingVeff != CheckResult.False;
-			_resolutionPanel.Visible = options.AreFoldersMissingResolution != CheckResult.False;
+			_effectiveTubeLengthPanel.Visible = options.AreFoldersMissingLteff != Coverage.None;
+			_effectiveVoltagePanel.Visible = options.AreFoldersMissingVeff != Coverage.None;
+			_resolutionPanel.Visible = options.AreFoldersMissingResolution != Coverage.None;
 			bool missingInformation = _effectiveTubeLengthPanel.Visible ||
 				_effectiveVoltagePanel.Visible || _resolutionPanel.Visible;
 			_missingInformationLabel.Visible = missingInformation;

@@ -1,9 +1,11 @@
+using System.ComponentModel.Composition;
 using System.IO;
 using System.Reflection;
 using Nonlinear.Rothbury.Core;
 
 namespace SyreVik
 {
+    [Export(typeof(IAssemblyInfo))]
     public class ExecutingAssemblyInfo : IAssemblyInfo
     {
         public IDirectoryInfo Directory

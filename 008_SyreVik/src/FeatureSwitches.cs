@@ -1,7 +1,9 @@
+using System.ComponentModel.Composition;
 using Extensions.SharedComponents;
 
 namespace SyreVik
 {
+    [Export(typeof(IFeatureSwitches))]
     public class FeatureSwitches : IFeatureSwitches
     {
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Win32.SafeHandles;
+using Nonlinear.Rothbury.Core;
 
 namespace SyreVik
 {
@@ -31,6 +32,11 @@ namespace SyreVik
                 // without any error.
                 EnableCompression(readWriteHandle.SafeFileHandle);
             }
+        }
+
+        public static void FileSystemCompress(this IFileInfo file)
+        {
+            new FileInfo(file.FullName).FileSystemCompress();
         }
     }
 }

@@ -12,7 +12,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 using Extensions.SharedComponents;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using MascotMSeExportImport;
 using MsmsImportExport;
 using NetTopologySuite.Index.Strtree;

@@ -29,7 +29,7 @@ namespace SyreVik
                                                                  (e1, v1, e2, v2) => (!e1 || v1) && (!e2 || v2));
             // The command's can-execute follows the validity stream, so the button greys out while
             // an enabled limit is invalid.
-            exportCommand = ReactiveCommand.Create(isValid);
+            exportCommand = ReactiveCommand.Create<object, object>(parameter => parameter, isValid);
         }
 
         public PositiveIntegerViewModel MaxRuns { get; }
@@ -56,6 +56,6 @@ namespace SyreVik
 
         private bool maxRunsEnabled;
         private bool maxFragmentsEnabled;
-        private readonly ReactiveCommand<object> exportCommand;
+        private readonly ReactiveCommand<object, object> exportCommand;
     }
 }

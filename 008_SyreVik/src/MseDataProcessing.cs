@@ -10,12 +10,6 @@ namespace SyreVik {
     using Nonlinear.Atlanta.Extensions;
     using Nonlinear.Rothbury.Core;
 
-    public class LockMassCorrectionParameters
-    {
-        public bool DoCorrection { get; set; }
-        public double ExpectedMz { get; set; }
-    }
-
     public class MseDataProcessing {
         private readonly IApex3DRunner apex3DRunner;
         private readonly IPeptide3DRunner peptide3DRunner;
@@ -53,9 +47,10 @@ namespace SyreVik {
 
         /// <summary>
         /// Complete means not marked for deletion and Peptide3D output present; with withCleanup,
-        /// the intermediate Apex3D output must also be gone.
+        /// the intermediate Apex3D output must also be gone. No lock-mass record or checksum is
+        /// kept with the output, so includeLockMassChecks and doCheckSum change nothing.
         /// </summary>
-        public bool IsBackgroundExtractComplete(bool withCleanup = false) {
+        public bool IsBackgroundExtractComplete(bool withCleanup = false, bool includeLockMassChecks = true, bool doCheckSum = false) {
             return !ExistingResultsAreMarkedForDeletion() &&
                 !MseDataProcessingFiles.NeedToRunPeptide3DForMseProcessing() &&
                 (!withCleanup || !NeedToCleanUpAfterApex3D());

@@ -36,7 +36,7 @@ namespace SyreVik
             // HasErrors starts false and then tracks the inverse of IsValid.
             hasErrors = this.WhenAnyValue(me => me.IsValid)
                             .Select(x => !x)
-                            .ToProperty(this, me => me.HasErrors, false);
+                            .ToProperty(this, me => me.HasErrors, initialValue: false);
 
             // A disabled field shows no error even if its text is invalid.
             this.WhenAnyValue(me => me.ElutionStart.Error,

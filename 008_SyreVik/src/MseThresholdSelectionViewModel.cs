@@ -47,7 +47,7 @@ namespace SyreVik
       private string lowEnergyThresholdError;
       private string elevatedEnergyThresholdError;
       private string intensityThresholdError;
-      private readonly ReactiveCommand<object> showHelpCommand = ReactiveCommand.Create();
+      private readonly ReactiveCommand<object, object> showHelpCommand = ReactiveCommand.Create<object, object>(parameter => parameter);
 
       #endregion Private members
 

@@ -1,6 +1,5 @@
 using System;
 using Nonlinear.Rothbury.Core;
-using Nonlinear.Rothbury.Core.Extensions;
 
 namespace SyreVik
 {

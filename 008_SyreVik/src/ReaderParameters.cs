@@ -4,9 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using Nonlinear.Lcms.Search.Classification.AMRT;
-using Nonlinear.Lcms.Search.Encapsulations;
-using Nonlinear.Lcms.Search.Parameters;
 using Nonlinear.RawDataReader.Interfaces;
 
 namespace SyreVik

@@ -8,7 +8,7 @@ namespace SyreVik
 {
     public class RecordPluginUserAction : IRecordPluginUserAction
     {
-        public RecordPluginUserAction(string name, TimeSpan? timeTaken, IEnumerable<XAttribute> attributes)
+        public RecordPluginUserAction(string name, TimeSpan? timeTaken = null, IEnumerable<XAttribute> attributes = null)
         {
             // Null arguments become empty values, so these properties never return null after
             // construction.

@@ -193,7 +193,7 @@ namespace SyreVik
                 return;
             }
 
-            IIonAccountingParams iaParams = ionAccountingParamsFactory.CreateIaParamsFromThresholdParams(parameters);
+            IIonAccountingParameters iaParams = ionAccountingParamsFactory.CreateIaParamsFromThresholdParams(parameters);
             if (
                 !iaParams.ExecuteWithTmpParamsFile(
                     tmpParamsFile => IdentificationProcessing(tmpParamsFile, parameters)))

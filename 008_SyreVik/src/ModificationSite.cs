@@ -1,0 +1,9 @@
+namespace SyreVik
+{
+    public enum ModificationSite
+    {
+        SideChain,
+        NTerm,
+        CTerm
+    }
+}
