@@ -6,7 +6,7 @@ namespace Talrelor.IADBs
   /// Escapes text for query strings. Spaces become '+', letters, digits and ". - * _" pass through,
   /// and everything else is percent-encoded.
   /// </summary>
-  internal class PLGSEncoder
+  public class PLGSEncoder
   {
     #region Member Variables
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Talrelor.Processing.Utility;
-using Talrelor.Data.Apex;
+using Talrelor.IADBs;
 using Talrelor.Processing.Math.PeakListGen.ME;
 
 namespace Talrelor.Processing.Math.Isotope3D
@@ -14,7 +13,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 	{
 		public AccurateChargeMassMapper(IApexReader reader)
 		{
-			_calsToApply = new AutoGrowList<Calibrator>(2, new Generator<Calibrator>(() => null));
+			_calsToApply = new AutoGrowList<Calibrator>(2, new Talrelor.IADBs.Generator<Calibrator>(() => null));
 			foreach (Calibrator cal in reader.Calibrators)
 			{
 				if (cal.isApplied)

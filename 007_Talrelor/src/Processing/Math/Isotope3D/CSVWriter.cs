@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Talrelor.Schema;
-using Talrelor.Schema.QuantitativeAnalysis;
+using AMRT = Talrelor.Processing.Math.Models.AMRT;
+using ChargeCluster = Talrelor.Processing.Math.Models.ChargeCluster;
+using Talrelor.Utilities;
 using Talrelor.Processing.Math.Models;
 
 namespace Talrelor.Processing.Math.Isotope3D

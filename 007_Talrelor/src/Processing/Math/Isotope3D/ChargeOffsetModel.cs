@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using System.IO;
-using Talrelor.Processing.Math.AmrtModelExtensions;
+using Talrelor.IADBs;
 using Talrelor.Processing.Math.Models;
-using Talrelor.Processing.Math.PeakModelExtensions;
 using Talrelor.Utilities;
 
 namespace Talrelor.Processing.Math.Isotope3D

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO;
-using Talrelor.Processing.DataInterfaces;
 using Talrelor.Processing.Math.Models;
 using Talrelor.Processing.Math.Isotope3D.Peptide3Dv2;
 using Talrelor.Utilities;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using Talrelor.Processing.Math.Models;
-using Talrelor.Processing.Math.Simplification;
 using Talrelor.Utilities;
 using Talrelor.Processing.Math.Isotope3D.Peptide3Dv2;
 
@@ -170,19 +169,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         private IEnumerable<Peptide3Dv2.IsotopeString> InitialIsotopeStringMatch(Peptide3Dv2.IsotopeString fiducialIsoString, Peptide3Dv2.IonData fiducialIon, float maxIntensity, int zNum)
         {
-            foreach (var match in FindIsotopeString(true, fiducialIsoString, maxIntensity, zNum))
-            {
-                double maxMHPlus = match.MHPlus;
-                // Matches whose modelled ratio of the most intense isotope to the 12C peak falls
-                // below the cutoff are dropped before chains are built.
-                if (IsotopeRatioTo12C(_isoPattern.Value, maxMHPlus, match.MaxIsotope) < _params.cutoffIsoThreshold)
-                    continue;
-
-                foreach (var chain in GetIsoChains(true, match, maxIntensity, zNum))
-                {
-                    yield return chain;
-                }
-            }
+            return MatchNeighborIsotopeStrings(fiducialIsoString, fiducialIon, zNum);
         }
 
         private IEnumerable<Peptide3Dv2.IsotopeString> CreateIsotopeString(Peptide3Dv2.IsotopeString fiducialIsoString, Peptide3Dv2.IonData fiducialIon, float maxIntensity, int zNum)
@@ -236,167 +223,9 @@ namespace Talrelor.Processing.Math.Isotope3D
             return null;
         }
 
-        private IEnumerable<Peptide3Dv2.IsotopeString> GetIsoChains(bool bA0Established, Peptide3Dv2.IsotopeString isotopeString, float maxIntensity, int zNum)
-        {
-            var didYield = false;
-            var intenC13 = new List<Tuple<Peptide3Dv2.IsotopeString, int>>();
-            foreach (var match in FindIsotopeString(bA0Established, isotopeString, maxIntensity, zNum))
-            {
-                didYield = true;
-                intenC13.Add(Tuple.Create(match, match.MaxIsotope));
-            }
-
-            if (!didYield)
-            {
-                // The loop body runs exactly once; with no matches the input string itself is
-                // added as the only candidate, keyed by its most intense isotope.
-                for (var a0Established = true; a0Established; a0Established = false)
-                {
-                    intenC13.Add(Tuple.Create(isotopeString, isotopeString.MaxIsotope));
-                }
-            }
-            else
-            {
-                foreach (var C13Match in FindIsotopeString(false, isotopeString, maxIntensity, zNum))
-                {
-                    // Only 13C matches at or above the input mass, and not ending before its first
-                    // isotope, are kept.
-                    if (isotopeString.MHPlus > C13Match.MHPlus || isotopeString.FirstIsotope.IsotopeIndex > C13Match.LastIsotope.IsotopeIndex)
-                        continue;
-
-                    intenC13.Add(Tuple.Create(C13Match, System.Math.Max(isotopeString.MaxIsotope, isotopeString.FirstIsotope.IsotopeIndex)));
-                }
-            }
-
-
-            var mw = isotopeString.MHPlus;
-            var baseMHPlusPpmTolC12 = 5;
-            foreach (var group in intenC13.SortAndGroupByEquality((left, right) => left.Item2 == right.Item2))
-            {
-                // The ppm tolerance narrows as the group's key isotope index rises: 2.5 ppm for
-                // index 0, 5 for index 1, 2.5 for index 2, and 1.25 for index 4.
-                var ppmTol = group.Key == 0 ? baseMHPlusPpmTolC12 / 2d : baseMHPlusPpmTolC12 * 1d / group.Key;
-
-                // For example MH+ 2000 at 2.5 ppm gives a 0.005 Da window.
-                var tolMass = mw * ppmTol / 1e6d;
-                bool any = false;
-                Peptide3Dv2.IsotopeString toConsolidate = null;
-                foreach (Tuple<Peptide3Dv2.IsotopeString, int> match in group)
-                {
-                    // All matches inside the window are merged into one consolidated string,
-                    // yielded after the group; matches outside it are yielded unchanged.
-                    if (System.Math.Abs(mw - match.Item1.MHPlus) <= tolMass)
-                    {
-                        if (toConsolidate == null)
-                        {
-                            // The first match seeds the merge and is then consolidated with
-                            // itself, so a single match still passes through Consolidate.
-                            toConsolidate = match.Item1;
-                        }
-
-                        toConsolidate = Peptide3Dv2.IsotopeString.Consolidate(toConsolidate, match.Item1);
-                        any = true;
-                    }
-                    else
-                    {
-                        yield return match.Item1;
-                    }
-                }
-
-                if (any)
-                    yield return toConsolidate;
-            }
-        }
-
-
         private IEnumerable<Peptide3Dv2.IsotopeString> FindIsotopeString(bool bA0Established, Peptide3Dv2.IsotopeString isotopeString, float maxIntensity, int zNum)
         {
-            double curMobility = 0.0d;
-            double mzPpmtol = _params.mzTolPPM;
-            double curDriftBinWidth = 4.0d * _params.chroDriftBinWidth;
-            double unusedTolMzForBins = 1.1;
-            double minMHPlusToFind = 0.0;
-            double matchDeltaPlus = 0d;
-            double matchDeltaMinus = 0d;
-
-            Peptide3Dv2.Isotope prevCIsotope = isotopeString.LastIsotope;
-
-            do
-            {
-                double mhPlus = double.NaN;
-                double mzTarget = double.NaN;
-                if (bA0Established)
-                {
-                    mhPlus = isotopeString.FirstIsotope.Ion.MHPlus;
-                    int isoNumber = isotopeString.FirstIsotope.IsotopeIndex;
-                    mzTarget = isotopeString.FirstIsotope.Ion.M_z;
-                    int z = zNum;
-                    // This runs at most once, because isoNumber is set to 0 at its end. It shifts
-                    // the target m/z by the gap between the modelled and the measured position of
-                    // the next isotope. The rest of the loop then runs as if A0 were not
-                    // established.
-                    while (isoNumber != 0)
-                    {
-                        double mz = prevCIsotope.Ion.M_z;
-
-                        double mhPlusC = MHPlusToMz.Invoke(mhPlus, z, isoNumber);
-                        double mzC = MHPlusToMz.Invoke(mhPlusC, z, isoNumber + 1);
-
-                        mhPlusC = MzToMHPlus(mz, z, isoNumber);
-                        double mzMatch = MHPlusToMz.Invoke(mhPlusC, z, isoNumber + 1);
-
-                        mzTarget = mz + (mzC - mzMatch);
-                        mhPlus = mhPlusC;
-                        bA0Established = false;
-                        z = isotopeString.ZNum;
-                        isoNumber = 0;
-                    }
-                    minMHPlusToFind = MzToMHPlus(mzTarget, zNum);
-                }
-                else
-                {
-                    // Without an established A0 the next isotope is expected one 13C-12C spacing
-                    // above the previous one, divided by the charge.
-                    mzTarget = prevCIsotope.Ion.M_z + 1.0033548378 / zNum;
-                    minMHPlusToFind = MzToMHPlus(mzTarget, zNum);
-                    double mz0PpmTol = mzPpmtol / PeakBase.PEAKWIDTHFACTOR ;
-                    // The ppm tolerance is never allowed below 1.1, whichever is larger.
-                    if (mz0PpmTol < unusedTolMzForBins)
-                        mz0PpmTol = unusedTolMzForBins;
-                    matchDeltaPlus = MzToMHPlus(mzTarget + (unusedTolMzForBins / 2.0 + mz0PpmTol * mzTarget / 1e6), zNum);
-                    matchDeltaMinus = MzToMHPlus(mzTarget - (unusedTolMzForBins / 2.0 + mz0PpmTol * mzTarget / 1e6), zNum);
-                    // The lowest mass to look for mirrors the upper delta below the lower one, so
-                    // the search reaches one full window width below the target.
-                    minMHPlusToFind = 2.0*matchDeltaMinus - matchDeltaPlus;
-                }
-
-                if (prevCIsotope.Prev)
-                {
-                    prevCIsotope.Ion.MobilityFWHM = (float)curDriftBinWidth;
-                    prevCIsotope.Ion.Mobility = (float)curMobility;
-                }
-
-                foreach (var rIon in FindMatch(mzTarget, (float)isotopeString.FirstIsotope.Ion.RetTime, DriftFwhmBounded(curMobility, curDriftBinWidth), curMobility, curDriftBinWidth, isotopeString.FirstIsotope.Ion.LockMassFlag, zNum, 0))
-                {
-                    var isoString = new Peptide3Dv2.IsotopeString(zNum);
-                    var isotope = new Peptide3Dv2.Isotope(isoString, rIon, 0);
-                    isoString.FiducialIsotope = isotope;
-
-                    // Matching for this isotope stops as soon as the modelled ratio of the
-                    // previous isotope to 12C exceeds the cutoff.
-                    if (IsotopeRatioTo12C(_isoPattern.Value, minMHPlusToFind, prevCIsotope.IsotopeIndex) > _params.cutoffIsoThreshold)
-                        break;
-
-                    isoString.PrevCharge = isotopeString;
-
-                    CalculateIsotopeStringValues(isotopeString, isoString);
-                    yield return isoString;
-                }
-
-                // Steps back through the previous isotopes; the loop ends once the first isotope
-                // of the string has been tried.
-                prevCIsotope = prevCIsotope.PrevIsotope;
-            } while (prevCIsotope != null);
+            return ExtendAndValidateIsotopeStrings(bA0Established, isotopeString, maxIntensity, zNum);
         }
 
         private void CalcUnsaturatedMWHPlus(Peptide3Dv2.IsotopeString isoString)
@@ -628,80 +457,13 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         private IEnumerable<Peptide3Dv2.IsotopeString> CreateOtherCharge(Peptide3Dv2.IsotopeString fidIsoString, float maxIntensity, int zNum)
         {
-            foreach (var match in FindIsotopeString(true, fidIsoString, maxIntensity, zNum))
-            {
-                var fidIso = fidIsoString.FirstIsotope;
-                var curIso = match.FirstIsotope;
-                while (fidIso != null)
-                {
-                    var thisC12ModelInten = 0f;
-                    while (curIso != null)
-                    {
-                        thisC12ModelInten = ModelIsotopeIntensity(_isoPattern.Value, null, curIso.IsotopeIndex, fidIsoString);
-                        if (curIso.IsotopeIndex >= fidIso.IsotopeIndex)
-                            break;
-
-                        curIso = curIso.NextIsotope;
-                    }
-                    if (curIso == null)
-                        break;
-
-                    // The left test of this condition can never be true here, because the loop
-                    // breaks above when curIso is null.
-                    if ((curIso == null || fidIso.IsotopeIndex < curIso.IsotopeIndex) && thisC12ModelInten > 0.01f * maxIntensity)
-                    {
-                        //Yield where we don't have an isotope match
-                        yield return new Peptide3Dv2.IsotopeString(fidIso, match);
-                    }
-                    else
-                    {
-                        if (curIso == null)
-                            break;
-                        var yieldIsoString = CreateIsotopeStringAverage(zNum, curIso.Ion, curIso.IsotopeIndex, fidIso.Ion, null, fidIsoString);
-                        if (yieldIsoString != null)
-                            yield return yieldIsoString;
-                        curIso = curIso.NextIsotope;
-                    }
-                    fidIso = fidIso.NextIsotope;
-                }
-            }
+            return DeIsotope(fidIsoString, maxIntensity, zNum);
         }
 
 
         private IEnumerable<Peptide3Dv2.IonData> IntersectingIons(List<Peptide3Dv2.IonData>[] mzSortedIons, int zNum, double mzTarget, float retTime, float fwhm, double curMobility, double curDriftFWHM)
         {
-            // The half-window in m/z is the ppm tolerance divided by the peak-width factor, taken
-            // about mzTarget before it is scaled by charge.
-            var mh0Ppm = mzTarget * _params.mzTolPPM / PeakBase.PEAKWIDTHFACTOR / 1e6;
-
-            // The target is treated as a per-charge m/z, so the gate is scaled by zNum to compare
-            // against the stored M_z. For example 500.0 at 10 ppm with zNum 2 gives a lower gate
-            // near 999.99 before the peak-width factor.
-            double mzStartGate = (mzTarget - mh0Ppm) * (double)zNum;
-            int mzRefStartIndex = BinarySearchIonDataMz(mzSortedIons[0], 0, mzSortedIons[0].Count, mzStartGate);
-
-            float fwhmScaled = _params.clusRtFwhmFraction * FwhmBounded(fwhm);
-
-            // Steps the start index back until an ion elutes earlier than the retention window, so
-            // ions at lower m/z that the later time filter would keep are not skipped; index 0 is
-            // never tested.
-            for (; mzRefStartIndex > 0; mzRefStartIndex--)
-            {
-                Peptide3Dv2.IonData ionValue = mzSortedIons[0][mzRefStartIndex];
-                if (ionValue.RetTime < retTime - fwhmScaled)
-                    break;
-            }
-
-            // The scan runs forward from the backed-off index, stops at the first ion past the
-            // upper m/z gate, and keeps ions within the scaled FWHM of the target time, or within
-            // their own FWHM when that is wider.
-            foreach (var ionValue in mzSortedIons[0].Skip(mzRefStartIndex)
-                                                    .TakeWhile(iv => iv.M_z <= (mzTarget + mh0Ppm) * (double)zNum)
-                                                    .Where(iv => iv.RetTime <= retTime + fwhmScaled)
-                                                    .Where(iv => System.Math.Abs(iv.RetTime - retTime) <= System.Math.Max(iv.Fwhm, fwhmScaled)))
-            {
-                yield return ionValue;
-            }
+            return SearchIons(mzSortedIons, mzTarget, retTime, fwhm, curMobility, curDriftFWHM);
         }
 
         private bool ConsistentMissingIso(Peptide3Dv2.IsotopeString fidIsoString, Peptide3Dv2.IsotopeString candidate)
@@ -868,41 +630,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         private IEnumerable<Peptide3Dv2.IonData> FindMatch(double m_z, float retTime, float curFWHM, double curMobility, double curDriftFWHM, bool bCrossCharge, int zNum, int isotope)
         {
-            // NOTE: m_z here is actually MH_Plus calculated from mz
-            double ionClusMobilityWidth = System.Math.Min(DriftFwhmBounded(curMobility, curFWHM) * _params.clusDrFwhmFraction, curDriftFWHM / 2);
-            double retTimeMin = retTime - DeltaRetTimeMin(curFWHM);
-            double mhPlusRTMax = m_z;
-            double mhPlusRTMin = m_z;
-
-            double mz0PpmTol = ((m_z * _params.mzTolPPM) / 2.0) / 1e6;
-            double mzLocationC = m_z;
-
-            int leftLocC13 = 0;
-
-            foreach (var fd in FindMatchingIonsAtMh(zNum, isotope == 0 ? 0 : 1, mzLocationC, retTime, preMh0Ppm: mz0PpmTol, curMobility: curMobility, curDriftBinWidth: curDriftFWHM, clusMzFwhmFraction: _params.clusMzFwhmFraction / 2.0d, leftC13: ref leftLocC13))
-            {
-                Peptide3Dv2.IonData refId = fd;
-
-                if (refId.Counts == 0f)
-                    continue;
-
-                double thisMwAlt;
-                if (bCrossCharge)
-                {
-                    thisMwAlt = MzToMHPlus(refId.M_z, zNum);
-                }
-                else
-                {
-                    thisMwAlt = m_z;
-                }
-
-                // With cross-charge set, every ion with nonzero counts is returned. Otherwise an
-                // ion passes if it lies inside the retention window. It also passes, within 0.005
-                // Da of the target mass, if it is wider than the search FWHM or fails a mobility
-                // test.
-                if (bCrossCharge || (((refId.RetTime >= retTimeMin && refId.RetTime <= retTime + DeltaRetTimeMin(curFWHM)) || ((refId.Fwhm > curFWHM || (System.Math.Max(curMobility / curFWHM, ionClusMobilityWidth / ((double)refId.MobilityFWHM)) > _params.mobToFWHMRatioMaxDelta) || (System.Math.Abs(curMobility - refId.Mobility) > ionClusMobilityWidth)) && thisMwAlt <= mhPlusRTMax + 0.005 && thisMwAlt >= mhPlusRTMin - 0.005))))
-                    yield return refId;
-            }
+            return SearchIonsByIsotope(m_z, retTime, curFWHM, curMobility, curDriftFWHM, bCrossCharge, zNum, isotope);
         }
 
         private void Deplete(List<Peptide3Dv2.Peptide> rawPeptides)

@@ -886,6 +886,15 @@ namespace Talrelor.Processing.Math.Isotope3D
 
             intercept = (intercept1 + intercept1 + intercept2) / 3.0;
         }
+
+        /// <summary>
+        /// The distance of a charge cluster's fiducial ion from the line fitted by MedianFitToLine,
+        /// in the units of the drift slopes: (mobility - intercept) / m/z - slope.
+        /// </summary>
+        Func<IsotopeString, double> DistanceFuncRt(double slope, double intercept)
+        {
+            return cc => (cc.FiducialIsotope.Ion.Mobility - intercept) / cc.FiducialIsotope.Ion.M_z - slope;
+        }
         #endregion
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Talrelor.IADBs;
 
 namespace Talrelor.Processing.Math.Isotope3D
 {
@@ -62,7 +63,7 @@ namespace Talrelor.Processing.Math.Isotope3D
       /// Unset charge states read float.MaxValue through the generator, so the maximum slope places
       /// no limit on them.
       /// </summary>
-      public AutoGrowList<float> MaxSlopesZ = new AutoGrowList<float>(new Generator<float>(()=>{return float.MaxValue;}));
+      public AutoGrowList<float> MaxSlopesZ = new AutoGrowList<float>(new Talrelor.IADBs.Generator<float>(()=>{return float.MaxValue;}));
       #endregion
 
       /// <summary>

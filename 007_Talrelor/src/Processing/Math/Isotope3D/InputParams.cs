@@ -7,6 +7,8 @@ using System.IO;
 using System.Windows.Forms;
 using System.Reflection;
 using System.Globalization;
+using Talrelor.IADBs;
+using Talrelor.Utilities;
 
 namespace Talrelor.Processing.Math.Isotope3D
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using Talrelor.Processing.Math.Isotope3D;
+using Talrelor.IADBs;
 using Talrelor.Processing.Math.Models;
 using Talrelor.Processing.Math.PeakListGen.ME;
 //

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Talrelor.Processing.Math.Models;
 using System.Linq;
 using Talrelor.Processing.Math.PeakListGen.ME;
+using Talrelor.IADBs;
 
 namespace Talrelor.Processing.Math.Isotope3D
 {

@@ -7,6 +7,7 @@ namespace Talrelor.Processing.Math.Isotope3D
     using System.Linq;
     using System.Reflection;
     using System.Text;
+    using Talrelor.IADBs;
 
     /// <summary>
     /// Connects one option attribute to one field or property on one settings instance; exactly one

@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using Talrelor.IADBs;
 using Talrelor.Processing.Math.Models;
-using Talrelor.Processing.Math.Common;
 using System.Text;
 using System.Windows.Forms;
 

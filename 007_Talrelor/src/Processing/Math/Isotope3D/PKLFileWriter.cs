@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using Talrelor.IADBs;
-using Talrelor.Processing.Math.Common;
+using Talrelor.Utilities;
 using Talrelor.Processing.Math.Models;
 
 namespace Talrelor.Processing.Math.Isotope3D

@@ -1,4 +1,4 @@
-using Talrelor.Processing.Math.Models;
+using Talrelor.Utilities;
 
 namespace Talrelor.Processing.Math.Isotope3D
 {

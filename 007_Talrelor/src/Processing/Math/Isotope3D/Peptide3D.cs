@@ -9,7 +9,6 @@ using Talrelor.Processing.Math.Models;
 
 using Talrelor.Schema;
 using Talrelor.Utilities;
-using Talrelor.Processing.Math.CommonCode;
 using BinaryFormat;
 
 using AMRT = Talrelor.Processing.Math.Models.AMRT;

@@ -104,21 +104,21 @@ namespace Talrelor.Processing.Math.Isotope3D
             elementCounts[ElementDB.CElement.Hydrogen] = hydrogenCount;
         }
 
-        private List<IsotopeModel.MassInfo> CreateIsotopeModel(string sequence)
+        private List<MassInfo> CreateIsotopeModel(string sequence)
         {
             Dictionary<ElementDB.CElement, int> counts;
             this.SequenceToComposition(sequence, out counts);
 
-            List<IsotopeModel.MassInfo> massFreqList = CalculateIsotopes(counts);
-            List<IsotopeModel.MassInfo> reducedList = new List<IsotopeModel.MassInfo>(massFreqList.Count);
+            List<MassInfo> massFreqList = CalculateIsotopes(counts);
+            List<MassInfo> reducedList = new List<MassInfo>(massFreqList.Count);
 
             // Peaks are scaled by the frequency of the first entry, not by the largest one. The
             // first peak becomes 1.0, and a later peak of frequency 0.3 against a first of 0.6
             // becomes 0.5. An empty result list would throw here.
             double inverseMaxFrequency = massFreqList[0].Frequency;
-            foreach (IsotopeModel.MassInfo info in massFreqList)
+            foreach (MassInfo info in massFreqList)
             {
-                reducedList.Add(new IsotopeModel.MassInfo(info.Mass, info.Frequency / inverseMaxFrequency));
+                reducedList.Add(new MassInfo(info.Mass, info.Frequency / inverseMaxFrequency));
             }
 
             return reducedList;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Talrelor.Utilities;
+using Talrelor.IADBs;
 using System.IO;
 using System.Xml;
 using System.Threading.Tasks;

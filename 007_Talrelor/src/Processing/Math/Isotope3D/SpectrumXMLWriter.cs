@@ -5,6 +5,8 @@ using System.Text;
 using System.Xml;
 using Talrelor.Processing.Math.Models;
 using Talrelor.Schema;
+using AMRT = Talrelor.Processing.Math.Models.AMRT;
+using ChargeCluster = Talrelor.Processing.Math.Models.ChargeCluster;
 using Talrelor.Utilities;
 using Talrelor.IADBs;
 
