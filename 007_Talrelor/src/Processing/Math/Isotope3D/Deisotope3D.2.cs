@@ -275,7 +275,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 
       var picked =
         peptides
-          .Where(peptide => included(peptide))
+          .Where(peptide => peptide.IsMatched && included(peptide))
           .ToList();
       var amrts = new List<AMRT>(picked.Count);
       var amrtID = 0;

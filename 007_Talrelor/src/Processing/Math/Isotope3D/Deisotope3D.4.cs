@@ -174,24 +174,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         private IEnumerable<Peptide3Dv2.IsotopeString> CreateIsotopeString(Peptide3Dv2.IsotopeString fiducialIsoString, Peptide3Dv2.IonData fiducialIon, float maxIntensity, int zNum)
         {
-            foreach (var baseIsotopeString in InitialIsotopeStringMatch(fiducialIsoString, fiducialIon, maxIntensity, zNum))
-            {
-                CalcUnsaturatedMWHPlus(baseIsotopeString);
-
-                var curMobility = 0.0d;
-                var curDriftBinWidth = 3.1415926535; //set to some absurd number to be sure that everything intersects
-
-                // Create a cluster for the current A_0/C12
-                foreach (var rIon in IntersectingIons(_mzSortedIons, zNum, baseIsotopeString.MHPlus, baseIsotopeString.RetTime, baseIsotopeString.FwhmMax, curMobility, curDriftBinWidth))
-                {
-                    Peptide3Dv2.IsotopeString isoString = new Peptide3Dv2.IsotopeString(zNum);
-                    Peptide3Dv2.Isotope topIso = new Peptide3Dv2.Isotope(isoString, rIon, baseIsotopeString.FirstIsotope.IsotopeIndex + 1);
-                    isoString.FiducialIsotope = topIso;
-
-                    CalculateIsotopeStringValues(fiducialIsoString, isoString);
-                    yield return isoString;
-                }
-            }
+            return MatchIsotopeStrings(fiducialIsoString, fiducialIon, maxIntensity, zNum);
         }
 
         private Peptide3Dv2.IsotopeString CreateIsotopeStringAverage(int zNum, Peptide3Dv2.IonData fiducialIon, int fiducialIonIsotope, Peptide3Dv2.IonData matchedIonAbove, Peptide3Dv2.IonData matchedIonBelow, Peptide3Dv2.IsotopeString fiducialIsoString)

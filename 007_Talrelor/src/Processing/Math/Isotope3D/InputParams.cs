@@ -418,7 +418,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         [Option(Title = "Disable Z Offset Calculation")]
         public bool DisableZOffset { get { return _disableZOffset; } }
 
-        public string Errors { get { return _optProcessor.ErrorStream.ToString(); } }
+        public string Errors { get { return _optProcessor.ErrorStream.ToString() + _errorStream.ToString(); } }
         public string InputBinaryFile { get { return _inputBinaryFile; } }
         public float InterScanTimeMin { get { return _interScanTimeMin; } }
         public bool IsDDA { get { return _isDDA; } }
@@ -439,7 +439,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         [Option(Title = "m/z of Calibration ion")]
         public double AdcIntenCalMz { get { return _adcIntenCalMz; } }
         public bool IsUserOutputEnabled { get { return !string.IsNullOrEmpty(_outputUserDir); } }
-        public bool IsValid { get { return _optProcessor.IsValid; } }
+        public bool IsValid { get { return _optProcessor.IsValid && _isValid; } }
 
         public string LogFilename { get { return Path.Combine(_outputUserDir, _baseFilename) + "_Pep3DLog.txt"; } }
         public float LowerC13_C12RatioFactor { get { return _lowerC13_C12RatioFactor; } }

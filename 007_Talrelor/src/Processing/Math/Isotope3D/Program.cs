@@ -32,7 +32,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine("Program terminated on unexpected error:{0}{1}{0}{2}", Environment.NewLine, e.Message, e.StackTrace);
+                Console.Error.WriteLine("Program terminated on unexpected error:{0}{1}", Environment.NewLine, e);
                 return -1;
             }
         }

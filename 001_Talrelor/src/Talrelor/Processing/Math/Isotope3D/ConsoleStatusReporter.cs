@@ -198,6 +198,11 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         private void PrepareConsole()
         {
+            // Redirected output has no window to place the cursor in, so plain lines are written.
+            if (Console.IsOutputRedirected)
+            {
+                return;
+            }
             try
             {
                 var utf = new UTF8Encoding();
