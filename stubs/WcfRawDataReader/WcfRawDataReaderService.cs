@@ -1,7 +1,11 @@
 // Stand-in for the maker's WcfRawDataReaderService library (the service side of the WCF reader
-// pair), which is not here. For now it holds only what compiling the service (009) needs: the data
-// classes it fills, and members that throw NotImplementedException where they would serve the client.
+// pair), which is not here. For now it holds what the service (009) needs to compile and to read
+// folders on its own: the data classes it fills, the conversion details it collects, and members
+// that throw NotImplementedException where they would serve the client.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
 using System.Xml.Linq;
 using Nonlinear.RawDataReader.Interfaces;
 
@@ -107,19 +111,23 @@ namespace WcfRawDataReaderService
 
     public class ConversionDetailsSource : IConversionDetailsSource
     {
+        private readonly List<string> errors = new List<string>();
+        private readonly List<string> information = new List<string>();
+        private readonly List<string> warnings = new List<string>();
+
         public void AddError(string message)
         {
-            throw new NotImplementedException();
+            errors.Add(message);
         }
 
         public void AddInformation(string message)
         {
-            throw new NotImplementedException();
+            information.Add(message);
         }
 
         public void AddWarning(string message, bool important)
         {
-            throw new NotImplementedException();
+            warnings.Add(message);
         }
     }
 
@@ -144,21 +152,30 @@ namespace WcfRawDataReaderService
         }
     }
 
+    /// <summary>
+    /// Builds a message of indented lines: each level indents by two spaces.
+    /// </summary>
     public class ConversionDetailsMessageBuilder
     {
-        public void Add(int level, string text)
+        private readonly StringBuilder text = new StringBuilder();
+
+        public void Add(int level, string line)
         {
-            throw new NotImplementedException();
+            if (text.Length > 0)
+            {
+                text.AppendLine();
+            }
+            text.Append(' ', 2 * level).Append(line);
         }
 
         public void AddFormat(int level, string format, params object[] args)
         {
-            throw new NotImplementedException();
+            Add(level, string.Format(CultureInfo.CurrentCulture, format, args));
         }
 
         public override string ToString()
         {
-            throw new NotImplementedException();
+            return text.ToString();
         }
     }
 }
