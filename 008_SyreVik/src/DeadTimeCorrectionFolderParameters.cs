@@ -17,8 +17,8 @@ namespace SyreVik
 
         /// <summary>
         /// Reads Lteff, Veff and Resolution from the lines of the folder's _extern.inf that start
-        /// with those names and end with the value, e.g. "Lteff&#9;&#9;1800.0"; a value not found
-        /// stays unset.
+        /// with those names and end with the value after white space, e.g. "Lteff   1800.0"; a
+        /// value not found stays unset.
         /// </summary>
         public DeadTimeCorrectionFolderParameters(IRawFolder rawFolder, bool userHasRequestedDeadTimeCorrection)
         {
@@ -79,7 +79,7 @@ namespace SyreVik
 
         private static void ReadIfNamed(string lineText, string name, DeadTimeCorrectionParameter<double> parameter)
         {
-            var tokens = lineText.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            var tokens = lineText.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             double value;
             if (tokens.Length > 1 && tokens[0].Trim().Equals(name, StringComparison.OrdinalIgnoreCase) &&
                 double.TryParse(tokens.Last().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
