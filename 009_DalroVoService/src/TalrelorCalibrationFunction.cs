@@ -57,7 +57,7 @@ namespace DalroVoService
         /// </summary>
         static IEnumerable<LcmsSample> PeakPoints(BinnedScanData trace, IDeadTimeCorrectionProcessor deadTime)
         {
-            if  (trace.SpectrumScanDataType != ProfiledOrCentroided.Centroid)
+            if  (trace.SpectrumScanDataType != ProfiledOrCentroided.Centroided)
                 return ProfilePeakPoints(trace, deadTime);
 
             return CentroidedPeakPoints(trace, deadTime);
@@ -73,7 +73,7 @@ namespace DalroVoService
                 new FindTurningPointsUsingFilteredIntensities(
                     trace.DriftTimeData.MeasurementsForAllBinsMerged(), 
                     6,
-                    doIntensityThresholding: true,
+                    removeSingletonPeaks: true,
                     retentionTime: trace.RetentionTime));
             var masses = new float[spectrum.Count];
             var intensities = new float[spectrum.Count];

@@ -78,7 +78,7 @@ namespace DalroVoService
 				var currentScan = reader.CurrentSingleBinData();
 				Console.WriteLine("Done {0}%, Scan number {1}, peakCount {2}",
 				                  currentScan.RemoteScanDescription.PercentComplete, currentScan.RemoteScanDescription.ScanNumber,
-				                  currentScan.Masses.Length);
+				                  currentScan.Masses[0].Length);
 			}
 		}
 		else if (args[1] == "snapshot")

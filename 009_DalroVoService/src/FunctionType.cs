@@ -1,0 +1,10 @@
+namespace DalroVoService
+{
+    public enum FunctionType
+    {
+        Unknown,
+        Ms,
+        Msms,
+        LockMass
+    }
+}

@@ -1,0 +1,7 @@
+namespace DalroVoService
+{
+    public interface IFindScanByRetentionTime
+    {
+        IDataAccessSpectrum ScanByRetentionTime(double retentionTimeInMinutes);
+    }
+}

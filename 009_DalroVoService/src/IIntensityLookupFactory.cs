@@ -1,0 +1,7 @@
+namespace DalroVoService
+{
+    public interface IIntensityLookupFactory
+    {
+        ILookupIntensities Create(double scanRetentionTime);
+    }
+}

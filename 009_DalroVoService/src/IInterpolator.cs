@@ -1,0 +1,7 @@
+namespace DalroVoService
+{
+    public interface IInterpolator
+    {
+        double Intensity(double mz);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DalroVoService
+{
+    public interface ILookupIntensities
+    {
+        double Intensity(double mz);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DalroVoService
+{
+    public interface IMassLynxMzCalibration
+    {
+        double Calibrate(double uncalibratedMz);
+    }
+}
