@@ -1,6 +1,3 @@
-// Stand-in for the peak types of the maker's WcfRawDataReaderService library, which is not here:
-// a value range, a profile point, and the peak model that the service (009) builds from the profile
-// points of one peak, with its centroid, height and the areas either side of the centroid.
 using System;
 using System.Collections.Generic;
 
