@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Linq;
 using Talrelor.Processing.Math.Isotope3D;
+using Talrelor.IADBs;
 
 namespace Talrelor.GarviLia
 {

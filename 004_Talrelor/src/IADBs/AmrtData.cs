@@ -4,6 +4,7 @@ using Talrelor.Schema;
 using BinaryFormat;
 using Talrelor.Processing.Math.Isotope3D;
 using Talrelor.Processing.Math.Models;
+using AMRT = Talrelor.Schema.AMRT;
 
 namespace Talrelor.IADBs
 {
@@ -346,13 +347,11 @@ namespace Talrelor.IADBs
 			BinaryFileReader.FieldReaderHandler<double> sigmaAMUReader = reader.GetDoubleFieldReader("AMRT", "sigmaAMU");
 
 
-			// These fields are read under the table name "AMRTs", not "AMRT", but are applied to
-			// the same record rr.
-			BinaryFileReader.FieldReaderHandler<float> intensityReader = reader.GetFloatFieldReader("AMRTs", "Response");
-			BinaryFileReader.FieldReaderHandler<float> errCountsReader = reader.GetFloatFieldReader("AMRTs", "ErrCounts");
-			BinaryFileReader.FieldReaderHandler<float> errResponseReader = reader.GetFloatFieldReader("AMRTs", "ErrResponse");
-			BinaryFileReader.FieldReaderHandler<double> errMHPlusReader = reader.GetDoubleFieldReader("AMRTs", "ErrMHPlus");
-			BinaryFileReader.FieldReaderHandler<float> errRetTReader = reader.GetFloatFieldReader("AMRTs", "ErrRetentionTime");
+			BinaryFileReader.FieldReaderHandler<float> intensityReader = reader.GetFloatFieldReader("AMRT", "Response");
+			BinaryFileReader.FieldReaderHandler<float> errCountsReader = reader.GetFloatFieldReader("AMRT", "ErrCounts");
+			BinaryFileReader.FieldReaderHandler<float> errResponseReader = reader.GetFloatFieldReader("AMRT", "ErrResponse");
+			BinaryFileReader.FieldReaderHandler<double> errMHPlusReader = reader.GetDoubleFieldReader("AMRT", "ErrMHPlus");
+			BinaryFileReader.FieldReaderHandler<float> errRetTReader = reader.GetFloatFieldReader("AMRT", "ErrRetentionTime");
 
 
 			// The iterator is lazy, so records are read only while the caller enumerates, and the

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Talrelor.MasAnalysis.Processing;
 using Talrelor.Schema;
 using Talrelor.Utilities;
 using BinaryFormat;
@@ -123,7 +122,7 @@ namespace Talrelor.IADBs
             schema.AddTableSchema(typeof(LossTypeEnum));
             schema.AddTableSchema(typeof(CuratedTypeEnum));
             schema.AddTableSchema(typeof(DbSource));
-            schema.AddTableSchema(typeof(Digest));
+            schema.AddTableSchema(typeof(Talrelor.Schema.Digest));
             schema.AddTableSchema(typeof(Talrelor.Schema.CleavageDescription));
             schema.AddTableSchema(typeof(AAPosition));
             schema.AddTableSchema(typeof(ModificationType));
@@ -545,7 +544,7 @@ namespace Talrelor.IADBs
         /// </summary>
         void AddDigestTables(BinaryFileWriter writer, List<InputParams.DigestDescription> paramDigests)
         {
-            var digests = new List<Digest>();
+            var digests = new List<Talrelor.Schema.Digest>();
             var cleavages = new List<Talrelor.Schema.CleavageDescription>();
             var aaPositions = new List<AAPosition>();
             int key = 0;
@@ -553,7 +552,7 @@ namespace Talrelor.IADBs
             for (int i = 0; i < paramDigests.Count; ++i)
             {
                 var digest = paramDigests[i];
-                digests.Add(new Digest()
+                digests.Add(new Talrelor.Schema.Digest()
                 {
                     DigestID = i,
                     Name = digest.Name,

@@ -4,10 +4,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Xml.Serialization;
-using Talrelor.MassSpectrometry.Data;
-using Talrelor.Proteomics.DataLogic;
-using Talrelor.MassSpectrometry.Data.Quantitative;
-using Talrelor.MassSpectrometry.Data.Quantitative.AMRT;
 using Talrelor.Utilities;
 
 namespace Talrelor.IADBs

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Talrelor.IADBs.InputParams;
+using static Talrelor.IADBs.InputParams;
 
 namespace Talrelor.IADBs
 {

@@ -2,9 +2,6 @@ namespace Talrelor.IADBs
 {
     using System;
     using System.Collections.Generic;
-    using Talrelor.Processing.Math;
-    using Talrelor.Processing.Math.Sequence;
-    using Talrelor.Processing.Math.Services;
 
     /// <summary>
     /// Predicts peptide drift times, using a per-charge linear mass model when one is usable.

@@ -1,6 +1,6 @@
 namespace Talrelor.IADBs
 {
-    using Pepper;
+
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -284,7 +284,7 @@ namespace Talrelor.IADBs
                 {
                     // Only unclassified matches are depleted. Matches that already have another
                     // status are left unchanged.
-                    if (duplicate.Status == PepPrecursorProductMatch.State.Unclassified)
+                    if (duplicate.Status == PepPrecursorProductMatch.State.Free)
                         duplicate.Status = PepPrecursorProductMatch.State.Depleted;
                 }
             }

@@ -3,16 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using BinaryFormat;
-using Fragment;
-using IonMatch;
-using MolecularFormula;
-using MsMsSummary;
-using Pep = MsMsSummary.PepPrecursorProductMatch.PepDescription;
-using Talrelor.Mass.PepFragment;
-using PepMods;
-using Talrelor.Processing.Math.Isotope;
+using Pep = Talrelor.IADBs.PepPrecursorProductMatch.PepDescription;
 using Talrelor.Processing.Math.Models;
-using Talrelor.Processing.Math.Common;
 
 namespace Talrelor.IADBs
 {
@@ -50,7 +42,7 @@ namespace Talrelor.IADBs
 		void EnrichedVarModMatch(List<ProteinMatched> prots)
 		{
 			float prodMuWindowPPM = _processingParams.ProdMuWindowPPM * 1.0f;
-			float precMuWindowPPM = _processingParams.PreMuWindowPPM * 1.0f;
+			float precMuWindowPPM = _processingParams.PrecMuWindowPPM * 1.0f;
 
 			// Each worker thread reuses one scratch list, so peptides don't allocate a new list
 			// each. The list is cleared before every peptide and read only by its own thread.
@@ -59,8 +51,8 @@ namespace Talrelor.IADBs
 
 			// Both flag arrays are indexed by Modification.iModDescription, so they must follow
 			// the order of ModificationDescriptions.
-			bool[] isEnriched = _processingParams.ModificationDescriptions.Select(md => md.isEnriched).ToArray();
-			bool[] isVarmod = _processingParams.ModificationDescriptions.Select(md => md.isVarMod).ToArray();
+			bool[] isEnriched = ModificationDescription.Modifications.Select(md => md.IsEnriched).ToArray();
+			bool[] isVarmod = ModificationDescription.Modifications.Select(md => !md.IsFixed && !md.IsLabeled).ToArray();
 
 			bool bMissedCleavages = false;
 
@@ -97,7 +89,7 @@ namespace Talrelor.IADBs
 							foreach (PepPrecursorProductMatch match in rawPepsMatched)
 							{
 								bool bContainsUnenrichedVarMod = false;
-								foreach (PepMods.Modification mod in match.pepData.Modifications)
+								foreach (Modification mod in match.pepData.Modifications)
 								{
 									if (isVarmod[mod.iModDescription] && !isEnriched[mod.iModDescription])
 									{

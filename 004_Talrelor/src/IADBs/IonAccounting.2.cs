@@ -7,20 +7,12 @@ using System.IO;
 using System.Xml.Linq;
 using System.Runtime.CompilerServices;
 
-using System.Windows.Forms;
 using System.IO.Compression;
-using System.Windows.Forms.VisualStyles;
 
 
 using Talrelor.Utilities;
 
-using Talrelor.ProteinProspector.Chemistry;
-using Talrelor.ProteinProspector.Protein;
 
-using Talrelor.MassSpec.Chromatography;
-using Talrelor.MassSpec.Hardware;
-using Talrelor.MassSpec.Settings;
-using Talrelor.MassSpec.Analysis;
 
 namespace Talrelor.IADBs
 {

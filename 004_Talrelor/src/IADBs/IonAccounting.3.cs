@@ -1,4 +1,3 @@
-using Automation;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,13 +5,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using System.Xml.Linq;
 using Talrelor.IADBs;
-using Talrelor.IADBs.IASCAN;
-using Talrelor.Ions.EVO;
-using Talrelor.Precision.Function;
-using Talrelor.Precision.InputParams;
 using Talrelor.Utilities;
 
 namespace Talrelor.IADBs
@@ -228,7 +222,7 @@ namespace Talrelor.IADBs
                 }
                 foreach (var node in tempRemove)
                 {
-                    CalculatePepScore(node.Value, remove: false, status: PepPrecursorProductMatch.State.Free, temp: tmp);
+                    CalculatePepScore(node.Value, bAll: false, expectedProductState: PepPrecursorProductMatch.State.Free, temps: tmp);
                 }
                 foreach (var node in tempRemove)
                 {

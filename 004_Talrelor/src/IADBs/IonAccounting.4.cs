@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 
 using Talrelor.Utilities;
 
-using InputParams;
 
 namespace Talrelor.IADBs
 {
@@ -396,134 +395,6 @@ namespace Talrelor.IADBs
 
         #region Find Peptides
         #region Processed
-        #region Processed NTerm
-        // This method will process and find all MH+ values generated from acetylating the N-Term of the peptide
-        private IEnumerable<Digest.DigestResult> NTermProcessedDigest(ProteinMatched matchedProt)
-        {
-            // start1 and stop1 are 1-based and ordered so start1 <= stop1. Each existing match
-            // yields one candidate. For start1 = 5 and stop1 = 9, the mass sums residues[3] and
-            // residues[4] plus a proton plus 42.010565, and the subsequence length is 6.
-            for (int i = 0; i < matchedProt.matches.Count; i++)
-            {
-                var match1 = matchedProt.matches[i];
-                var start1 = Math.Min(match1.pepData.sequence.StartResidue, match1.pepData.sequence.StopResidue);
-                var stop1 = Math.Max(match1.pepData.sequence.StartResidue, match1.pepData.sequence.StopResidue);
-                ProteinData protData = matchedProt.protein;
-                // This is skipped when start1 is 1, since there is no residue at index start1-2.
-                if (start1 > 1) //I can't acetylate the N-Term if I'm on the N-Term.
-                {
-                    yield return new Digest.DigestResult
-                    {
-                        MHPlus = matchedProt.protein.residues[start1 - 2].monoMass + matchedProt.protein.residues[start1 - 1].monoMass + InputParams.Math_Constants.MASS_PROTON + 42.010565 ,
-                        Protein = protData,
-                        Sequence = new ProteinData.SubSequence(protData, start1 - 1, stop1 - start1 + 2),
-                        FixedMods = _ntermAcetylationList
-                    };
-                } 
-            }
-        }
-        /// <summary>
-        /// Yields nothing when GetModifications(firstMatched-1, firstMatched+1) returns a
-        /// modification at position 0. Otherwise it yields one single-residue candidate from
-        /// residues[firstMatched-2] with acetyl, so firstMatched must be at least 2.
-        /// </summary>
-        private IEnumerable<Digest.DigestResult> NTermProcessedDigest(int firstMatched, ProteinData protein)
-        {
-            foreach (var mod in protein.GetModifications(firstMatched-1, firstMatched+1))
-                if (mod.position == 0) yield break;
-            var sequence = new ProteinData.SubSequence(protein, firstMatched-1, 1);
-
-            yield return new Digest.DigestResult
-            {
-                MHPlus = protein.residues[firstMatched - 2].monoMass + InputParams.Math_Constants.MASS_PROTON + 42.010565,
-                Protein = protein,
-                Sequence = sequence,
-                FixedMods = _ntermAcetylationList 
-            };
-        }
-        #endregion
-        #region Processed CTerm
-        // This method will process and find all MH+ values generated from amidating the C-Term of the peptide
-        private IEnumerable<Digest.DigestResult> CTermProcessedDigest(ProteinMatched matchedProt)
-        {
-            // A candidate is built only when a residue follows the peptide (stop1 < ResidueCount).
-            // The bracket evaluates to -14.003509, so 14.003509 is added to residues[start1-1],
-            // residues[stop1] and a proton.
-            for (int i = 0; i < matchedProt.matches.Count; i++)
-            {
-                var match1 = matchedProt.matches[i];
-                var start1 = Math.Min(match1.pepData.sequence.StartResidue, match1.pepData.sequence.StopResidue);
-                var stop1 = Math.Max(match1.pepData.sequence.StartResidue, match1.pepData.sequence.StopResidue);
-                ProteinData protData = matchedProt.protein;
-                if (stop1 < protData.Protein.ResidueCount)
-                {
-                    yield return new Digest.DigestResult
-                    {
-                        MHPlus = matchedProt.protein.residues[start1 - 1].monoMass + matchedProt.protein.residues[stop1].monoMass + InputParams.Math_Constants.MASS_PROTON - (1.00794 - 0.000549 - 14.00307 - 1.00783),
-                        Protein = protData,
-                        Sequence = new ProteinData.SubSequence(protData, start1 - 1, stop1 - start1 + 2),
-                        FixedMods = new List<Modification>()
-                    };
-                }
-            }
-        }
-        /// <summary>
-        /// Yields nothing when a modification position equals protein.Length-1-(lastMatchEnd-1);
-        /// for example, Length 100 with lastMatchEnd 40 gives 60. Otherwise it yields one
-        /// single-residue candidate from residues[lastMatchEnd-1] with the same +14.003509 offset.
-        /// </summary>
-        private IEnumerable<Digest.DigestResult> CTermProcessedDigest(int lastMatchEnd, ProteinData protein)
-        {
-            foreach (var mod in protein.GetModifications(lastMatchEnd-1, lastMatchEnd+1))
-                if (mod.position == protein.Length-1-(lastMatchEnd-1)) yield break;
-
-            var sequence = new ProteinData.SubSequence(protein, lastMatchEnd-1, 1);
-
-            yield return new Digest.DigestResult
-            {
-                MHPlus = protein.residues[lastMatchEnd-1].monoMass + InputParams.Math_Constants.MASS_PROTON - (1.00794 - 0.000549 - 14.00307 - 1.00783),
-                Protein = protein,
-                Sequence = sequence,
-                FixedMods = new List<Modification>()
-            };
-        }
-        #endregion
-        #endregion
-        #region Partial Digest
-        // This method processes and finds all MH+ values generated from performing a partial digest on the data.
-        private IEnumerable<Digest.DigestResult> PartialDigest(ProteinMatched matchedProt)
-        {
-            if (matchedProt.matches.Count != 0)
-            {
-                #region Peptide peptide analysis
-                // Each match yields two candidates over its own span, of length stop1-start1+1.
-                // The first is parent MHPlus plus both guanidine masses, the second the same minus
-                // one proton.
-                for (int i = 0; i < matchedProt.matches.Count; i++)
-                {
-                    var match = matchedProt.matches[i];
-                    var start1 = Math.Min(match.pepData.sequence.StartResidue, match.pepData.sequence.StopResidue);
-                    var stop1 = Math.Max(match.pepData.sequence.StartResidue, match.pepData.sequence.StopResidue);
-
-                    yield return new Digest.DigestResult
-                    {
-                        MHPlus = match.pepData.parent.MHPlus + matchedProt.protein.InternalProtein.guanidineMass + matchedProt.protein.InternalProtein.guanidineNMass,
-                        Protein = matchedProt.protein,
-                        Sequence = new ProteinData.SubSequence(matchedProt.protein, start1 - 1, stop1 - start1 + 1),
-                        FixedMods = new List<Modification>()
-                    };
-                    yield return new Digest.DigestResult
-                    {
-                        MHPlus = match.pepData.parent.MHPlus + matchedProt.protein.InternalProtein.guanidineMass + matchedProt.protein.InternalProtein.guanidineNMass -InputParams.Math_Constants.MASS_PROTON,
-                        Protein = matchedProt.protein,
-                        Sequence = new ProteinData.SubSequence(matchedProt.protein, start1 - 1, stop1 - start1 + 1),
-                        FixedMods = new List<Modification>() 
-                    };
-                }
-                #endregion
-            }
-            yield break;
-        }       
         #endregion
         #region Match Find Peptides
         /// <summary>
@@ -625,7 +496,7 @@ namespace Talrelor.IADBs
         private void PartialDigestPeptides()
         {
             CreateProcessedMods();
-            MatchDigestPeptides("PartialDigest", PartialDigest, PassesPartialDigestRules, PepPrecursorProductMatch.MatchType.ProcessedPeptide);
+            MatchDigestPeptides("PartialDigest", ProcessedDigest, PassesPartialDigestRules, PepPrecursorProductMatch.MatchType.ProcessedPeptide);
         }
         #endregion
         #endregion

@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Windows.Forms;
 
 using System.Threading;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 
-using Talrelor.Ims.Base;
-using Talrelor.Ims.Data;
-using Talrelor.Ims.Geh;
-using Talrelor.Ims.ScientificServices;
-using Talrelor.Ims.ScientificServices.Spectrum;
 
-using Talrelor.Ims.MsTuneData;
-using Talrelor.Ims.MsTuneData.DataId;
 
 using Talrelor.Utilities;
 
@@ -163,7 +155,7 @@ namespace Talrelor.IADBs
 			sugarPPM = (sugarPPM < 10f) ? 10f : sugarPPM;	// Make sure its at least 10 PPM wide...
 			var isNLinked = glycoType == GlycoDB.GlycoType.N_LINKED;
 
-			var deltaMassSearch = new DeltaMassSearch(prodMuWindowPPM, _aaDB, glycoDB, sh);
+			var deltaMassSearch = new DeltaMassSearch(prodMuWindowPPM, _aaDB, glycoDB, sh, _processingParams.VariableModifications);
 			// Compares polysaccharides by mass alone.
 			var glycoComparer = new ListHelper.Comparison2Comparer<PolySaccharide>(
 				(x, y) => Math.Sign(x.Mass - y.Mass)
@@ -357,7 +349,7 @@ namespace Talrelor.IADBs
 										bool passTells = true;
 										foreach (var tell in glycoDB.GParams.FragmentTells)
 										{
-											PepPrecursorProductMatch.ProductMatch foundTell = MatchProduct(parentChild, tell.Mass, loRT, hiRT, prodMuWindowPPM);
+											AmrtData foundTell = MatchProduct(parentChild, tell.Mass, loRT, hiRT, prodMuWindowPPM);
 											if (foundTell != null)
 											{
 												++countGP;
@@ -390,7 +382,7 @@ namespace Talrelor.IADBs
 											foreach (var tell in glycoDB.GParams.PeptideTells)
 											{
 												double tellMass = tell.Mass + peptideMass;
-												PepPrecursorProductMatch.ProductMatch foundTell = MatchProduct(parentChild, tellMass, loRT, hiRT, prodMuWindowPPM);
+												AmrtData foundTell = MatchProduct(parentChild, tellMass, loRT, hiRT, prodMuWindowPPM);
 												if (foundTell != null)
 												{
 													++countGPP;
@@ -442,7 +434,7 @@ namespace Talrelor.IADBs
 												};
 												match.products = products;
 
-												FindDeltaMassGlycoFragments(peptideMass + GlycoDB._saccharideMasses[GlycoDB.SaccharideID.GlcNAc], // HexNAc
+												FindDeltaMassGlycoFragments(peptideMass + GlycoDB._saccharideMasses[(int)MonoSaccharide.HexNAc], // HexNAc
 																										match, deltaMassSearch);
 												// Positions are renumbered from 1 within each
 												// fragment kind, in ascending mass order.
@@ -576,7 +568,7 @@ namespace Talrelor.IADBs
 				int n203 = 0;
 				int nTell = 0;
 				// Lazy query, so it is re-evaluated for each required tell below.
-				IEnumerable<PepPrecursorProductMatch.ProductMatch> discoveredFragments = match.products.Where(prod => (prod.product.Status == PepPrecursorProductMatch.State.OnlyProduct &&
+				IEnumerable<PepPrecursorProductMatch.ProductMatch> discoveredFragments = match.products.Where(prod => (prod.product.Status == AmrtData.State.Matched &&
 																						prod.Status == PepPrecursorProductMatch.State.Matched) ||
 																						prod.Status == PepPrecursorProductMatch.State.HomologUnMatched);
 				// Count up the fragments that we did find...

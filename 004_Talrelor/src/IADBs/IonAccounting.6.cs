@@ -7,7 +7,6 @@ using System.Xml.Linq;
 
 namespace Talrelor.IADBs
 {
-    using IADBs;
 
     /// <summary>
     /// This module type manages Mass Spec Database searching by performing in-silico cleavage
@@ -331,7 +330,7 @@ namespace Talrelor.IADBs
 
                     var timeDelta = match.parentChild.Parent.RetT - product.product.RetT;
                     var prodTimeProb = Math.Abs(timeDelta / (product.product.Fwhm * _processingParams.BinFractionFWHM));
-                    if (prodTimeProb > 1.0) prodTimeProb = 1.0;
+                    if (prodTimeProb > 1.0) prodTimeProb = 1.0f;
                     probRetTimeError *= prodTimeProb;
                     sumRTDiff += timeDelta * timeDelta;
 
@@ -352,7 +351,7 @@ namespace Talrelor.IADBs
                         case Fragment.Type.C:
                             // Only no-loss fragments mark a position, but every a/b/c fragment
                             // shorter than the peptide adds intensity.
-                            if (product.fragment.Loss == Fragment.Type.None)
+                            if (product.fragment.Loss == Neutral.LossType.None)
                                 bFrags[position] = true;
                             if (position < sequenceLength)
                                 sumBIntensity += product.product.Counts;
@@ -360,13 +359,13 @@ namespace Talrelor.IADBs
                         case Fragment.Type.X:
                         case Fragment.Type.Y:
                         case Fragment.Type.Z:
-                            if (product.fragment.Loss == Fragment.Type.None)
+                            if (product.fragment.Loss == Neutral.LossType.None)
                                 yFrags[position] = true;
                             if (position < sequenceLength)
                                 sumYIntensity += product.product.Counts;
                             // This relies on every phospho loss ordering at or after Phospho1.
                             // Only an x/y/z fragment spanning the whole peptide sets the flag.
-                            if (position == sequenceLength && product.fragment.Loss >= Fragment.Type.Phospho1)
+                            if (position == sequenceLength && product.fragment.Loss >= Neutral.LossType.H3PO4)
                                 hasPhosho = true;
                             break;
 
@@ -377,7 +376,7 @@ namespace Talrelor.IADBs
                             break;
 
                     }
-                    if (product.fragment.Loss == Fragment.Type.None)
+                    if (product.fragment.Loss == Neutral.LossType.None)
                     {
                         match.statistics.numFragNoLossMatched++;
                     }

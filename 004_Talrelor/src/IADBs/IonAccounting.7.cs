@@ -5,12 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Talrelor.Interop.Databases;
-using Talrelor.Interop.Databases.InputParams;
-using Talrelor.MassSpectrometry;
-using Talrelor.MassSpectrometry.Model.SaveIonsExport;
 using Talrelor.Utilities;
-using Talrelor.MassSpectrometry.Proteomics;
 
 namespace Talrelor.IADBs {
     public partial class IonAccounting {
@@ -173,7 +168,7 @@ namespace Talrelor.IADBs {
                 foreach (int key in _homologMatch.GetHomologs(protData.protein.Key)) {
                     if (key != protData.protein.Key) {
                         ProteinData protein = _proteins[key];
-                        if (protein.Type == ProteinData.ProteinType.Forward) {
+                        if (protein.Type == ProteinData.DBType.Regular) {
                             count++;
                             // The dictionary check stops a homolog shared by several proteins, or
                             // one already matched, from being added twice.
@@ -275,7 +270,7 @@ namespace Talrelor.IADBs {
             int iMatchTarget = 0;
             foreach (ProteinMatched prot in sortedProts) {
                 iMatchTotal++;
-                if (prot.protein.Type != ProteinData.ProteinType.Forward) {
+                if (prot.protein.Type != ProteinData.DBType.Regular) {
                     iMatchTarget++;
                 }
                 // Running rate over the ranked list: non-forward proteins seen so far, as a
@@ -421,12 +416,12 @@ namespace Talrelor.IADBs {
                     bestPeptidePrecursor.ParentMatch = parent;
                     bestPeptidePrecursor.LabelDesc = parent.LabelDesc;
                     // Assigns products of correct product type
-                    foreach (PepPrecursorProductMatch.ProductMatch prod in parent.products) {
+                    foreach (PepPrecursorProductMatch.ProductMatch parentProd in parent.products) {
                         // A parent product is copied only if it has an allowed kind, lies within
                         // the fragment and is a child ion of the chosen precursor.
-                        if ((prod.fragment.Kind & func2Types) != 0 &&
-                            prod.fragment.position <= iDeltaEnd && bestPeptidePrecursor.parentChild.Children.Contains(prod.product, idComparer)) {
-                            bestPeptidePrecursor.products.Add(prod);
+                        if ((parentProd.fragment.Kind & func2Types) != 0 &&
+                            parentProd.fragment.position <= iDeltaEnd && bestPeptidePrecursor.parentChild.Children.Contains(parentProd.product, idComparer)) {
+                            bestPeptidePrecursor.products.Add(parentProd);
                         }
                     }
                     additionalIds.Add(bestPeptidePrecursor);
@@ -446,139 +441,9 @@ namespace Talrelor.IADBs {
             return false;
         }
 
-        private IEnumerable<ParentChild> FindMatchingParentChildren(double lowMass, double highMass, ParentChild[] parentChildren) {
-            // The array must be sorted by precursor mass, and _pppmComparer must order a mass-only
-            // probe against its entries. ~index is the first entry above lowMass.
-            int index = Array.BinarySearch(_parentChildren, new PepPrecursorProductMatch {
-                pepData = new PepPrecursorProductMatch.PepDescription {
-                    Mass = lowMass
-                }
-            }, _pppmComparer);
-            if (index < 0) {
-                index = ~index;
-            }
-            // The walk stops at the first precursor heavier than highMass.
-            for (int i = index; i < parentChildren.Length; i++) {
-                if (parentChildren[i].Parent.Mass > highMass) {
-                    break;
-                }
-                yield return parentChildren[i];
-            }
-        }
-
         private IEnumerable<PepPrecursorProductMatch> FindPrecursorMasses(double mu, float rt, float precursorWindow,
                 float prodWindow, bool bRestrictByRT, float binWidth, PepPrecursorProductMatch.PepDescription pep, Fragment.Type enabledTypes) {
-            var ppMaches = new List<PepPrecursorProductMatch>();
-            var pepMaches = new List<PepPrecursorProductMatch>();
-            int bestMatchCount = Int32.MinValue;
-            HashSet<PepPrecursorProductMatch.ProductMatch> prodMatches = new HashSet<PepPrecursorProductMatch.ProductMatch>();
-            // Candidates come from a window of twice precursorWindow on each side of mu.
-            foreach (ParentChild parentChild in FindMatchingParentChildren(mu - 2 * precursorWindow,
-                mu + 2 * precursorWindow, _parentChildren)) {
-                // Singly charged check
-                if (Math.Abs(parentChild.Parent.WindowWidth - _processingParams.IsolationWindowMST) > 
-                    1e-5 && Math.Abs(parentChild.Parent.WindowWidth - _processingParams.IsolationWindowMST * 2) > 1e-5) {
-                    // Reached only when the isolation width differs from IsolationWindowMST and
-                    // from twice it by more than 1e-5. The precursor mass is rescaled by
-                    // IsolationWindowMST / WindowWidth.
-                    double expectedMass = parentChild.Parent.Mass / parentChild.Parent.WindowWidth *
-                                          _processingParams.IsolationWindowMST;
-                    // Tolerance is 1e-5 of the mean mass, i.e. 10 ppm. Example: at 1000 it is
-                    // 0.01.
-                    if (Math.Abs(mu - expectedMass) >
-                        1e-5 * (mu + expectedMass) / 2) {
-                        continue;
-                    }
-                }
-                // Calculates a linear or square profile match value for precursor mass
-                float fMatchValue;
-                float mass1 = parentChild.Parent.Mass;
-                if (_processingParams.UseRawDataMass) {
-                    if (parentChild.Parent.Clusters != null) {
-                        int iPrecDepCluster = 0;
-                        // The cluster counter includes the current cluster once it is
-                        // precursor-dependent. Before the first such cluster the divisor is 0, so
-                        // dp.M / 0 is infinity and those peaks never match.
-                        for (int iCluster = 0; iCluster < parentChild.Parent.Clusters.Count; iCluster++) {
-                            ChargeCluster prevCharges = parentChild.Parent.Clusters[iCluster];
-                            if (prevCharges.IsPrecursorDependent) {
-                                iPrecDepCluster++;
-                            }
-                            foreach (DataCluster.DataPoint dp in prevCharges.Peaks) {
-                                double diff = Math.Abs(mu - dp.M / iPrecDepCluster);
-                                // The break leaves only the peak loop, so a later cluster can
-                                // still replace mass1.
-                                if (diff < binWidth) {
-                                    mass1 = dp.M;
-                                    break;
-                                }
-                            }
-                        }
-                    }
-                }
-                // The value is 1 at an exact mass and falls to 0 at a distance of twice binWidth.
-                // Example: binWidth 0.01 and a difference of 0.005 give 0.75, or 0.5625 when
-                // squared.
-                if (mu < mass1) {
-                    fMatchValue = 1 - (float) (mass1 - mu) / (binWidth * 2);
-                } else {
-                    fMatchValue = 1 - (float) (mu - mass1) / (binWidth * 2);
-                }
-
-                if (!_processingParams.UseLinearProfile) {
-                    fMatchValue *= fMatchValue;
-                }
-                if (!parentChild.RetTMatch(rt, prodWindow, _processingParams.RTTolerance, _processingParams.BackEdge, 
-                    _processingParams.FrontEdge, _processingParams.OneSidedRT, _processingParams.MinFoldedCount)) {
-                    continue;
-                }
-
-                // The profile value is computed before the RT and match-count filters, but it is
-                // stored only for reported matches.
-                int iMatchCount = parentChild.MatchCount(pep);
-                if (iMatchCount == 0) {
-                    continue;
-                }
-                
-                PepPrecursorProductMatch newMatch = new PepPrecursorProductMatch {
-                    pepData = pep,
-                    parentChild = parentChild,
-                    products = new List<PepPrecursorProductMatch.ProductMatch>()
-                };
-                // Determines product matches
-                for (int i = 0; i < parentChild.Children.Length; i++) {
-                    Fragment frag = ((Fragment) parentChild.Children[i].Original);
-                    float expectedRT = parentChild.Children[i].GetExpectedRt(_processingParams.PPPApex, _processingParams.MRCApexDirectionLists);
-                    float intensity = parentChild.Children[i].GetIntensity(_processingParams.IntensityCalcMethod, _processingParams.BackEdge,
-                        _processingParams.FrontEdge);
-                    for (int j = 0; j < frag.MassCount; j++) {
-                        var diff = Math.Abs(frag.GetMass(j) - pep.Mass);
-                        if (diff < binWidth && ((frag.Kind & enabledTypes) != 0)) {
-                            // prodMatches spans every candidate in this call, so a product match
-                            // equal to one already taken is not added again.
-                            if (prodMatches.Add(new PepPrecursorProductMatch.ProductMatch(frag, parentChild.Children[i], 
-                                expectedRT, intensity))) {
-                                newMatch.products.Add(new PepPrecursorProductMatch.ProductMatch(frag, parentChild.Children[i], 
-                                    expectedRT, intensity));
-                            }
-                        }
-                    }
-                }
-                pepMaches.Add(newMatch);
-                if (_processingParams.ReportAllMatches && newMatch.products.Count > 0) {
-                    newMatch.fMatchValue = fMatchValue;
-                    ppMaches.Add(newMatch);
-                }
-                if (iMatchCount > bestMatchCount) {
-                    bestMatchCount = iMatchCount;
-                }
-            }
-            if (_processingParams.ReportAllMatches) {
-                return ppMaches;
-            }
-            // The best count is taken over all candidates, including those without products. The
-            // Where runs lazily and calls MatchCount again when enumerated.
-            return pepMaches.Where(t => t.parentChild.MatchCount(t.pepData) == bestMatchCount && t.products.Count > 0); ;
+            return GetPepPrecursorMatches(mu, rt, precursorWindow, prodWindow, bRestrictByRT, binWidth, pep, enabledTypes);
         }
 
         /// <summary>
@@ -771,7 +636,7 @@ namespace Talrelor.IADBs {
                 // The purpose of this relationship is to remove random peptide matches to custom peptide IDs and vice versa until
                 // there is an FDR exploration so that the random matches can be added as a negative control
                 // for custom info database peptide IDs.
-                if (_processingParams.MatchPass2Randoms || match.pepData.sequence.Protein.Type == ProteinData.ProteinType.Forward) {
+                if (_processingParams.MatchPass2Randoms || match.pepData.sequence.Protein.Type == ProteinData.DBType.Regular) {
                     if (_processingParams.SearchAdducts) {
                         foreach (InputParams.Adduct adduct in _processingParams.Adducts) {
                             FindAdduct(match, adduct, precursor.RetT, precWindow, prodWindow, leMatches);

@@ -120,7 +120,7 @@ namespace Talrelor.IADBs
 												continue;
 											}
 
-											if (homologSubSeq.Protein.Type != ProteinData.ProteinType.Normal)
+											if (homologSubSeq.Protein.Type != ProteinData.DBType.Regular)
 											{
 												continue;
 											}
@@ -601,7 +601,7 @@ namespace Talrelor.IADBs
 				{
 					int value = mp.matchIndexes[sourceIndex];
 					PepPrecursorProductMatch ppm = this._rawMatch[value];
-					if (ppm.Status == PepPrecursorProductMatch.State.Undetermined)
+					if (ppm.Status == PepPrecursorProductMatch.State.Free)
 					{
 						indexesWithUndeterminedStatus.Add(value);
 						mp.matchIndexes[destIndex++] = value;
@@ -619,7 +619,7 @@ namespace Talrelor.IADBs
 			foreach (int findex in indexesWithUndeterminedStatus)
 			{
 				PepPrecursorProductMatch ppm = this._rawMatch[findex];
-				if (ppm.Status == PepPrecursorProductMatch.State.Undetermined)
+				if (ppm.Status == PepPrecursorProductMatch.State.Free)
 				{
 					MinimumProteinStatistics mp =
 						statisticsByProtein[ppm.pepData.sequence.Protein.Key];
@@ -688,7 +688,7 @@ namespace Talrelor.IADBs
 			{
 				PepPrecursorProductMatch ppm = _rawMatch[ipm];
 				if ((ppm.Status == PepPrecursorProductMatch.State.Matched)
-					|| (ppm.Status == PepPrecursorProductMatch.State.Undetermined))
+					|| (ppm.Status == PepPrecursorProductMatch.State.Free))
 				{
 					MinimumProteinStatistics mp =
 						statisticsByProtein[ppm.pepData.sequence.Protein.Key];
@@ -759,7 +759,7 @@ namespace Talrelor.IADBs
 			foreach (int index in pepDepleted)
 			{
 				PepPrecursorProductMatch ppm = _rawMatch[index];
-				if (ppm.Status == PepPrecursorProductMatch.State.Undetermined)
+				if (ppm.Status == PepPrecursorProductMatch.State.Free)
 				{
 					ppm.Status = PepPrecursorProductMatch.State.DepletedBYPepLimit;
 				}
@@ -769,7 +769,7 @@ namespace Talrelor.IADBs
 			foreach (int index in proDepleted)
 			{
 				PepPrecursorProductMatch ppm = _rawMatch[index];
-				if (ppm.Status == PepPrecursorProductMatch.State.Undetermined)
+				if (ppm.Status == PepPrecursorProductMatch.State.Free)
 				{
 					ppm.Status = PepPrecursorProductMatch.State.DepletedBYProtLimit;
 				}
@@ -788,7 +788,7 @@ namespace Talrelor.IADBs
 				while (index != (-1))
 				{
 					PepPrecursorProductMatch pm = _rawMatch[index];
-					if (pm.Status == PepPrecursorProductMatch.State.Undetermined)
+					if (pm.Status == PepPrecursorProductMatch.State.Free)
 					{
 						// On a tie in fragment count, the intensity bar drops to the smallest
 						// intensity among the tied matches, so every tied match passes the
@@ -875,7 +875,7 @@ namespace Talrelor.IADBs
 				PepPrecursorProductMatch ppm = _rawMatch[ipm];
 
 				// Skip already depleted matches
-				if (ppm.Status != PepPrecursorProductMatch.State.Undetermined)
+				if (ppm.Status != PepPrecursorProductMatch.State.Free)
 				{
 					continue;
 				}
@@ -913,8 +913,8 @@ namespace Talrelor.IADBs
 					AmrtData product = ppmatch.product;
 
 					// Skip already depleted fragments
-					if (ppmatch.Status != PepPrecursorProductMatch.State.Undetermined
-						|| product.Status != AmrtData.State.Undetermined)
+					if (ppmatch.Status != PepPrecursorProductMatch.State.Free
+						|| product.Status != AmrtData.State.Free)
 					{
 						continue;
 					}

@@ -92,7 +92,7 @@ namespace Talrelor.IADBs
                         // The body runs on many threads at once, so shared totals are updated only
                         // through Interlocked.
                         Interlocked.Add(ref lNumPeptides, lLocalNumPeptides);
-                        if (protein.Type != ProteinData.ProteinType.Target)
+                        if (protein.Type != ProteinData.DBType.Regular)
                         {
                             // Peptides from non-target (decoy) proteins are also counted
                             // separately.
@@ -744,7 +744,7 @@ namespace Talrelor.IADBs
                 PepPrecursorProductMatch ppMatch = _rawMatch[i];
                 // Only matches still Untested are re-evaluated. Matches already depleted keep
                 // their status.
-                if (ppMatch.Status != PepPrecursorProductMatch.State.Untested) continue;
+                if (ppMatch.Status != PepPrecursorProductMatch.State.Free) continue;
 
                 // The protein is recorded before any depletion, so its statistics are refreshed
                 // even if this match is removed.
@@ -754,7 +754,7 @@ namespace Talrelor.IADBs
                 AmrtData parentData = ppMatch.parentChild.Parent;
                 #region Check if the current parent match was redefined out of matching category by the LE model
                 // Update match status for all fragments & the Ratio_Ion_Refly_Prec score parameter
-                if (parentData.Status != AmrtData.State.Live)
+                if (parentData.Status != AmrtData.State.Free)
                 {
                     // A parent that is no longer Live depletes the match, and its statistics are
                     // left as they were.
@@ -792,7 +792,7 @@ namespace Talrelor.IADBs
                 {
                     var curProdMatch = prodMatch.product;
                     // Check that the curProdMatch isn't dropped from the Matching Space or the original prodMatch is dropped from its list
-                    if (prodMatch.Status != PepPrecursorProductMatch.ProductMatch.State.Match || curProdMatch.Status != AmrtData.State.Live) continue;
+                    if (prodMatch.Status != PepPrecursorProductMatch.State.Free || curProdMatch.Status != AmrtData.State.Free) continue;
                     #region Determine whether match is a valid B-fragment or Y-fragment to count toward the frag normalized score
                     int fragPosition;
 
@@ -822,7 +822,7 @@ namespace Talrelor.IADBs
                             }
 
                             // Has Phospho Tell
-                            if (fragPosition == ppMatch.pepData.sequence.Length && prodMatch.fragment.Loss >= Fragment.FragmentLoss.H2O_1)
+                            if (fragPosition == ppMatch.pepData.sequence.Length && prodMatch.fragment.Loss >= Neutral.LossType.H2O)
                             {
                                 bHasPhosphoTell = true;
                             }
@@ -830,7 +830,7 @@ namespace Talrelor.IADBs
                     }
                     #endregion
 
-                    if (prodMatch.fragment.Loss == Fragment.FragmentLoss.None)
+                    if (prodMatch.fragment.Loss == Neutral.LossType.None)
                     {
                         ++numFragNoLossMatched;
                     }

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
-using Talrelor.Proteomics;
 using Talrelor.Utilities;
-using IADBs_MsCompress;
 
 namespace Talrelor.IADBs
 {
@@ -48,7 +46,7 @@ namespace Talrelor.IADBs
                 foreach (var protMatched in _sortedProts)
                 {
                     _progReporter.IncrementProgress();
-                    if (!_processingParams.MatchPass2Randoms && protMatched.protein.Type != ProteinData.ProteinType.Normal)
+                    if (!_processingParams.MatchPass2Randoms && protMatched.protein.Type != ProteinData.DBType.Regular)
                         continue;
 
                     var baseDigest = _digest.CreateDigest(protMatched.protein, false);
@@ -561,7 +559,7 @@ namespace Talrelor.IADBs
             //protect igainst bad threshold calculations
             //first find peptides passing the threshold that are not a derivative peptide with a parent match
             var randomScores = (from pep in rawMatches
-                    where pep.pepData.sequence.Protein.Type != ProteinData.ProteinType.Normal && pep.ParentMatch == null
+                    where pep.pepData.sequence.Protein.Type != ProteinData.DBType.Regular && pep.ParentMatch == null
                     select pep.statistics.pepScore).ToList();
 
             var glyco = _processingParams.FindNGlycoIons || _processingParams.FindOGlycoIons;
@@ -587,7 +585,7 @@ namespace Talrelor.IADBs
 
 
                 var randomRawScores = (from pep in rawMatches
-                                    where pep.pepData.sequence.Protein.Type != ProteinData.ProteinType.Normal && pep.ParentMatch == null
+                                    where pep.pepData.sequence.Protein.Type != ProteinData.DBType.Regular && pep.ParentMatch == null
                                     select pep.statistics.rawPepScore).ToList();
 
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using AminoAcidDB;
+using static Talrelor.IADBs.AminoAcidDB;
 using System;
 
 namespace Talrelor.IADBs
@@ -54,7 +54,7 @@ namespace Talrelor.IADBs
                 List<Pair<ProteinMatched, Digest.DigestResult>> proteinPeps = new List<Pair<ProteinMatched, Digest.DigestResult>>();
 
                 // If the global settings calls for matching against reverse proteins, allow matching to reverse proteins...
-                if (_processingParams.MatchPass2Randoms || protein.protein.Type == Protein.TYPE.Normal)
+                if (_processingParams.MatchPass2Randoms || protein.protein.Type == ProteinData.DBType.Regular)
                 {
                     var Peps = _digest.CreateDigest(protein.protein, false).Concat(_digest.CreateDigest(protein.protein, true));
                     foreach (Digest.DigestResult pep in Peps)
@@ -193,7 +193,7 @@ namespace Talrelor.IADBs
             {
                 // Only matches whose precursor Status is still the default are assigned; others
                 // are skipped.
-                if (pppMatch.parentChild.Parent.Status != default(AmrtData.STATUS))
+                if (pppMatch.parentChild.Parent.Status != default(AmrtData.State))
                 {
                     continue;
                 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Forms;
-using AminoAcidDB;
 using System.Threading;
 
 namespace Talrelor.IADBs
@@ -64,13 +62,12 @@ namespace Talrelor.IADBs
                 _progReporter.IncrementProgress();
 
                 // If the global settings calls for matching against reverse proteins, allow matching to reverse proteins...
-                if (!(prot.protein.Type == Protein.TYPE.Normal || _processingParams.MatchPass2Randoms))
+                if (!(prot.protein.Type == ProteinData.DBType.Regular || _processingParams.MatchPass2Randoms))
                 {
                     return;
                 }
 
-                Digest.DigestResult[] varmodPeps = bMissedCleavages ? _digest.CreateMissedCleavages(prot.protein)
-                                                                    : _digest.CreateVariants(prot.protein);
+                Digest.DigestResult[] varmodPeps = _digest.CreateVariableDigest(prot.protein, bMissedCleavages).ToArray();
 
                 var rawPepsmatched = rawPepsMatchedTLS.Value;
 
@@ -91,7 +88,7 @@ namespace Talrelor.IADBs
                                 continue;
                             }
 
-                            match.statistics.isVarMod = true;
+                            match.statistics.isPTM = true;
                             WriteMatchToPPM(match);
 
                             CalcLEMatchStats(match);
@@ -142,7 +139,7 @@ namespace Talrelor.IADBs
 
                 if (_processingParams.NoLossScoring)
                 {
-                    if (pp.fragment.Loss != Fragment.NeutralLoss.NoLoss)
+                    if (pp.fragment.Loss != Neutral.LossType.None)
                         continue;
                 }
                 switch (pp.fragment.Kind)

@@ -5,7 +5,7 @@ using System.Linq;
 using Talrelor.Processing.Math.Isotope3D;
 using Talrelor.Processing.Math.Models;
 
-using InputParams;
+using static Talrelor.IADBs.InputParams;
 
 namespace Talrelor.IADBs
 {
@@ -204,7 +204,7 @@ namespace Talrelor.IADBs
         public ParentChild FindIonParentChild(double MHPlus, ProteinData.SubSequence sequence,
             IEnumerable<Modification> modifications, double muWindowPPM)
         {
-            var isotopePattern = _isotopeModel.GetIsotopePatternByAminoAcidSequence<ProteinData.SubSequence>(sequence);
+            var isotopePattern = _isotopeModel.GetIsotopePatternByAminoAcidSequence(sequence);
             bool isRetentionModelReady = false;
             // Retention window is the predicted time plus or minus five median deviations.
             const float kill = 5f;

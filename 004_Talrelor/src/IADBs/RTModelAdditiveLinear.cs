@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using Talrelor.Utilities;
 using Talrelor.Schema;
-using Talrelor.ML;
 
 namespace Talrelor.IADBs
 {
