@@ -138,6 +138,7 @@ namespace Talrelor.IADBs {
                 CalculateRawProteinScore2(_matchedRawPeps, out _sortedProts);
             }
             if (bRecordHomologHits) {
+                _homologMatch.Clear();
                 // Each protein keeps only the matches for which _homologMatch.AddMatch returns
                 // true; the rest are dropped from the protein's list.
                 foreach (ProteinMatched prots in _sortedProts) {

@@ -649,7 +649,10 @@ namespace Talrelor.IADBs
                     {
                         var firstMatch = _homologMatch.FirstMatch(match.pepData.sequence);
                         match.pepData.sequence = firstMatch;
-                        _protDictionary[firstMatch.Protein.Key].matches.Add(match);
+                        if (firstMatch.Protein.Key == protMatched.protein.Key)
+                            matches.Add(match);
+                        else
+                            _protDictionary[firstMatch.Protein.Key].matches.Add(match);
                     }
                     else
                     {

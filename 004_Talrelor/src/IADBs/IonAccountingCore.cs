@@ -818,7 +818,7 @@ namespace Talrelor.IADBs
         {
             var inv = CultureInfo.InvariantCulture;
             string basePath = Path.Combine(_ioParams.OutputDir, _ioParams.Basefile);
-            using (var protWriter = new StreamWriter(basePath + "_IA_final_protein.csv", false, Encoding.UTF8))
+            using (var protWriter = new StreamWriter(basePath + "_IA_final_protein.csv", false, new UTF8Encoding(false)))
             {
                 protWriter.WriteLine("protein.Key,protein.Entry,protein.Accession,protein.Description,protein.MW,protein.pI,protein.score,protein.falsePositiveRate,protein.coverage,protein.matchedPeptides,protein.matchedProducts,protein.top3PrecursorIntensity");
                 foreach (var prot in hits)
@@ -830,8 +830,8 @@ namespace Talrelor.IADBs
                         prot.stats.numFragMatches.ToString(inv), prot.stats.sumTop3PrecursorIntensity.ToString("F0", inv)));
                 }
             }
-            using (var pepWriter = new StreamWriter(basePath + "_IA_final_peptide.csv", false, Encoding.UTF8))
-            using (var fragWriter = new StreamWriter(basePath + "_IA_final_fragment.csv", false, Encoding.UTF8))
+            using (var pepWriter = new StreamWriter(basePath + "_IA_final_peptide.csv", false, new UTF8Encoding(false)))
+            using (var fragWriter = new StreamWriter(basePath + "_IA_final_fragment.csv", false, new UTF8Encoding(false)))
             {
                 const string pepHeader = "protein.Accession,peptide.Sequence,peptide.Start,peptide.MatchType,peptide.Modifications,peptide.MHPlus,peptide.score,precursor.ID,precursor.MHPlus,precursor.RetT,precursor.Intensity,precursor.MassErrorPPM";
                 pepWriter.WriteLine(pepHeader);
