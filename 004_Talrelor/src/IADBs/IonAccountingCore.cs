@@ -177,8 +177,8 @@ namespace Talrelor.IADBs
             _progReporter.ReportDescription("Reading {0}", _ioParams.ProteinReaderParams.ProteinFastAFile);
             var fasReader = new FasFileReader(_ioParams.ProteinReaderParams);
             _proteins = fasReader.Proteins;
-            _progReporter.LogOutputMessage("{0} proteins read, {1} of them decoys", _proteins.Count,
-                _proteins.Count(p => p.Type != ProteinData.DBType.Regular));
+            _progReporter.LogOutputMessage("{0} proteins read, {1} of them {2} decoys", _proteins.Count,
+                _proteins.Count(p => p.Type != ProteinData.DBType.Regular), _ioParams.ProteinReaderParams.dbType);
 
             _digest = new Digest(_processingParams.Digests, _aaDB);
             _digest.SetVariableMods(_processingParams.VariableModifications);

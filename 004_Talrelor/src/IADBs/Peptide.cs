@@ -623,7 +623,11 @@ namespace Talrelor.IADBs
                             break;
                         }
 
-                        result.Add(new Modification() { iModDescription = _db[_sequence[index]].modification[0], position = index });
+                        // A residue swapped for an unmodified entry (disulfide search) has none.
+                        if (_db[_sequence[index]].modification.Count > 0)
+                        {
+                            result.Add(new Modification() { iModDescription = _db[_sequence[index]].modification[0], position = index });
+                        }
                     }
                 }
                 {
