@@ -91,7 +91,8 @@ namespace Talrelor.IADBs
         }
 
         /// <summary>
-        /// Realizes this is a peptide we've already seen.
+        /// Realizes this is a peptide we've already seen in another place: true unless the
+        /// peptide was matched and its first match is elsewhere.
         /// </summary>
         /// <param name="sequence"></param>
         /// <returns></returns>
@@ -101,12 +102,10 @@ namespace Talrelor.IADBs
             if (!_matchedSequences.TryGetValue(sequence, out subSequence))
                 return true;
             ProteinData.SubSequence saw = subSequence.First();
-            // An empty group returns true without adding the peptide.
+            // An empty group returns true.
             if (saw == null)
                 return true;
-            // Add returns false for an entry with the same protein key, start and length already
-            // present, which marks a repeat.
-            return subSequence.Add(sequence);
+            return new SequenceCompare().Equals(saw, sequence);
         }
 
         /// <summary>

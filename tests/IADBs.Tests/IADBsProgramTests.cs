@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using BinaryFormat;
+using Talrelor.Schema;
+using Xunit;
+
+namespace IADBs.Tests
+{
+    /// <summary>
+    /// One test per job of IADBs.exe, each through the program's Main.
+    /// </summary>
+    public class IADBsProgramTests
+    {
+        private static readonly string[] Found = { "ALPHA", "BETA", "DELTA" };
+
+        /// <summary>
+        /// The plug-in's command line on a binary Peptide3D output names the proteins of the
+        /// spectrum, with their peptides and matched fragments, in the workflow XML and the three
+        /// final CSV files; the protein with no ions in the spectrum is not reported.
+        /// </summary>
+        [Fact]
+        public void PluginCommandLineIdentifiesTheProteins()
+        {
+            var sample = new SearchSample("plugin");
+            Assert.Equal(0, sample.Run(sample.Binary));
+
+            var workflow = XDocument.Load(sample.Output("_IA_workflow.xml"));
+            var entries = workflow.Descendants("HIT").Select(h => h.Element("PROTEIN").Element("ENTRY").Value).ToArray();
+            Assert.Equal(Found, entries.OrderBy(e => e));
+            var sequences = workflow.Descendants("PEPTIDE").Select(p => (string)p.Attribute("SEQUENCE")).ToList();
+            Assert.Contains("GLSDGEWQQVLNVWGK", sequences);
+            Assert.Contains("TITLEVEPSDTIENVK", sequences);
+            Assert.DoesNotContain("CAQCHTVEK", sequences);
+            Assert.True(workflow.Descendants("PRODUCT").Count() > 50);
+
+            Assert.Equal(Found, sample.ProteinsFound().OrderBy(e => e));
+            var peptides = File.ReadAllLines(sample.Output("_IA_final_peptide.csv"));
+            Assert.Contains(peptides, l => l.Contains(",LFTGHPETLEK,"));
+            var fragments = File.ReadAllLines(sample.Output("_IA_final_fragment.csv"));
+            Assert.Contains(fragments, l => l.Contains(",LFTGHPETLEK,") && l.Contains(",y5,"));
+            Assert.False(File.Exists(sample.Output("_IA_workflow.bin")));
+        }
+
+        [Fact]
+        public void XmlSpectrumInputIdentifiesTheSameProteins()
+        {
+            var sample = new SearchSample("xml");
+            Assert.Equal(0, sample.Run(sample.Xml));
+            Assert.Equal(Found, sample.ProteinsFound().OrderBy(e => e));
+        }
+
+        /// <summary>
+        /// Random decoys as the params ask, and -WriteBinary 1: the binary result names the decoy
+        /// type and holds one protein match per protein found, each within the false-positive
+        /// rate.
+        /// </summary>
+        [Fact]
+        public void RandomDecoysAndBinaryResult()
+        {
+            var sample = new SearchSample("binary", iaParams: "<DISTRACTION_TYPE VALUE=\"Random\" />");
+            Assert.Equal(0, sample.Run(sample.Binary, "1"));
+
+            var reader = new BinaryFileReader(sample.Output("_IA_workflow.bin"));
+            Assert.Equal((int)Talrelor.IADBs.ProteinData.DBType.Random, reader.ReadTable<DbSource>().Single().DistractionType);
+            Assert.Equal(3, reader.ReadTable<ProteinMatch>().Count());
+            Assert.True(reader.ReadTable<ProductMatch>().Count() > 50);
+            var fpr = File.ReadAllLines(sample.Output("_IA_final_protein.csv")).Skip(1).Select(l => l.Split(',')[7]);
+            Assert.All(fpr, rate => Assert.Equal("0.00", rate));
+        }
+
+        /// <summary>
+        /// Fixed carbamidomethyl cysteine and variable methionine oxidation from the params find
+        /// the two modified peptides of the spectrum; the params also ask for the export zip.
+        /// </summary>
+        [Fact]
+        public void ModificationsAndExportZip()
+        {
+            var mods = "<MODIFICATIONS>" +
+                "<ANALYSIS_MODIFIER STATUS=\"FIXED\"><MODIFIER NAME=\"Carbamidomethyl C\" MCAT_REAGENT=\"None\">" +
+                "<MODIFIES APPLIES_TO=\"C\" DELTA_MASS=\"57.021464\" TYPE=\"SIDECHAIN\" /></MODIFIER></ANALYSIS_MODIFIER>" +
+                "<ANALYSIS_MODIFIER STATUS=\"VARIABLE\" ENRICHED=\"FALSE\"><MODIFIER NAME=\"Oxidation M\" MCAT_REAGENT=\"None\">" +
+                "<MODIFIES APPLIES_TO=\"M\" DELTA_MASS=\"15.994915\" TYPE=\"SIDECHAIN\" /></MODIFIER></ANALYSIS_MODIFIER>" +
+                "</MODIFICATIONS><PLGS_EXPORT VALUE=\"1\" />";
+            var sample = new SearchSample("mods", iaParams: mods);
+            Assert.Equal(0, sample.Run(sample.Binary));
+
+            var peptides = File.ReadAllLines(sample.Output("_IA_final_peptide.csv"));
+            Assert.Contains(peptides, l => l.Contains(",CAQCHTVEK,") && l.Contains("Carbamidomethyl C(1)"));
+            Assert.Contains(peptides, l => l.Contains(",GITWGEETLMEYLENPK,") && l.Contains("Oxidation M(10)"));
+            var modifiers = XDocument.Load(sample.Output("_IA_workflow.xml")).Descendants("ANALYSIS_MODIFIER")
+                .Select(m => (string)m.Attribute("STATUS") + " " + (string)m.Element("MODIFIER").Attribute("NAME"));
+            Assert.Equal(new[] { "FIXED Carbamidomethyl C", "VARIABLE Oxidation M" }, modifiers);
+
+            using (var zip = ZipFile.OpenRead(sample.Output("_Export.zip")))
+            {
+                Assert.Contains(zip.Entries, e => e.Name == "MassSpectrum.xml");
+                Assert.Contains(zip.Entries, e => e.FullName.Contains("_WorkflowResults/") && e.Name.EndsWith(".xml"));
+            }
+        }
+
+        [Fact]
+        public void HelpAndBadArgumentsPrintTheUsageAndFail()
+        {
+            var error = Console.Error;
+            var captured = new StringWriter();
+            Console.SetError(captured);
+            try
+            {
+                Assert.NotEqual(0, Program.Main(new[] { "-help" }));
+                Assert.NotEqual(0, Program.Main(new[] { "-pep3DFileName", "missing.bin", "-unknown" }));
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            var text = captured.ToString();
+            Assert.Contains("Usage:", text);
+            Assert.Contains("Unrecognized argument: -unknown", text);
+            Assert.Contains("Missing required argument -paraXMLFileName", text);
+        }
+    }
+}
