@@ -68,37 +68,93 @@ namespace Nonlinear.RawDataReader.Interfaces
 
     public interface IScanDescription
     {
+        TimeSpan RetentionTime { get; }
+        int ScanNumber { get; }
+        int PercentComplete { get; }
+        double PrecursorMz { get; }
         ProfiledOrCentroided IndicatedDataType { get; }
         EnergyLevel EnergyLevel { get; }
+        short TransportRf { get; }
     }
 
     public interface ISingleBinExportedScan
     {
+        IScanDescription ScanDescription { get; }
+        float[] Masses { get; }
+        float[] Intensities { get; }
+        bool[] Saturated { get; }
     }
 
     public interface IMultiBinExportedScan
     {
         IScanDescription ScanDescription { get; }
         float[][] Masses { get; }
+        float[][] Intensities { get; }
+        bool[][] Saturated { get; }
         double FilterStrengthMultiplier { get; set; }
     }
 
     public interface IProcessedMsScan
     {
+        float[] Masses { get; }
+        float[] Intensities { get; }
+        bool[] Saturated { get; }
+        float[] LowerAreas { get; }
+        float[] HigherAreas { get; }
         int[] LowestBin { get; }
         int[] HighestBin { get; }
+        TimeSpan RetentionTime { get; }
     }
 
     public interface IProcessedMsmsScan
     {
+        double[] Masses { get; }
+        double[] Intensities { get; }
+        TimeSpan RetentionTime { get; }
+        int ScanNumber { get; }
+        double PrecursorMz { get; }
     }
 
+    /// <summary>
+    /// A scan after the host's peak detection: one entry a peak, each peak spanning the drift bins
+    /// from LowestBin to HighestBin.
+    /// </summary>
+    public class ProcessedMsScan : IProcessedMsScan
+    {
+        public float[] Masses { get; set; }
+        public float[] Intensities { get; set; }
+        public bool[] Saturated { get; set; }
+        public float[] LowerAreas { get; set; }
+        public float[] HigherAreas { get; set; }
+        public int[] LowestBin { get; set; }
+        public int[] HighestBin { get; set; }
+        public TimeSpan RetentionTime { get; set; }
+    }
+
+    public class ProcessedMsmsScan : IProcessedMsmsScan
+    {
+        public double[] Masses { get; set; }
+        public double[] Intensities { get; set; }
+        public TimeSpan RetentionTime { get; set; }
+        public int ScanNumber { get; set; }
+        public double PrecursorMz { get; set; }
+    }
+
+    /// <summary>
+    /// Reads the scans of one sample. The reader also hands on what its conversion reported (the
+    /// errors, warnings and information for the user) and the extra processing parameter sets,
+    /// such as a calibration, that CreateIonMobilityCalculator takes.
+    /// </summary>
     public interface IScanReader<out T> : IDisposable
     {
         bool MoveNext();
         T Current { get; }
         IProcessedMsScan PostProcessMs(IProcessedMsScan scan);
         IProcessedMsmsScan PostProcessMsms(IProcessedMsmsScan scan);
+        IEnumerable<string> ConversionErrors { get; }
+        IEnumerable<string> ConversionWarnings { get; }
+        IEnumerable<string> ConversionInformation { get; }
+        IEnumerable<XElement> ExtraProcessingParameters { get; }
     }
 
     public interface IIonMobilityCalculator

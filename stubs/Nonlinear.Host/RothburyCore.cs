@@ -92,6 +92,14 @@ namespace Nonlinear.Rothbury.Core
         }
     }
 
+    public class DiskFileInfoFactory : IFileInfoFactory
+    {
+        public IFileInfo Create(string path)
+        {
+            return new DiskFileInfo(path);
+        }
+    }
+
     public class DiskDirectoryInfo : IDirectoryInfo
     {
         private readonly DirectoryInfo directory;

@@ -1,13 +1,21 @@
-// Stand-in for the maker's WcfRawDataReaderClient and WcfLibrary libraries (the application side of
-// the WCF reader pair), which are not here. For now it holds only what compiling the plug-in (008)
-// needs: the members that would start and talk to the reading service throw NotImplementedException.
+// Stand-in for the maker's WcfRawDataReaderClient and WcfLibrary libraries (the application side
+// of the WCF reader pair), which are not here. The scan readers start the reading service (with
+// mono where the system is not Windows), give it a loopback endpoint and their mode, and carry each
+// call over the plain protocol of ReaderProtocol.cs; the wizard classes are what the plug-in's
+// import wizard builds on.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Nonlinear.RawDataReader.Interfaces;
+using WcfLibrary;
 using nonlinear.wcfrawdatareaderservice;
 
 namespace WcfRawDataReaderClient
@@ -113,86 +121,374 @@ namespace WcfRawDataReaderClient
         public bool AreBinsQuadTime { get; set; }
     }
 
-    public class ApplicationSideSingleBinScanReader : IScanReader<ISingleBinExportedScan>
+    /// <summary>
+    /// The running reading service and the connection to it.
+    /// </summary>
+    internal sealed class RemoteReaderConnection : IDisposable
     {
-        public ApplicationSideSingleBinScanReader(string fileName, byte[] parameters, FileSystemInfo servicePath, string additionalCommandLineArguments)
+        private static readonly TimeSpan startTimeout = TimeSpan.FromMinutes(1);
+        private readonly Process process;
+        private readonly TcpClient client;
+        private readonly BinaryReader reader;
+        private readonly BinaryWriter writer;
+
+        public RemoteReaderConnection(FileSystemInfo servicePath, string mode)
         {
-            throw new NotImplementedException();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var endpoint = string.Format("net.tcp://{0}:{1}/{2}", IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port,
+                                             Path.GetFileNameWithoutExtension(servicePath.Name));
+                var arguments = endpoint + " " + mode;
+                var startInfo = Environment.OSVersion.Platform == PlatformID.Win32NT
+                                    ? new ProcessStartInfo(servicePath.FullName, arguments)
+                                    : new ProcessStartInfo("mono", "\"" + servicePath.FullName + "\" " + arguments);
+                startInfo.UseShellExecute = false;
+                startInfo.CreateNoWindow = true;
+                try
+                {
+                    process = Process.Start(startInfo);
+                }
+                catch (Exception e)
+                {
+                    throw new RemoteServerFailedToStartException("The reading service " + servicePath.FullName + " could not be started", e);
+                }
+                client = Accept(listener, servicePath);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+            client.NoDelay = true;
+            var stream = client.GetStream();
+            reader = new BinaryReader(new BufferedStream(stream));
+            writer = new BinaryWriter(new BufferedStream(stream));
         }
 
-        public ISingleBinExportedScan Current
+        private TcpClient Accept(TcpListener listener, FileSystemInfo servicePath)
         {
-            get { throw new NotImplementedException(); }
+            var accepting = listener.AcceptTcpClientAsync();
+            var waited = Stopwatch.StartNew();
+            while (!accepting.Wait(TimeSpan.FromMilliseconds(50)))
+            {
+                if (process.HasExited || waited.Elapsed > startTimeout)
+                {
+                    if (!process.HasExited)
+                    {
+                        process.Kill();
+                    }
+                    throw new RemoteServerFailedToStartException("The reading service " + servicePath.FullName + " did not connect", null);
+                }
+            }
+            return accepting.Result;
         }
 
-        public bool MoveNext()
+        /// <summary>
+        /// Sends one request and reads its reply; the conversion details in the reply go to the
+        /// handler, and a fault of the service is thrown here.
+        /// </summary>
+        public T Call<T>(ReaderOperation operation, Action<BinaryWriter> writeArguments, Func<BinaryReader, T> readResult, Action<BinaryReader> readDetails)
         {
-            throw new NotImplementedException();
+            writer.Write((byte)operation);
+            writeArguments(writer);
+            writer.Flush();
+            readDetails(reader);
+            if (reader.ReadByte() == ReaderProtocol.Faulted)
+            {
+                throw new InvalidOperationException(string.Format("{0} failed in the reading service: {1}", operation, reader.ReadString()));
+            }
+            return readResult(reader);
         }
 
-        public IDictionary<string, object> PreviewFile(string fileName)
-        {
-            throw new NotImplementedException();
-        }
-
-        public IProcessedMsScan PostProcessMs(IProcessedMsScan scan)
-        {
-            throw new NotImplementedException();
-        }
-
-        public IProcessedMsmsScan PostProcessMsms(IProcessedMsmsScan scan)
-        {
-            throw new NotImplementedException();
-        }
-
+        /// <summary>
+        /// The service ends once it has answered Close; it is killed if it does not.
+        /// </summary>
         public void Dispose()
         {
-            throw new NotImplementedException();
+            client.Close();
+            if (!process.WaitForExit(10000))
+            {
+                process.Kill();
+            }
+            process.Dispose();
         }
     }
 
-    public class ApplicationSideMultiBinScanReader : IScanReader<IMultiBinExportedScan>
+    /// <summary>
+    /// The application side of a reading service: it opens the file in the service when it is
+    /// created and closes the service when disposed. The conversion details, extra processing
+    /// parameter sets and experience tracking messages of every reply are kept.
+    /// </summary>
+    public abstract class ApplicationSideScanReader<T> : IScanReader<T> where T : class
     {
-        public ApplicationSideMultiBinScanReader(string fileName, byte[] parameters, FileSystemInfo servicePath, string additionalCommandLineArguments)
+        private readonly RemoteReaderConnection connection;
+        private readonly List<string> errors = new List<string>();
+        private readonly List<string> warnings = new List<string>();
+        private readonly List<string> information = new List<string>();
+        private readonly List<XElement> extraProcessingParameters = new List<XElement>();
+        private readonly List<XElement> experienceTracking = new List<XElement>();
+        private T current;
+        private bool hasCurrent;
+        private bool finished;
+
+        protected ApplicationSideScanReader(string fileName, byte[] parameters, FileSystemInfo servicePath, string additionalCommandLineArguments)
         {
-            throw new NotImplementedException();
+            connection = new RemoteReaderConnection(servicePath, additionalCommandLineArguments);
+            try
+            {
+                Call(ReaderOperation.Open, writer =>
+                {
+                    ReaderProtocol.WriteString(writer, fileName);
+                    ReaderProtocol.WriteArray(writer, parameters, 1);
+                }, reader => true);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public event EventHandler ReaderFinished;
 
-        public IEnumerable<XElement> ExperienceTrackingConversionDetails
+        public IEnumerable<string> ConversionErrors => errors;
+        public IEnumerable<string> ConversionWarnings => warnings;
+        public IEnumerable<string> ConversionInformation => information;
+        public IEnumerable<XElement> ExtraProcessingParameters => extraProcessingParameters;
+        public IEnumerable<XElement> ExperienceTrackingConversionDetails => experienceTracking;
+
+        public bool RequiresBackgroundProcessing
         {
-            get { throw new NotImplementedException(); }
+            get { return Call(ReaderOperation.RequiresBackgroundProcessing, writer => { }, reader => reader.ReadBoolean()); }
         }
 
-        public IMultiBinExportedScan Current
-        {
-            get { throw new NotImplementedException(); }
-        }
-
+        /// <summary>
+        /// ReaderFinished is raised the first time the service has no further scan.
+        /// </summary>
         public bool MoveNext()
         {
-            throw new NotImplementedException();
+            hasCurrent = false;
+            current = null;
+            var moved = Call(ReaderOperation.MoveNext, writer => { }, reader => reader.ReadBoolean());
+            if (!moved && !finished)
+            {
+                finished = true;
+                ReaderFinished?.Invoke(this, EventArgs.Empty);
+            }
+            return moved;
         }
 
-        protected virtual IMultiBinExportedScan Convert(RemoteSideScanData current)
+        public T Current
         {
-            throw new NotImplementedException();
+            get
+            {
+                if (!hasCurrent)
+                {
+                    var scan = Call(ReaderOperation.CurrentScan, writer => { }, ReadScanData);
+                    current = scan == null ? null : Convert(scan);
+                    hasCurrent = true;
+                }
+                return current;
+            }
         }
 
+        protected abstract T Convert(RemoteSideScanData current);
+
+        public IDictionary<string, object> PreviewFile(string fileName)
+        {
+            return Call(ReaderOperation.PreviewFile, writer => ReaderProtocol.WriteString(writer, fileName), reader =>
+            {
+                if (!reader.ReadBoolean())
+                {
+                    return null;
+                }
+                var names = ReaderProtocol.ReadStrings(reader);
+                return names.ToDictionary(name => name, name => ReaderProtocol.ReadValue(reader));
+            });
+        }
+
+        /// <summary>
+        /// The service corrects the peaks; the drift bins of each peak are kept from the scan given.
+        /// </summary>
         public virtual IProcessedMsScan PostProcessMs(IProcessedMsScan scan)
         {
-            throw new NotImplementedException();
+            return Call(ReaderOperation.PostProcessMs, writer =>
+            {
+                ReaderProtocol.WriteArray(writer, scan.Masses, sizeof(float));
+                ReaderProtocol.WriteArray(writer, scan.Intensities, sizeof(float));
+                ReaderProtocol.WriteArray(writer, scan.Saturated, sizeof(bool));
+                ReaderProtocol.WriteArray(writer, scan.LowerAreas, sizeof(float));
+                ReaderProtocol.WriteArray(writer, scan.HigherAreas, sizeof(float));
+                writer.Write(scan.RetentionTime.Ticks);
+            }, reader => !reader.ReadBoolean() ? null : new ProcessedMsScan
+            {
+                Masses = ReaderProtocol.ReadArray<float>(reader, sizeof(float)),
+                Intensities = ReaderProtocol.ReadArray<float>(reader, sizeof(float)),
+                Saturated = ReaderProtocol.ReadArray<bool>(reader, sizeof(bool)),
+                LowerAreas = ReaderProtocol.ReadArray<float>(reader, sizeof(float)),
+                HigherAreas = ReaderProtocol.ReadArray<float>(reader, sizeof(float)),
+                RetentionTime = new TimeSpan(reader.ReadInt64()),
+                LowestBin = scan.LowestBin,
+                HighestBin = scan.HighestBin
+            });
         }
 
         public virtual IProcessedMsmsScan PostProcessMsms(IProcessedMsmsScan scan)
         {
-            throw new NotImplementedException();
+            return Call(ReaderOperation.PostProcessMsms, writer =>
+            {
+                ReaderProtocol.WriteArray(writer, scan.Masses, sizeof(double));
+                ReaderProtocol.WriteArray(writer, scan.Intensities, sizeof(double));
+                writer.Write(scan.RetentionTime.Ticks);
+                writer.Write(scan.ScanNumber);
+                writer.Write(scan.PrecursorMz);
+            }, reader => !reader.ReadBoolean() ? null : new ProcessedMsmsScan
+            {
+                Masses = ReaderProtocol.ReadArray<double>(reader, sizeof(double)),
+                Intensities = ReaderProtocol.ReadArray<double>(reader, sizeof(double)),
+                RetentionTime = new TimeSpan(reader.ReadInt64()),
+                ScanNumber = reader.ReadInt32(),
+                PrecursorMz = reader.ReadDouble()
+            });
         }
 
         public void Dispose()
         {
-            throw new NotImplementedException();
+            try
+            {
+                Call(ReaderOperation.Close, writer => { }, reader => true);
+            }
+            catch (IOException)
+            {
+            }
+            finally
+            {
+                connection.Dispose();
+            }
+        }
+
+        private TResult Call<TResult>(ReaderOperation operation, Action<BinaryWriter> writeArguments, Func<BinaryReader, TResult> readResult)
+        {
+            return connection.Call(operation, writeArguments, readResult, ReadDetails);
+        }
+
+        private void ReadDetails(BinaryReader reader)
+        {
+            errors.AddRange(ReaderProtocol.ReadStrings(reader));
+            warnings.AddRange(ReaderProtocol.ReadStrings(reader));
+            information.AddRange(ReaderProtocol.ReadStrings(reader));
+            extraProcessingParameters.AddRange(ReaderProtocol.ReadElements(reader));
+            experienceTracking.AddRange(ReaderProtocol.ReadElements(reader));
+        }
+
+        private static RemoteSideScanData ReadScanData(BinaryReader reader)
+        {
+            if (!reader.ReadBoolean())
+            {
+                return null;
+            }
+            return new RemoteSideScanData
+            {
+                Masses = ReaderProtocol.ReadJaggedArray<float>(reader, sizeof(float)),
+                Intensities = ReaderProtocol.ReadJaggedArray<float>(reader, sizeof(float)),
+                Saturated = ReaderProtocol.ReadJaggedArray<bool>(reader, sizeof(bool)),
+                RemoteScanDescription = new RemoteSideScanDescription
+                {
+                    RetentionTime = new TimeSpan(reader.ReadInt64()),
+                    ScanNumber = reader.ReadInt32(),
+                    PercentComplete = reader.ReadInt32(),
+                    PrecursorMz = reader.ReadDouble(),
+                    IndicatedDataType = (ProfiledOrCentroided)reader.ReadInt32(),
+                    IonizationPolarity = (Polarity)reader.ReadInt32(),
+                    TransportRf = reader.ReadInt16(),
+                    EnergyLevel = (EnergyLevel)reader.ReadInt32()
+                }
+            };
+        }
+    }
+
+    internal class ExportedScanDescription : IScanDescription
+    {
+        public ExportedScanDescription(RemoteSideScanDescription description)
+        {
+            RetentionTime = description.RetentionTime;
+            ScanNumber = description.ScanNumber;
+            PercentComplete = description.PercentComplete;
+            PrecursorMz = description.PrecursorMz;
+            IndicatedDataType = description.IndicatedDataType;
+            EnergyLevel = description.EnergyLevel;
+            TransportRf = description.TransportRf;
+        }
+
+        public TimeSpan RetentionTime { get; }
+        public int ScanNumber { get; }
+        public int PercentComplete { get; }
+        public double PrecursorMz { get; }
+        public ProfiledOrCentroided IndicatedDataType { get; }
+        public EnergyLevel EnergyLevel { get; }
+        public short TransportRf { get; }
+    }
+
+    internal class SingleBinExportedScan : ISingleBinExportedScan
+    {
+        public IScanDescription ScanDescription { get; set; }
+        public float[] Masses { get; set; }
+        public float[] Intensities { get; set; }
+        public bool[] Saturated { get; set; }
+    }
+
+    internal class MultiBinExportedScan : IMultiBinExportedScan
+    {
+        public IScanDescription ScanDescription { get; set; }
+        public float[][] Masses { get; set; }
+        public float[][] Intensities { get; set; }
+        public bool[][] Saturated { get; set; }
+        public double FilterStrengthMultiplier { get; set; }
+    }
+
+    /// <summary>
+    /// Scans with every drift bin merged into one spectrum.
+    /// </summary>
+    public class ApplicationSideSingleBinScanReader : ApplicationSideScanReader<ISingleBinExportedScan>
+    {
+        public ApplicationSideSingleBinScanReader(string fileName, byte[] parameters, FileSystemInfo servicePath, string additionalCommandLineArguments)
+            : base(fileName, parameters, servicePath, additionalCommandLineArguments)
+        {
+        }
+
+        protected override ISingleBinExportedScan Convert(RemoteSideScanData current)
+        {
+            return new SingleBinExportedScan
+            {
+                ScanDescription = new ExportedScanDescription(current.RemoteScanDescription),
+                Masses = current.Masses[0],
+                Intensities = current.Intensities[0],
+                Saturated = current.Saturated[0]
+            };
+        }
+    }
+
+    /// <summary>
+    /// Scans with one spectrum a drift bin.
+    /// </summary>
+    public class ApplicationSideMultiBinScanReader : ApplicationSideScanReader<IMultiBinExportedScan>
+    {
+        public ApplicationSideMultiBinScanReader(string fileName, byte[] parameters, FileSystemInfo servicePath, string additionalCommandLineArguments)
+            : base(fileName, parameters, servicePath, additionalCommandLineArguments)
+        {
+        }
+
+        protected override IMultiBinExportedScan Convert(RemoteSideScanData current)
+        {
+            return new MultiBinExportedScan
+            {
+                ScanDescription = new ExportedScanDescription(current.RemoteScanDescription),
+                Masses = current.Masses,
+                Intensities = current.Intensities,
+                Saturated = current.Saturated,
+                FilterStrengthMultiplier = 1
+            };
         }
     }
 
@@ -205,9 +501,15 @@ namespace WcfLibrary
 {
     public static class PathFixup
     {
+        /// <summary>
+        /// The file in the folder given relative to the assembly's own folder; either separator
+        /// may be used in the folder.
+        /// </summary>
         public static FileSystemInfo RelativeToExecutingAssembly(Assembly assembly, string folder, string fileName)
         {
-            throw new NotImplementedException();
+            var relativeFolder = folder.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
+            var path = Path.Combine(Path.GetDirectoryName(assembly.Location), relativeFolder, fileName);
+            return new FileInfo(Path.GetFullPath(path));
         }
     }
 }
@@ -216,5 +518,21 @@ namespace nonlinear.wcfrawdatareaderservice
 {
     public class RemoteSideScanData
     {
+        public float[][] Masses { get; set; }
+        public float[][] Intensities { get; set; }
+        public bool[][] Saturated { get; set; }
+        public RemoteSideScanDescription RemoteScanDescription { get; set; }
+    }
+
+    public class RemoteSideScanDescription
+    {
+        public TimeSpan RetentionTime { get; set; }
+        public int ScanNumber { get; set; }
+        public int PercentComplete { get; set; }
+        public double PrecursorMz { get; set; }
+        public ProfiledOrCentroided IndicatedDataType { get; set; }
+        public Polarity IonizationPolarity { get; set; }
+        public short TransportRf { get; set; }
+        public EnergyLevel EnergyLevel { get; set; }
     }
 }

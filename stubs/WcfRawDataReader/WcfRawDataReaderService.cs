@@ -1,26 +1,59 @@
 // Stand-in for the maker's WcfRawDataReaderService library (the service side of the WCF reader
-// pair), which is not here. For now it holds what the service (009) needs to compile and to read
-// folders on its own: the data classes it fills, the conversion details it collects, and members
-// that throw NotImplementedException where they would serve the client.
+// pair), which is not here. Server.Start connects to the application side's loopback endpoint and
+// serves it over the plain protocol of ReaderProtocol.cs until the application side closes: each
+// request is handed to the RemoteSideReaderService, and each reply carries the conversion details,
+// extra processing parameter sets and experience tracking messages gathered meanwhile.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Xml.Linq;
 using Nonlinear.RawDataReader.Interfaces;
+using WcfLibrary;
 
 namespace WcfRawDataReaderService
 {
     public static class Server
     {
+        /// <summary>
+        /// Blocks while it serves; returns once the application side has closed the reader or gone.
+        /// </summary>
         public static void Start(string endpoint, RemoteSideReaderService service)
         {
-            throw new NotImplementedException();
+            var uri = new Uri(endpoint);
+            var address = IPAddress.Parse(uri.Host);
+            if (!IPAddress.IsLoopback(address))
+            {
+                throw new ArgumentException("The endpoint must be on this machine: " + endpoint, nameof(endpoint));
+            }
+            using (var client = new TcpClient(address.AddressFamily))
+            {
+                client.NoDelay = true;
+                client.Connect(address, uri.Port);
+                var stream = client.GetStream();
+                using (var reader = new BinaryReader(new BufferedStream(stream)))
+                using (var writer = new BinaryWriter(new BufferedStream(stream)))
+                {
+                    while (service.Serve(reader, writer))
+                    {
+                    }
+                }
+            }
         }
     }
 
     public abstract class RemoteSideReaderService
     {
+        private readonly List<string> errors = new List<string>();
+        private readonly List<string> warnings = new List<string>();
+        private readonly List<string> information = new List<string>();
+        private readonly List<XElement> extraProcessingParameterSets = new List<XElement>();
+        private readonly List<XElement> experienceTrackingMessages = new List<XElement>();
+
         protected abstract void OpenReader(string fileName, byte[] parameters);
         protected abstract bool ReaderMoveNext();
         protected abstract RemoteSideScanData ReaderCurrentScan { get; }
@@ -31,32 +64,241 @@ namespace WcfRawDataReaderService
 
         public virtual RemoteSideFilePreview PreviewFile(string fileName)
         {
-            throw new NotImplementedException();
+            throw new NotSupportedException("This service gives no folder preview");
         }
 
         protected void AddExperienceTrackingMessage(XElement message)
         {
-            throw new NotImplementedException();
+            experienceTrackingMessages.Add(message);
         }
 
+        /// <summary>
+        /// Takes the messages the source holds, which are sent with the next reply.
+        /// </summary>
         protected void ConsumeConversionDetails(IConversionDetailsSource details)
         {
-            throw new NotImplementedException();
+            errors.AddRange(details.Errors);
+            warnings.AddRange(details.Warnings);
+            information.AddRange(details.Information);
+            details.Clear();
         }
 
         protected void AddExtraProcessingParameterSet(ConversionExtraParameters parameterSet)
         {
-            throw new NotImplementedException();
+            extraProcessingParameterSets.Add(parameterSet.ToXml());
         }
 
         protected void AddInformationDetails(ConversionDetailsMessage message)
         {
-            throw new NotImplementedException();
+            information.Add(message.Message);
         }
 
         protected void AddErrorDetails(ConversionDetailsMessage message)
         {
-            throw new NotImplementedException();
+            errors.Add(message.Message);
+        }
+
+        /// <summary>
+        /// Answers one request; false once the application side has closed the reader or gone. An
+        /// exception of the service goes back as a fault, and serving goes on.
+        /// </summary>
+        internal bool Serve(BinaryReader request, BinaryWriter reply)
+        {
+            int operation;
+            try
+            {
+                operation = request.ReadByte();
+            }
+            catch (EndOfStreamException)
+            {
+                CloseReader();
+                return false;
+            }
+            var call = ReadCall((ReaderOperation)operation, request);
+            Action<BinaryWriter> result = null;
+            string fault = null;
+            try
+            {
+                result = call();
+            }
+            catch (Exception e)
+            {
+                fault = e.GetType().FullName + ": " + e.Message;
+            }
+            WriteDetails(reply);
+            reply.Write(fault == null ? ReaderProtocol.Succeeded : ReaderProtocol.Faulted);
+            if (fault == null)
+            {
+                result(reply);
+            }
+            else
+            {
+                reply.Write(fault);
+            }
+            reply.Flush();
+            return (ReaderOperation)operation != ReaderOperation.Close;
+        }
+
+        /// <summary>
+        /// Reads the arguments of the request and returns the call, which gives the writer of its
+        /// result.
+        /// </summary>
+        private Func<Action<BinaryWriter>> ReadCall(ReaderOperation operation, BinaryReader request)
+        {
+            Action<BinaryWriter> nothing = writer => { };
+            switch (operation)
+            {
+                case ReaderOperation.Open:
+                {
+                    var fileName = ReaderProtocol.ReadString(request);
+                    var parameters = ReaderProtocol.ReadArray<byte>(request, 1);
+                    return () =>
+                    {
+                        OpenReader(fileName, parameters);
+                        return nothing;
+                    };
+                }
+                case ReaderOperation.MoveNext:
+                    return () =>
+                    {
+                        var moved = ReaderMoveNext();
+                        return writer => writer.Write(moved);
+                    };
+                case ReaderOperation.CurrentScan:
+                    return () =>
+                    {
+                        var scan = ReaderCurrentScan;
+                        return writer => Write(writer, scan);
+                    };
+                case ReaderOperation.Close:
+                    return () =>
+                    {
+                        CloseReader();
+                        return nothing;
+                    };
+                case ReaderOperation.PreviewFile:
+                {
+                    var fileName = ReaderProtocol.ReadString(request);
+                    return () =>
+                    {
+                        var preview = PreviewFile(fileName);
+                        return writer => Write(writer, preview);
+                    };
+                }
+                case ReaderOperation.RequiresBackgroundProcessing:
+                    return () =>
+                    {
+                        var required = RequiresBackgroundProcessing;
+                        return writer => writer.Write(required);
+                    };
+                case ReaderOperation.PostProcessMs:
+                {
+                    var masses = ReaderProtocol.ReadArray<float>(request, sizeof(float));
+                    var intensities = ReaderProtocol.ReadArray<float>(request, sizeof(float));
+                    var saturated = ReaderProtocol.ReadArray<bool>(request, sizeof(bool));
+                    var lowerAreas = ReaderProtocol.ReadArray<float>(request, sizeof(float));
+                    var higherAreas = ReaderProtocol.ReadArray<float>(request, sizeof(float));
+                    var retentionTime = new TimeSpan(request.ReadInt64());
+                    return () =>
+                    {
+                        var scan = PostProcessMS(masses, intensities, saturated, lowerAreas, higherAreas, retentionTime);
+                        return writer => Write(writer, scan);
+                    };
+                }
+                case ReaderOperation.PostProcessMsms:
+                {
+                    var masses = ReaderProtocol.ReadArray<double>(request, sizeof(double));
+                    var intensities = ReaderProtocol.ReadArray<double>(request, sizeof(double));
+                    var retentionTime = new TimeSpan(request.ReadInt64());
+                    var scanNumber = request.ReadInt32();
+                    var precursorMz = request.ReadDouble();
+                    return () =>
+                    {
+                        var scan = PostProcessMsms(masses, intensities, retentionTime, scanNumber, precursorMz);
+                        return writer => Write(writer, scan);
+                    };
+                }
+                default:
+                    throw new InvalidDataException("Unknown request " + operation);
+            }
+        }
+
+        private void WriteDetails(BinaryWriter writer)
+        {
+            ReaderProtocol.WriteStrings(writer, errors);
+            ReaderProtocol.WriteStrings(writer, warnings);
+            ReaderProtocol.WriteStrings(writer, information);
+            ReaderProtocol.WriteElements(writer, extraProcessingParameterSets);
+            ReaderProtocol.WriteElements(writer, experienceTrackingMessages);
+            errors.Clear();
+            warnings.Clear();
+            information.Clear();
+            extraProcessingParameterSets.Clear();
+            experienceTrackingMessages.Clear();
+        }
+
+        private static void Write(BinaryWriter writer, RemoteSideScanData scan)
+        {
+            writer.Write(scan != null);
+            if (scan == null)
+            {
+                return;
+            }
+            ReaderProtocol.WriteJaggedArray(writer, scan.Masses, sizeof(float));
+            ReaderProtocol.WriteJaggedArray(writer, scan.Intensities, sizeof(float));
+            ReaderProtocol.WriteJaggedArray(writer, scan.Saturated, sizeof(bool));
+            var description = scan.RemoteScanDescription;
+            writer.Write(description.RetentionTime.Ticks);
+            writer.Write(description.ScanNumber);
+            writer.Write(description.PercentComplete);
+            writer.Write(description.PrecursorMz);
+            writer.Write((int)description.IndicatedDataType);
+            writer.Write((int)description.IonizationPolarity);
+            writer.Write(description.TransportRf);
+            writer.Write((int)description.EnergyLevel);
+        }
+
+        private static void Write(BinaryWriter writer, RemoteSideFilePreview preview)
+        {
+            writer.Write(preview != null);
+            if (preview == null)
+            {
+                return;
+            }
+            ReaderProtocol.WriteStrings(writer, preview.ParameterNames);
+            foreach (var value in preview.ParameterValues)
+            {
+                ReaderProtocol.WriteValue(writer, value);
+            }
+        }
+
+        private static void Write(BinaryWriter writer, RemoteSideProcessedMSScan scan)
+        {
+            writer.Write(scan != null);
+            if (scan == null)
+            {
+                return;
+            }
+            ReaderProtocol.WriteArray(writer, scan.Masses, sizeof(float));
+            ReaderProtocol.WriteArray(writer, scan.Intensities, sizeof(float));
+            ReaderProtocol.WriteArray(writer, scan.Saturated, sizeof(bool));
+            ReaderProtocol.WriteArray(writer, scan.LowerAreas, sizeof(float));
+            ReaderProtocol.WriteArray(writer, scan.HigherAreas, sizeof(float));
+            writer.Write(scan.RetentionTime.Ticks);
+        }
+
+        private static void Write(BinaryWriter writer, RemoteSideProcessedMsmsScan scan)
+        {
+            writer.Write(scan != null);
+            if (scan == null)
+            {
+                return;
+            }
+            ReaderProtocol.WriteArray(writer, scan.Masses, sizeof(double));
+            ReaderProtocol.WriteArray(writer, scan.Intensities, sizeof(double));
+            writer.Write(scan.RetentionTime.Ticks);
+            writer.Write(scan.ScanNumber);
+            writer.Write(scan.PrecursorMz);
         }
     }
 
@@ -107,6 +349,10 @@ namespace WcfRawDataReaderService
 
     public interface IConversionDetailsSource
     {
+        IEnumerable<string> Errors { get; }
+        IEnumerable<string> Warnings { get; }
+        IEnumerable<string> Information { get; }
+        void Clear();
     }
 
     public class ConversionDetailsSource : IConversionDetailsSource
@@ -129,26 +375,50 @@ namespace WcfRawDataReaderService
         {
             warnings.Add(message);
         }
+
+        public IEnumerable<string> Errors => errors;
+        public IEnumerable<string> Warnings => warnings;
+        public IEnumerable<string> Information => information;
+
+        public void Clear()
+        {
+            errors.Clear();
+            warnings.Clear();
+            information.Clear();
+        }
     }
 
     public class ConversionDetailsMessage
     {
         public ConversionDetailsMessage(string message)
         {
-            throw new NotImplementedException();
+            Message = message;
         }
+
+        public string Message { get; }
     }
 
+    /// <summary>
+    /// A named set of numbers the application side keeps with the sample, sent as an element
+    /// with the attribute setName and one child element a value.
+    /// </summary>
     public class ConversionExtraParameters
     {
+        private readonly XElement parameterSet;
+
         public ConversionExtraParameters(string setName)
         {
-            throw new NotImplementedException();
+            parameterSet = new XElement("ExtraProcessingParameters", new XAttribute("setName", setName));
         }
 
         public void Add(string name, double value)
         {
-            throw new NotImplementedException();
+            parameterSet.Add(new XElement(name, value));
+        }
+
+        internal XElement ToXml()
+        {
+            return new XElement(parameterSet);
         }
     }
 
