@@ -38,16 +38,99 @@ namespace WcfRawDataReaderClient
         string Subtitle { get; }
     }
 
+    /// <summary>
+    /// A dialog that shows its pages one at a time under their title and subtitle, skipping the
+    /// pages that are not relevant, with Back, Next, Finish and Cancel; Finish closes it with OK.
+    /// </summary>
     public class ImportWizard : Form
     {
+        private readonly List<IWizardPage> pages = new List<IWizardPage>();
+        private readonly Label title = new Label { Dock = DockStyle.Top, Height = 24, Font = new System.Drawing.Font(Control.DefaultFont, System.Drawing.FontStyle.Bold) };
+        private readonly Label subtitle = new Label { Dock = DockStyle.Top, Height = 32 };
+        private readonly Panel content = new Panel { Dock = DockStyle.Fill };
+        private readonly Button back = new Button { Text = "< Back", Dock = DockStyle.Right };
+        private readonly Button next = new Button { Text = "Next >", Dock = DockStyle.Right };
+        private readonly Button finish = new Button { Text = "Finish", Dock = DockStyle.Right };
+        private readonly Button cancel = new Button { Text = "Cancel", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
+        private int current = -1;
+
+        public ImportWizard()
+        {
+            Width = 520;
+            Height = 420;
+            var buttons = new Panel { Dock = DockStyle.Bottom, Height = 28 };
+            buttons.Controls.AddRange(new Control[] { back, next, finish, cancel });
+            Controls.AddRange(new Control[] { content, buttons, subtitle, title });
+            CancelButton = cancel;
+            back.Click += (sender, e) => Turn(WizardDirection.Back);
+            next.Click += (sender, e) => Turn(WizardDirection.Next);
+            finish.Click += (sender, e) =>
+            {
+                if (pages[current].Deactivate(WizardDirection.Next))
+                {
+                    OnFinish();
+                    DialogResult = DialogResult.OK;
+                }
+            };
+        }
+
         public void AddPage(IWizardPage page)
         {
-            throw new NotImplementedException();
+            pages.Add(page);
+            page.ValuesChanged += (sender, e) => UpdateButtons();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            Turn(WizardDirection.Next);
         }
 
         protected virtual void OnFinish()
         {
-            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// A page is asked whether it is relevant only once the pages before it have been left, as
+        /// their choices decide it.
+        /// </summary>
+        private void Turn(WizardDirection direction)
+        {
+            if (current >= 0 && !pages[current].Deactivate(direction))
+            {
+                return;
+            }
+            var step = direction == WizardDirection.Next ? 1 : -1;
+            var target = current + step;
+            while (target >= 0 && target < pages.Count && !pages[target].IsRelevant)
+            {
+                target += step;
+            }
+            if (target < 0 || target >= pages.Count)
+            {
+                return;
+            }
+            current = target;
+            var page = pages[current];
+            content.Controls.Clear();
+            page.PageControl.Dock = DockStyle.Fill;
+            content.Controls.Add(page.PageControl);
+            page.Activate(direction);
+            title.Text = page.Title;
+            subtitle.Text = page.Subtitle;
+            UpdateButtons();
+        }
+
+        private void UpdateButtons()
+        {
+            if (current < 0)
+            {
+                return;
+            }
+            var isLast = current == pages.Count - 1;
+            back.Enabled = current > 0;
+            next.Enabled = !isLast && pages[current].CanContinue;
+            finish.Enabled = isLast && pages[current].CanContinue;
         }
     }
 
@@ -62,43 +145,128 @@ namespace WcfRawDataReaderClient
         public bool IsASampleFolder { get; set; }
     }
 
+    /// <summary>
+    /// A folder path with a Browse button, and the list of its sample folders (those with the
+    /// extension set that the IsASampleFolder handlers accept) to tick for import.
+    /// </summary>
     public class DataFolderSelector : UserControl
     {
+        private readonly TextBox path = new TextBox { Dock = DockStyle.Fill };
+        private readonly CheckedListBox samples = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true };
+        private string extension = string.Empty;
+
+        public DataFolderSelector()
+        {
+            var browse = new Button { Text = "Browse...", Dock = DockStyle.Right };
+            var top = new Panel { Dock = DockStyle.Top, Height = 24 };
+            top.Controls.AddRange(new Control[] { path, browse });
+            Controls.AddRange(new Control[] { samples, top });
+            path.TextChanged += (sender, e) => ListSamples();
+            browse.Click += (sender, e) =>
+            {
+                using (var dialog = new FolderBrowserDialog { SelectedPath = path.Text })
+                {
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                    {
+                        path.Text = dialog.SelectedPath;
+                    }
+                }
+            };
+            samples.ItemCheck += (sender, e) => BeginInvoke((Action)(() => FolderSelectionChanged?.Invoke(this, EventArgs.Empty)));
+        }
+
         public event EventHandler FolderSelectionChanged;
         public event EventHandler<IsASampleFolderArgs> IsASampleFolder;
 
         public string FolderPath
         {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get { return path.Text; }
+            set { path.Text = value; }
         }
 
         public bool HasFoldersSelected
         {
-            get { throw new NotImplementedException(); }
+            get { return samples.CheckedItems.Count > 0; }
         }
 
         public IEnumerable<FileSystemInfo> SelectedSamples
         {
-            get { throw new NotImplementedException(); }
+            get { return samples.CheckedItems.Cast<FolderItem>().Select(item => item.Folder).ToList(); }
         }
 
         public void SetFolderExtension(string extension)
         {
-            throw new NotImplementedException();
+            this.extension = extension;
+            ListSamples();
+        }
+
+        private void ListSamples()
+        {
+            samples.Items.Clear();
+            if (Directory.Exists(path.Text))
+            {
+                foreach (var folder in new DirectoryInfo(path.Text).GetDirectories("*" + extension).Where(IsSample).OrderBy(folder => folder.Name))
+                {
+                    samples.Items.Add(new FolderItem(folder));
+                }
+            }
+            FolderSelectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private bool IsSample(DirectoryInfo folder)
+        {
+            var args = new IsASampleFolderArgs(folder) { IsASampleFolder = true };
+            IsASampleFolder?.Invoke(this, args);
+            return args.IsASampleFolder;
+        }
+
+        private class FolderItem
+        {
+            public FolderItem(DirectoryInfo folder)
+            {
+                Folder = folder;
+            }
+
+            public DirectoryInfo Folder { get; }
+
+            public override string ToString()
+            {
+                return Folder.Name;
+            }
         }
     }
 
+    /// <summary>
+    /// Shows one control in place of another, with the wait cursor, until disposed.
+    /// </summary>
     public class ControlSwitcher : IDisposable
     {
+        private readonly Control parent;
+        private readonly Control from;
+        private readonly Control to;
+
         public ControlSwitcher(Control parent, Control from, Control to)
         {
-            throw new NotImplementedException();
+            this.parent = parent;
+            this.from = from;
+            this.to = to;
+            if (from != null)
+            {
+                from.Visible = false;
+            }
+            to.Visible = true;
+            parent.Cursor = Cursors.WaitCursor;
+            parent.Update();
         }
 
         public void Dispose()
         {
-            throw new NotImplementedException();
+            to.Visible = false;
+            if (from != null)
+            {
+                from.Visible = true;
+            }
+            parent.Cursor = Cursors.Default;
         }
     }
 
@@ -502,13 +670,13 @@ namespace WcfLibrary
     public static class PathFixup
     {
         /// <summary>
-        /// The file in the folder given relative to the assembly's own folder; either separator
-        /// may be used in the folder.
+        /// The file in the folder given relative to the folder the assembly was loaded from (not
+        /// that of a shadow copy); either separator may be used in the folder.
         /// </summary>
         public static FileSystemInfo RelativeToExecutingAssembly(Assembly assembly, string folder, string fileName)
         {
             var relativeFolder = folder.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
-            var path = Path.Combine(Path.GetDirectoryName(assembly.Location), relativeFolder, fileName);
+            var path = Path.Combine(Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath), relativeFolder, fileName);
             return new FileInfo(Path.GetFullPath(path));
         }
     }
