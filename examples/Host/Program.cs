@@ -50,12 +50,12 @@ namespace Host
                     {
                         case "list":
                             return List(catalog, container);
-                        case "preview":
+                        case "preview" when folders.Count > 0:
                             return Preview(folders);
-                        case "import":
+                        case "import" when folders.Count > 0:
                             return Import(container.GetExportedValue<ILcmsMultiBinRawSampleReader2>(), folders, pairs);
-                        case "read":
-                            return Read(container, folders.Single(), pairs);
+                        case "read" when folders.Count == 1:
+                            return Read(container, folders[0], pairs);
                     }
                 }
                 catch (Exception e)
