@@ -1,10 +1,10 @@
 // Part of the stand-in for the maker's WCF reader pair: the small plain protocol that takes the
 // place of WCF between the application side (WcfRawDataReaderClient) and the reading service
 // (WcfRawDataReaderService). The application side listens on a loopback TCP port and starts the
-// service with the endpoint net.tcp://<loopback address>:<port>/<service name> and its mode; the service connects to
-// it and serves until the application side closes. A request is an operation byte and its
-// arguments. A reply is the conversion details gathered since the last reply, a status byte and
-// then the result, or the message of the exception the service threw.
+// service with the endpoint net.tcp://<loopback address>:<port>/<service name> and its mode; the
+// service connects to it and serves until the application side closes. A request is an operation
+// byte and its arguments. A reply is the conversion details gathered since the last reply, a
+// status byte and then the result, or the message of the exception the service threw.
 using System;
 using System.Collections.Generic;
 using System.IO;
