@@ -1,6 +1,7 @@
 // Stand-in for the host's Nonlinear.Lcms.Search library, which is not here: the search-engine and
 // exporter contracts that the plug-in (008) and its clear-identifications menu (005) implement and
-// call, with only their members.
+// call, with only their members, and the result set (proteins, peptides, fragments) that a search
+// builds for the host.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,6 +32,91 @@ namespace Nonlinear.Lcms.Search
 
     public interface ISearchResults
     {
+        IReadOnlyList<SearchResultProtein> Proteins { get; }
+        IReadOnlyList<SearchResultPeptide> Peptides { get; }
+    }
+
+    public interface ISearchResultsBuilder
+    {
+        void AddProtein(SearchResultProtein protein);
+        void AddPeptide(SearchResultPeptide peptide);
+    }
+
+    /// <summary>
+    /// Gathers the proteins and peptides of a search, in the order added, into one result set.
+    /// </summary>
+    public class SearchResultsBuilder : ISearchResultsBuilder
+    {
+        private readonly List<SearchResultProtein> proteins = new List<SearchResultProtein>();
+        private readonly List<SearchResultPeptide> peptides = new List<SearchResultPeptide>();
+
+        public void AddProtein(SearchResultProtein protein)
+        {
+            proteins.Add(protein);
+        }
+
+        public void AddPeptide(SearchResultPeptide peptide)
+        {
+            peptides.Add(peptide);
+        }
+
+        public ISearchResults Build()
+        {
+            return new SearchResults(proteins.ToArray(), peptides.ToArray());
+        }
+
+        private class SearchResults : ISearchResults
+        {
+            public SearchResults(IReadOnlyList<SearchResultProtein> proteins, IReadOnlyList<SearchResultPeptide> peptides)
+            {
+                Proteins = proteins;
+                Peptides = peptides;
+            }
+
+            public IReadOnlyList<SearchResultProtein> Proteins { get; }
+            public IReadOnlyList<SearchResultPeptide> Peptides { get; }
+        }
+    }
+
+    public class SearchResultProtein
+    {
+        public string Accession { get; set; }
+        public string Description { get; set; }
+        public string Database { get; set; }
+        public double Score { get; set; }
+    }
+
+    /// <summary>
+    /// A peptide identified in one run, with the precursor it was matched to and its fragments.
+    /// </summary>
+    public class SearchResultPeptide
+    {
+        public string Run { get; set; }
+        public string Sequence { get; set; }
+        public IList<SearchResultModification> Modifications { get; set; }
+        public double Score { get; set; }
+        public IList<string> ProteinAccessions { get; set; }
+        public double Mz { get; set; }
+        public int Charge { get; set; }
+        public TimeSpan RetentionTime { get; set; }
+        public double Drift { get; set; }
+        public double Intensity { get; set; }
+        public IList<SearchResultFragment> Fragments { get; set; }
+    }
+
+    public class SearchResultModification
+    {
+        public string Name { get; set; }
+        public int Position { get; set; }
+    }
+
+    public class SearchResultFragment
+    {
+        public string IonType { get; set; }
+        public int Position { get; set; }
+        public double Mz { get; set; }
+        public int Charge { get; set; }
+        public double Intensity { get; set; }
     }
 
     public interface ISearchableSpectrumCollection

@@ -1,7 +1,9 @@
 // Stand-in for the maker's shared source Extensions.SharedComponents, which is not here: the text
-// store, the feature-switch lookup and the help link that the plug-in (008) uses.
+// store, the feature-switch lookup, the help link and the progress contract that the plug-in (008)
+// uses.
 using System.Configuration;
 using System.IO;
+using System.Windows.Input;
 using Nonlinear.Rothbury.Core;
 
 namespace Extensions.SharedComponents
@@ -46,8 +48,13 @@ namespace Extensions.SharedComponents
         }
     }
 
+    /// <summary>
+    /// A task with no known end, shown with its message until it finishes or is cancelled.
+    /// </summary>
     public interface IEverlastingProgressViewModel
     {
+        string Message { get; }
+        ICommand CancelCommand { get; }
     }
 
     public static class AppConfigHelper

@@ -6,7 +6,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Linq;
-using TorneVex.SellaTra.Collections;
+using SellaTra.Collections;
+using BinaryFormat;
 
 namespace TorneVex.BinaryFormat
 {

@@ -1,4 +1,5 @@
 using System;
+using BinaryFormat;
 
 namespace TorneVex.BinaryFormat
 {

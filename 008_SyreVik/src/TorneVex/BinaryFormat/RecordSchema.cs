@@ -4,7 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using TorneVex.SellaTra.Collections;
+using SellaTra.Collections;
+using BinaryFormat;
 
 namespace TorneVex.BinaryFormat
 {
