@@ -5,9 +5,15 @@ using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 using System.IO;
 using System.Linq;
+using System.Reactive;
+using System.Threading;
 using System.Xml.Linq;
 using Nonlinear.RawDataReader.Interfaces;
+using Nonlinear.Rothbury.Core;
 using SyreVik;
+using IRun = Nonlinear.Lcms.Search.IRun;
+using ISearchResults = Nonlinear.Lcms.Search.ISearchResults;
+using SearchProgressDescription = Nonlinear.Lcms.Search.SearchProgressDescription;
 
 namespace Host
 {
@@ -32,7 +38,8 @@ namespace Host
             typeof(CoMetReaderApi)
         };
 
-        private const string Usage = "usage: Host.exe list | preview <folder>... | import <folder>... [<key>=<value>...] | read <folder> [<key>=<value>...]";
+        private const string Usage = "usage: Host.exe list | preview <folder>... | import <folder>... [<key>=<value>...] | read <folder> [<key>=<value>...]" +
+                                     " | search <analysis folder> <fasta> <raw folder>... | results <folder>...";
 
         public static int Main(string[] args)
         {
@@ -55,6 +62,10 @@ namespace Host
                             return Import(container.GetExportedValue<ILcmsMultiBinRawSampleReader2>(), folders, pairs);
                         case "read" when folders.Count == 1:
                             return Read(container, folders[0], pairs);
+                        case "search" when folders.Count > 2:
+                            return Search(folders[0], folders[1], folders.Skip(2));
+                        case "results" when folders.Count > 0:
+                            return PrintResults(new IonAccountingSearch().ReadResults(folders, CancellationToken.None));
                     }
                 }
                 catch (Exception e)
@@ -324,6 +335,75 @@ namespace Host
             foreach (var parameterSet in reader.ExtraProcessingParameters)
             {
                 Console.WriteLine("extra processing parameters: {0}", parameterSet.ToString(SaveOptions.DisableFormatting));
+            }
+        }
+
+        /// <summary>
+        /// Searches the runs of the raw folders, processed into the analysis folder, against the
+        /// FASTA file with the search's default parameters, as PerformSearch does, printing the
+        /// progress.
+        /// </summary>
+        private static int Search(string analysisFolder, string fasta, IEnumerable<string> rawFolders)
+        {
+            var parameters = new IonAccountingParameters
+            {
+                Database = new FastaDatabase(Path.GetFileNameWithoutExtension(fasta), FastaParsingRules.StandardSpaced, Path.GetFullPath(fasta), false),
+                DigestReagent = new DigestReagent("Trypsin", "/K-\\P/R-\\P", true),
+                MaxMissedCleavages = 1,
+                Modifications = Enumerable.Empty<PostTranslationalModification>(),
+                MinimumFragmentsPerPeptide = 1,
+                MinimumFragmentsPerProtein = 3,
+                MinimumPeptidesPerProtein = 1,
+                PeptideMassTolerance = -1,
+                FragmentIonMassTolerance = -1,
+                MaximumProteinMass = 250,
+                MaximumProteinMassUnit = MassUnit.KiloDalton,
+                FalseDiscoveryRate = 4
+            };
+            var search = new IonAccountingSearch { AnalysisFolder = new DiskDirectoryInfo(Path.GetFullPath(analysisFolder)) };
+            var runs = rawFolders.Select(folder => new RawFolderRun(new DirectoryInfo(folder))).ToList();
+            var results = search.RunSearch(runs, parameters,
+                Observer.Create<SearchProgressDescription>(description => Console.WriteLine("progress {0}: {1}", description.RunIndex, description.Description)),
+                CancellationToken.None);
+            return PrintResults(results);
+        }
+
+        private static int PrintResults(ISearchResults results)
+        {
+            foreach (var protein in results.Proteins)
+            {
+                Console.WriteLine("protein {0} ({1}) score {2:F1} database {3}", protein.Accession, protein.Description, protein.Score, protein.Database ?? "<unknown>");
+            }
+            foreach (var peptide in results.Peptides)
+            {
+                Console.WriteLine("peptide {0} {1}{2} of {3}: m/z {4:F4} {5}+ at {6:F2} min, drift {7:F2}, intensity {8:F0}, score {9:F2}; fragments {10}",
+                                  peptide.Run, peptide.Sequence,
+                                  string.Concat(peptide.Modifications.Select(modification => string.Format(" [{0} at {1}]", modification.Name, modification.Position))),
+                                  string.Join(", ", peptide.ProteinAccessions), peptide.Mz, peptide.Charge, peptide.RetentionTime.TotalMinutes, peptide.Drift,
+                                  peptide.Intensity, peptide.Score,
+                                  string.Join(" ", peptide.Fragments.Select(fragment => string.Format("{0}{1}({2:F4})", fragment.IonType.ToLowerInvariant(), fragment.Position, fragment.Mz))));
+            }
+            Console.WriteLine("{0} proteins, {1} peptides", results.Proteins.Count, results.Peptides.Count);
+            return 0;
+        }
+
+        /// <summary>
+        /// A run as the host keeps it: named after its raw folder; its reference spectrum index is
+        /// its retention time in seconds.
+        /// </summary>
+        private class RawFolderRun : IRun
+        {
+            public RawFolderRun(DirectoryInfo source)
+            {
+                Source = source;
+            }
+
+            public string Name => Path.GetFileNameWithoutExtension(Source.FullName.TrimEnd(Path.DirectorySeparatorChar));
+            public DirectoryInfo Source { get; }
+
+            public double ToReferenceSpectrumIndex(TimeSpan retentionTime)
+            {
+                return retentionTime.TotalSeconds;
             }
         }
 
