@@ -18,7 +18,15 @@ namespace SyreVik
             // COMPRESSION_FORMAT_DEFAULT is passed as a 2-byte short, which matches the size
             // argument of 2.
             short compressionFormatDefault = 1;
-            return NativeMethods.DeviceIoControl(handle, FsctlSetCompression, ref compressionFormatDefault, 2, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero);
+            try
+            {
+                return NativeMethods.DeviceIoControl(handle, FsctlSetCompression, ref compressionFormatDefault, 2, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // Mono off Windows has no such kernel32 call: the volume cannot compress the file.
+                return false;
+            }
         }
 
         /// <summary>Compresses the file</summary>

@@ -253,7 +253,8 @@ namespace SyreVik {
                 // The header is written before seeking to the end so it only lands in a new file;
                 // OpenWrite starts at offset 0, so without the seek each sample would overwrite
                 // the start of an existing log instead of appending.
-                using (var writer = new StreamWriter(logFile.OpenWrite(), Encoding.UTF8)) {
+                // The byte order mark only opens a new log, not each appended row.
+                using (var writer = new StreamWriter(logFile.OpenWrite(), new UTF8Encoding(addHeader))) {
                     if (addHeader) {
                         CsvWriting.WriteLine(CultureInfo.InvariantCulture, writer, (IEnumerable<object>)new[] { "Thresholds", "TimeStamp", "VirtualMemorySize", "PeakVirtualMemorySize", "WorkingSet", "PeakWorkingSet" });
                     }

@@ -227,7 +227,8 @@ namespace SyreVik
                 // written only when the log is new.
                 bool logCreating = !autoLogFile.Exists;
 
-                using (var autoLog = new StreamWriter(autoLogFile.OpenWrite(), Encoding.UTF8))
+                // The byte order mark only opens a new log, not each appended row.
+                using (var autoLog = new StreamWriter(autoLogFile.OpenWrite(), new UTF8Encoding(logCreating)))
                 {
                     if (logCreating)
                     {

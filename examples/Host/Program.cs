@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Nonlinear.RawDataReader.Interfaces;
+using Nonlinear.Rothbury.Core;
 using SyreVik;
 
 namespace Host
@@ -32,7 +36,8 @@ namespace Host
             typeof(CoMetReaderApi)
         };
 
-        private const string Usage = "usage: Host.exe list | preview <folder>... | import <folder>... [<key>=<value>...] | read <folder> [<key>=<value>...]";
+        private const string Usage = "usage: Host.exe list | preview <folder>... | import <folder>... [<key>=<value>...] | read <folder> [<key>=<value>...]" +
+                                     " | process|redo <folder> <analysis folder> [<key>=<value>...]";
 
         public static int Main(string[] args)
         {
@@ -40,6 +45,7 @@ namespace Host
             var pairs = args.Skip(1).Where(arg => arg.Contains("="))
                             .Select(arg => new KeyValuePair<string, object>(arg.Substring(0, arg.IndexOf('=')), arg.Substring(arg.IndexOf('=') + 1)))
                             .ToList();
+            Trace.Listeners.Add(new ConsoleTraceListener(true));
             var catalog = new TypeCatalog(PluginParts);
             using (var container = new CompositionContainer(catalog, CompositionOptions.DisableSilentRejection))
             {
@@ -55,6 +61,10 @@ namespace Host
                             return Import(container.GetExportedValue<ILcmsMultiBinRawSampleReader2>(), folders, pairs);
                         case "read" when folders.Count == 1:
                             return Read(container, folders[0], pairs);
+                        case "process" when folders.Count == 2:
+                            return BackgroundProcessing(container, folders[0], folders[1], pairs, false);
+                        case "redo" when folders.Count == 2:
+                            return BackgroundProcessing(container, folders[0], folders[1], pairs, true);
                     }
                 }
                 catch (Exception e)
@@ -185,6 +195,116 @@ namespace Host
                 }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The MSe background processing of one sample, as the host asks for it after the import:
+        /// whether it is needed and can be done, then EnsureAnyBackgroundProcessingGetsDone with the
+        /// parameters the wizard's MSe pages give (the MSe workflow on; ThresholdMode,
+        /// LowEnergyThreshold, ElevatedEnergyThreshold, FastaFile and FastaParsingRules from the
+        /// pairs). CancelAfter=&lt;ms&gt; cancels the processing that long after it starts. Redo first
+        /// marks the run's results for deletion, as the plug-in's RedoBackgroundProcessing does
+        /// before it asks the host for the processing again.
+        /// </summary>
+        private static int BackgroundProcessing(CompositionContainer container, string folder, string analysisFolder, IList<KeyValuePair<string, object>> pairs, bool redo)
+        {
+            var reader = container.GetExportedValue<ILcmsMultiBinRawSampleReader2>();
+            var sample = reader.ChooseSample(folder, Polarity.Positive, pairs);
+            var processing = new ProcessingParameters(sample.Parameters);
+            processing.ApexParameters.PerformMseWorkflow = true;
+            var thresholds = processing.ApexParameters.ThresholdParameters;
+            thresholds.ThresholdMode = (ApexThresholdMode)Enum.Parse(typeof(ApexThresholdMode), Value(pairs, "ThresholdMode") ?? "Manual");
+            thresholds.LowEnergyThreshold = Value(pairs, "LowEnergyThreshold") == null ? (int?)null : int.Parse(Value(pairs, "LowEnergyThreshold"), CultureInfo.InvariantCulture);
+            thresholds.ElevatedEnergyThreshold = Value(pairs, "ElevatedEnergyThreshold") == null ? (int?)null : int.Parse(Value(pairs, "ElevatedEnergyThreshold"), CultureInfo.InvariantCulture);
+            thresholds.FastaFile = Value(pairs, "FastaFile") == null ? null : Path.GetFullPath(Value(pairs, "FastaFile"));
+            thresholds.FastaParsingRules = FastaParsingRules.Lookup(Value(pairs, "FastaParsingRules") ?? FastaParsingRules.StandardSpaced.Description);
+            var parameters = processing.Serialize();
+            var analysis = Directory.CreateDirectory(analysisFolder);
+
+            if (redo)
+            {
+                MseDataProcessing.Create(sample.Name, new DiskDirectoryInfo(analysis), CancellationToken.None,
+                                         (MseToolRunnerFactory)container.GetExportedValue<IMseToolRunnerFactory>()).MarkBackgroundProcessingDataForDeletion();
+                Console.WriteLine("marked for deletion: {0}", sample.Name);
+            }
+            Console.WriteLine("background processing required: {0}", reader.IsBackgroundProcessingRequired(sample.FileName, analysis, parameters));
+            var availability = reader.CanBackgroundProcessingBePerformed(sample.FileName, parameters);
+            if (!availability.IsAvailable)
+            {
+                Console.WriteLine("background processing not available: {0}", availability.Reason);
+                return 1;
+            }
+
+            var cancelAfter = Value(pairs, "CancelAfter");
+            using (var cancellation = cancelAfter == null ? new CancellationTokenSource() : new CancellationTokenSource(int.Parse(cancelAfter, CultureInfo.InvariantCulture)))
+            {
+                var stopwatch = Stopwatch.StartNew();
+                // The host has no console: what Select3D writes to it while it runs in process is dropped.
+                var output = Console.Out;
+                Console.SetOut(TextWriter.Null);
+                try
+                {
+                    reader.EnsureAnyBackgroundProcessingGetsDone(sample.FileName, parameters, analysis, cancellation.Token, () => TicPeak(container, sample));
+                }
+                finally
+                {
+                    Console.SetOut(output);
+                }
+                Console.WriteLine("background processing returned after {0:F1} s{1}", stopwatch.Elapsed.TotalSeconds, cancellation.IsCancellationRequested ? ", cancelled" : "");
+            }
+            Console.WriteLine("background processing required: {0}", reader.IsBackgroundProcessingRequired(sample.FileName, analysis, parameters));
+            foreach (var output in new[] { ".msE", ".ta" }.Select(extension => new DirectoryInfo(Path.Combine(analysis.FullName, sample.Name + extension))).Where(output => output.Exists))
+            {
+                Console.WriteLine("{0}:", output.FullName);
+                foreach (var file in output.GetFiles().OrderBy(file => file.Name))
+                {
+                    Console.WriteLine("  {0}\t{1}\t{2:HH:mm:ss.fff}", file.Name, file.Length, file.LastWriteTime);
+                }
+            }
+            var automationLog = new FileInfo(Path.Combine(analysis.FullName, sample.Name + ".ta", "automation_log.csv"));
+            if (automationLog.Exists)
+            {
+                Console.WriteLine(File.ReadAllText(automationLog.FullName));
+            }
+            return 0;
+        }
+
+        private static string Value(IEnumerable<KeyValuePair<string, object>> pairs, string key)
+        {
+            return pairs.Where(pair => pair.Key == key).Select(pair => (string)pair.Value).LastOrDefault();
+        }
+
+        /// <summary>
+        /// The retention time of the highest total ion current of the low-energy scans, which the
+        /// host finds for the automatic thresholds' elution window.
+        /// </summary>
+        private static TimeSpan TicPeak(CompositionContainer container, ISampleSelectedForImport sample)
+        {
+            var driftTimeReader = container.GetExportedValue<ILcmsMultiBinRawSampleReader2>();
+            var tic = new List<Tuple<IScanDescription, double>>();
+            if (sample.IsDataBinned)
+            {
+                using (var reader = driftTimeReader.CreateReader(sample.FileName, sample.Parameters))
+                {
+                    while (reader.MoveNext())
+                    {
+                        tic.Add(Tuple.Create(reader.Current.ScanDescription, reader.Current.Intensities.Sum(bin => bin.Sum(intensity => (double)intensity))));
+                    }
+                }
+            }
+            else
+            {
+                var singleBinReader = container.GetExportedValues<ILcmsSingleBinRawSampleReader2>()
+                                               .Single(reader => reader.MethodIdentifier == driftTimeReader.MethodIdentifierOfSingleBinEquivalent);
+                using (var reader = singleBinReader.CreateReader(sample.FileName, sample.Parameters))
+                {
+                    while (reader.MoveNext())
+                    {
+                        tic.Add(Tuple.Create(reader.Current.ScanDescription, reader.Current.Intensities.Sum(intensity => (double)intensity)));
+                    }
+                }
+            }
+            return tic.Where(scan => scan.Item1.EnergyLevel == EnergyLevel.Low).OrderByDescending(scan => scan.Item2).First().Item1.RetentionTime;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace SyreVik.Tests
             new KeyValuePair<string, object>("Resolution", 20000)
         };
 
-        private static string Sample(string name)
+        internal static string Sample(string name)
         {
             var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(directory.FullName, "samples")))
