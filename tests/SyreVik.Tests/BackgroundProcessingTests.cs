@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Nonlinear.RawDataReader.Interfaces;
 using Nonlinear.Rothbury.Core;
 using Xunit;
@@ -101,13 +102,20 @@ namespace SyreVik.Tests
         {
             var parameters = Parameters(ApexThresholdMode.Manual);
 
-            using (var cancellation = new CancellationTokenSource(TimeSpan.FromMilliseconds(200)))
+            using (var cancellation = new CancellationTokenSource())
             {
-                Ensure(parameters, cancellation.Token);
+                var processing = Task.Factory.StartNew(() => Ensure(parameters, cancellation.Token), TaskCreationOptions.LongRunning);
+                // The runner makes the working folder just before it starts Apex3D.
+                while (!Directory.Exists(Path.Combine(analysis.FullName, "mse_sample.msE")) && !processing.IsCompleted)
+                {
+                    Thread.Sleep(10);
+                }
+                cancellation.Cancel();
+                processing.Wait();
             }
 
             Assert.True(reader.IsBackgroundProcessingRequired(folder, analysis, parameters));
-            Assert.False(File.Exists(Output("Peptide3D.done")));
+            Assert.Equal(new string[0], Directory.GetFiles(Path.Combine(analysis.FullName, "mse_sample.msE")));
         }
 
         [Fact]
