@@ -52,7 +52,7 @@ namespace SyreVik
 
             ParametersAreValid = new[]
                 {
-                    this.WhenAnyValue(me => me.SelectedDatabase).Select(database => database != null),
+                    this.WhenAnyValue(me => me.SelectedDatabase).Select(database => database != null && model.ProteinDatabaseFile(database.Filename).Exists),
                     this.WhenAnyValue(me => me.SelectedDigestReagent).Select(reagent => reagent != null),
                     this.WhenAnyValue(me => me.MaxMissedCleavages.IsValid),
                     this.WhenAnyValue(me => me.PeptideMassTolerance.IsValid),
@@ -91,11 +91,6 @@ namespace SyreVik
             get { return modifications.Modifications; }
         }
 
-        public IEnumerable<ModificationRequirement> Requirements
-        {
-            get { return new[] { ModificationRequirement.Fixed, ModificationRequirement.Variable, ModificationRequirement.None }; }
-        }
-
         public RangedIntegerViewModel MaxMissedCleavages { get; }
         public PositiveDoubleViewModel PeptideMassTolerance { get; }
         public PositiveDoubleViewModel FragmentIonMassTolerance { get; }
@@ -122,7 +117,8 @@ namespace SyreVik
         protected bool ExperimentHasDriftTime { get; private set; }
 
         /// <summary>
-        /// True while a databank and a digest reagent are chosen and every number is valid.
+        /// True while a databank whose file is there and a digest reagent are chosen and every
+        /// number is valid.
         /// </summary>
         public IObservable<bool> ParametersAreValid { get; }
 

@@ -14,10 +14,9 @@ using Xunit;
 namespace SyreVik.Tests
 {
     /// <summary>
-    /// Two runs of the MSe sample processed as the background processing leaves them
-    /// (&lt;analysis&gt;/&lt;run&gt;.msE/&lt;run&gt;_Pep3D_Spectrum.bin with its flag files), by the
-    /// plug-in's Apex3D and Peptide3D runners, then searched against the sample FASTA as
-    /// PerformSearch does.
+    /// Two runs of the MSe sample given their background processing (Apex3D then Peptide3D into
+    /// &lt;analysis&gt;/&lt;run&gt;.msE), then searched against the sample FASTA as PerformSearch
+    /// does.
     /// </summary>
     public class SearchedSample : IDisposable
     {
@@ -27,28 +26,22 @@ namespace SyreVik.Tests
         {
             Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
             AnalysisFolder = new DiskDirectoryInfo(Root.CreateSubdirectory("analysis"));
-            var tools = new MseToolRunnerFactory(new ExecutingAssemblyInfo(), new SystemEnvironment(), new FeatureSwitches());
             var processing = new ProcessingParameters(new DeadTimeCorrectionFolderParameters { UserHasRequestedDeadTimeCorrection = true },
-                new LockMassCorrectionParameters { DoCorrection = true, ExpectedMz = 785.8421 }, new ApexParameters { PerformMseWorkflow = true });
+                new LockMassCorrectionParameters { DoCorrection = true, ExpectedMz = 785.8421 }, new ApexParameters { PerformMseWorkflow = true, ThresholdParameters = new ApexThresholdParameters { ThresholdMode = ApexThresholdMode.Manual } });
             Runs = RunNames.Select(name =>
             {
                 var raw = Root.CreateSubdirectory(name + ".raw");
-                foreach (var file in Directory.GetFiles(Sample("mse_sample.raw")))
+                foreach (var file in Directory.GetFiles(ReaderExportTests.Sample("mse_sample.raw")))
                 {
                     File.Copy(file, Path.Combine(raw.FullName, Path.GetFileName(file)));
                 }
-                var files = Files(name);
-                Directory.CreateDirectory(files.OutputFolder.FullName);
-                Assert.True(tools.CreateApex3DRunner(new ProcessWithFlagFileRunner(new CancelableProcessRunner(CancellationToken.None), files.OutputFolder, files.Apex3DFlagFilename))
-                    .Run(processing, new DiskDirectoryInfo(raw), files.OutputFolder, PlgsCompatibilityMode.On));
-                Assert.True(tools.CreatePeptide3DRunner(new ProcessWithFlagFileRunner(new CancelableProcessRunner(CancellationToken.None), files.OutputFolder, files.Peptide3DFlagFilename))
-                    .Run(new DiskDirectoryInfo(raw), files.Apex3DOutput, files.OutputFolder));
-                files.Apex3DOutput.Delete();
+                MseDataProcessing.Create(name, AnalysisFolder, CancellationToken.None, new MseToolRunnerFactory(new ExecutingAssemblyInfo(), new SystemEnvironment(), new FeatureSwitches()))
+                    .BackgroundExtract(processing, new DiskDirectoryInfo(raw), null);
                 return (IRun)new SampleRun(name, raw);
             }).ToArray();
 
             Search = new IonAccountingSearch { AnalysisFolder = AnalysisFolder };
-            Results = Search.RunSearch(Runs, Parameters(Sample("sample.fasta")), Observer.Create<SearchProgressDescription>(Progress.Add), CancellationToken.None);
+            Results = Search.RunSearch(Runs, Parameters(ReaderExportTests.Sample("sample.fasta")), Observer.Create<SearchProgressDescription>(Progress.Add), CancellationToken.None);
         }
 
         public DirectoryInfo Root { get; }
@@ -80,16 +73,6 @@ namespace SyreVik.Tests
                 MaximumProteinMassUnit = MassUnit.KiloDalton,
                 FalseDiscoveryRate = 4
             };
-        }
-
-        public static string Sample(string name)
-        {
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(directory.FullName, "samples")))
-            {
-                directory = directory.Parent;
-            }
-            return Path.Combine(directory.FullName, "samples", name);
         }
 
         public void Dispose()
@@ -162,7 +145,7 @@ namespace SyreVik.Tests
             try
             {
                 Assert.Throws<InvalidOperationException>(() => search.RunSearch(new[] { run },
-                    SearchedSample.Parameters(SearchedSample.Sample("sample.fasta")), Observer.Create<SearchProgressDescription>(progress.Add), CancellationToken.None));
+                    SearchedSample.Parameters(ReaderExportTests.Sample("sample.fasta")), Observer.Create<SearchProgressDescription>(progress.Add), CancellationToken.None));
             }
             finally
             {

@@ -66,9 +66,10 @@ namespace SyreVik.Tests
         }
 
         [Fact]
-        public void Parameters_AreValidOnlyWithADatabankAndEveryNumberInRange()
+        public void Parameters_AreValidOnlyWithADatabankFileAndEveryNumberInRange()
         {
-            var viewModel = ViewModel(new FastaDatabase("Sample", FastaParsingRules.StandardSpaced, "/data/sample.fasta", false));
+            var viewModel = ViewModel(new FastaDatabase("Sample", FastaParsingRules.StandardSpaced, ReaderExportTests.Sample("sample.fasta"), false),
+                new FastaDatabase("Moved", FastaParsingRules.StandardSpaced, "/data/moved.fasta", false));
             var validity = new List<bool>();
             using (viewModel.ParametersAreValid.Subscribe(validity.Add))
             {
@@ -78,10 +79,12 @@ namespace SyreVik.Tests
                 viewModel.PeptideMassTolerance.Text = "10";
                 viewModel.MaxMissedCleavages.Text = "one";
                 viewModel.MaxMissedCleavages.Text = "0";
+                viewModel.SelectedDatabase = viewModel.Databases[1];
+                viewModel.SelectedDatabase = viewModel.Databases[0];
                 viewModel.SelectedDatabase = null;
             }
 
-            Assert.Equal(new[] { true, false, true, false, true, false, true, false }, validity);
+            Assert.Equal(new[] { true, false, true, false, true, false, true, false, true, false }, validity);
             Assert.Equal(4, viewModel.GetParameters().FalseDiscoveryRate);
         }
 
