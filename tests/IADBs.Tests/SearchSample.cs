@@ -6,6 +6,11 @@ using System.Linq;
 using System.Text;
 using BinaryFormat;
 using Talrelor.Schema;
+using Xunit;
+
+// IADBs keeps its registries in static members, one search per process, so the tests that run
+// its Main take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace IADBs.Tests
 {
