@@ -10,6 +10,12 @@ namespace SyreVik {
     using Nonlinear.Atlanta.Extensions;
     using Nonlinear.Rothbury.Core;
 
+    public class LockMassCorrectionParameters
+    {
+        public bool DoCorrection { get; set; }
+        public double ExpectedMz { get; set; }
+    }
+
     public class MseDataProcessing {
         private readonly IApex3DRunner apex3DRunner;
         private readonly IPeptide3DRunner peptide3DRunner;

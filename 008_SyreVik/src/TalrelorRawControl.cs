@@ -13,7 +13,7 @@ using WcfRawDataReaderClient;
 
 namespace SyreVik
 {
-    public static partial class TalrelorRawControl
+    public static class TalrelorRawControl
     {
         public static string DriftTimeReaderCommandLineArgument { get { return "driftTimeReader";} }
         public static string ReaderCommandLineArgument { get { return "reader"; } }
@@ -56,6 +56,11 @@ namespace SyreVik
             }
 
             return Enumerable.Empty<ISampleSelectedForImport>();
+        }
+
+        public static FileInfo CrossSectionAreaCalibrationFile(FileSystemInfo folder)
+        {
+            return new FileInfo(Path.Combine(folder.FullName, "mob_cal.csv"));
         }
 
         public static ISampleSelectedForImport CreateImportedFile(FileSystemInfo folder, ImportWizardParameters wizardParameters,

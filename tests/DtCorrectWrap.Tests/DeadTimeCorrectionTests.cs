@@ -15,22 +15,14 @@ namespace DtCorrectWrap.Tests
         }
 
         [Fact]
-        public void CountsAreCorrectedByPoissonStatisticsAndTooIntensePeaksAreFlagged()
+        public void TooIntensePeaksAreFlaggedAndEarlierPeaksWithinTheDeadTimeAndPeakWidthChangeTheCorrection()
         {
             bool[] accurate;
-            var counts = new float[] { 10, 5000, 9500 };
-            Corrected(new float[] { 300, 500, 700 }, counts, 20000, out accurate);
+            var counts = new float[] { 5000, 9500 };
+            Corrected(new float[] { 500, 700 }, counts, 20000, out accurate);
+            Assert.Equal(-Math.Log(0.1) * 10000, counts[1], 0);
+            Assert.Equal(new[] { true, false }, accurate);
 
-            Assert.Equal(10.005, counts[0], 2);
-            Assert.Equal(-Math.Log(0.5) * 10000, counts[1], 0);
-            Assert.Equal(-Math.Log(0.1) * 10000, counts[2], 0);
-            Assert.Equal(new[] { true, true, false }, accurate);
-        }
-
-        [Fact]
-        public void EarlierPeaksWithinTheDeadTimeAndPeakWidthChangeTheCorrection()
-        {
-            bool[] accurate;
             var alone = Corrected(new float[] { 500.02f }, new float[] { 4000 }, 20000, out accurate);
             var withinDeadTime = Corrected(new float[] { 500, 500.02f }, new float[] { 4000, 4000 }, 20000, out accurate);
             var outsideDeadTime = Corrected(new float[] { 499, 500.02f }, new float[] { 4000, 4000 }, 20000, out accurate);

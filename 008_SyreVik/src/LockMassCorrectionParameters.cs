@@ -1,8 +1,0 @@
-namespace SyreVik
-{
-    public class LockMassCorrectionParameters
-    {
-        public bool DoCorrection { get; set; }
-        public double ExpectedMz { get; set; }
-    }
-}
