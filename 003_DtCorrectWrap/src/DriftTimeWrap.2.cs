@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.IO;
 using DtCorrectWrap.UnsafeStructures;
@@ -48,10 +47,6 @@ namespace DtCorrectWrap
         /// </summary>
         public unsafe IIndexedDriftTimeBin ReadSpectrum(int scanIndex, int driftTimeBinIndex)
         {
-            if (driftTimeBinIndex < 0 || driftTimeBinIndex >= this.cdt->DriftBinCount)
-            {
-                throw new ArgumentOutOfRangeException("driftTimeBinIndex");
-            }
             this.EnsureSpectrumIsLoaded(scanIndex);
             var start = this.cdt->BinStarts[driftTimeBinIndex];
             var count = this.cdt->BinStarts[driftTimeBinIndex + 1] - start;
