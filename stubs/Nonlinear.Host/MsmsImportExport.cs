@@ -9,21 +9,19 @@ namespace MsmsImportExport
     {
         private const double ProtonMass = 1.007276466812;
 
-        private MassCharge(double mz, int charge)
+        private MassCharge(double mz)
         {
             MZ = mz;
-            Charge = charge;
         }
 
         public double MZ { get; }
-        public int Charge { get; }
 
         /// <summary>
         /// MH+ is the singly protonated mass, so z protons give (MH+ + (z - 1) * proton) / z.
         /// </summary>
         public static MassCharge FromMHPlus(double mhPlus, int charge)
         {
-            return new MassCharge((mhPlus + (charge - 1) * ProtonMass) / charge, charge);
+            return new MassCharge((mhPlus + (charge - 1) * ProtonMass) / charge);
         }
     }
 
