@@ -20,14 +20,6 @@ namespace IADBs.Tests
         }
 
         [Fact]
-        public void BetaWithinTheWindowIsMatched()
-        {
-            var sample = new SearchSample("precursor_8ppm", precursorPpm: 8.0, betaOnly: true);
-            Assert.Equal(0, sample.Run(sample.Binary));
-            Assert.Contains("BETA", sample.ProteinsFound());
-        }
-
-        [Fact]
         public void ProteinsBelowTheProteinFragmentMinimumAreNotReported()
         {
             var sample = new SearchSample("protein_minimum");

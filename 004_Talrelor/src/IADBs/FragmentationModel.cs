@@ -15,13 +15,11 @@ namespace Talrelor.IADBs
         private const int NumAA = 20;
         private static readonly string[] TableNames = { "BAcidic", "BBasic", "YAcidic", "YBasic" };
 
-        private readonly List<ProteinData> _proteins;
         private readonly double[][] _observed = new double[4][];
         private readonly double[][] _potential = new double[4][];
 
         public FragmentationModel(List<ProteinData> proteins)
         {
-            _proteins = proteins;
             for (int t = 0; t < 4; t++)
             {
                 _observed[t] = new double[NumAA * NumAA];

@@ -438,11 +438,6 @@ namespace Talrelor.IADBs
             if (map.TryGetValue("SampleDescription", out value)) InputOutputParams.SampleDescription = value;
         }
 
-        public static class Math_Constants
-        {
-            public const double MASS_PROTON = 1.007276466;
-        }
-
         public class Adduct
         {
             public string Name { get; set; }

@@ -562,7 +562,7 @@ namespace Talrelor.IADBs
         private bool PassesPass2Rules(PepPrecursorProductMatch match, int numBYLMin, bool bCountBySettings, float maxSpreadPPM)
         {
             var products = match.products.Where(p => p.Status != PepPrecursorProductMatch.State.Depleted).ToList();
-            int counted = bCountBySettings ? CountedFragmentsOf(match, products) : products.Count;
+            int counted = bCountBySettings ? CountedFragmentsOf(products) : products.Count;
             if (counted < numBYLMin)
             {
                 return false;
@@ -577,7 +577,7 @@ namespace Talrelor.IADBs
             return spread <= maxSpreadPPM;
         }
 
-        private int CountedFragmentsOf(PepPrecursorProductMatch match, List<PepPrecursorProductMatch.ProductMatch> products)
+        private int CountedFragmentsOf(List<PepPrecursorProductMatch.ProductMatch> products)
         {
             if (_processingParams.NoLossScoring)
             {

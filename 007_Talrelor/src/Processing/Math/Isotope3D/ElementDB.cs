@@ -6,8 +6,7 @@ using System.Text.RegularExpressions;
 namespace Talrelor.Processing.Math.Isotope3D
 {
     /// <summary>
-    /// Stable isotopes (mass, natural abundance) of the elements found in peptides and their
-    /// common modifications and adducts.
+    /// Stable isotopes (mass, natural abundance) of the elements of peptides.
     /// </summary>
     public static class ElementDB
     {
@@ -20,14 +19,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             Carbon = 6,
             Nitrogen = 7,
             Oxygen = 8,
-            Fluorine = 9,
-            Sodium = 11,
-            Phosphorus = 15,
-            Sulfur = 16,
-            Chlorine = 17,
-            Potassium = 19,
-            Bromine = 35,
-            Iodine = 53
+            Sulfur = 16
         }
 
         /// <summary>
@@ -65,14 +57,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 new Element(CElement.Carbon, "C", new[] { 12.0, 13.0033548378 }, new[] { 0.9893, 0.0107 }),
                 new Element(CElement.Nitrogen, "N", new[] { 14.0030740048, 15.0001088982 }, new[] { 0.99636, 0.00364 }),
                 new Element(CElement.Oxygen, "O", new[] { 15.99491461956, 16.99913170, 17.9991610 }, new[] { 0.99757, 0.00038, 0.00205 }),
-                new Element(CElement.Fluorine, "F", new[] { 18.99840322 }, new[] { 1.0 }),
-                new Element(CElement.Sodium, "Na", new[] { 22.9897692809 }, new[] { 1.0 }),
-                new Element(CElement.Phosphorus, "P", new[] { 30.97376163 }, new[] { 1.0 }),
-                new Element(CElement.Sulfur, "S", new[] { 31.97207100, 32.97145876, 33.96786690, 35.96708076 }, new[] { 0.9499, 0.0075, 0.0425, 0.0001 }),
-                new Element(CElement.Chlorine, "Cl", new[] { 34.96885268, 36.96590259 }, new[] { 0.7576, 0.2424 }),
-                new Element(CElement.Potassium, "K", new[] { 38.96370668, 39.96399848, 40.96182576 }, new[] { 0.932581, 0.000117, 0.067302 }),
-                new Element(CElement.Bromine, "Br", new[] { 78.9183371, 80.9162906 }, new[] { 0.5069, 0.4931 }),
-                new Element(CElement.Iodine, "I", new[] { 126.904473 }, new[] { 1.0 })
+                new Element(CElement.Sulfur, "S", new[] { 31.97207100, 32.97145876, 33.96786690, 35.96708076 }, new[] { 0.9499, 0.0075, 0.0425, 0.0001 })
             }.ToDictionary(e => e.Id);
 
         /// <summary>
@@ -94,13 +79,13 @@ namespace Talrelor.Processing.Math.Isotope3D
         }
 
         /// <summary>
-        /// Reads a formula such as "C6H12O6" or "C2 H5 Cl" into atom counts per element; false for an
+        /// Reads a formula such as "C6H12O6" or "C2 H6 O" into atom counts per element; false for an
         /// unknown symbol or any other text.
         /// </summary>
         public static bool TryParseComposition(string formula, out Dictionary<CElement, int> elementCounts)
         {
             elementCounts = new Dictionary<CElement, int>();
-            Match match = Regex.Match(formula ?? string.Empty, @"^\s*(?:([A-Z][a-z]?)(\d*)\s*)+$");
+            Match match = Regex.Match(formula, @"^\s*(?:([A-Z][a-z]?)(\d*)\s*)+$");
             if (!match.Success)
             {
                 return false;
