@@ -1,6 +1,5 @@
 namespace Talrelor.IADBs
 {
-
     using System;
     using System.Collections;
     using System.Collections.Generic;

@@ -119,11 +119,6 @@ namespace Talrelor.IADBs
             }
         }
 
-        /// <summary>
-        /// The proteins reported, best first, once Process has run.
-        /// </summary>
-        public List<ProteinMatched> Results { get { return _sortedProts.Where(p => p.stats.IsHit).ToList(); } }
-
         public void Process()
         {
             Setup();
