@@ -119,11 +119,6 @@ namespace Talrelor.IADBs
             }
         }
 
-        /// <summary>
-        /// The proteins reported, best first, once Process has run.
-        /// </summary>
-        public List<ProteinMatched> Results { get { return _sortedProts.Where(p => p.stats.IsHit).ToList(); } }
-
         public void Process()
         {
             Setup();
@@ -562,7 +557,7 @@ namespace Talrelor.IADBs
         private bool PassesPass2Rules(PepPrecursorProductMatch match, int numBYLMin, bool bCountBySettings, float maxSpreadPPM)
         {
             var products = match.products.Where(p => p.Status != PepPrecursorProductMatch.State.Depleted).ToList();
-            int counted = bCountBySettings ? CountedFragmentsOf(match, products) : products.Count;
+            int counted = bCountBySettings ? CountedFragmentsOf(products) : products.Count;
             if (counted < numBYLMin)
             {
                 return false;
@@ -577,7 +572,7 @@ namespace Talrelor.IADBs
             return spread <= maxSpreadPPM;
         }
 
-        private int CountedFragmentsOf(PepPrecursorProductMatch match, List<PepPrecursorProductMatch.ProductMatch> products)
+        private int CountedFragmentsOf(List<PepPrecursorProductMatch.ProductMatch> products)
         {
             if (_processingParams.NoLossScoring)
             {
