@@ -101,6 +101,68 @@ namespace IADBs.Tests
             }
         }
 
+        /// <summary>
+        /// The spectrum holds LFTGHPETLEK also as its sodium adduct at the same retention time;
+        /// the adduct pass reports that precursor as an adduct match of the peptide.
+        /// </summary>
+        [Fact]
+        public void AdductPassFindsTheSodiumAdduct()
+        {
+            const string peptide = "LFTGHPETLEK";
+            var sodium = Tuple.Create(SearchSample.MHPlus(peptide) + 21.981945, SearchSample.RetT(peptide), SearchSample.FragmentIons(peptide));
+            var sample = new SearchSample("adduct", extraPrecursors: new[] { sodium });
+            Assert.Equal(0, sample.Run(sample.Binary, "0", "out", "-searchAdducts", "1", "-adducts", "Na:22.989221"));
+
+            var peptides = File.ReadAllLines(sample.Output("_IA_final_peptide.csv"));
+            Assert.Contains(peptides, l => l.Contains("," + peptide + ",") && l.Contains(",ADDUCT,"));
+        }
+
+        /// <summary>
+        /// DELTA is the reference at 50 fmol: it comes back at 50 fmol, and every other protein's
+        /// amount is its top-3 precursor intensity over the reference's intensity per fmol, in
+        /// the final protein CSV and the workflow XML alike.
+        /// </summary>
+        [Fact]
+        public void AbsoluteQuantitationAgainstAReferenceProtein()
+        {
+            var sample = new SearchSample("absquan");
+            Assert.Equal(0, sample.Run(sample.Binary, "0", "out", "-proteinForAbsQuan", "DELTA", "-proteinAmtForAbsQuan", "50"));
+
+            var rows = File.ReadAllLines(sample.Output("_IA_final_protein.csv")).Skip(1).Select(l => l.Split(','))
+                .ToDictionary(r => r[1].Trim('"'));
+            Func<string, int, double> value = (entry, column) => double.Parse(rows[entry][column], System.Globalization.CultureInfo.InvariantCulture);
+            double countsPerFmol = value("DELTA", 11) / 50;
+            Assert.Equal(50.0, value("DELTA", 12), 3);
+            Assert.Equal(value("ALPHA", 11) / countsPerFmol, value("ALPHA", 12), 3);
+            Assert.Equal(value("ALPHA", 12) * value("ALPHA", 4) * 1e-6, value("ALPHA", 13), 3);
+            var proteins = XDocument.Load(sample.Output("_IA_workflow.xml")).Descendants("PROTEIN")
+                .ToDictionary(p => p.Element("ENTRY").Value, p => p.Element("AQ_FMOLES").Value);
+            Assert.Equal("50.0000", proteins["DELTA"]);
+            Assert.Equal(rows["BETA"][12], proteins["BETA"]);
+        }
+
+        /// <summary>
+        /// The database holds its own decoy, and the spectrum one of its peptides: the decoy is
+        /// reported only with -outputDistractionProteins, and the debug CSV files are written only
+        /// with -saveDebug.
+        /// </summary>
+        [Fact]
+        public void DecoyAndDebugSwitchesChangeTheOutput()
+        {
+            const string decoyPeptide = "DLGEAPSVFNK";
+            var sample = new SearchSample("switches", extraProteins: ">REVERSE1 Decoy protein\nMK" + decoyPeptide + "R\n",
+                iaParams: "<DISTRACTION_TYPE VALUE=\"Regular\" />", falsePositiveRate: 100,
+                extraPrecursors: new[] { Tuple.Create(SearchSample.MHPlus(decoyPeptide), 5.0f, SearchSample.FragmentIons(decoyPeptide)) });
+            Assert.Equal(0, sample.Run(sample.Binary));
+            Assert.DoesNotContain("REVERSE1", sample.ProteinsFound());
+            Assert.False(File.Exists(sample.Output("pass1raw.csv")));
+
+            Assert.Equal(0, sample.Run(sample.Binary, "0", "out", "-outputDistractionProteins", "1", "-saveDebug", "1"));
+            Assert.Contains("REVERSE1", sample.ProteinsFound());
+            Assert.True(File.Exists(sample.Output("pass0raw.csv")));
+            Assert.True(File.Exists(sample.Output("Pass2MissedPrecursors.csv")));
+        }
+
         [Fact]
         public void HelpAndBadArgumentsPrintTheUsageAndFail()
         {
@@ -111,6 +173,7 @@ namespace IADBs.Tests
             {
                 Assert.NotEqual(0, Program.Main(new[] { "-help" }));
                 Assert.NotEqual(0, Program.Main(new[] { "-pep3DFileName", "missing.bin", "-unknown" }));
+                Assert.NotEqual(0, Program.Main(new[] { "-searchAdducts", "2", "-adducts", "Na", "-responseFactor", "x" }));
             }
             finally
             {
@@ -120,6 +183,9 @@ namespace IADBs.Tests
             Assert.Contains("Usage:", text);
             Assert.Contains("Unrecognized argument: -unknown", text);
             Assert.Contains("Missing required argument -paraXMLFileName", text);
+            Assert.Contains("-searchAdducts takes 0 or 1, not 2", text);
+            Assert.Contains("-adducts takes <name>:<mass>, not Na", text);
+            Assert.Contains("-responseFactor takes a positive number, not x", text);
         }
     }
 }

@@ -68,11 +68,36 @@ namespace IADBs.Tests
             return masses;
         }
 
+        public static double MHPlus(string peptide)
+        {
+            return ResidueMasses(peptide).Sum() + Water + Proton;
+        }
+
+        /// <summary>
+        /// The retention time of a peptide of the spectrum.
+        /// </summary>
+        public static float RetT(string peptide)
+        {
+            return 1.0f + 0.3f * Peptides().ToList().IndexOf(peptide);
+        }
+
+        /// <summary>
+        /// The b and y ions of a peptide of the spectrum.
+        /// </summary>
+        public static double[] FragmentIons(string peptide)
+        {
+            var masses = ResidueMasses(peptide);
+            return Enumerable.Range(1, peptide.Length - 1).SelectMany(i => new[]
+                { masses.Take(i).Sum() + Proton, masses.Skip(peptide.Length - i).Sum() + Water + Proton }).ToArray();
+        }
+
         /// <param name="precursorPpm">error added to every precursor mass</param>
         /// <param name="maxFragments">b and y ions kept per peptide</param>
         /// <param name="betaOnly">when set, the two options apply only to the Beta peptides</param>
+        /// <param name="extraPrecursors">more precursors: MH+, retention time and the MH+ of their products</param>
         public SearchSample(string name, double precursorPpm = 0, int maxFragments = 100, bool betaOnly = false,
-            string extraProteins = "", string iaParams = "", bool withBetaProtein = true)
+            string extraProteins = "", string iaParams = "", bool withBetaProtein = true,
+            IEnumerable<Tuple<double, float, double[]>> extraPrecursors = null, int falsePositiveRate = 4)
         {
             Dir = Path.Combine(Path.GetTempPath(), "iadbs_tests", name);
             if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
@@ -81,7 +106,7 @@ namespace IADBs.Tests
             File.WriteAllText(Fasta, ">ALPHA Alpha protein\n" + Alpha + (withBetaProtein ? "\n>BETA Beta protein\n" + Beta : "") + "\n>DELTA Delta protein\n" + Delta +
                 "\n>ABSENT Absent protein\n" + Absent + "\n" + extraProteins);
             Params = Path.Combine(Dir, "params.xml");
-            File.WriteAllText(Params, ParamsText(iaParams));
+            File.WriteAllText(Params, ParamsText(iaParams, falsePositiveRate));
 
             var le = new List<AMRT>();
             var he = new List<AMRT>();
@@ -106,6 +131,13 @@ namespace IADBs.Tests
                     products.Add(he.Count - 1);
                 }
                 bins.Add(new ProductSpectrum { precursorAmrtID = le.Count - 1, productIDs = products.ToArray() });
+            }
+            foreach (var extra in extraPrecursors ?? new Tuple<double, float, double[]>[0])
+            {
+                le.Add(Amrt(le.Count, true, extra.Item1, extra.Item2, 20000f + 1000f * le.Count));
+                var products = extra.Item3.Select((mh, i) => Amrt(he.Count + i, false, mh, extra.Item2, 3000f + 100f * i)).ToList();
+                he.AddRange(products);
+                bins.Add(new ProductSpectrum { precursorAmrtID = le.Count - 1, productIDs = products.Select(a => a.amrtID).ToArray() });
             }
             WriteBinary(le, he, bins);
             WriteXml(le, he, bins);
@@ -165,7 +197,7 @@ namespace IADBs.Tests
             File.WriteAllText(Xml, sb.ToString());
         }
 
-        private static string ParamsText(string iaParams)
+        private static string ParamsText(string iaParams, int falsePositiveRate)
         {
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<WORKFLOW_TEMPLATE TITLE=\"t\" WORKFLOW_TEMPLATE_ID=\"abc123\">" +
                 "<PROTEINLYNX_QUERY TYPE=\"Databank-search\"><DATABANK_SEARCH_QUERY_PARAMETERS>" +
@@ -173,7 +205,7 @@ namespace IADBs.Tests
                 "<FASTA_FORMAT VALUE=\"AUTO\" /><PRECURSOR_MHP_WINDOW_PPM VALUE=\"-1\" /><PRODUCT_MHP_WINDOW_PPM VALUE=\"-1\" />" +
                 "<NUM_BY_MATCH_FOR_PEPTIDE_MINIMUM VALUE=\"3\" /><NUM_BY_MATCH_FOR_PROTEIN_MINIMUM VALUE=\"7\" />" +
                 "<NUM_PEPTIDE_FOR_PROTEIN_MINIMUM VALUE=\"1\" /><PROTEIN_MASS_MAXIMUM_AMU VALUE=\"250000\" />" +
-                "<FALSE_POSITIVE_RATE VALUE=\"4\" /><DIGESTS><ANALYSIS_DIGESTOR MISSED_CLEAVAGES=\"1\">" +
+                "<FALSE_POSITIVE_RATE VALUE=\"" + falsePositiveRate + "\" /><DIGESTS><ANALYSIS_DIGESTOR MISSED_CLEAVAGES=\"1\">" +
                 "<AMINO_ACID_SEQUENCE_DIGESTOR NAME=\"Trypsin\" /></ANALYSIS_DIGESTOR></DIGESTS>" + iaParams +
                 "</IA_PARAMS></DATABANK_SEARCH_QUERY_PARAMETERS></PROTEINLYNX_QUERY></WORKFLOW_TEMPLATE>";
         }
@@ -181,12 +213,12 @@ namespace IADBs.Tests
         /// <summary>
         /// Runs IADBs.exe's Main with the plug-in's switches and returns its exit code.
         /// </summary>
-        public int Run(string spectrum, string writeBinary = "0", string outDir = "out")
+        public int Run(string spectrum, string writeBinary = "0", string outDir = "out", params string[] options)
         {
             OutDir = Path.Combine(Dir, outDir);
             var args = new[] { "-paraXMLFileName", Params, "-pep3DFileName", spectrum, "-proteinFASTAFileName", Fasta,
                 "-outPutDirName", OutDir, "-outputUserDirName", OutDir, "-WriteBinary", writeBinary, "-WriteXML", "1" };
-            return Program.Main(args);
+            return Program.Main(args.Concat(options).ToArray());
         }
 
         public string OutDir;

@@ -19,7 +19,10 @@ namespace Talrelor.IADBs
         private static readonly string[] Switches =
         {
             "-paraXMLFileName", "-pep3DFileName", "-proteinFASTAFileName", "-outPutDirName",
-            "-outputUserDirName", "-WriteBinary", "-WriteXML"
+            "-outputUserDirName", "-WriteBinary", "-WriteXML", "-searchAdducts", "-adducts", "-noAdductsAbovePrecursorZ",
+            "-proteinForAbsQuan", "-proteinAmtForAbsQuan", "-responseFactor", "-includeOnlySILACPrecursorPairs",
+            "-includeOnlySILACFragmentPairs", "-findInternalDiSulfides", "-disablePass2", "-disablePass3", "-saveDebug",
+            "-outputDistractionProteins", "-useOldRTModel"
         };
 
         private readonly StringBuilder _errors = new StringBuilder();
@@ -63,6 +66,11 @@ namespace Talrelor.IADBs
             writer.WriteLine("Usage: {0} -paraXMLFileName <params.xml> -pep3DFileName <run>_Pep3D_Spectrum.bin|.xml", Progname);
             writer.WriteLine("       -proteinFASTAFileName <db.fasta> -outPutDirName <dir> [-outputUserDirName <dir>]");
             writer.WriteLine("       [-WriteBinary 0|1] [-WriteXML 0|1]");
+            writer.WriteLine("       [-searchAdducts 0|1] [-adducts <name>:<mass>[,<name>:<mass>...]] [-noAdductsAbovePrecursorZ 0|1]");
+            writer.WriteLine("       [-proteinForAbsQuan <header text>] [-proteinAmtForAbsQuan <fmol>] [-responseFactor <counts per fmol>]");
+            writer.WriteLine("       [-includeOnlySILACPrecursorPairs 0|1] [-includeOnlySILACFragmentPairs 0|1] [-findInternalDiSulfides 0|1]");
+            writer.WriteLine("       [-disablePass2 0|1] [-disablePass3 0|1] [-saveDebug 0|1] [-outputDistractionProteins 0|1]");
+            writer.WriteLine("       [-useOldRTModel 0|1]");
         }
 
         public void LogParameters(TextWriter writer)
@@ -106,6 +114,7 @@ namespace Talrelor.IADBs
         {
             var io = InputOutputParams;
             string value;
+            ParseSearchOptions(argMap);
             foreach (var required in new[] { "-paraXMLFileName", "-pep3DFileName", "-proteinFASTAFileName", "-outPutDirName" })
             {
                 if (!argMap.ContainsKey(required))
@@ -159,6 +168,64 @@ namespace Talrelor.IADBs
             {
                 _errors.AppendLine(e.Message);
             }
+        }
+
+        /// <summary>
+        /// The search settings of the command line; each one not given keeps its default.
+        /// </summary>
+        private void ParseSearchOptions(Dictionary<string, string> argMap)
+        {
+            var p = Parameters;
+            var io = InputOutputParams;
+            string value;
+            Func<string, bool, bool> flag = (name, current) => argMap.TryGetValue(name, out value) ? ParseFlag(name, value) : current;
+            p.SearchAdducts = flag("-searchAdducts", p.SearchAdducts);
+            p.NoAdductsAbovePrecursorZ = flag("-noAdductsAbovePrecursorZ", p.NoAdductsAbovePrecursorZ);
+            p.IncludeOnlySILACPrecursorPairs = flag("-includeOnlySILACPrecursorPairs", p.IncludeOnlySILACPrecursorPairs);
+            p.IncludeOnlySILACFragmentPairs = flag("-includeOnlySILACFragmentPairs", p.IncludeOnlySILACFragmentPairs);
+            p.FindInternalDiSulfides = flag("-findInternalDiSulfides", p.FindInternalDiSulfides);
+            p.DisablePass2 = flag("-disablePass2", p.DisablePass2);
+            p.DisablePass3 = flag("-disablePass3", p.DisablePass3);
+            p.UseOldRTModel = flag("-useOldRTModel", p.UseOldRTModel);
+            io.SaveDebug = flag("-saveDebug", io.SaveDebug);
+            io.OutputDistractionProteins = flag("-outputDistractionProteins", io.OutputDistractionProteins);
+            if (argMap.TryGetValue("-adducts", out value))
+            {
+                foreach (var adduct in value.Split(','))
+                {
+                    var parts = adduct.Split(':');
+                    double mass;
+                    if (parts.Length == 2 && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out mass))
+                    {
+                        p.Adducts.Add(new Adduct { Name = parts[0], Mass = mass });
+                    }
+                    else
+                    {
+                        _errors.AppendLine(string.Format("-adducts takes <name>:<mass>, not {0}", adduct));
+                    }
+                }
+            }
+            if (argMap.TryGetValue("-proteinForAbsQuan", out value))
+            {
+                p.ProteinForAbsQuan = value;
+            }
+            p.ProteinAmtForAbsQuan = ParseNumber(argMap, "-proteinAmtForAbsQuan", p.ProteinAmtForAbsQuan);
+            p.ResponseFactor = ParseNumber(argMap, "-responseFactor", p.ResponseFactor);
+        }
+
+        private double ParseNumber(Dictionary<string, string> argMap, string name, double current)
+        {
+            string value;
+            if (!argMap.TryGetValue(name, out value))
+            {
+                return current;
+            }
+            double number;
+            if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number) || number <= 0)
+            {
+                _errors.AppendLine(string.Format("{0} takes a positive number, not {1}", name, value));
+            }
+            return number;
         }
 
         private bool ParseFlag(string name, string value)

@@ -670,7 +670,20 @@ namespace Talrelor.IADBs
                 stats.rmsMassErrProd = (float)Rms(products.Select(p => 1000000.0 * (p.product.MassCal - p.fragment.Mass) / p.fragment.Mass));
                 stats.rmsRTErrProd = Rms(prot.matches.SelectMany(m => m.products.Where(p => p.Status == PepPrecursorProductMatch.State.Matched)
                     .Select(p => (double)(m.parentChild.Parent.RetT - p.product.RetT))));
-                stats.absQuan = (float)(stats.sumTop3PrecursorIntensity / _processingParams.ResponseFactor);
+            }
+            _processingParams.UsedResponseFactor = _processingParams.ResponseFactor;
+            if (!string.IsNullOrEmpty(_processingParams.ProteinForAbsQuan) && _processingParams.ProteinAmtForAbsQuan > 0)
+            {
+                var reference = _sortedProts.FirstOrDefault(p => p.protein.Header.Contains(_processingParams.ProteinForAbsQuan)
+                    && p.stats.sumTop3PrecursorIntensity > 0);
+                if (reference != null)
+                {
+                    _processingParams.UsedResponseFactor = reference.stats.sumTop3PrecursorIntensity / _processingParams.ProteinAmtForAbsQuan;
+                }
+            }
+            foreach (var prot in _sortedProts)
+            {
+                prot.stats.absQuan = (float)(prot.stats.sumTop3PrecursorIntensity / _processingParams.UsedResponseFactor);
             }
         }
 
@@ -786,7 +799,7 @@ namespace Talrelor.IADBs
             var writer = new WorkflowXMLWriter(_le, _he, _parentChildren, _proteins, _params, _reader, _progReporter);
             if (_ioParams.WriteXML)
             {
-                writer.WriteXML(_processingParams.ResponseFactor, _protDictionary, _sortedProts, _homologListPerProteinKey);
+                writer.WriteXML(_processingParams.UsedResponseFactor, _protDictionary, _sortedProts, _homologListPerProteinKey);
             }
             WriteFinalCSVs(hits);
             if (_ioParams.WriteBinary)
@@ -796,7 +809,7 @@ namespace Talrelor.IADBs
             }
             if (_ioParams.WritePLGSExport)
             {
-                writer.WritePLGSExport(_processingParams.ResponseFactor, _protDictionary, _sortedProts, _homologListPerProteinKey);
+                writer.WritePLGSExport(_processingParams.UsedResponseFactor, _protDictionary, _sortedProts, _homologListPerProteinKey);
             }
         }
 
@@ -815,14 +828,15 @@ namespace Talrelor.IADBs
             string basePath = Path.Combine(_ioParams.OutputDir, _ioParams.Basefile);
             using (var protWriter = new StreamWriter(basePath + "_IA_final_protein.csv", false, new UTF8Encoding(false)))
             {
-                protWriter.WriteLine("protein.Key,protein.Entry,protein.Accession,protein.Description,protein.MW,protein.pI,protein.score,protein.falsePositiveRate,protein.coverage,protein.matchedPeptides,protein.matchedProducts,protein.top3PrecursorIntensity");
+                protWriter.WriteLine("protein.Key,protein.Entry,protein.Accession,protein.Description,protein.MW,protein.pI,protein.score,protein.falsePositiveRate,protein.coverage,protein.matchedPeptides,protein.matchedProducts,protein.top3PrecursorIntensity,protein.fmol,protein.ng");
                 foreach (var prot in hits)
                 {
                     protWriter.WriteLine(string.Join(",", prot.protein.Key.ToString(inv), Csv(prot.protein.Entry), Csv(prot.protein.Accession),
                         Csv(prot.protein.Description), prot.protein.Mass.ToString("F4", inv), prot.protein.PI.ToString("F2", inv),
                         prot.stats.protScore.ToString("F4", inv), prot.stats.falsePositiveRate.ToString("F2", inv),
                         prot.stats.sequenceCoverage.ToString("F2", inv), prot.stats.numPepMatches.ToString(inv),
-                        prot.stats.numFragMatches.ToString(inv), prot.stats.sumTop3PrecursorIntensity.ToString("F0", inv)));
+                        prot.stats.numFragMatches.ToString(inv), prot.stats.sumTop3PrecursorIntensity.ToString("F0", inv),
+                        prot.stats.absQuan.ToString("F4", inv), (prot.stats.absQuan * prot.protein.Mass * 1e-6).ToString("F4", inv)));
                 }
             }
             using (var pepWriter = new StreamWriter(basePath + "_IA_final_peptide.csv", false, new UTF8Encoding(false)))
