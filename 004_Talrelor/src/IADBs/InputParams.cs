@@ -22,7 +22,7 @@ namespace Talrelor.IADBs
             "-outputUserDirName", "-WriteBinary", "-WriteXML", "-searchAdducts", "-adducts", "-noAdductsAbovePrecursorZ",
             "-proteinForAbsQuan", "-proteinAmtForAbsQuan", "-responseFactor", "-includeOnlySILACPrecursorPairs",
             "-includeOnlySILACFragmentPairs", "-findInternalDiSulfides", "-disablePass2", "-disablePass3", "-saveDebug",
-            "-outputDistractionProteins", "-useOldRTModel"
+            "-outputDistractionProteins", "-useOldRTModel", "-glycosylationFileName"
         };
 
         private readonly StringBuilder _errors = new StringBuilder();
@@ -70,7 +70,8 @@ namespace Talrelor.IADBs
             writer.WriteLine("       [-proteinForAbsQuan <header text>] [-proteinAmtForAbsQuan <fmol>] [-responseFactor <counts per fmol>]");
             writer.WriteLine("       [-includeOnlySILACPrecursorPairs 0|1] [-includeOnlySILACFragmentPairs 0|1] [-findInternalDiSulfides 0|1]");
             writer.WriteLine("       [-disablePass2 0|1] [-disablePass3 0|1] [-saveDebug 0|1] [-outputDistractionProteins 0|1]");
-            writer.WriteLine("       [-useOldRTModel 0|1]");
+            writer.WriteLine("       [-useOldRTModel 0|1] [-glycosylationFileName <GLYCOSYLATION_MODIFIERS.xml>]");
+            writer.WriteLine("       The glycosylation file's N-LINKED entry turns on the N-linked search, its O-LINKED entry the O-linked one.");
         }
 
         public void LogParameters(TextWriter writer)
@@ -143,7 +144,9 @@ namespace Talrelor.IADBs
             io.Basefile = BaseName(io.SpectrumFile);
             io.RawFile = io.Basefile;
 
-            foreach (var file in new[] { io.ParamsFile, io.SpectrumFile, io.ProteinReaderParams.ProteinFastAFile })
+            string glycosylationFile;
+            argMap.TryGetValue("-glycosylationFileName", out glycosylationFile);
+            foreach (var file in new[] { io.ParamsFile, io.SpectrumFile, io.ProteinReaderParams.ProteinFastAFile, glycosylationFile ?? io.ParamsFile })
             {
                 if (!File.Exists(file))
                 {
@@ -159,6 +162,10 @@ namespace Talrelor.IADBs
                 Directory.CreateDirectory(io.OutputDir);
                 Directory.CreateDirectory(io.UserOutputDir);
                 ReadParamsFile(io.ParamsFile);
+                if (glycosylationFile != null)
+                {
+                    ReadGlycosylationFile(glycosylationFile);
+                }
                 if (!io.IsBinary)
                 {
                     ReadSpectrumParams(io.SpectrumFile);
@@ -339,6 +346,27 @@ namespace Talrelor.IADBs
 
             ReadDigests(ia.Element("DIGESTS"));
             ReadModifications(ia.Element("MODIFICATIONS"));
+        }
+
+        private void ReadGlycosylationFile(string file)
+        {
+            var p = Parameters;
+            using (var reader = XmlReader.Create(file))
+            {
+                foreach (var glycosylation in GlycosylationParameters.FromXML(reader))
+                {
+                    if (glycosylation.GType == GlycoDB.GlycoType.N_LINKED)
+                    {
+                        p.NLinkedParams = glycosylation;
+                        p.FindNGlycoIons = true;
+                    }
+                    else
+                    {
+                        p.OLinkedParams = glycosylation;
+                        p.FindOGlycoIons = true;
+                    }
+                }
+            }
         }
 
         private void ReadDigests(XElement digests)

@@ -162,7 +162,7 @@ namespace Talrelor.IADBs
 				);
 			var motif = new Regex(glycoDB.GParams.Motif, RegexOptions.Compiled);
 			Regex nLinkedMotif = null;
-			if (!isNLinked)
+			if (!isNLinked && _processingParams.NLinkedParams != null)
 			{
 				nLinkedMotif = new Regex(_processingParams.NLinkedParams.Motif, RegexOptions.Compiled);
 			}
@@ -543,13 +543,44 @@ namespace Talrelor.IADBs
 			return hasMotif;
 		}
 
+		/// <summary>
+		/// Adds as GD fragments the products that a chain of glycan deltas joins to the product at
+		/// minMass, the peptide plus one HexNAc; products the match already holds are not added
+		/// again.
+		/// </summary>
 		void FindDeltaMassGlycoFragments(double minMass, PepPrecursorProductMatch match, DeltaMassSearch deltaMassSearch)
 		{
+			double window = GetMuWindowFromPPM(minMass, _processingParams.ProdMuWindowPPM * 1.5f);
+			var graph = deltaMassSearch.Search(match.parentChild.Parent, match.parentChild.Children.Where(child => child.MassCal >= minMass - window));
+			var found = new HashSet<int>(match.products.Select(prod => prod.product.ID));
+			var reached = new Queue<Node<AmrtData, DeltaMass>>(graph.Nodes.Where(node => Math.Abs(node.Data.MassCal - minMass) <= window));
+			while (reached.Count > 0)
+			{
+				foreach (var edge in reached.Dequeue().OutEdges)
+				{
+					if (found.Add(edge.ToNode.Data.ID))
+					{
+						match.products.Add(new PepPrecursorProductMatch.ProductMatch()
+						{
+							fragment = new Fragment()
+							{
+								Kind = Fragment.Type.GD,
+								position = 1,
+								Mass = edge.FromNode.Data.MassCal + edge.Data.mass,
+								DeltaMass = edge.Data.mass,
+								Loss = Neutral.LossType.None
+							},
+							product = edge.ToNode.Data
+						});
+						reached.Enqueue(edge.ToNode);
+					}
+				}
+			}
 		}
 
 		/// <summary>
-		/// Requires the ion to be a possible glyco ion. Only products that were matched as
-		/// product-only, or that are homolog-unmatched, are counted.
+		/// Requires the ion to be a possible glyco ion. Only products still free, or that are
+		/// homolog-unmatched, are counted.
 		/// </summary>
 		bool PassesGlycoPepRules(PepPrecursorProductMatch match)
 		{
@@ -568,8 +599,8 @@ namespace Talrelor.IADBs
 				int n203 = 0;
 				int nTell = 0;
 				// Lazy query, so it is re-evaluated for each required tell below.
-				IEnumerable<PepPrecursorProductMatch.ProductMatch> discoveredFragments = match.products.Where(prod => (prod.product.Status == AmrtData.State.Matched &&
-																						prod.Status == PepPrecursorProductMatch.State.Matched) ||
+				IEnumerable<PepPrecursorProductMatch.ProductMatch> discoveredFragments = match.products.Where(prod => (prod.product.Status == AmrtData.State.Free &&
+																						prod.Status == PepPrecursorProductMatch.State.Free) ||
 																						prod.Status == PepPrecursorProductMatch.State.HomologUnMatched);
 				// Count up the fragments that we did find...
 				foreach (PepPrecursorProductMatch.ProductMatch frag in discoveredFragments)

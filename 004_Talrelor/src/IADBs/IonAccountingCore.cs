@@ -138,12 +138,12 @@ namespace Talrelor.IADBs
             RawMatch(false);
             Deplete(false);
             Pass2Depletion();
-            SweepPass();
             VariableMods();
             ProcessedPeptides();
             PartialDigestPeptides();
             FindDiSulfides();
             FindGlycosylations();
+            SweepPass();
 
             var matched = DepleteInternal();
             ConvertPepFrag2ToPepFrag1(matched);
@@ -842,7 +842,7 @@ namespace Talrelor.IADBs
             using (var pepWriter = new StreamWriter(basePath + "_IA_final_peptide.csv", false, new UTF8Encoding(false)))
             using (var fragWriter = new StreamWriter(basePath + "_IA_final_fragment.csv", false, new UTF8Encoding(false)))
             {
-                const string pepHeader = "protein.Accession,peptide.Sequence,peptide.Start,peptide.MatchType,peptide.Modifications,peptide.MHPlus,peptide.score,precursor.ID,precursor.MHPlus,precursor.RetT,precursor.Intensity,precursor.MassErrorPPM";
+                const string pepHeader = "protein.Accession,peptide.Sequence,peptide.Start,peptide.MatchType,peptide.Modifications,peptide.MHPlus,peptide.score,precursor.ID,precursor.MHPlus,precursor.RetT,precursor.Intensity,precursor.MassErrorPPM,peptide.Glycan";
                 pepWriter.WriteLine(pepHeader);
                 fragWriter.WriteLine(pepHeader + ",fragment.Ion,fragment.MHPlus,product.ID,product.MHPlus,product.RetT,product.Intensity,product.MassErrorPPM");
                 foreach (var prot in hits)
@@ -854,7 +854,8 @@ namespace Talrelor.IADBs
                             (match.pepData.sequence.Start + 1).ToString(inv), PepPrecursorProductMatch.MatchTypeToString(match.pepMatchType),
                             Csv(ModificationDescription.CreateModString(match.pepData.Modifications)), match.pepData.Mass.ToString("F4", inv),
                             match.statistics.pepScore.ToString("F4", inv), parent.ID.ToString(inv), parent.MassCal.ToString("F4", inv),
-                            parent.RetT.ToString("F4", inv), parent.Counts.ToString("F0", inv), match.statistics.massErrPPM.ToString("F2", inv));
+                            parent.RetT.ToString("F4", inv), parent.Counts.ToString("F0", inv), match.statistics.massErrPPM.ToString("F2", inv),
+                            Csv(match.glycan));
                         pepWriter.WriteLine(pepLine);
                         foreach (var prod in match.products.Where(p => p.Status == PepPrecursorProductMatch.State.Matched))
                         {
