@@ -117,7 +117,7 @@ namespace IADBs.Tests
                 bool changed = !betaOnly || betaPeptides.Contains(peptide);
                 var masses = ResidueMasses(peptide);
                 float rt = 1.0f + 0.3f * le.Count;
-                double mh = masses.Sum() + Water + Proton;
+                double mh = MHPlus(peptide);
                 le.Add(Amrt(le.Count, true, mh * (1 + (changed ? precursorPpm : 0) * 1e-6), rt, 20000f + 1000f * le.Count));
                 var products = new List<int>();
                 int keep = changed ? maxFragments : 100;

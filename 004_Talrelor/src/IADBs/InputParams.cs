@@ -146,7 +146,7 @@ namespace Talrelor.IADBs
 
             string glycosylationFile;
             argMap.TryGetValue("-glycosylationFileName", out glycosylationFile);
-            foreach (var file in new[] { io.ParamsFile, io.SpectrumFile, io.ProteinReaderParams.ProteinFastAFile, glycosylationFile ?? io.ParamsFile })
+            foreach (var file in new[] { io.ParamsFile, io.SpectrumFile, io.ProteinReaderParams.ProteinFastAFile, glycosylationFile }.Where(file => file != null))
             {
                 if (!File.Exists(file))
                 {
