@@ -1601,7 +1601,7 @@ namespace BinaryFormat
                     var fields = tType.GetFields().SelectMany(field => field.GetCustomAttributes(typeof(ColumnNameAttribute), false).Select(attr => new { field = field, attr = attr })).Select(d => new { field = d.field, colAttr = d.attr as ColumnNameAttribute }).Select(t => new Tuple<string, System.Reflection.FieldInfo>(t.colAttr.Name, t.field)).ToDictionary(t => t.Item1, t => t.Item2);
 
                     // Get column readers
-                    var columnConverters = new List<ColumnConverter<T>>();
+                    var columnConverters = new List<ColumnConverter<object>>();
                     foreach (var columnInfo in outputSchema.Columns)
                     {
                         // Columns present in T but not in the file are skipped, so those members
@@ -1609,7 +1609,7 @@ namespace BinaryFormat
                         // ignored.
                         if (recordSchema.HasColumn(columnInfo.Key))
                         {
-                            var reader = GetColumnConverter<T>(properties, fields, tableName, columnInfo.Key, columnInfo.Value);
+                            var reader = GetColumnConverter<object>(properties, fields, tableName, columnInfo.Key, columnInfo.Value);
                             // A null converter means no attributed field or property names this
                             // column. The column is then left out instead of failing.
                             if (reader != null)
@@ -1624,14 +1624,14 @@ namespace BinaryFormat
                     {
                     	// A new T is built for each record, and each converter writes one member
                     	// of it.
-                    	var val = new T();
+                    	object val = new T();
 
                         foreach (var conv in columnConverters)
                         {
                             conv(bufferReader, val);
                         }
 
-                        yield return val;
+                        yield return (T)val;
                     }
                 }
             }
@@ -1821,7 +1821,7 @@ namespace BinaryFormat
 
                 foreach (var buffer in GetRecords(tableName))
                 {
-                    var obj = new T();
+                    object obj = new T();
                     for (int i = 0; i < mapping.Count; ++i)
                     {
                         var mapInfo = mapping[i];
@@ -1830,7 +1830,7 @@ namespace BinaryFormat
                         buffer.ReadField(obj, mapInfo.ColumnDescription, buffer.ColOffset(mapInfo.Name), mapInfo.memberInfo);
                     }
 
-                    yield return obj;
+                    yield return (T)obj;
                 }
             }
         }
