@@ -155,7 +155,7 @@ namespace BinaryFormat
                 }
                 // The type is null if the member is neither a field nor a property, and this line
                 // would then throw before the null check below.
-                var arrayCheck = t.IsArray;
+                var arrayCheck = t.IsArray && t != typeof(char[]);
                 if (arrayCheck)
                 {
                     // An array column is described by its element type and flagged as an array,
