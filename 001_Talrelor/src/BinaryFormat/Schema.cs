@@ -226,7 +226,7 @@ namespace BinaryFormat
         {
           // Arrays and generic single-argument collections become fpARRAY columns of their element
           // type, and they make the whole record variable-length.
-          bool memberTypeIsArray = memberType.IsArray;
+          bool memberTypeIsArray = memberType.IsArray && memberType != typeof(char[]);
 
           // array is variable
           if (memberTypeIsArray)
