@@ -598,10 +598,9 @@ namespace Talrelor.Select3D
                     string line;
                     while ((line = myFile.ReadLine()) != null)
                     {
-                        // Blank lines and repeated separators produce empty tokens, which MapArgs
-                        // treats as values, so they can overwrite the value of the option before
-                        // them.
-                        args.AddRange(line.Split(new[]{' ', '\t'}));
+                        // Blank lines and repeated separators would produce empty tokens, which
+                        // MapArgs treats as values, so they are dropped here.
+                        args.AddRange(line.Split(new[]{' ', '\t'}, StringSplitOptions.RemoveEmptyEntries));
                     }
                 }
                 var argsArray = args.ToArray();
