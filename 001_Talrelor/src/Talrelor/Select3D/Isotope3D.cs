@@ -390,6 +390,11 @@ namespace Talrelor.Select3D
                                 };
                                 isoList.Add(isotope);
                                 totalCounts = peak.Counts;
+                                peak.IsMassMatched = true;
+                                peak.Exclude = false;
+                                peak.NumMatches += 1;
+                                clusterCount += 1;
+                                multiIsotopeClusterCount += 1;
                             }
                         }
 
