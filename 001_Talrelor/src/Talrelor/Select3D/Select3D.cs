@@ -355,7 +355,7 @@ namespace Talrelor.Select3D
                         // added.
                         var bin = _params.MinLeCenterPixels;
                         var x = ((double)bin) / ph.PeakEx.innerElementCount;
-                        var maxNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(x)));
+                        var maxNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(-x)));
                         return ph.PeakEx.nonZeroElementCount >= maxNonZeros;
                     });
                 }
@@ -368,7 +368,7 @@ namespace Talrelor.Select3D
                             return true;
                         var bin = _params.MinHeCenterPixels;
                         var x = ((double)bin) / ph.PeakEx.innerElementCount;
-                        var maxNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(x)));
+                        var maxNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(-x)));
                         return (ph.PeakEx.nonZeroElementCount >= maxNonZeros);
                     });
                 }
@@ -1133,7 +1133,7 @@ namespace Talrelor.Select3D
                     {
                         // The neutral mass delta is divided by each charge from MatchMassMaxZ down
                         // to 1, so the same delta is searched at every charge.
-                        var massToCheck = targetMass / curChargeState;
+                        var massToCheck = peakHolder.Peak.m_z + (targetMass - peakHolder.Peak.m_z) / curChargeState;
                         // Calculate mass delta using MS resolution and massTolerance options (i.e. MatchMassWindowFactor)
                         var deltaMass = massToCheck / _params.MsResolution;
                         var resolutionMass = deltaMass * _params.MatchMassWindowFactor;
@@ -1234,8 +1234,10 @@ namespace Talrelor.Select3D
                 throw new ArgumentNullException("peakHolders");
 
             peakHolders.Sort(PeakHolder.SortByMassAscending());
-            // The list must be non-empty, because Last throws on an empty list. The chain search
+            // An empty list has nothing to match. The chain search
             // stops once the next expected isotope exceeds this mass.
+            if (peakHolders.Count == 0)
+                return;
             var maxMass = peakHolders.Last().Peak.m_z;
 
             var maxCharge = chargeStateZ;
