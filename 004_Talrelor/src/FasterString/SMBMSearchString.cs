@@ -70,22 +70,26 @@ namespace FasterString
 
         #region collapse SearchStringSMBMStateInitialize()
         /// <summary>
-        /// Calculates a two-dimensional int array [Length, AlphabetSize] in two passes: (1) initalize everything
-        /// to length, (2) reset those values for the characters of the pattern (the stored minimum skip amount)
+        /// Calculates a two-dimensional int array [Length, AlphabetSize] in two passes: (1) initalize each row
+        /// to the smallest shift that keeps its matched suffix aligned with a pattern prefix, (2) reset those
+        /// values for the characters of the pattern (the stored minimum skip amount)
         /// </summary>
         private void Initialize()
         {
-            // Every row starts at the pattern length, so a character not in the pattern shifts the
-            // window past it entirely.
+            // Every row starts at the smallest shift past the mismatched position that keeps the
+            // matched suffix aligned with a prefix of the pattern, or the pattern length if none.
             _state = new int[_pattern.Length, AlphabetSize];
             int j;
             for (int k = 0; k < _pattern.Length; k++)
+            {
+                int f = SuffixShift(k);
                 for (int i = 0; i < AlphabetSize; i++)
-                    _state[k, i] = _pattern.Length;
+                    _state[k, i] = f;
+            }
 
             IEnumerable<char> chars = from x in _pattern select x;
             // Only distinct pattern characters need their own entries; the rest keep the
-            // full-length skip.
+            // row's starting skip.
             HashSet<char> charEnum = new HashSet<char>(chars);
 
             for (int n = _pattern.Length, k = 0; k < n; k++)
@@ -99,7 +103,7 @@ namespace FasterString
                         m = 0;
                     else
                     {
-                        m = n;
+                        m = _state[k, (int)c];
                         for (j = k + 1; j < n; j++)
                         {
                             if (_pattern[n - 1 - j] == c)
@@ -111,11 +115,11 @@ namespace FasterString
                                 for (i = 0; i < k; i++)
                                 {
                                     // The shift is kept only if the k characters already matched
-                                    // would still line up after it; otherwise the full length is
-                                    // used.
+                                    // would still line up after it; otherwise the row's starting
+                                    // skip is used.
                                     if (_pattern[n - (j - i)] != _pattern[n - (k - i)])
                                     {
-                                        m = n;
+                                        m = _state[k, (int)c];
                                         break;
                                     }
                                 }
@@ -127,6 +131,18 @@ namespace FasterString
                     _state[k, (int)c] = m;
                 }
             }
+        }
+
+        private int SuffixShift(int k)
+        {
+            int n = _pattern.Length;
+            for (int s = n - k; s < n; s++)
+            {
+                int i = 0;
+                while (i < n - s && _pattern[i] == _pattern[s + i]) i++;
+                if (i == n - s) return s;
+            }
+            return n;
         }
         #endregion
     }
