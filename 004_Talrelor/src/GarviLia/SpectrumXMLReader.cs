@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using Talrelor.Processing.Math.Isotope3D;
@@ -485,19 +486,19 @@ namespace Talrelor.GarviLia
                 if (pieces.Length > fieldcount)
                 {
                     double m;
-                    double.TryParse(pieces[min], out m);                    
+                    double.TryParse(pieces[min], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out m);
                     float r;
-                    float.TryParse(pieces[rt], out r);
+                    float.TryParse(pieces[rt], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r);
                     int c;
                     int.TryParse(pieces[it], out c);
                     float i;
-                    float.TryParse(pieces[counts], out i);
+                    float.TryParse(pieces[counts], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out i);
                     float ity;
-                    float.TryParse(pieces[iITYsd], out ity);
+                    float.TryParse(pieces[iITYsd], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ity);
                     float rts;
-                    float.TryParse(pieces[iRTsd], out rts);
+                    float.TryParse(pieces[iRTsd], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rts);
                     double mas;
-                    double.TryParse(pieces[iMASsd], out mas);
+                    double.TryParse(pieces[iMASsd], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mas);
                     int identifier;
                     int.TryParse(pieces[id], out identifier);
                     if (identifier < 0)
@@ -532,19 +533,19 @@ namespace Talrelor.GarviLia
                     var touchDownRT = 0f;
                     if (_bHasProfileData)
                     {
-                        float.TryParse(pieces[fwhm], out fw);
-                        float.TryParse(pieces[iLifeOffRT], out liftOffRT);
-                        float.TryParse(pieces[iInfUpRT], out infUpRT);
-                        float.TryParse(pieces[iInfDownRT], out infDownRT);
-                        float.TryParse(pieces[iTouchDownRT], out touchDownRT);
+                        float.TryParse(pieces[fwhm], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fw);
+                        float.TryParse(pieces[iLifeOffRT], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out liftOffRT);
+                        float.TryParse(pieces[iInfUpRT], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out infUpRT);
+                        float.TryParse(pieces[iInfDownRT], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out infDownRT);
+                        float.TryParse(pieces[iTouchDownRT], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out touchDownRT);
                     }
 
                     var mobility = 0f;
                     var mobilitySD = 0f;
                     if (_bHasMobilityData)
                     {
-                        float.TryParse(pieces[iMobility], out mobility);
-                        float.TryParse(pieces[iMobilitySD], out mobilitySD);
+                        float.TryParse(pieces[iMobility], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mobility);
+                        float.TryParse(pieces[iMobilitySD], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mobilitySD);
                     }
                     
                     var iFraction2 = 0;
