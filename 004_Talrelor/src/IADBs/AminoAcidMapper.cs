@@ -121,7 +121,7 @@ namespace Talrelor.IADBs
                         if (m.AppliesToAll)
                         {
                             // A mod that applies to all residues adds a full block of 20 letters
-                            // here, yet its null string gives it no offset space below.
+                            // here, and reserves the same block of offset space below.
                             numAA += 20;
                             _modStrings[i] = null;
                             _aminoAcids += "ACDEFGHIKLMNPQRSTVWY";
@@ -146,14 +146,17 @@ namespace Talrelor.IADBs
 
                 }
 
-                // Offsets start after the 20 plain amino acids and grow only by non-null mod
-                // strings; mods "ST" then "M" get offsets 20 and 22.
+                // Offsets start after the 20 plain amino acids and grow by each non-null mod
+                // string, or by 20 for a variable mod that applies to all residues; mods "ST"
+                // then "M" get offsets 20 and 22.
                 int iOffset = 20;
                 for (i = 0; i < ModificationDescription.NumMods(); i++)
                 {
                     _modOffsets[i] = iOffset;
                     if (_modStrings[i] != null)
                         iOffset += _modStrings[i].Length;
+                    else if (!ModificationDescription.GetMod(i).IsFixed)
+                        iOffset += 20;
                 }
             }
             _numAA = numAA;
