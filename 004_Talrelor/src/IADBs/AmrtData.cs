@@ -133,9 +133,9 @@ namespace Talrelor.IADBs
 			// this bin.
 			AmrtData newBin = (AmrtData)this.MemberwiseClone();
 			newBin.ID = newHEID;
-			// Points to this bin, not to this bin's own _original. A clone of a clone therefore
-			// shares state with the clone it was made from, not the root bin.
-			newBin._original = this;
+			// Points to the root bin, so a clone of a clone shares state with the root bin and
+			// every other clone linked to it.
+			newBin._original = this._original ?? this;
 
 			// use m/z of FidMh+1
 			double m_z = MassOrig;
