@@ -272,7 +272,7 @@ namespace Talrelor.IADBs
                             if (protResDict.TryGetValue(otherProtKey, out var protHom))
                             {
                                 if (protHom.stats.hasUniquePeptides != true)
-                                    homologList.Add(new HomologMatch() { HomologMatchID = homKey, SearchResultID = 0, ProteinMatchID = protHom.protein.Key });
+                                    homologList.Add(new HomologMatch() { HomologMatchID = homKey - 1, SearchResultID = 0, ProteinMatchID = protHom.protein.Key });
                             }
                         }
                     }
