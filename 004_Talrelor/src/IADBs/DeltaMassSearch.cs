@@ -1142,8 +1142,9 @@ namespace Talrelor.IADBs
 			// Filter all un-needed ghost nodes
 			{
 				// Repeats until a pass finds nothing to remove. A C-terminal edge survives only
-				// into a node with no outgoing edges, and an N-terminal edge only out of a node
-				// with no incoming edges. This keeps terminal deltas at the ends of chains.
+				// out of a start node or into a node with no outgoing edges, and an N-terminal
+				// edge only into an end node or out of a node with no incoming edges. This keeps
+				// terminal deltas at the ends of chains.
 				bool bFoundGhost = true;
 				List<Edge<AmrtData, DeltaMass>> removeEdge = new List<Edge<AmrtData, DeltaMass>>();
 				while (bFoundGhost)
@@ -1151,12 +1152,12 @@ namespace Talrelor.IADBs
 					bFoundGhost = false;
 					foreach (Edge<AmrtData, DeltaMass> edge in graph.Edges)
 					{
-						if (edge.Data.isCTerm && edge.ToNode.OutEdges.Count() > 0) // 0 count mean the node is at the closest to C-term. We can't desolve the node
+						if (edge.Data.isCTerm && !edge.FromNode.IsMin && edge.ToNode.OutEdges.Count() > 0) // 0 count mean the node is at the closest to C-term. We can't desolve the node
 						{
 							bFoundGhost = true;
 							removeEdge.Add(edge);
 						}
-						else if (edge.Data.isNTerm && edge.FromNode.InEdges.Count() > 0) // for N-term node, that 0 intensity mean the node is at the closest to N-term.
+						else if (edge.Data.isNTerm && !edge.ToNode.IsMax && edge.FromNode.InEdges.Count() > 0) // for N-term node, that 0 intensity mean the node is at the closest to N-term.
 						{
 							bFoundGhost = true;
 							removeEdge.Add(edge);
