@@ -318,8 +318,8 @@ namespace Talrelor.IADBs
                             proteinSequenceLength; subSequenceLength++)
                         {
                             //Stop extending this fragment once an unknown residue is reached
-                            if (DBConstants.IndexOfAA(protein.Sequence[
-                                subSequenceStart + subSequenceLength - 1]) == -1)
+                            if (Enumerable.Range(subSequenceStart, subSequenceLength).Any(
+                                k => DBConstants.IndexOfAA(protein.Sequence[k]) == -1))
                             {
                                 // The break ends the growth from this start only; longer fragments
                                 // would contain the same unknown residue, and the next start is
@@ -366,7 +366,7 @@ namespace Talrelor.IADBs
 
                             foreach (Pair<int, int> subPair in
                                 ReDigest(sequence.GetSubSequence(pair.First, pair.Second),
-                                iDigestion, performMissedCleavages))
+                                iDigestion + 1, performMissedCleavages))
                             {
                                 yield return subPair;
                             }
