@@ -665,9 +665,9 @@ namespace Talrelor.IADBs
                         break;
                     case FastAHeaderType.UNIPROT: // sp|accession|entry_name protein name
                         {
-                            // Delimiters are kept as tokens, so NextToken also returns "|"
-                            // entries. The field after "sp" is therefore the bar itself.
-                            StringTokenizer st = new StringTokenizer( prot.Header, new char[] { '|' }, true );
+                            // Delimiters are not kept as tokens, so the field after "sp" is the
+                            // accession.
+                            StringTokenizer st = new StringTokenizer( prot.Header, new char[] { '|' } );
                             st.NextToken(); // this is "sp" or "tr" static
                             prot.Accession = st.NextToken();
                             StringTokenizer restSt = new StringTokenizer( st.NextToken() );
@@ -995,7 +995,6 @@ namespace Talrelor.IADBs
                     || string.Compare( dbKey, "gb", true ) == 0
                     || string.Compare( dbKey, "emb", true ) == 0
                     || string.Compare( dbKey, "lcl", true ) == 0
-                    || string.Compare( dbKey, "gnl", true ) == 0
                    )
                     {
                         prot.Accession = columbonTokens[ 1 ];
@@ -1010,8 +1009,8 @@ namespace Talrelor.IADBs
                     }
                     else if ( string.Compare( dbKey, "gnl", true ) == 0 && string.Compare( columbonTokens[ 1 ], "db", true ) == 0 )
                     {
-                        st = new StringTokenizer( columbonTokens[ 2 ] );
-                        prot.Accession = st.NextToken();
+                        prot.Accession = columbonTokens[ 2 ];
+                        st = new StringTokenizer( prot.Description );
                         prot.Entry = st.NextToken();
                         prot.Description = GenerateDescription( st );
                     }
