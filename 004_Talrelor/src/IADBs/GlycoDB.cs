@@ -135,11 +135,9 @@ namespace Talrelor.IADBs
                                             break;
                                         }
 
-                                        // The three dehydrated-variant loops reuse the Min of the
-                                        // HexNAc or NeuAc range but always stop at 1. If that Min
-                                        // is greater than 1, the loop body never runs and the
-                                        // method returns an empty list.
-                                        for (int iHexNAcMinus18 = _gParams.MaxHexNAc.Min; iHexNAcMinus18 <= 1; ++iHexNAcMinus18)
+                                        // The three dehydrated-variant loops each run from 0 to 1,
+                                        // independent of the HexNAc or NeuAc range.
+                                        for (int iHexNAcMinus18 = 0; iHexNAcMinus18 <= 1; ++iHexNAcMinus18)
                                         {
                                             totMonosacc = iPen + iDoHex + iMan + iHexA + iHexNac + iNeuAc + iNeuGc + iHexNAcMinus18;
                                             if (totMonosacc > maxMonosacc)
@@ -147,7 +145,7 @@ namespace Talrelor.IADBs
                                                 break;
                                             }
 
-                                            for (int iHexNAcMinus36 = _gParams.MaxHexNAc.Min; iHexNAcMinus36 <= 1; ++iHexNAcMinus36)
+                                            for (int iHexNAcMinus36 = 0; iHexNAcMinus36 <= 1; ++iHexNAcMinus36)
                                             {
                                                 totMonosacc = iPen + iDoHex + iMan + iHexA + iHexNac + iNeuAc + iNeuGc + iHexNAcMinus18 + iHexNAcMinus36;
                                                 if (totMonosacc > maxMonosacc)
@@ -155,7 +153,7 @@ namespace Talrelor.IADBs
                                                     break;
                                                 }
 
-                                                for (int iNeu5AcMinus18 = _gParams.MaxNeuAc.Min; iNeu5AcMinus18 <= 1; ++iNeu5AcMinus18)
+                                                for (int iNeu5AcMinus18 = 0; iNeu5AcMinus18 <= 1; ++iNeu5AcMinus18)
                                                 {
                                                     totMonosacc = iPen + iDoHex + iMan + iHexA + iHexNac + iNeuAc + iNeuGc +
                                                         iHexNAcMinus18 + iHexNAcMinus36 + iNeu5AcMinus18;
@@ -332,11 +330,11 @@ namespace Talrelor.IADBs
                                                 continue;
 
                                             // An N-linked pruning rule on the Man, HexNAc, NeuAc
-                                            // and NeuGc counts. Example: Man 3, HexNAc 1, NeuAc 0
+                                            // and NeuGc counts. Example: Man 3, HexNAc 1, NeuAc 1
                                             // is skipped.
                                             if (_gParams.GType == GlycoType.N_LINKED &&
                                                 cmon_sugar_count_5 <= 2 && cmon_sugar_count_3 > 2 &&
-                                                (cmon_sugar_count_6 == 0 || cmon_sugar_count_7 == 0))
+                                                (cmon_sugar_count_6 != 0 || cmon_sugar_count_7 != 0))
                                                 continue;
 
                                             // Create new PolySaccharide
