@@ -5,6 +5,7 @@ using System.Text;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
+using System.Globalization;
 using Talrelor.Utilities;
 
 namespace Talrelor.IADBs
@@ -320,14 +321,13 @@ namespace Talrelor.IADBs
                         xmlWriter.WriteStartElement("GLYCOSYLATION");
                         xmlWriter.WriteAttributeString("TYPE", (glyParam.GType == GlycoDB.GlycoType.N_LINKED) ? "N-LINKED" : "O-LINKED");
                         xmlWriter.WriteAttributeString("MOTIF", glyParam.Motif);
-                        // F4 and F10 use the current culture, while FromXML parses with XML
-                        // invariant rules. A decimal-comma culture would write values that do not
-                        // read back.
-                        xmlWriter.WriteAttributeString("MAX_SUGAR_MASS", glyParam.MaxMHPlus.ToString("F4"));
+                        // F4 and F10 use the invariant culture, matching the XML invariant rules
+                        // FromXML parses with.
+                        xmlWriter.WriteAttributeString("MAX_SUGAR_MASS", glyParam.MaxMHPlus.ToString("F4", CultureInfo.InvariantCulture));
 
                         xmlWriter.WriteStartElement("SUGAR_BASE");
                         xmlWriter.WriteAttributeString("NAME", glyParam.SugarBaseName);
-                        xmlWriter.WriteAttributeString("MASS", glyParam.SugarBaseMass.ToString("F4"));
+                        xmlWriter.WriteAttributeString("MASS", glyParam.SugarBaseMass.ToString("F4", CultureInfo.InvariantCulture));
                         xmlWriter.WriteEndElement();
 
                         xmlWriter.WriteStartElement("MONO_SACCHARIDES");
@@ -374,7 +374,7 @@ namespace Talrelor.IADBs
                         foreach (var tell in glyParam.FragmentTells)
                         {
                             xmlWriter.WriteStartElement("FRAGMENT_TELL");
-                            xmlWriter.WriteAttributeString("MASS", tell.Mass.ToString("F10"));
+                            xmlWriter.WriteAttributeString("MASS", tell.Mass.ToString("F10", CultureInfo.InvariantCulture));
                             xmlWriter.WriteAttributeString("REQUIRED", tell.Required ? "TRUE" : "FALSE");
                             xmlWriter.WriteAttributeString("EXTEND", tell.Extend ? "TRUE" : "FALSE");
                             xmlWriter.WriteEndElement();
@@ -383,7 +383,7 @@ namespace Talrelor.IADBs
                         foreach (var tell in glyParam.PeptideTells)
                         {
                             xmlWriter.WriteStartElement("PEPTIDE_TELL");
-                            xmlWriter.WriteAttributeString("DELTA_MASS", tell.Mass.ToString("F10"));
+                            xmlWriter.WriteAttributeString("DELTA_MASS", tell.Mass.ToString("F10", CultureInfo.InvariantCulture));
                             xmlWriter.WriteAttributeString("REQUIRED", tell.Required ? "TRUE" : "FALSE");
                             xmlWriter.WriteEndElement();
                         }
@@ -396,7 +396,7 @@ namespace Talrelor.IADBs
                             foreach (var polySac in glyParam.CustomPolySaccharideDB)
                             {
                                 xmlWriter.WriteStartElement("POLY_SACCHARIDE");
-                                xmlWriter.WriteAttributeString("MASS", polySac.Mass.ToString("F10"));
+                                xmlWriter.WriteAttributeString("MASS", polySac.Mass.ToString("F10", CultureInfo.InvariantCulture));
                                 xmlWriter.WriteAttributeString("NAME", polySac.Name);
                                 xmlWriter.WriteEndElement();
                             }
