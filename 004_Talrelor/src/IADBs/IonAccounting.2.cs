@@ -527,7 +527,7 @@ namespace Talrelor.IADBs
                         double prodDelt = prodAmrt.MassCal - product.fragment.Mass;
                         double prodPpm = (1000.0 * 1000.0 * prodDelt) / product.fragment.Mass;
 
-                        if (!(prodPpm < _processingParams.ProdMuWindowPPM)) continue;
+                        if (!(Math.Abs(prodPpm) < _processingParams.ProdMuWindowPPM)) continue;
                         numProds++;
                     }
                 }
@@ -548,7 +548,7 @@ namespace Talrelor.IADBs
                         double prodDelt = prodAmrt.MassCal - product.fragment.Mass;
                         double prodPpm = (1000.0 * 1000.0 * prodDelt) / product.fragment.Mass;
 
-                        if (!(prodPpm < _processingParams.ProdMuWindowPPM)) continue;
+                        if (!(Math.Abs(prodPpm) < _processingParams.ProdMuWindowPPM)) continue;
 
                         int pos = product.fragment.position;
                         // A/B/C and X/Y/Z fill separate maps, so b3 and y3 count as two, but b3
