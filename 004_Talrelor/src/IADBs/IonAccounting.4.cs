@@ -172,9 +172,19 @@ namespace Talrelor.IADBs
                 if (prod.Status == PepPrecursorProductMatch.State.Matched)
                 {
                     prod.Status = PepPrecursorProductMatch.State.Free;
-                    prod.product.Status = AmrtData.State.Free;
+                    // internal fragments never claimed the ion, and ions held by the parent or buddy stay claimed
+                    if (prod.fragment.Kind != Fragment.Type.GF && prod.fragment.Kind != Fragment.Type.GD && prod.fragment.Kind != Fragment.Type.GP &&
+                        !IsIonHeldBy(match.ParentMatch, prod) && !(match.HasBuddyMatch && IsIonHeldBy(match.BuddyMatch[0], prod)))
+                        prod.product.Status = AmrtData.State.Free;
                 }
             }
+        }
+
+        private static bool IsIonHeldBy(PepPrecursorProductMatch other, PepPrecursorProductMatch.ProductMatch prod)
+        {
+            return other != null && other.products.Any(p => (p.Status == PepPrecursorProductMatch.State.Matched ||
+                                                             p.Status == PepPrecursorProductMatch.State.HomologUnMatched) &&
+                                                            p.product.ID == prod.product.ID);
         }
         #endregion
         #region Match
