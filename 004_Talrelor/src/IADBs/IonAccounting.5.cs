@@ -43,7 +43,7 @@ namespace Talrelor.IADBs
 		/// <summary>
 		/// Merges overlapping index ranges in place and yields each merged range as enumeration
 		/// reaches it. A range merges only with ranges after it, and the Contract.Assume requires
-		/// that a later overlapping range never ends before the earlier one, so input ordered by
+		/// that a later range never starts before the earlier one, so input ordered by
 		/// start is expected. Example: (0,5),(3,8),(10,12) yields (0,8) then (10,12).
 		/// </summary>
 		IEnumerable<Tuple<int, int>> CollapseRanges(List<Tuple<int, int>> inRanges)
@@ -58,8 +58,8 @@ namespace Talrelor.IADBs
 					if (rj.Item1 <= ri.Item2)
 					{
 						// merge rj into ri then remove rj from the list
-						Contract.Assume(rj.Item2 >= ri.Item2);
-						ri = new Tuple<int, int>(ri.Item1, rj.Item2);
+						Contract.Assume(rj.Item1 >= ri.Item1);
+						ri = new Tuple<int, int>(ri.Item1, Math.Max(ri.Item2, rj.Item2));
 						// Removing rj shifts the next range into slot j, so j is not advanced
 						// here.
 						inRanges.RemoveAt(j);
@@ -299,6 +299,7 @@ namespace Talrelor.IADBs
 								}
 							}
 
+							heID_pcIdxRange.Sort((a, b) => a.Item1.CompareTo(b.Item1));
 							IEnumerable<Tuple<int, int>> pcRanges = CollapseRanges(heID_pcIdxRange);
 
 							// The ranges index into parentChildByTime, so they must come from that
@@ -665,8 +666,8 @@ namespace Talrelor.IADBs
 					}
 
 
-					matchPassed = passed;   // update this as it is cleared for everything else anyway.
 				}
+				matchPassed = passed;   // update this as it is cleared for everything else anyway.
 			}
 
 			return matchPassed;
