@@ -229,7 +229,7 @@ namespace Talrelor.IADBs {
             IComparer<PepPrecursorProductMatch> comparer = new ListHelper.Comparison2Comparer<PepPrecursorProductMatch>(CompareMatchByRankAndProdInten);
             modifiedMatches.Sort(comparer);
             foreach (PepPrecursorProductMatch modifiedMatch in modifiedMatches) {
-                // The search covers only the free entries kept in place. Where no equal entry
+                // The search covers the kept free entries and earlier inserts. Where no equal entry
                 // exists, ~index is the position that keeps the comparer order; an entry that
                 // compares equal is inserted at whichever equal index the search returns.
                 int index = sortedMatches.BinarySearch(iStartIndex, iFreeMatchesEnd - iStartIndex, modifiedMatch, comparer);
@@ -237,13 +237,14 @@ namespace Talrelor.IADBs {
                     index = ~index;
                 }
                 sortedMatches.Insert(index, modifiedMatch);
+                iFreeMatchesEnd++;
             }
             // After compaction, the slots from iFreeMatchesEnd to the end hold stale copies and
             // non-free matches. Each insert pushes them right by one, so they now start after the
             // inserted matches. Example: 10 entries from iStartIndex 0 hold 6 unchanged free, 2
             // modified and 2 non-free matches. The unchanged ones fill 0–5 and 6–9 are stale. The
             // 2 inserts make 12 entries, so 8–11 are removed.
-            int iNonFreeMatchesStart = iFreeMatchesEnd + modifiedMatches.Count;
+            int iNonFreeMatchesStart = iFreeMatchesEnd;
             sortedMatches.RemoveRange(iNonFreeMatchesStart, sortedMatches.Count - iNonFreeMatchesStart);
         }
 
