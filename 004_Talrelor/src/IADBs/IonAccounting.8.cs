@@ -790,9 +790,8 @@ namespace Talrelor.IADBs
 					PepPrecursorProductMatch pm = _rawMatch[index];
 					if (pm.Status == PepPrecursorProductMatch.State.Free)
 					{
-						// On a tie in fragment count, the intensity bar drops to the smallest
-						// intensity among the tied matches, so every tied match passes the
-						// intensity test below.
+						// On a tie in fragment count, the intensity bar rises to the largest
+						// intensity among the tied matches.
 						if (pm.statistics.numFragsMatched > maxNumFragsMatched)
 						{
 							maxInten = pm.statistics.prodIntensitySum;
@@ -800,7 +799,7 @@ namespace Talrelor.IADBs
 						}
 						else if (pm.statistics.numFragsMatched == maxNumFragsMatched)
 						{
-							maxInten = Math.Min(maxInten, pm.statistics.prodIntensitySum);
+							maxInten = Math.Max(maxInten, pm.statistics.prodIntensitySum);
 						}
 					}
 
