@@ -171,9 +171,10 @@ namespace Talrelor.IADBs
 
                             // Requires fragment ions on both sides of each variable site, using
                             // the partner's site for secondary fragments.
+                            if (matched != null)
+                                matched.SecondaryPep = secondaryPep;
                             if (matched != null && PassesDiSulfideRules(matched, _iDisulfideMod))
                             {
-                                matched.SecondaryPep = secondaryPep;
                                 matched.pepMatchType = PepPrecursorProductMatch.MatchType.DiSulfide;
 
                                 disulfideMatches.Add(matched);
@@ -290,6 +291,9 @@ namespace Talrelor.IADBs
 
                     linkedPep = refLinkedPep;
                     linkedProteinKey = refProt.protein.Key;
+
+                    ModificationDescription disulfideMod = ModificationDescription.GetMod(_iDisulfideMod);
+                    disulfideMod.MassDifference = refLinkedPep.MHPlus - (disulfideMod.MassDifference + 1.0078250321 + 1.0078250321 + 1.007276466);
                 }
 
                 PickBestSecondaryMatch(linkedPep, linkedProteinKey, matched, prodMuWindowPPM, out second);
@@ -528,7 +532,7 @@ namespace Talrelor.IADBs
                         }
 
                         nTermDistForkedPep = iPtmPos + 1;
-                        cTermDistForkedPep = seqLen - iPtmPos;
+                        cTermDistForkedPep = pppMatch.SecondaryPep.sequence.Length - iPtmPos;
                     }
 
                     foreach (PepPrecursorProductMatch.ProductMatch ppm in pppMatch.products)
