@@ -249,10 +249,10 @@ namespace Talrelor.IADBs
                 int aBeforeMod = 0;
                 int cBeforeMod = 0;
 
-                if (i > 0)
+                if (i < aModGroupCount.Length)
                 {
-                    aBeforeMod = aModGroupCount[i - 1] + cModGroupCount[i - 1];
-                    cBeforeMod = aModGroupDist[i - 1];
+                    aBeforeMod = aModGroupCount[i] + cModGroupCount[i];
+                    cBeforeMod = aModGroupDist[i];
                 }
 
                 int aAfterMod = 0;
