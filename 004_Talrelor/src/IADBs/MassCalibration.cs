@@ -298,6 +298,7 @@ namespace Talrelor.IADBs
             int.TryParse(smaxZ, out maxZ);
             _ppmCoefficientsPerZ = new double[maxZ][];
             _bCalGoodPerZ = new bool[maxZ];
+            _rms_error_in_slope = new double[maxZ];
             if (reader.IsEmptyElement) {
                 reader.Read();
                 return;
