@@ -136,8 +136,8 @@ namespace Talrelor.IADBs
             {
                 Double delta1 = weight * (x - m_mean);
                 m_mean += delta1 / m_weightedCount;
-                Double delta2 = weight * (x - m_mean);
-                m_sumVariance += weight * (delta1 * delta2);
+                Double delta2 = x - m_mean;
+                m_sumVariance += delta1 * delta2;
             }
         }
 
