@@ -51,7 +51,7 @@ namespace Talrelor.IADBs
 				{
 					this._builder.Append('+');
 				}
-				else if (PLGSEncoder.g_needsConverting[(int)((byte)c)])
+				else if (c > '\u007f' || PLGSEncoder.g_needsConverting[(int)((byte)c)])
 				{
 					this.strEncodeAscii2UTF8(c, this._builder);
 				}
@@ -83,14 +83,27 @@ namespace Talrelor.IADBs
 			if (inputChar <= '\u07ff')
 			{
 				builder.Append('%');
-				byte b2 = (byte)(192 | inputChar >> 6 & '\u0003');
+				byte b2 = (byte)(192 | inputChar >> 6 & 31);
 				builder.Append(this.toHexChar((byte)(b2 >> 4 & 15)));
 				builder.Append(this.toHexChar((byte)(b2 & 15 & 15)));
 				byte b3 = (byte)(128 | inputChar & '?');
 				builder.Append('%');
 				builder.Append(this.toHexChar((byte)(b3 >> 4 & 15)));
 				builder.Append(this.toHexChar((byte)(b3 & 15 & 15)));
+				return;
 			}
+			byte b4 = (byte)(224 | inputChar >> 12 & 15);
+			builder.Append('%');
+			builder.Append(this.toHexChar((byte)(b4 >> 4 & 15)));
+			builder.Append(this.toHexChar((byte)(b4 & 15)));
+			byte b5 = (byte)(128 | inputChar >> 6 & 63);
+			builder.Append('%');
+			builder.Append(this.toHexChar((byte)(b5 >> 4 & 15)));
+			builder.Append(this.toHexChar((byte)(b5 & 15)));
+			byte b6 = (byte)(128 | inputChar & 63);
+			builder.Append('%');
+			builder.Append(this.toHexChar((byte)(b6 >> 4 & 15)));
+			builder.Append(this.toHexChar((byte)(b6 & 15)));
 		}
 
 		private static bool[] g_needsConverting;
