@@ -106,12 +106,13 @@ namespace Talrelor.IADBs
             {
                 hash1 = ((hash1 << 5) + hash1 + (hash1 >> 27)) ^ sequence[currentIndex];
                 // Once more than two residues remain the loop exits after one step, so only the
-                // first residue feeds hash1 and hash2 keeps its seed; for a length of 2 or less,
-                // two residues are read and length drops by 4. Equals still compares the whole
-                // sequence, so this only affects bucket spread.
+                // first residue feeds hash1 and hash2 keeps its seed; for a length of 2, two
+                // residues are read, for a length of 1 only one, and length drops by 4. Equals
+                // still compares the whole sequence, so this only affects bucket spread.
                 if (length > 2)
                     break;
-                hash2 = ((hash2 << 5) + hash2 + (hash2 >> 27)) ^ sequence[currentIndex + 1];
+                if (length > 1)
+                    hash2 = ((hash2 << 5) + hash2 + (hash2 >> 27)) ^ sequence[currentIndex + 1];
                 currentIndex += 2;
                 length -= 4;
             }
