@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using System.Linq;
@@ -151,10 +152,10 @@ namespace Talrelor.IADBs
             if (CoefficientsAreValid)
             {
                 StringBuilder sb = new StringBuilder();
-                sb.Append(_aaCoefficients[0].ToString("E4"));
+                sb.Append(_aaCoefficients[0].ToString("E4", CultureInfo.InvariantCulture));
                 for (int i = 1; i < _aaCoefficients.Count(); i++)
                 {
-                    sb.AppendFormat(",{0}", _aaCoefficients[i].ToString("E4"));
+                    sb.AppendFormat(",{0}", _aaCoefficients[i].ToString("E4", CultureInfo.InvariantCulture));
                 }
                 writer.WriteString(sb.ToString());
             }
@@ -198,10 +199,10 @@ namespace Talrelor.IADBs
             // A missing or unparsable attribute sets the field to 0 through TryParse.
             Int32.TryParse(strValue, out _numInputMatches);
 
-            // RTModel: StdDev_Delta
-            strValue = reader.GetAttribute("StdDev_Delta");
-            // This reads StdDev_Delta, while Save writes StdDev, so a file written by Save loads a
-            // spread of 0 here.
+            // RTModel: StdDev
+            strValue = reader.GetAttribute("StdDev") ?? reader.GetAttribute("StdDev_Delta");
+            // This reads StdDev, as Save writes it, and falls back to StdDev_Delta when StdDev is
+            // absent.
             Double.TryParse(strValue, out _stdDev);
 
             // An element with no children has no coefficients to read. Reading past it leaves the
