@@ -344,7 +344,7 @@ namespace Talrelor.IADBs
             IEnumerable<AACoefSet> ntAaCoefSets = ntCoefs.Select(aaCoef => new AACoefSet
             {
                 SetID = ntSetKey,
-                AACoefID = aaCoef.AAID
+                AACoefID = aaCoef.ID
             });
 
             aaCoefSets.AddRange(ntAaCoefSets);
