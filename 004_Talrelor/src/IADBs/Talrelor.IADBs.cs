@@ -25,16 +25,22 @@ namespace Talrelor.IADBs
         /// </summary>
         public bool HasPath(Node<TNodeData, TEdgeData> fromNode, Node<TNodeData, TEdgeData> toNode, Func<Edge<TNodeData, TEdgeData>, bool> predicate)
         {
+            return HasPath(fromNode, toNode, predicate, new HashSet<Node<TNodeData, TEdgeData>>());
+        }
+
+        private bool HasPath(Node<TNodeData, TEdgeData> fromNode, Node<TNodeData, TEdgeData> toNode, Func<Edge<TNodeData, TEdgeData>, bool> predicate, HashSet<Node<TNodeData, TEdgeData>> visited)
+        {
+            if (!visited.Add(fromNode))
+                return false;
             foreach (var edge in fromNode.OutEdges)
             {
                 if (predicate(edge))
                 {
                     if (edge.ToNode == toNode)
                         return true;
-                    // Recursion keeps no visited set, so a cycle of passing edges that never
-                    // reaches toNode recurses until the stack overflows; deep chains can also
-                    // overflow.
-                    if (HasPath(edge.ToNode, toNode, predicate))
+                    // Each node is explored once; very deep chains can still overflow the
+                    // stack.
+                    if (HasPath(edge.ToNode, toNode, predicate, visited))
                         return true;
                 }
             }
