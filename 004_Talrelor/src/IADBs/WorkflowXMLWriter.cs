@@ -454,8 +454,8 @@ namespace Talrelor.IADBs
                     homologListPerProteinKey.TryGetValue(proteinKey, out curHomologPerProteinList);
                     // Candidates are the homolog's own group members that are still in
                     // protDictionary and that have unique peptides or nonzero top-3 intensity. If
-                    // there are none, the whole group is used. The lookup at the next loop assumes
-                    // every key in the whole group is in protDictionary.
+                    // there are none, every group member still in protDictionary is used, so the
+                    // lookup at the next loop always finds its key.
                     List<int> uniqueHomologsSatisfyingReq = curHomologPerProteinList.Where(hKey => protDictionary.ContainsKey(hKey))
                         .Select(hKey => new { hKey, homolog = protDictionary[hKey] })
                         .Where(a => a.homolog.stats.hasUniquePeptides || a.homolog.stats.sumTop3PrecursorIntensity != 0.0 )
@@ -468,7 +468,7 @@ namespace Talrelor.IADBs
                     if ( uniqueHomologsSatisfyingReq.Count > 0 )
                         representativesToUse = uniqueHomologsSatisfyingReq;
                     else
-                        representativesToUse = curHomologPerProteinList;
+                        representativesToUse = curHomologPerProteinList.Where(hKey => protDictionary.ContainsKey(hKey));
 
                     // Highest protScore wins, and ties go to the lower key. For example, scores
                     // {7: 5.0, 3: 5.0, 9: 4.0} pick 3.
