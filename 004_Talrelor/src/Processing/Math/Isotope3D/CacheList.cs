@@ -36,8 +36,11 @@ public class CacheList<T>
         }
         set
         {
-            EnsureCapacity(index + 1);
-            _items[index] = value;
+            lock (_syncObj)
+            {
+                EnsureCapacity(index + 1);
+                _items[index] = value;
+            }
         }
     }
     
