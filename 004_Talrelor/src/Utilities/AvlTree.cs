@@ -393,7 +393,11 @@ namespace Talrelor.Utilities
 
 		public INode Find(T value)
 		{
-			AvlTreeNode currNode = _head;
+			return FindFrom(_head, value);
+		}
+
+		private AvlTreeNode FindFrom(AvlTreeNode currNode, T value)
+		{
 			while (currNode != null)
 			{
 				// Equals is tried before the comparer. A node counts as a match only if Equals
@@ -403,9 +407,18 @@ namespace Talrelor.Utilities
 					return currNode;
 				}
 				
-				// Ties follow AddNode's rule and go right, so a search for a duplicate can reach
-				// the later equal nodes.
-				bool testLeft = _comparer(value, currNode.Value) < 0;
+				// Rotations can move equal values to either side, so on a tie the left subtree is
+				// searched as well before going right.
+				int comparison = _comparer(value, currNode.Value);
+				if (comparison == 0)
+				{
+					AvlTreeNode leftMatch = FindFrom(currNode.Left, value);
+					if (leftMatch != null)
+					{
+						return leftMatch;
+					}
+				}
+				bool testLeft = comparison < 0;
 				if (testLeft)
 				{
 					currNode = currNode.Left;
@@ -1123,7 +1136,7 @@ namespace Talrelor.Utilities
 				{
 					// Enumerate the list, and call
 					// Dispose upon all the objects.
-					foreach (var treeNode in GetPostOrderNodeEnumerator(_head))
+					foreach (var treeNode in new List<AvlTreeNode>(GetPostOrderNodeEnumerator(_head)))
 					{
 						RemoveNode(treeNode);
 						((IDisposable) treeNode.Value).Dispose();
