@@ -142,9 +142,9 @@ namespace Nonlinear.Darlington.Parser
 
         public double CalculateTotalMass(int n)
         {
-            // Every group, of any type, is multiplied by n, while the ungrouped base excludes only
+            // Only None groups are multiplied by n, matching the ungrouped base, which excludes only
             // None-group atoms.
-            return CalculateMass(ungroupedAtoms) + Groups.Sum(group => CalculateMass(group.Atoms) * n);
+            return CalculateMass(ungroupedAtoms) + Groups.Where(group => group.Type == StructuredGroupType.None).Sum(group => CalculateMass(group.Atoms) * n);
         }
 
         public string CalculateGroupedMass()
