@@ -875,6 +875,7 @@ namespace BinaryFormat
                                 long[] ret = reader._buffer.Skip(pos + 2).Take(nrRecs).Select((input) => (long)input).ToArray();
                                 return ret; 
                             };
+                        case FieldType.ftDATETIME:
                         case FieldType.ftLONGINTEGER:
                             return delegate(RecordReader reader) {
                                 int pos = reader._columnOffsets[colIndex];
