@@ -355,6 +355,7 @@ namespace BinaryFormat
                 throw new ArgumentException("Schema already written", tableName);
             }
             schema.isWritten = true;
+            _curRecordType = null;
 
             WriteTocLine(tableName, schema.tableId);
             WriteSchema(schema);
@@ -608,8 +609,7 @@ namespace BinaryFormat
         /// <summary>
         /// Byte-record version of append, with the same contiguity rule. For variable tables the
         /// full index is rewritten after each batch, at the new end of the data, and the header is
-        /// pointed at the newest copy; earlier index copies stay in the file as dead bytes that
-        /// later records overwrite.
+        /// pointed at the newest copy; earlier index copies stay in the file as dead bytes.
         /// </summary>
         public void AppendTable<T>(IEnumerable<byte[]> records)
         {
@@ -667,12 +667,11 @@ namespace BinaryFormat
                             ++recordCount;
                         }
 
-                        // The data offset is set before the index is written, so the next append
-                        // overwrites the old index with new records.
-                        _currentDataOffset = _outFile.Position;
-
                         // write out the index table
                         long indexTableStart = WriteIndexTable(_currentIndexTable.ToArray());
+                        // The data offset is set after the index is written, so later data never
+                        // overwrites the index.
+                        _currentDataOffset = _outFile.Position;
 
                         _currentTableHeader.indexTableOffset = indexTableStart;
                         // now rewrite out the data header
