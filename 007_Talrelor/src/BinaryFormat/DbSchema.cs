@@ -215,7 +215,7 @@ namespace BinaryFormat
                 if (mType != null)
                 {
                     // table variable length if either nested array(s) or variable length string
-                    bool isArray = mType.IsArray;
+                    bool isArray = mType.IsArray && mType != typeof(char[]);
                     if (isArray)
                     {
                         desc.columnBitFlags |= FieldProperties.fpARRAY;
