@@ -54,7 +54,7 @@ namespace Talrelor.IADBs
       {
         if ( c == ' ' )
           _builder.Append('+');
-        else if (g_needsConverting[(byte)c])
+        else if (c > 0xff || g_needsConverting[(byte)c])
           strEncodeAscii2UTF8(c, _builder);
         else
           _builder.Append(c);
@@ -74,8 +74,8 @@ namespace Talrelor.IADBs
     }
 
     /// <summary>
-    /// Characters up to 0x7F become one %XX, and characters up to 0x7FF become two bytes in UTF-8
-    /// form. Characters above 0x7FF produce no output at all.
+    /// Characters up to 0x7F become one %XX, characters up to 0x7FF become two bytes in UTF-8
+    /// form, and the others three bytes.
     /// </summary>
     private void strEncodeAscii2UTF8(char inputChar, StringBuilder builder)
     {
@@ -89,15 +89,30 @@ namespace Talrelor.IADBs
       else if (inputChar <= 0x7ff)
       {
         builder.Append('%');
-        // Only bits 6–7 of the character go into the lead byte, which covers characters up to
-        // 0xFF. For example, 'é' (0xE9) gives C3, then A9, so the output is "%C3%A9".
-        byte b1 = (byte)(0xc0 | ((inputChar>>6) & 0x03));
+        // Bits 6–10 of the character go into the lead byte, which covers characters up to
+        // 0x7FF. For example, 'é' (0xE9) gives C3, then A9, so the output is "%C3%A9".
+        byte b1 = (byte)(0xc0 | ((inputChar>>6) & 0x1f));
         builder.Append(toHexChar((byte)((b1 >> 4) & 0x0F)));
         builder.Append(toHexChar((byte)((b1 & 0x0F) & 0x0f)));
         byte b2 = (byte)(0x80 | (inputChar & 0x3f));
         builder.Append('%');
         builder.Append(toHexChar((byte)((b2 >> 4) & 0x0F)));
         builder.Append(toHexChar((byte)((b2 & 0x0F) & 0x0f)));
+      }
+      else
+      {
+        builder.Append('%');
+        byte b1 = (byte)(0xe0 | ((inputChar>>12) & 0x0f));
+        builder.Append(toHexChar((byte)((b1 >> 4) & 0x0F)));
+        builder.Append(toHexChar((byte)(b1 & 0x0F)));
+        byte b2 = (byte)(0x80 | ((inputChar>>6) & 0x3f));
+        builder.Append('%');
+        builder.Append(toHexChar((byte)((b2 >> 4) & 0x0F)));
+        builder.Append(toHexChar((byte)(b2 & 0x0F)));
+        byte b3 = (byte)(0x80 | (inputChar & 0x3f));
+        builder.Append('%');
+        builder.Append(toHexChar((byte)((b3 >> 4) & 0x0F)));
+        builder.Append(toHexChar((byte)(b3 & 0x0F)));
       }
     }
     #endregion
