@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -131,10 +132,10 @@ namespace Talrelor.Processing.Math.Isotope3D
 
                         if (elem.AveMass != null)
                         {
-                            // float.TryParse uses the current culture, so the decimal separator in
-                            // the XML must match it. An unparsable value falls back to
+                            // float.TryParse uses the invariant culture, so the XML uses a dot as
+                            // decimal separator. An unparsable value falls back to
                             // float.MaxValue.
-                            hasAveMass = float.TryParse(elem.AveMass.Value, out aveMass);
+                            hasAveMass = float.TryParse(elem.AveMass.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out aveMass);
                             if (!hasAveMass)
                             {
                                 aveMass = float.MaxValue;
@@ -222,7 +223,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 {
                     elementCounts[kvp.Key] = count;
 
-                    peptideMHplus -= ElementDB.GetElement(atomicNum).Isotopes[0].Mass;
+                    peptideMHplus -= ElementDB.GetElement(atomicNum).Isotopes[0].Mass * count;
                 }
             }
 
@@ -403,7 +404,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
             else if (singleElements.Count == 1)
             {
-                retVal = singleElements[0];
+                retVal = singleElements[0].Select(m => new MassInfo(m.Mass, m.Frequency)).ToList();
             }
             else
             {
