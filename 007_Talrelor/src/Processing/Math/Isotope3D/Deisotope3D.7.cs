@@ -59,7 +59,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     // An ion passes if its lift-off to touch-down span contains retTime, or if the
                     // fit test passes.
                     var isOverlappedByRT = (ionData.LiftOffRT <= retTime && retTime <= ionData.TouchDownRT);
-                    var isFitRT = (dMin_target <= retTime && retTime <= dMax_target);
+                    var isFitRT = (dMin_target <= ionData.RetTime && ionData.RetTime <= dMax_target);
 
                     if (!isOverlappedByRT && !isFitRT) continue;
 
