@@ -545,8 +545,9 @@ namespace Talrelor.Processing.Math.Isotope3D
                     {
                         // A higher charge takes over from its own start. For example, prev z=2
                         // [10,12] and curr z=3 [11,14] leave prev at [10,11] and accept curr at
-                        // [11,14]. A higher-charge range that ends inside prev is dropped.
-                        if (curr.EndRT > prev.EndRT)
+                        // [11,14]. A higher-charge range that ends inside prev splits it, and the
+                        // rest of prev is queued again.
+                        if (curr.EndRT > prev.StartRT)
                         {
                             if (prev.EndRT > curr.EndRT)
                             {
@@ -863,7 +864,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             double y1 = chargeClusters[indices[i11]].FiducialIsotope.Ion.Mobility;
 
             // The median for the second third.
-            int t22 = t2 - t1 + 1;
+            int t22 = t2 - t1 - 1;
             int i22 = t1 + 1 + (int)((double)(t22) * 0.5 + 0.5);
             ListHelper.nth_element<int>(indices, t1 + 1, i22, t2 - 1, compareByMZInd);
             double x2 = chargeClusters[indices[i22]].FiducialIsotope.Ion.M_z;
