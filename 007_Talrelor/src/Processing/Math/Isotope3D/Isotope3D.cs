@@ -528,9 +528,9 @@ namespace Talrelor.Processing.Math.Isotope3D
             options.maxCPUs = ExtractParameter<int>( configMap, "MaxCPUs", -1, int.TryParse );
             options.binByCharge = ExtractParameter<bool>( configMap, "BinByCharge", false, BoolTryParse );
             options.maxPrecProductRatio = ExtractParameter<float>( configMap, "MaxPrecProductRatio", -1, float.TryParse );
-            // This key is spelled with a lower-case f, and dictionary lookups are case-sensitive,
-            // so "FilterStrongAnchors" does not set it here.
-            options.filterStrongAnchors = ExtractParameter<bool>( configMap, "filterStrongAnchors", false, BoolTryParse );
+            // This key is spelled as in BinAmrts and BinChargeClusters, since dictionary lookups
+            // are case-sensitive.
+            options.filterStrongAnchors = ExtractParameter<bool>( configMap, "FilterStrongAnchors", false, BoolTryParse );
             options.rdifFilterEnable = ExtractParameter<bool>( configMap, "RDIFFilter", false, BoolTryParse );
             if( options.rdifFilterEnable )
             {
