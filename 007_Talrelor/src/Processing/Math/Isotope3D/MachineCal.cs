@@ -208,7 +208,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         private double CalibrateSqrtOfMass(double uncalMassSqrt, double cfactor)
         {
             if (this._calOrder <= 0)
-                return uncalMassSqrt * uncalMassSqrt;
+                return uncalMassSqrt;
 
             double x = uncalMassSqrt;
 
