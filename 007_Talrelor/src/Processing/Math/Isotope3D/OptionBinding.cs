@@ -217,13 +217,13 @@ namespace Talrelor.Processing.Math.Isotope3D
                             // Filler for gaps below index n: zero for value types, null otherwise.
                             var defaultValue = elementType.IsValueType ? Activator.CreateInstance(elementType) : null;
 
-                            // Ordinary lists are padded so indexes n through n + values.Count
-                            // exist. With n = 2 and 3 values, Count grows to 6, one more than the
-                            // last index 4 needs. AutoGrowList is left to grow by itself when
+                            // Ordinary lists are padded so indexes n through n + values.Count - 1
+                            // exist. With n = 2 and 3 values, Count grows to 5, enough for the
+                            // last index 4. AutoGrowList is left to grow by itself when
                             // indexed.
                             if (t.GetGenericTypeDefinition() != typeof(AutoGrowList<>))
                             {
-                                int index = values.Count + n;
+                                int index = values.Count + n - 1;
 
                                 while (iList.Count <= index)
                                 {
