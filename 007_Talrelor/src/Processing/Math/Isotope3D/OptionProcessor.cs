@@ -105,9 +105,9 @@ namespace Talrelor.Processing.Math.Isotope3D
         // Make sure the required ones are there
         var requiredOptions = optionMap.Values.Where(o => o.Attribute.IsRequired);
         // Required options are grouped by the hash of their field, so several options bound to one
-        // field count as satisfied when any one of them is given. This grouping reads Field, so a
-        // required option bound to a property has a null Field here.
-        var requiredQuery = requiredOptions.GroupBy(o => o.Field.GetHashCode());
+        // field count as satisfied when any one of them is given. A required option bound to a
+        // property is grouped by the hash of its property instead.
+        var requiredQuery = requiredOptions.GroupBy(o => o.Field != null ? o.Field.GetHashCode() : o.Property.GetHashCode());
 
         foreach (var rqg in requiredQuery)
         {
@@ -143,7 +143,7 @@ namespace Talrelor.Processing.Math.Isotope3D
           {
             // The first array option whose name is a prefix wins, so the order of _options decides
             // which one matches when names overlap.
-            if (key.StartsWith(opt.Attribute.Option))
+            if (key.StartsWith(opt.Attribute.Option.ToLower()))
             {
               outVal = opt;
               break;
@@ -169,10 +169,10 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
             else
             {
-              // This branch is reached only when Count < MinArgs and MinArgs > 0. Aggregate throws
-              // if the value list is empty, which happens when MinArgs > 0 and no values were
+              // This branch is reached only when Count < MinArgs and MinArgs > 0. The value list
+              // may be empty, which happens when MinArgs > 0 and no values were
               // given.
-              _errorStream.AppendLine(string.Format("Too few arguments for option: {0} {1}", kvp.Key, kvp.Value.Aggregate((i, j) => i + " " + j)));
+              _errorStream.AppendLine(string.Format("Too few arguments for option: {0} {1}", kvp.Key, string.Join(" ", kvp.Value)));
             }
           }
           else
