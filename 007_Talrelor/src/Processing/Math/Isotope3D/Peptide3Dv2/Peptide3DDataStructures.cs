@@ -652,14 +652,14 @@ namespace Talrelor.Processing.Math.Isotope3D.Peptide3Dv2
 
 				for( IsotopeString curr = last ; curr != null ; curr = curr.NextCharge )
 				{
-					// Each charge is copied with allCharges false so that the copy does not
-					// recurse. The new chain is built separately from this instance. Even the
-					// entry for src's own charge is a new object, and this instance's PrevCharge
-					// and NextCharge are not set here.
-					var newCharge = new IsotopeString( curr, false )
-					{
-						PrevCharge = prior
-					};
+					// Each other charge is copied with allCharges false so that the copy does not
+					// recurse. The entry for src's own charge is this instance, so its PrevCharge
+					// and NextCharge link into the new chain.
+					var newCharge = ReferenceEquals( curr, src )
+						? this
+						: new IsotopeString( curr, false );
+
+					newCharge.PrevCharge = prior;
 
 					if( prior != null )
 					{
