@@ -156,6 +156,11 @@ namespace Talrelor.Processing.Math.Isotope3D
             {
                 curNode = subject;
                 nodeVersion = curNode.version;
+                if (curNode.curList == null)
+                {
+                    LeftCursor = new Cursor(curNode.Left);
+                    RightCursor = new Cursor(curNode.Right);
+                }
             }
 
             //create a copy cursor
