@@ -429,6 +429,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
             catch (Exception)
             {
+                throw;
             }
             return null;
         }
@@ -442,7 +443,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         public List<AmrtChargeClusterProducts> CreateChargeClusterProductTable(List<AMRT> precursors, List<AMRT> products)
         {
             // This must run before the early return and before any RDIF step. A missing or bad
-            // parameter source gives null, and the later calls to _rdifParams would then throw.
+            // parameter source throws here, before any later use of _rdifParams.
             _rdifParams = ReadRDIFParameters();
 
             _reporter.SetupProgressIteration(1.0f, precursors.Count);
@@ -685,10 +686,20 @@ namespace Talrelor.Processing.Math.Isotope3D
                     IEnumerable<AMRT> tmpHeProducts =
                          prodByRT.StartFromIndex(curIndex).TakeWhile(p => p.retTime <= hiRetTime).Where(heAMRT => selectAmrt(heAMRT));
 
-                    // Without mobility, every match goes into the first charge cluster. The twin
-                    // lists stay unset here, so later twin loops depend on Twins being non-null by
-                    // default.
-                    IEnumerable<EEAMRT> curProducts = tmpHeProducts.Select(heAMRT => new EEAMRT { Product = heAMRT, Parent = curAmrtTable.CCProducts[0] });
+                    // Without mobility, every match goes into the first charge cluster. Each match
+                    // is registered in the shared twin lists, as in the mobility path.
+                    List<EEAMRT> curProducts = tmpHeProducts.Select(heAMRT => new EEAMRT { Product = heAMRT, Parent = curAmrtTable.CCProducts[0] }).ToList();
+                    foreach (EEAMRT curMatch in curProducts)
+                    {
+                        List<EEAMRT> twins;
+                        if (!decoyHash.TryGetValue(curMatch.Product.amrtID, out twins))
+                        {
+                            twins = new List<EEAMRT>();
+                            decoyHash.Add(curMatch.Product.amrtID, twins);
+                        }
+                        curMatch.Twins = twins;
+                        twins.Add(curMatch);
+                    }
                     curAmrtTable.CCProducts[0].Products = curProducts.ToArray();
                 }
             }
@@ -1111,17 +1122,18 @@ namespace Talrelor.Processing.Math.Isotope3D
 
                 // i carries over from one mass range to the next, so the scan continues upward
                 // from where the last range stopped. This assumes massRanges is in increasing mass
-                // order. i resets only at zero, so an index of zero re-runs the lower-bound
-                // search.
+                // order. Each range re-runs the lower-bound search and moves i forward to it when
+                // it lies ahead.
                 int i = 0;
                 foreach (DeltaMassRange massRange in massRanges)
                 {
                     double lowMass = anchor.MinMass + massRange.minMass;
                     double highMass = anchor.MaxMass + massRange.maxMass;
 
-                    if (i == 0)
+                    int lowIndex = ListHelper.LowerBound(products, lowMass, p => p.Product.MHPlus);
+                    if (i < lowIndex)
                     {
-                        i = ListHelper.LowerBound(products, lowMass, p => p.Product.MHPlus);
+                        i = lowIndex;
                     }
                     for (; i < products.Count; i++)
                     {
@@ -1140,17 +1152,22 @@ namespace Talrelor.Processing.Math.Isotope3D
                     }
                 }
 
-                // The downward scan starts from the upper bound of the first window. It then walks
-                // the index down across the remaining ranges, clamped to the last valid element.
+                // Each range moves the index down to the last product at or below its window's
+                // high edge, clamped to the last valid element. The index never moves up again.
                 i = products.Count;
                 foreach (DeltaMassRange massRange in massRanges)
                 {
-                    double lowMass = anchor.MinMass - massRange.minMass;
-                    double highMass = anchor.MaxMass - massRange.maxMass;
+                    double lowMass = anchor.MinMass - massRange.maxMass;
+                    double highMass = anchor.MaxMass - massRange.minMass;
 
-                    if (i == products.Count)
+                    int highIndex = ListHelper.UpperBound(products, highMass, p => p.Product.MHPlus);
+                    if (highIndex == products.Count || products[highIndex].Product.MHPlus > highMass)
                     {
-                        i = ListHelper.UpperBound(products, highMass, p => p.Product.MHPlus);
+                        highIndex--;
+                    }
+                    if (i > highIndex)
+                    {
+                        i = highIndex;
                     }
                     if (i > products.Count - 1)
                     {
@@ -1266,10 +1283,10 @@ namespace Talrelor.Processing.Math.Isotope3D
             foreach (DeltaMassRange massRange in massRanges)
             {
                 // Example: anchor bounds 500.00..500.01 with range 57.02..57.03 give a window of
-                // 557.02..557.04 going up. Going down, the window is 442.98..442.98 (500.00 -
-                // 57.02 and 500.01 - 57.03), which narrows rather than widens.
-                double selectedAnchorLowMass = anchor.MinMass + (direction * massRange.minMass);
-                double selectedAnchorHiMass = anchor.MaxMass + (direction * massRange.maxMass);
+                // 557.02..557.04 going up. Going down, the window is 442.97..442.99 (500.00 -
+                // 57.03 and 500.01 - 57.02).
+                double selectedAnchorLowMass = anchor.MinMass + (direction * (extendUp ? massRange.minMass : massRange.maxMass));
+                double selectedAnchorHiMass = anchor.MaxMass + (direction * (extendUp ? massRange.maxMass : massRange.minMass));
 
                 if (extendUp && (selectedAnchorLowMass > highMass))
                 {
