@@ -244,11 +244,10 @@ namespace Talrelor.Processing.Math.Models
                 this.maxMass = newRange.maxMass;
             }
 
-            // This change only reaches newRange, which after the swap may be the temporary copy;
-            // this.lastIndex is never updated here.
+            // The merged range keeps the larger last index of the two.
             if (newRange.lastIndex > this.lastIndex)
             {
-                newRange.lastIndex = this.lastIndex; //(consumes overlapping downstream anchors)
+                this.lastIndex = newRange.lastIndex; //(consumes overlapping downstream anchors)
             }
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // Reads name.Length, so both names must be non-null.
