@@ -29,9 +29,8 @@ namespace Talrelor.Processing.Math.Models
 
         /// <summary>
         /// Copies every public value, including the HasDriftTime, HasRetentonTime and
-        /// HasMSPeakWidth states, because each of those follows from the copy: a source with no
-        /// drift time still sets the copy's drift time to -1, so the copy reports HasDriftTime as
-        /// true.
+        /// HasMSPeakWidth states, which are taken from the source so that a value the source
+        /// never set stays unset in the copy.
         /// </summary>
         public MassPeak(MassPeak other)
         {
@@ -57,9 +56,9 @@ namespace Talrelor.Processing.Math.Models
             RetentionTimeInflectionUp = other.RetentionTimeInflectionUp;
             Mobility = other.Mobility;
             // The setters for RetentionTime and MSPeakWidth always raise their "has" flags, so
-            // after a copy both flags are true even when the source never set the value.
+            // both flags are restored from the source once those values are copied.
             filterFlags = other.filterFlags;
-            DriftTime = other.DriftTime;
+            driftTime = other.driftTime;
             DriftTimeSD = other.DriftTimeSD;
             DriftFWHM = other.DriftFWHM;
             DriftTimeStart = other.DriftTimeStart;
@@ -69,6 +68,8 @@ namespace Talrelor.Processing.Math.Models
             IsMonoisotopic = other.IsMonoisotopic;
             IsLockMassCorrected = other.IsLockMassCorrected;
             MSPeakWidth = other.MSPeakWidth;
+            HasRetentonTime = other.HasRetentonTime;
+            HasMSPeakWidth = other.HasMSPeakWidth;
             ChrSNR = other.ChrSNR;
             MsSNR = other.MsSNR;
             DrSNR = other.DrSNR;
