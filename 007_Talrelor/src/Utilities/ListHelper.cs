@@ -425,20 +425,18 @@ namespace Talrelor.Utilities
         public static IEnumerable<int> Range(int startIndex, int lastIndex)
         {
             int index = startIndex;
-            do
-                yield return index;
-            while (++index <= lastIndex);
+            while (index <= lastIndex)
+                yield return index++;
         }
 
         public static IEnumerable<int> Range(int startIndex, int lastIndex, int stepSize)
         {
             int index = startIndex;
-            do
+            while (index <= lastIndex)
             {
                 yield return index;
                 index += stepSize;
             }
-            while (index <= lastIndex);
         }
 
         /// <summary>
