@@ -209,7 +209,7 @@ namespace Talrelor.Utilities
 
                 combinedStats._m4 = a._m4 + b._m4 + delta4 * a._count * b._count *
                     (a._count * a._count - a._count * b._count + b._count * b._count) /
-                    (combinedStats._count * combinedStats._count * combinedStats._count);
+                    ((double)combinedStats._count * combinedStats._count * combinedStats._count);
                 combinedStats._m4 += 6.0 * delta2 * (a._count * a._count * b._m2 + b._count * b._count * a._m2) / (combinedStats._count * combinedStats._count) +
                     4.0 * delta * (a._count * b._m3 - b._count * a._m3) / combinedStats._count;
 
