@@ -169,7 +169,7 @@ namespace SyreVik
                 },
                 new PostTranslationalModification("Palmitoyl CST", true)
                 {
-                    Effect = new ModificationEffect(283.2297, ModificationSite.SideChain, "CST"),
+                    Effect = new ModificationEffect(238.2297, ModificationSite.SideChain, "CST"),
                     QuantitationReagent = ModificationQuantitationReagent.No
                 },
                 new PostTranslationalModification("Phosphopantetheine S", true)
