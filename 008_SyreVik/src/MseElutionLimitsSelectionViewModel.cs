@@ -45,6 +45,10 @@ namespace SyreVik
             this.WhenAnyValue(me => me.ElutionEnd.Error,
                               me => me.ElutionEndEnabled)
                 .Subscribe(_ => UpdateElutionEndError());
+
+            // The end is checked against the start, so a changed start checks the end again.
+            this.WhenAnyValue(me => me.ElutionStart.Text)
+                .Subscribe(_ => ElutionEnd.Text = ElutionEnd.Text);
         }
 
         private void UpdateElutionStartError()
