@@ -119,9 +119,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => input != 0).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => input != 0).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -149,9 +149,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                             {
                                 int offset = reader._columnOffsets[colIndex];
-                                BitConverter.ToInt16(reader._buffer, offset);
+                                int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                                return reader._buffer.Skip(2).Select(input => input != 0).ToArray();
+                                return reader._buffer.Skip(offset + 2).Take(elems).Select(input => input != 0).ToArray();
                             };
                        
                     default:
@@ -242,9 +242,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => (int)input).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (int)input).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -272,9 +272,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                             {
                                 int offset = reader._columnOffsets[colIndex];
-                                BitConverter.ToInt16(reader._buffer, offset);
+                                int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                                return reader._buffer.Skip(2).Select(input => (int) input).ToArray();
+                                return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (int) input).ToArray();
                             };
                        
                     default:
@@ -365,9 +365,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => (short)input).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (short)input).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -400,7 +400,7 @@ namespace TorneVex.BinaryFormat
                                 short[] values = new short[elems];
                                 Buffer.BlockCopy(reader._buffer, offset + 2, values, 0, elems * length);
 
-                                return reader._buffer.Skip(2).Select(input => (short) input).ToArray();
+                                return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (short) input).ToArray();
                             };
                        
                     default:
@@ -494,9 +494,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => ((long)input)).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => ((long)input)).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -524,10 +524,11 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => (long)input).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (long)input).ToArray();
                         };
+                    case FieldType.ftDATETIME:
                     case FieldType.ftLONGINTEGER:
                         return (reader) =>
                             {
@@ -627,9 +628,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => ((float)input)).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => ((float)input)).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -752,9 +753,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => ((double)input)).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => ((double)input)).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
