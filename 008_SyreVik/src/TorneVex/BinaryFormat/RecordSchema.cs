@@ -150,9 +150,9 @@ namespace TorneVex.BinaryFormat
         // OR-ed on top.
         if (propertiesAttribute != null)
           schemaColumnDescription.columnBitFlags = propertiesAttribute.Properties;
-        // An array member is described by its element type plus fpARRAY, so byte[] and char[]
-        // resolve to ftCHAR_N here rather than by the array lookup entries.
-        if (elementType1.IsArray)
+        // An array member other than char[] is described by its element type plus fpARRAY rather
+        // than by the array lookup entries; char[] keeps its ftCHAR_N entry.
+        if (elementType1.IsArray && elementType1 != typeof(char[]))
         {
           schemaColumnDescription.columnBitFlags |= FieldProperties.fpARRAY;
           elementType1 = elementType1.GetElementType();
