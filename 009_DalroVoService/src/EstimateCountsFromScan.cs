@@ -64,9 +64,9 @@ namespace DalroVoService
 
         float TotalCountsOverRange(float minMz, float maxMz)
         {
-            // Steps back until at or before minMz. Index 0 is never tested, and the loop only runs
-            // while index is in range.
-            while (index > 0 && index < this.measurements.PeakCount && this.measurements.GetPeakAt(index).Mz > minMz)
+            // Steps back until at or before minMz. Index 0 is never tested, and an index past the
+            // end always steps back.
+            while (index > 0 && (index >= this.measurements.PeakCount || this.measurements.GetPeakAt(index).Mz > minMz))
             {
                 index--;
             }
