@@ -37,7 +37,7 @@ namespace DalroVoService
 
             // When the requested time is beyond the last scan, the scan the cursor ends on is
             // returned.
-            return firstSpectrumAfterTime ?? currentSpectrum;
+            return firstSpectrumAfterTime ?? currentSpectrum ?? nextSpectrum;
 
         }
 
