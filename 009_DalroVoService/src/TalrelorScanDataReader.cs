@@ -40,12 +40,14 @@ namespace DalroVoService
 		{
 			var folderParameters = new DeadTimeCorrectionFolderParameters(rawFolder, true);
 			// Peek always treats HD-DDA as TOF-DDA and never applies lock-mass correction.
-			var scanDataReader = new TalrelorScanDataReader(rawFolder, folderParameters, create, true);
-			return new TalrelorFolderPreviewInformation(folderParameters, scanDataReader.HasLockMassFunction,
-			                                          scanDataReader.LockMassCalibrationAlreadyApplied,
-			                                          scanDataReader.RequiresBackgroundProcessing,
-			                                          scanDataReader.PrecursorCalibrationDiagnosticInfo, ReadInstrumentString(rawFolder),
-			                                          ReadMassLynxScn(rawFolder));
+			using (var scanDataReader = new TalrelorScanDataReader(rawFolder, folderParameters, create, true))
+			{
+				return new TalrelorFolderPreviewInformation(folderParameters, scanDataReader.HasLockMassFunction,
+				                                          scanDataReader.LockMassCalibrationAlreadyApplied,
+				                                          scanDataReader.RequiresBackgroundProcessing,
+				                                          scanDataReader.PrecursorCalibrationDiagnosticInfo, ReadInstrumentString(rawFolder),
+				                                          ReadMassLynxScn(rawFolder));
+			}
 		}
 
 		public string DiagnoseNoMsScansReason
