@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -82,25 +83,25 @@ namespace Talrelor.IADBs
                     value.Length = 0;
                     // Counts are rounded and printed without decimals, so 1234.6 is written as
                     // 1235.
-                    value.AppendFormat( "      {0:F4} {1:F0} ", data.MassOrig, 
+                    value.AppendFormat( CultureInfo.InvariantCulture, "      {0:F4} {1:F0} ", data.MassOrig, 
                             (float)Math.Round( data.Counts ) );
                     if( adc ) 
                     {
-                        value.AppendFormat("{0:F0} ", (float)Math.Round( data.Response ) );
+                        value.AppendFormat(CultureInfo.InvariantCulture, "{0:F0} ", (float)Math.Round( data.Response ) );
                     }
                     // Field order must match the low energy FIELD list: MassSD, IntensitySD,
                     // LE_ID, AverageCharge, Z, RT, RTSD, FWHM.
-                    value.AppendFormat("{0:F4} {1:F2} {2} {3} {4} {5:F4} {6:e4} {7:f4}",
-                        data.errMHPlus, data.errCounts, data.ID, data.Charge.ToString("F2"),
+                    value.AppendFormat(CultureInfo.InvariantCulture, "{0:F4} {1:F2} {2} {3} {4} {5:F4} {6:e4} {7:f4}",
+                        data.errMHPlus, data.errCounts, data.ID, data.Charge.ToString("F2", CultureInfo.InvariantCulture),
                         data.FidZ, data.RetT, data.errRetT, data.Fwhm );
                     // Mobility and its SD are added only when the layout also declares them;
                     // adding a column here alone shifts every later position.
                     if( mob )
                     {
-                        value.AppendFormat( " {0} {1}", data.Mobility.ToString("F3"),
-                            data.MobilitySD.ToString("F3") );
+                        value.AppendFormat( " {0} {1}", data.Mobility.ToString("F3", CultureInfo.InvariantCulture),
+                            data.MobilitySD.ToString("F3", CultureInfo.InvariantCulture) );
                     }
-                    value.AppendFormat( " {0:F4} {1:F4} {2:F4} {3:F4}", data.LoRT,
+                    value.AppendFormat( CultureInfo.InvariantCulture, " {0:F4} {1:F4} {2:F4} {3:F4}", data.LoRT,
                             data.InfUpRT, data.InfDownRT, data.TdRT );
                     // at the end there is some fragment identification hooks
                     // w/ the -3 isotopic, envelope, and PIC settings
@@ -121,23 +122,23 @@ namespace Talrelor.IADBs
                 {
                     _reporter.IncrementProgress();
                     value.Length = 0;
-                    value.AppendFormat( "      {0:F4} {1:F0} ", data.MassOrig, 
+                    value.AppendFormat( CultureInfo.InvariantCulture, "      {0:F4} {1:F0} ", data.MassOrig, 
                         (float)Math.Round( data.Counts ) );
                     if( adc )
                     {
-                        value.AppendFormat("{0:F0} ", (float)Math.Round( data.Response ) );
+                        value.AppendFormat(CultureInfo.InvariantCulture, "{0:F0} ", (float)Math.Round( data.Response ) );
                     }
                     // Same column order as the low energy rows, with the high energy ID in place
                     // of LE_ID and no trailing -3 fields.
-                    value.AppendFormat("{0:F4} {1:F2} {2} {3:F2} {4} {5:F4} {6:e4} {7:f4}",
+                    value.AppendFormat(CultureInfo.InvariantCulture, "{0:F4} {1:F2} {2} {3:F2} {4} {5:F4} {6:e4} {7:f4}",
                         data.errMHPlus, data.errCounts, data.ID, data.Charge, data.FidZ,
                         data.RetT, data.errRetT, data.Fwhm );
                     if( mob )
                     {
-                        value.AppendFormat( " {0} {1}", data.Mobility.ToString("F3"),
-                            data.MobilitySD.ToString("F3") );
+                        value.AppendFormat( " {0} {1}", data.Mobility.ToString("F3", CultureInfo.InvariantCulture),
+                            data.MobilitySD.ToString("F3", CultureInfo.InvariantCulture) );
                     }
-                    value.AppendFormat( " {0:F4} {1:F4} {2:F4} {3:F4}", data.LoRT,
+                    value.AppendFormat( CultureInfo.InvariantCulture, " {0:F4} {1:F4} {2:F4} {3:F4}", data.LoRT,
                         data.InfUpRT, data.InfDownRT, data.TdRT );
                     value.Append(Environment.NewLine);
                     writer.WriteString(value.ToString());

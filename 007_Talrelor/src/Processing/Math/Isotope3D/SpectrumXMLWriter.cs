@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -73,24 +74,24 @@ namespace Talrelor.Processing.Math.Isotope3D
                         sb.Length = 0;
                         // Counts are rounded and written with no decimals, so 1234.6 becomes
                         // "1235".
-                        sb.AppendFormat("      {0:F4} {1:F0} ", amrt.MHPlus, (float)System.Math.Round(amrt.counts));
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "      {0:F4} {1:F0} ", amrt.MHPlus, (float)System.Math.Round(amrt.counts));
                         // The ADC column is only present when IsADC is set, and the FORMAT section
                         // adds an ADCResponse field under the same flag, so both must change
                         // together.
                         if (isADC)
                         {
-                            sb.AppendFormat("{0:F0} ", (float)System.Math.Round(amrt.intensity));
+                            sb.AppendFormat(CultureInfo.InvariantCulture, "{0:F0} ", (float)System.Math.Round(amrt.intensity));
                         }
                         // The e4 format writes the retention-time error in exponent form, for
                         // example 0.00123 becomes "1.2300e-003".
-                        sb.AppendFormat("{0:F4} {1:F2} {2} {3:F2} {4} {5:F4} {6:e4} {7:f4}",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "{0:F4} {1:F2} {2} {3:F2} {4} {5:F4} {6:e4} {7:f4}",
                             amrt.errorMHPlus, amrt.errorIntensity, amrt.amrtID, amrt.averageCharge,
                             amrt.chargeMostIntenseIon, amrt.retTime, amrt.errorRetTime, amrt.fwhm);
                         if (hasMobility)
                         {
-                            sb.AppendFormat(" {0:F3} {1:F3} ", amrt.mobilityMostIntenseIon, amrt.errorMobilityMostIntenseIon);
+                            sb.AppendFormat(CultureInfo.InvariantCulture, " {0:F3} {1:F3} ", amrt.mobilityMostIntenseIon, amrt.errorMobilityMostIntenseIon);
                         }
-                        sb.AppendFormat(" {0:F4} {1:F4} {2:F4} {3:F4}", 
+                        sb.AppendFormat(CultureInfo.InvariantCulture, " {0:F4} {1:F4} {2:F4} {3:F4}", 
                             amrt.liftOffRT, amrt.infUpRT, amrt.infDownRT, amrt.touchDownRT);
                         // Low-energy rows end with three fixed -3 values for the Function,
                         // StartScan and StopScan columns that only the level 0 format declares.
@@ -110,19 +111,19 @@ namespace Talrelor.Processing.Math.Isotope3D
                     if (amrt.amrtID >= 0 && amrt.isGood)
                     {
                         sb.Length = 0;
-                        sb.AppendFormat("      {0:F4} {1:F0} ", amrt.MHPlus, (float)System.Math.Round(amrt.counts));
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "      {0:F4} {1:F0} ", amrt.MHPlus, (float)System.Math.Round(amrt.counts));
                         if (isADC)
                         {
-                            sb.AppendFormat("{0:F0} ", (float)System.Math.Round(amrt.intensity));
+                            sb.AppendFormat(CultureInfo.InvariantCulture, "{0:F0} ", (float)System.Math.Round(amrt.intensity));
                         }
-                        sb.AppendFormat("{0:F4} {1:F2} {2} {3:F2} {4} {5:F4} {6:e4} {7:f4}",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "{0:F4} {1:F2} {2} {3:F2} {4} {5:F4} {6:e4} {7:f4}",
                             amrt.errorMHPlus, amrt.errorIntensity, amrt.amrtID, amrt.averageCharge, 
                             amrt.chargeMostIntenseIon, amrt.retTime, amrt.errorRetTime, amrt.fwhm);
                         if (hasMobility)
                         {
-                            sb.AppendFormat("      {0:F3} {1:F3} ", amrt.mobilityMostIntenseIon, amrt.errorMobilityMostIntenseIon);
+                            sb.AppendFormat(CultureInfo.InvariantCulture, "      {0:F3} {1:F3} ", amrt.mobilityMostIntenseIon, amrt.errorMobilityMostIntenseIon);
                         }
-                        sb.AppendFormat(" {0:F4} {1:F4} {2:F4} {3:F4}",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, " {0:F4} {1:F4} {2:F4} {3:F4}",
                             amrt.liftOffRT, amrt.infUpRT, amrt.infDownRT, amrt.touchDownRT);
                         sb.Append(Environment.NewLine);
                         writer.WriteString(sb.ToString());
