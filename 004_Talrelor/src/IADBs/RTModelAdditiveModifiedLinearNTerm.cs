@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -180,9 +181,9 @@ namespace Talrelor.IADBs
             if (RcAA != null && RcAA.Count() > 0)
             {
                 StringBuilder coefVector = new StringBuilder();
-                coefVector.Append(RcAA[0].ToString("E4"));
+                coefVector.Append(RcAA[0].ToString("E4", CultureInfo.InvariantCulture));
                 for (int i = 1; i < RcAA.Count(); i++)
-                    coefVector.AppendFormat(",{0}", RcAA[i].ToString("E4"));
+                    coefVector.AppendFormat(",{0}", RcAA[i].ToString("E4", CultureInfo.InvariantCulture));
                 writer.WriteString(coefVector.ToString());
             }
             writer.WriteEndElement();
@@ -191,9 +192,9 @@ namespace Talrelor.IADBs
             if (RcNT != null && RcNT.Count() > 0)
             {
                 StringBuilder coefVector = new StringBuilder();
-                coefVector.Append(RcNT[0].ToString("E4"));
+                coefVector.Append(RcNT[0].ToString("E4", CultureInfo.InvariantCulture));
                 for (int i = 1; i < RcNT.Count(); i++)
-                    coefVector.AppendFormat(",{0}", RcNT[i].ToString("E4"));
+                    coefVector.AppendFormat(",{0}", RcNT[i].ToString("E4", CultureInfo.InvariantCulture));
                 writer.WriteString(coefVector.ToString());
             }
             writer.WriteEndElement();
@@ -201,9 +202,9 @@ namespace Talrelor.IADBs
             writer.WriteStartElement("WfNTCoefficients");
             StringBuilder ntWfVector = new StringBuilder();
             // The weights are always written, even for an unfitted model, so element 0 must exist.
-            ntWfVector.Append(_modelWfNTVec[0].ToString("E4"));
+            ntWfVector.Append(_modelWfNTVec[0].ToString("E4", CultureInfo.InvariantCulture));
             for (int i = 1; i < _modelWfNTVec.Count(); i++)
-                ntWfVector.AppendFormat(",{0}", _modelWfNTVec[i].ToString("E4"));
+                ntWfVector.AppendFormat(",{0}", _modelWfNTVec[i].ToString("E4", CultureInfo.InvariantCulture));
             writer.WriteString(ntWfVector.ToString());
             writer.WriteEndElement();
 
