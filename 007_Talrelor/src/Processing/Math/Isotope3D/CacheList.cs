@@ -49,8 +49,11 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
             set
             {
-                EnsureCapacity( index + 1 );
-                _items[ index ] = value;
+                lock ( _syncObj )
+                {
+                    EnsureCapacity( index + 1 );
+                    _items[ index ] = value;
+                }
             }
         }
 
