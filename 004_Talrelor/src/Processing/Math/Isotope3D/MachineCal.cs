@@ -199,10 +199,8 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         private double CalibrateSqrtOfMass(double uncalMassSqrt, double cfactor)
         {
-            // Unlike the one-argument overload, order 0 here returns the squared value, so
-            // CalibrateMass then squares it a second time.
             if (_calOrder <= 0)
-                return uncalMassSqrt * uncalMassSqrt;
+                return uncalMassSqrt;
             double temp = uncalMassSqrt;
             if (!_isRootCal)
                 temp *= temp;
