@@ -281,23 +281,20 @@ namespace Talrelor.Utilities
         public static IEnumerable<int> Range(int startIndex, int lastIndex)
         {
             int curIndex = startIndex;
-            // The do-while yields startIndex even when it exceeds lastIndex, so Range(5,2) yields
-            // 5. lastIndex is inclusive.
-            do
+            while( curIndex <= lastIndex )
             {
-                yield return curIndex;
+                yield return curIndex++;
             }
-            while( ++curIndex <= lastIndex );
         }
         // -----------------------------------------------------------------------
         public static IEnumerable<int> Range(int startIndex, int lastIndex, int stepSize )
         {
             int curIndex = startIndex;
-            do
+            while( curIndex <= lastIndex )
             {
                 yield return curIndex;
+                curIndex += stepSize;
             }
-            while (( curIndex += stepSize ) <= lastIndex);
         }
 
         public static void Resize<T>( this List<T> list, int newSize )
