@@ -1734,12 +1734,12 @@ namespace BinaryFormat
                  var converters =
                     outSchema.Columns.Where(
                         incCol => rdrSchema.HasColumn(incCol.Key))
-                        .Select(incCol => GetColumnConverter<T>(props, fields, tablename, incCol.Key, incCol.Value))
+                        .Select(incCol => GetColumnConverter<object>(props, fields, tablename, incCol.Key, incCol.Value))
                         .Where(converter => converter != null)
                         .ToList();
                 
                     RecordReader reader;
-                    T outObj;
+                    object outObj;
                     using (IEnumerator<RecordReader> tableItr = this.GetRecords(tablename).GetEnumerator())
                     {
                         while (tableItr.MoveNext())
@@ -1750,7 +1750,7 @@ namespace BinaryFormat
                             {
                                 curConverter(reader, outObj);
                             }
-                            yield return outObj;
+                            yield return (T)outObj;
                             
                         }
                     }
@@ -1873,14 +1873,14 @@ namespace BinaryFormat
 
                 foreach (var rdr in this.GetRecords(tableName))
                 {
-                    T outObj = new T();
+                    object outObj = new T();
                     for (int i = 0; i < columns.Count; ++i)
                     {
                         var col = columns[i];
                         rdr.ReadField(outObj, col.ColumnDescription, rdr.ColOffset(col.Name), col.memberInfo);
                     }
 
-                    yield return outObj;
+                    yield return (T)outObj;
                 }
             }
         }

@@ -1473,12 +1473,12 @@ namespace TorneVex.BinaryFormat
                         Select(a => new Tuple<string, FieldInfo>(a.colAttr.Name, a.a.field)).ToDictionary(
                             t => t.Item1, t => t.Item2);
 
-                var columnConverters = new List<ColumnConverter<T>>();
+                var columnConverters = new List<ColumnConverter<object>>();
                 foreach (var columnItem in outputSchema.Columns)
                 {
                     if (inputSchema.HasColumn(columnItem.Key))
                     {
-                        var converter = GetColumnConverter<T>(properties, fields,
+                        var converter = GetColumnConverter<object>(properties, fields,
                                                            tableName,
                                                            columnItem.Key, columnItem.Value);
                         if (converter != null)
@@ -1490,14 +1490,14 @@ namespace TorneVex.BinaryFormat
 
                 foreach (var reader in GetRecords(tableName))
                 {
-                    var outObj = new T();
+                    object outObj = new T();
 
                     foreach (var converter in columnConverters)
                     {
                         converter(reader, outObj);
                     }
 
-                    yield return outObj;
+                    yield return (T)outObj;
                 }
             }
         }
@@ -1623,14 +1623,14 @@ namespace TorneVex.BinaryFormat
 
             foreach (var reader in GetRecords(tableName))
             {
-                var outObj = new T();
+                object outObj = new T();
 
                 for (var cIx = 0; cIx < fieldsAndTypes.Count; ++cIx)
                 {
                     var attrPair = fieldsAndTypes[cIx];
                     reader.ReadField(outObj, attrPair.columnSchema, reader.ColOffset(attrPair.name), attrPair.memberInfo);
                 }
-                yield return outObj;
+                yield return (T)outObj;
             }
         }
 
