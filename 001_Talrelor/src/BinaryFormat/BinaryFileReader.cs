@@ -687,6 +687,7 @@ namespace BinaryFormat
                             return buff;
                         }; ;
 
+                    case FieldType.ftDATETIME:
                     case FieldType.ftLONGINTEGER:
                         return (reader) =>
                         {
