@@ -216,9 +216,11 @@ namespace Talrelor.Select3D
             var ionsSortedByMass = leIons;
             var mphMassSorter = PeakHolder.SortByMassAscending();
 
-            // The lower-bound search below needs ascending m/z order. Last() throws if there are
-            // no LE ions.
+            // The lower-bound search below needs ascending m/z order. Without LE ions there is
+            // nothing to cluster.
             ionsSortedByMass.Sort(mphMassSorter);
+            if (ionsSortedByMass.Count == 0)
+                return new List<PrecursorProduct<ChargeCluster>>();
             double maxExpMz = ionsSortedByMass.Last().Peak.m_z; // For the max charge
 
             int maxCharge = _params.MaxPrecursorZ;
@@ -578,8 +580,9 @@ namespace Talrelor.Select3D
             var mphMassSorter = PeakHolder.SortByMassAscending();
 
             var ionsSortedByMass = heIons;
-            // Last() throws if there are no HE ions.
             ionsSortedByMass.Sort(mphMassSorter);
+            if (ionsSortedByMass.Count == 0)
+                return;
             double maxExpMz = ionsSortedByMass.Last().Peak.m_z; // For the max charge
 
             int totalNumClusters = 0;
