@@ -8,13 +8,13 @@ namespace Talrelor.IADBs
     public static class IonDataExtensions
     {
         /// <summary>
-        /// First index in [start, start + length) whose MassCal is not below searchMass, or
-        /// start + length when there is none. The range must be sorted by MassCal.
+        /// First index in [start, end) whose MassCal is not below searchMass, or end when there is
+        /// none. The range must be sorted by MassCal.
         /// </summary>
-        public static int BinarySearchMass(this AmrtData[] data, int start, int length, double searchMass)
+        public static int BinarySearchMass(this AmrtData[] data, int start, int end, double searchMass)
         {
             int lo = start;
-            int hi = start + length;
+            int hi = end;
             while (lo < hi)
             {
                 int mid = lo + (hi - lo) / 2;
