@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using BinaryFormat;
 using Talrelor.Schema;
 using Xunit;
@@ -131,6 +132,43 @@ namespace Select3D.Tests
             Assert.Equal(0, Run(input, "-matchMassPairs", "-matchMass1", "57.02146", "-function", "1"));
 
             Assert.Equal("L1 L2 H1", Ids(OutputPeaks()));
+        }
+
+        [Fact]
+        public void MatchMassPairsDividesOnlyTheDeltaByTheCharge()
+        {
+            var input = Write(_dir, new List<Peak>
+            {
+                Ion(1, true, 278.51073, 10f, 50, 1000), Ion(2, true, 500.0, 10f, 50, 1000),
+                Ion(3, true, 528.51073, 10f, 50, 1000), Ion(1, false, 300.0, 10f, 50, 1000)
+            });
+
+            Assert.Equal(0, Run(input, "-matchMassPairs", "-matchMass1", "57.02146", "-function", "1"));
+
+            Assert.Equal("L2 L3 H1", Ids(OutputPeaks()));
+        }
+
+        [Fact]
+        public void OverrideFileValuesSurviveBlankLinesAndTrailingSpaces()
+        {
+            var input = Write(_dir, new List<Peak>
+            {
+                Ion(1, true, 500.0, 10f, 50, 1000), Ion(2, true, 1500.0, 10f, 50, 1000), Ion(1, false, 300.0, 10f, 50, 1000)
+            });
+            var programName = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
+            File.WriteAllText(Path.Combine(_dir, programName + "_params.txt"), "-endingMassAMU 1000 " + Environment.NewLine + Environment.NewLine);
+            var oldDir = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = _dir;
+            try
+            {
+                Assert.Equal(0, Run(input));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = oldDir;
+            }
+
+            Assert.Equal("L1 H1", Ids(OutputPeaks()));
         }
 
         [Fact]
