@@ -19,26 +19,27 @@ namespace IADBs.Tests
         private const double H = 1.0078250321;
 
         /// <summary>
-        /// GLYCO is found by two plain peptides; the spectrum holds LNGTSEVDYK carrying Man5HexNAc2
-        /// and TPEAVSGK carrying HexNAc-Hex, each with the oxonium ions and the peptide plus sugar
-        /// ions among its fragments; the last of LNGTSEVDYK's is no peptide tell, only a glycan
-        /// delta away from the others.
+        /// GLYCO is found by two plain peptides; the spectrum holds LNGTSEVDYK carrying HexNAc2 and
+        /// the given number of Man and TPEAVSGK carrying HexNAc-Hex, each with the oxonium ions and
+        /// the peptide plus sugar ions among its fragments; the last of LNGTSEVDYK's is no peptide
+        /// tell, only a glycan delta away from the others.
         /// </summary>
-        private static SearchSample Sample(string name)
+        private static SearchSample Sample(string name, int mannoses = 5, params Tuple<double, float, double[]>[] more)
         {
             const string glyco = ">GLYCO Glyco protein\nMKDAGLSPEVWR" + NGlycoPeptide + "VAEFGPLHQR" + OGlycoPeptide + "\n";
             Func<string, float, double, double[], Tuple<double, float, double[]>> precursor = (peptide, rt, glycan, tells) =>
                 Tuple.Create(SearchSample.MHPlus(peptide) + glycan, rt, glycan == 0 ? SearchSample.FragmentIons(peptide) : tells);
             double n = SearchSample.MHPlus(NGlycoPeptide);
             double o = SearchSample.MHPlus(OGlycoPeptide);
-            return new SearchSample(name, extraProteins: glyco, extraPrecursors: new[]
+            var precursors = new[]
             {
                 precursor("DAGLSPEVWR", 5.0f, 0, new double[0]),
                 precursor("VAEFGPLHQR", 5.5f, 0, new double[0]),
-                precursor(NGlycoPeptide, 6.0f, 2 * HexNAc + 5 * Man,
+                precursor(NGlycoPeptide, 6.0f, 2 * HexNAc + mannoses * Man,
                     new[] { HexNAc + H, HexNAc + Man + H, 2 * HexNAc + H, n + HexNAc, n + 2 * HexNAc, n + 2 * HexNAc + Man, n + 2 * HexNAc + 4 * Man }),
                 precursor(OGlycoPeptide, 6.5f, HexNAc + Man, new[] { HexNAc + H, HexNAc + Man + H, o + HexNAc })
-            });
+            };
+            return new SearchSample(name, extraProteins: glyco, extraPrecursors: precursors.Concat(more));
         }
 
         private static string Settings(string file)
@@ -55,15 +56,36 @@ namespace IADBs.Tests
             Assert.Contains(match.Elements("MATCH_MODIFIER"), m => (string)m.Attribute("NAME") == modifier);
         }
 
-        [Fact]
-        public void NLinkedSearchReportsTheGlycopeptide()
+        /// <summary>
+        /// Man5HexNAc2 and the high-mannose Man9HexNAc2.
+        /// </summary>
+        [Theory]
+        [InlineData(5, "Man2+Man3HexNAc2")]
+        [InlineData(9, "Man6+Man3HexNAc2")]
+        public void NLinkedSearchReportsTheGlycopeptide(int mannoses, string glycan)
         {
-            var sample = Sample("nlinked");
+            var sample = Sample("nlinked" + mannoses, mannoses);
             Assert.Equal(0, sample.Run(sample.Binary, "0", "out", "-glycosylationFileName", Settings("glycosylation_nlinked.xml")));
-            AssertGlycopeptide(sample, NGlycoPeptide, "Man2+Man3HexNAc2", "N-Glycosylation");
+            AssertGlycopeptide(sample, NGlycoPeptide, glycan, "N-Glycosylation");
             double yIon = SearchSample.MHPlus(NGlycoPeptide) + 2 * HexNAc + 4 * Man;
             Assert.Contains(XDocument.Load(sample.Output("_IA_workflow.xml")).Descendants("PRODUCT"),
                 p => (string)p.Attribute("BY_TYPE") == "GD" && Math.Abs((double)p.Attribute("MASS") - yIon) < 0.01);
+        }
+
+        /// <summary>
+        /// Two more glyco candidates after LNGTSEVDYK's, one of them with a peptide plus HexNAc ion
+        /// a little lighter than LNGTSEVDYK's: their product ranges come in mass order, not by
+        /// start.
+        /// </summary>
+        [Fact]
+        public void NLinkedSearchWithOverlappingCandidates()
+        {
+            double n = SearchSample.MHPlus(NGlycoPeptide);
+            var sample = Sample("nlinked_overlap", 5,
+                Tuple.Create(1800.0, 6.2f, new[] { HexNAc + H, HexNAc + Man + H, n + HexNAc - 0.005 }),
+                Tuple.Create(1900.0, 6.4f, new[] { HexNAc + H, HexNAc + Man + H, 700.0 }));
+            Assert.Equal(0, sample.Run(sample.Binary, "0", "out", "-glycosylationFileName", Settings("glycosylation_nlinked.xml")));
+            AssertGlycopeptide(sample, NGlycoPeptide, "Man2+Man3HexNAc2", "N-Glycosylation");
         }
 
         [Fact]
