@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Nonlinear.RawDataReader.Interfaces;
 using SyreVik;
 using Xunit;
 
@@ -47,6 +48,16 @@ namespace DalroVoService.Tests
                 }
                 Assert.Contains(Enumerable.Range(0, masses.Length), i => peaks.Saturated.ElementAt(i) && processed.LowerAreas[i] * 2 > 1.5 * counts[i]);
             }
+        }
+
+        [Fact]
+        public void ProfileCountsAreSummedAgainAfterAWindowPastTheLastPoint()
+        {
+            var profile = new DriftTimeData(new[] { 100f, 101f, 102f, 103f }, new[] { 1f, 2f, 4f, 8f }, new bool[4]);
+            var estimator = new EstimateCountsFromScan(BinnedScanData.CreateMsScan(profile, ProfiledOrCentroided.Profiled, TimeSpan.Zero, 1, Polarity.Positive, EnergyLevel.Low));
+
+            Assert.Equal(12, estimator.EstimateCounts(103f, 4f, 4f, 8f));
+            Assert.Equal(2, estimator.EstimateCounts(101f, 1f, 1f, 4f));
         }
 
         [Fact]

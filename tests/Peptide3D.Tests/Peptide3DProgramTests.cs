@@ -172,6 +172,7 @@ namespace Peptide3D.Tests
         [Theory]
         [InlineData("-help")]
         [InlineData("-bogus", "1")]
+        [InlineData("-inputFileName")]
         [InlineData("-WriteBinary", "0", "-WriteXML", "0", "-bPKLOutput", "0", "-bMGFOutput", "0")]
         public void HelpAndBadArgumentsPrintTheUsageAndFail(params string[] args)
         {
