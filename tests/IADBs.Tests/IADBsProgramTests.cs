@@ -53,6 +53,56 @@ namespace IADBs.Tests
         }
 
         /// <summary>
+        /// Under a culture that writes a decimal comma, the XML spectrum is read as it is written:
+        /// the sample's own, and the MassSpectrum.xml that the export writes from the binary one.
+        /// </summary>
+        [Fact]
+        public void XmlSpectrumInputIsReadTheSameUnderACommaDecimalCulture()
+        {
+            var sample = new SearchSample("xml_culture", iaParams: "<PLGS_EXPORT VALUE=\"1\" />");
+            var exported = Path.Combine(sample.Dir, "exported", "run_Pep3D_Spectrum.xml");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                Assert.Equal(0, sample.Run(sample.Xml));
+                Assert.Equal(Found, sample.ProteinsFound().OrderBy(e => e));
+
+                Assert.Equal(0, sample.Run(sample.Binary, "0", "export"));
+                Directory.CreateDirectory(Path.GetDirectoryName(exported));
+                using (var zip = ZipFile.OpenRead(sample.Output("_Export.zip")))
+                {
+                    zip.Entries.First(e => e.Name == "MassSpectrum.xml").ExtractToFile(exported);
+                }
+                Assert.Equal(0, sample.Run(exported, "0", "reread"));
+                Assert.Equal(Found, sample.ProteinsFound().OrderBy(e => e));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        /// <summary>
+        /// With FASTA_FORMAT UNIPROT, "sp|accession|entry description" headers give the
+        /// accession, entry and description of the proteins found.
+        /// </summary>
+        [Fact]
+        public void UniProtHeadersGiveTheAccessionAndEntry()
+        {
+            var sample = new SearchSample("uniprot");
+            File.WriteAllText(sample.Fasta, File.ReadAllText(sample.Fasta)
+                .Replace(">ALPHA ", ">sp|P01001|ALPHA ").Replace(">BETA ", ">sp|P01002|BETA ")
+                .Replace(">DELTA ", ">sp|P01003|DELTA ").Replace(">ABSENT ", ">sp|P01004|ABSENT "));
+            File.WriteAllText(sample.Params, File.ReadAllText(sample.Params).Replace("FASTA_FORMAT VALUE=\"AUTO\"", "FASTA_FORMAT VALUE=\"UNIPROT\""));
+            Assert.Equal(0, sample.Run(sample.Binary));
+
+            var proteins = File.ReadAllLines(sample.Output("_IA_final_protein.csv")).Skip(1).Select(l => string.Join(",", l.Split(',').Skip(1).Take(3)));
+            Assert.Equal(new[] { "\"ALPHA\",\"P01001\",\"Alpha protein\"", "\"BETA\",\"P01002\",\"Beta protein\"", "\"DELTA\",\"P01003\",\"Delta protein\"" },
+                proteins.OrderBy(p => p));
+        }
+
+        /// <summary>
         /// Random decoys as the params ask, and -WriteBinary 1: the binary result names the decoy
         /// type and holds one protein match per protein found, each within the false-positive
         /// rate.

@@ -1,4 +1,6 @@
 using System.Linq;
+using BinaryFormat;
+using Talrelor.Schema;
 using Xunit;
 
 namespace IADBs.Tests
@@ -39,6 +41,24 @@ namespace IADBs.Tests
             var sample = new SearchSample("homolog", extraProteins: ">ALPHAPART Part of alpha\n" + SearchSample.AlphaPart + "\n");
             Assert.Equal(0, sample.Run(sample.Binary));
             Assert.Equal(new[] { "ALPHA", "BETA", "DELTA" }, sample.ProteinsFound().OrderBy(e => e));
+        }
+
+        /// <summary>
+        /// The homolog comes first in the database, so it takes the peptides it shares with Alpha;
+        /// it has none of its own, and the binary result writes it in Alpha's homolog group, under
+        /// Alpha's HomologMatchID.
+        /// </summary>
+        [Fact]
+        public void HomologWithoutOwnPeptidesSharesItsLeadsHomologMatchID()
+        {
+            var sample = new SearchSample("homolog_binary");
+            System.IO.File.WriteAllText(sample.Fasta, ">ALPHAPART Part of alpha\n" + SearchSample.AlphaPart + "\n" + System.IO.File.ReadAllText(sample.Fasta));
+            Assert.Equal(0, sample.Run(sample.Binary, "1"));
+
+            var reader = new BinaryFileReader(sample.Output("_IA_workflow.bin"));
+            var keys = reader.ReadTable<Protein>().ToDictionary(p => p.Entry, p => p.ProteinID);
+            var groups = reader.ReadTable<HomologMatch>().ToLookup(h => h.ProteinMatchID, h => h.HomologMatchID);
+            Assert.Equal(groups[keys["ALPHA"]], groups[keys["ALPHAPART"]]);
         }
 
         /// <summary>
