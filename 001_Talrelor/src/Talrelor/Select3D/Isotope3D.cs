@@ -216,9 +216,11 @@ namespace Talrelor.Select3D
             var ionsSortedByMass = leIons;
             var mphMassSorter = PeakHolder.SortByMassAscending();
 
-            // The lower-bound search below needs ascending m/z order. Last() throws if there are
-            // no LE ions.
+            // The lower-bound search below needs ascending m/z order. Without LE ions there is
+            // nothing to cluster.
             ionsSortedByMass.Sort(mphMassSorter);
+            if (ionsSortedByMass.Count == 0)
+                return new List<PrecursorProduct<ChargeCluster>>();
             double maxExpMz = ionsSortedByMass.Last().Peak.m_z; // For the max charge
 
             int maxCharge = _params.MaxPrecursorZ;
@@ -390,6 +392,11 @@ namespace Talrelor.Select3D
                                 };
                                 isoList.Add(isotope);
                                 totalCounts = peak.Counts;
+                                peak.IsMassMatched = true;
+                                peak.Exclude = false;
+                                peak.NumMatches += 1;
+                                clusterCount += 1;
+                                multiIsotopeClusterCount += 1;
                             }
                         }
 
@@ -573,8 +580,9 @@ namespace Talrelor.Select3D
             var mphMassSorter = PeakHolder.SortByMassAscending();
 
             var ionsSortedByMass = heIons;
-            // Last() throws if there are no HE ions.
             ionsSortedByMass.Sort(mphMassSorter);
+            if (ionsSortedByMass.Count == 0)
+                return;
             double maxExpMz = ionsSortedByMass.Last().Peak.m_z; // For the max charge
 
             int totalNumClusters = 0;

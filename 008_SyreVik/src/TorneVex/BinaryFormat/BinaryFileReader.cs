@@ -119,9 +119,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => input != 0).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => input != 0).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -149,9 +149,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                             {
                                 int offset = reader._columnOffsets[colIndex];
-                                BitConverter.ToInt16(reader._buffer, offset);
+                                int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                                return reader._buffer.Skip(2).Select(input => input != 0).ToArray();
+                                return reader._buffer.Skip(offset + 2).Take(elems).Select(input => input != 0).ToArray();
                             };
                        
                     default:
@@ -242,9 +242,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => (int)input).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (int)input).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -272,9 +272,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                             {
                                 int offset = reader._columnOffsets[colIndex];
-                                BitConverter.ToInt16(reader._buffer, offset);
+                                int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                                return reader._buffer.Skip(2).Select(input => (int) input).ToArray();
+                                return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (int) input).ToArray();
                             };
                        
                     default:
@@ -365,9 +365,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => (short)input).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (short)input).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -400,7 +400,7 @@ namespace TorneVex.BinaryFormat
                                 short[] values = new short[elems];
                                 Buffer.BlockCopy(reader._buffer, offset + 2, values, 0, elems * length);
 
-                                return reader._buffer.Skip(2).Select(input => (short) input).ToArray();
+                                return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (short) input).ToArray();
                             };
                        
                     default:
@@ -494,9 +494,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => ((long)input)).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => ((long)input)).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -524,10 +524,11 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => (long)input).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => (long)input).ToArray();
                         };
+                    case FieldType.ftDATETIME:
                     case FieldType.ftLONGINTEGER:
                         return (reader) =>
                             {
@@ -627,9 +628,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => ((float)input)).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => ((float)input)).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -752,9 +753,9 @@ namespace TorneVex.BinaryFormat
                         return (reader) =>
                         {
                             int offset = reader._columnOffsets[colIndex];
-                            BitConverter.ToInt16(reader._buffer, offset);
+                            int elems = BitConverter.ToInt16(reader._buffer, offset);
 
-                            return reader._buffer.Skip(2).Select(input => ((double)input)).ToArray();
+                            return reader._buffer.Skip(offset + 2).Take(elems).Select(input => ((double)input)).ToArray();
                         };
                    case FieldType.ftFLOAT:
                         return (reader) =>
@@ -1472,12 +1473,12 @@ namespace TorneVex.BinaryFormat
                         Select(a => new Tuple<string, FieldInfo>(a.colAttr.Name, a.a.field)).ToDictionary(
                             t => t.Item1, t => t.Item2);
 
-                var columnConverters = new List<ColumnConverter<T>>();
+                var columnConverters = new List<ColumnConverter<object>>();
                 foreach (var columnItem in outputSchema.Columns)
                 {
                     if (inputSchema.HasColumn(columnItem.Key))
                     {
-                        var converter = GetColumnConverter<T>(properties, fields,
+                        var converter = GetColumnConverter<object>(properties, fields,
                                                            tableName,
                                                            columnItem.Key, columnItem.Value);
                         if (converter != null)
@@ -1489,14 +1490,14 @@ namespace TorneVex.BinaryFormat
 
                 foreach (var reader in GetRecords(tableName))
                 {
-                    var outObj = new T();
+                    object outObj = new T();
 
                     foreach (var converter in columnConverters)
                     {
                         converter(reader, outObj);
                     }
 
-                    yield return outObj;
+                    yield return (T)outObj;
                 }
             }
         }
@@ -1622,14 +1623,14 @@ namespace TorneVex.BinaryFormat
 
             foreach (var reader in GetRecords(tableName))
             {
-                var outObj = new T();
+                object outObj = new T();
 
                 for (var cIx = 0; cIx < fieldsAndTypes.Count; ++cIx)
                 {
                     var attrPair = fieldsAndTypes[cIx];
                     reader.ReadField(outObj, attrPair.columnSchema, reader.ColOffset(attrPair.name), attrPair.memberInfo);
                 }
-                yield return outObj;
+                yield return (T)outObj;
             }
         }
 
