@@ -38,19 +38,19 @@ namespace DalroVoService {
 			get {
 				// Case-insensitive match. MSMS and DAUGHTER must be tested first because "MSMS"
 				// also contains "MS".
-				string lower = functionInfo.FunctionType.ToUpperInvariant();
-				if (lower.Contains("MSMS") || lower.Contains("DAUGHTER")) {
+				string upper = functionInfo.FunctionType.ToUpperInvariant();
+				if (upper.Contains("MSMS") || upper.Contains("DAUGHTER")) {
 					// Aquity reports functions as 'MS2' and 'MS'
 					return FunctionType.Msms;
 				}
-				if (lower.Contains("MS")) {
+				if (upper.Contains("MS")) {
 					// Lock-mass functions report as MS, so the folder decides.
 					if (rawFolder.IsLockMassFunciton(FunctionNumber)) {
 						return FunctionType.LockMass;
 					}
 					return FunctionType.Ms;
 				}
-				if (lower.Contains("SCAN") || lower.Contains("SURVEY") || lower.Contains("MALDI TOF")) {
+				if (upper.Contains("SCAN") || upper.Contains("SURVEY") || upper.Contains("MALDI TOF")) {
 					// A QTof Premier reports all functions as 'Scan'.
 					// A Synapt reports MS functions as 'MALDI TOF'.
 					return FunctionType.Ms;
