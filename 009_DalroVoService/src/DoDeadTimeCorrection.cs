@@ -44,9 +44,9 @@ namespace DalroVoService
 
             for (int i = 0; i < lowerAreas.Length; i++)
             {
-                var w = this.countsEstimator.EstimateCounts(masses[i], lowerAreas[i], higherAreas[i], intensities[i]);
-                totalCounts[i] = w;
-                originalCounts[i] = w;
+                var estimatedCounts = this.countsEstimator.EstimateCounts(masses[i], lowerAreas[i], higherAreas[i], intensities[i]);
+                totalCounts[i] = estimatedCounts;
+                originalCounts[i] = estimatedCounts;
             }
 
             // totalCounts is corrected in place here; codes starts as null and is filled or left
@@ -89,15 +89,15 @@ namespace DalroVoService
         }
 
         /// <summary>
-        /// Here originalCounts is the array handed to CorrectPeaks, so it holds the corrected
-        /// values, and totalCounts keeps the uncorrected estimate.
+        /// Here totalCounts is the array handed to CorrectPeaks, so it holds the corrected
+        /// values, and originalCounts keeps the uncorrected estimate.
         /// </summary>
         public RemoteSideProcessedMsmsScan ProcessMsms(double[] masses, double[] intensities, TimeSpan retentionTime, int scanNumber, double precursorMZ)
         {
             bool[] codes = null;
 
-            var originalCounts = new float[intensities.Length];
             var totalCounts = new float[intensities.Length];
+            var originalCounts = new float[intensities.Length];
             var tempMasses = new float[intensities.Length];
 
             for (int i = 0; i < intensities.Length; i++)
@@ -105,16 +105,16 @@ namespace DalroVoService
                 // The correction works in float, so masses lose precision in the round trip back
                 // to double.
                 tempMasses[i] = (float)masses[i];
-                var w = this.countsEstimator.EstimateCounts(masses[i], intensities[i], this.fullWidthAtHalfMaximumResolution);
-                originalCounts[i] = w;
-                totalCounts[i] = w;
+                var estimatedCounts = this.countsEstimator.EstimateCounts(masses[i], intensities[i], this.fullWidthAtHalfMaximumResolution);
+                totalCounts[i] = estimatedCounts;
+                originalCounts[i] = estimatedCounts;
             }
             
-            this.correction.CorrectPeaks(tempMasses, originalCounts, ref codes);
+            this.correction.CorrectPeaks(tempMasses, totalCounts, ref codes);
             
             for (int i = 0; i < intensities.Length; i++)
             {
-                var multiplier = totalCounts[i] > 0 ? originalCounts[i] / totalCounts[i] : 1;
+                var multiplier = originalCounts[i] > 0 ? totalCounts[i] / originalCounts[i] : 1;
                 intensities[i] = intensities[i] * multiplier;
             }
 
