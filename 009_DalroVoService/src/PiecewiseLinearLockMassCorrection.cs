@@ -51,10 +51,9 @@ namespace DalroVoService
                 return knots[0].CalibrantMz;
             if (knotIndex >= knots.Count)
                 return knots[knots.Count-1].CalibrantMz;
-            // Despite the names, knot is the earlier knot and priorKnot the later one.
-            var knot = knots[knotIndex-1];
-            var priorKnot = knots[knotIndex];
-            var interpolator = new LinearInterpolator(knot.Time.TotalMinutes, knot.CalibrantMz, priorKnot.Time.TotalMinutes, priorKnot.CalibrantMz);
+            var earlierKnot = knots[knotIndex-1];
+            var laterKnot = knots[knotIndex];
+            var interpolator = new LinearInterpolator(earlierKnot.Time.TotalMinutes, earlierKnot.CalibrantMz, laterKnot.Time.TotalMinutes, laterKnot.CalibrantMz);
             return interpolator.Intensity(retentionTime.TotalMinutes);
         }
 
