@@ -65,10 +65,8 @@ namespace DalroVoService
             if (!Validate(crossSection, driftTime)) return;
 
             var ccsCalibrationFitter = new DtCorrectWrap.CCSCalibrationFitterWrapper();
-            // This local b shadows the field, so the field receives the exponent while the local
-            // receives the fourth output of the fitter.
-            var b = double.MaxValue;
-            ccsCalibrationFitter.DoFit(driftTime, crossSection, ref a, ref this.b, ref t0, ref b, ref rSquared);
+            var sumOfSquares = double.MaxValue;
+            ccsCalibrationFitter.DoFit(driftTime, crossSection, ref a, ref this.b, ref t0, ref sumOfSquares, ref rSquared);
             if (rSquared < 0.9)
                 throw new CrossSectionalAreaCalibrationFailedException(string.Format(CultureInfo.CurrentCulture, Resource.CollisionCrossSectionCalculatorFailureReason, Resource.CalibrationDataCouldNotBeModelled));
         }
