@@ -26,12 +26,12 @@ namespace DalroVoService
                 line = line.Trim();
                 if (rx.IsMatch(line) || line.Length == 0) continue;
 
-                var commaIndex = line.Split(',');
-                if (commaIndex.Length < 2)
+                var fields = line.Split(',');
+                if (fields.Length < 2)
                     throw new CrossSectionalAreaCalibrationFailedException(string.Format(CultureInfo.CurrentCulture, Resource.CollisionCrossSectionCalculatorFailureReason, Resource.NotEnoughTimeCrossSectionValues));
 
-                driftValues.Add(Parse(commaIndex[0]));
-                ccsValues.Add(Parse(commaIndex[1]));
+                driftValues.Add(Parse(fields[0]));
+                ccsValues.Add(Parse(fields[1]));
             }
             return new CollisionCrossSectionCalculator(driftValues.ToArray(), ccsValues.ToArray());
         }
