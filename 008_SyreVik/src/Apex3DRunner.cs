@@ -11,17 +11,17 @@ namespace SyreVik
     /// </summary>
     public class Apex3DRunner : IApex3DRunner
     {
-        public Apex3DRunner(IEnvironment environment, IDirectoryInfo zalbeBex, IProcessRunner runner, 
+        public Apex3DRunner(IEnvironment environment, IDirectoryInfo talrelorProcessingFolder, IProcessRunner runner, 
             IFeatureSwitches featureSwitches)
         {
             Environment = environment;
-            ZalbeBex = zalbeBex;
+            TalrelorProcessingFolder = talrelorProcessingFolder;
             Runner = runner;
             FeatureSwitches = featureSwitches;
         }
 
         private IEnvironment Environment { get; }
-        private IDirectoryInfo ZalbeBex { get; }
+        private IDirectoryInfo TalrelorProcessingFolder { get; }
         private IProcessRunner Runner { get; }
         private IFeatureSwitches FeatureSwitches { get; }
 
@@ -30,10 +30,10 @@ namespace SyreVik
             get
             {
                 // A 64-bit OS selects x64/Apex3D64.exe. Any other OS selects x86/Apex3D.exe. Both
-                // live under ZalbeBex.
+                // live under TalrelorProcessingFolder.
                 return Environment.Is64BitOperatingSystem
-                ? ZalbeBex.CreateChildDirectoryInfo("x64").CreateChildFileInfo("Apex3D64.exe")
-                : ZalbeBex.CreateChildDirectoryInfo("x86").CreateChildFileInfo("Apex3D.exe");
+                ? TalrelorProcessingFolder.CreateChildDirectoryInfo("x64").CreateChildFileInfo("Apex3D64.exe")
+                : TalrelorProcessingFolder.CreateChildDirectoryInfo("x86").CreateChildFileInfo("Apex3D.exe");
             }
         }
 
