@@ -116,36 +116,36 @@ namespace DalroVoService
 				}
 			}
 
-			var sumXW = 0.0;
-			var sumXYW = 0.0;
-			var sumYYW = 0.0;
+			var sumResidual = 0.0;
+			var sumSquaredResidual = 0.0;
+			var keptPointCount = 0.0;
 			for (var index = 0; index < excludedPoints.Length; index++)
 			{
 				if (excludedPoints[index] == 0)
 				{
-					sumXW += this.sourceSignal[index] - this.meanSignal[index];
-					sumXYW += (this.sourceSignal[index] - this.meanSignal[index]) * (this.sourceSignal[index] - this.meanSignal[index]);
-					sumYYW++;
+					sumResidual += this.sourceSignal[index] - this.meanSignal[index];
+					sumSquaredResidual += (this.sourceSignal[index] - this.meanSignal[index]) * (this.sourceSignal[index] - this.meanSignal[index]);
+					keptPointCount++;
 				}
 			}
 
-			double ns;
+			double noiseEstimate;
 			// With one or no kept points the estimate is -1; the mean below divides by that count
 			// and is NaN when it is zero.
-			if (sumYYW <= 1.0)
+			if (keptPointCount <= 1.0)
 			{
-				ns = -1.0;
+				noiseEstimate = -1.0;
 			}
 			else
 			{
 				// Sample standard deviation of the residual over kept points: sqrt((n*Σx² -
 				// (Σx)²)/(n(n-1))).
-				ns = Math.Sqrt(((sumYYW * sumXYW) - (sumXW * sumXW)) / (sumYYW * (sumYYW - 1.0)));
+				noiseEstimate = Math.Sqrt(((keptPointCount * sumSquaredResidual) - (sumResidual * sumResidual)) / (keptPointCount * (keptPointCount - 1.0)));
 			}
 
-			this.SetWaveletNoiseEstimate(ns);
-			this.WaveletNoiseMean = sumXW / sumYYW;
-			return ns;
+			this.SetWaveletNoiseEstimate(noiseEstimate);
+			this.WaveletNoiseMean = sumResidual / keptPointCount;
+			return noiseEstimate;
 		}
 
 		public void SetWaveletNoiseEstimate(double noiseEstimate)
