@@ -55,9 +55,9 @@ namespace DalroVoService
 			for (var j = 0; j < numberOfWaveletLevels; j++)
 			{
 				// Must run before the noise assessment, which reads waveletSignals and meanSignal.
-				var mean1 = OneDimensionAtrousWavelet.ConvolveVector(1 << j, this.meanSignal);
-				this.waveletSignals[j] = WaveletVectorArithmetic.Subtract(this.meanSignal, mean1);
-				this.meanSignal = mean1;
+				var smoothed = OneDimensionAtrousWavelet.ConvolveVector(1 << j, this.meanSignal);
+				this.waveletSignals[j] = WaveletVectorArithmetic.Subtract(this.meanSignal, smoothed);
+				this.meanSignal = smoothed;
 			}
 		}
 
@@ -67,28 +67,28 @@ namespace DalroVoService
 		/// </summary>
 		private static double[] ConvolveVector(int multiplier, double[] input)
 		{
-			var wof0 = multiplier * -2;
-			var wof1 = multiplier * -1;
-			var wof2 = multiplier;
-			var wof3 = multiplier * 2;
-			var wof4 = 2 * multiplier;
+			var offsetMinus2 = multiplier * -2;
+			var offsetMinus1 = multiplier * -1;
+			var offsetPlus1 = multiplier;
+			var offsetPlus2 = multiplier * 2;
+			var padding = 2 * multiplier;
 
-			var workArray = new double[input.Length + (2 * wof4)];
+			var workArray = new double[input.Length + (2 * padding)];
 			// Mirror padding needs input at least 2*multiplier+1 long; at level 4 that is 33
 			// samples.
-			WaveletVectorArithmetic.ReverseCopy(input, wof4, wof4, workArray, 0);
-			Array.Copy(input, 0, workArray, wof4, input.Length);
-			WaveletVectorArithmetic.ReverseCopy(input, input.Length - 2, wof4, workArray, input.Length + wof4);
+			WaveletVectorArithmetic.ReverseCopy(input, padding, padding, workArray, 0);
+			Array.Copy(input, 0, workArray, padding, input.Length);
+			WaveletVectorArithmetic.ReverseCopy(input, input.Length - 2, padding, workArray, input.Length + padding);
 
 			var output = new double[input.Length];
 			for (var index = 0; index < input.Length; index++)
 			{
-				var wi = index + wof4;
-				output[index] = (workArray[wi + wof0] * 0.06250) +
-				                (workArray[wi + wof1] * 0.25000) +
-				                (workArray[wi] * 0.37500) +
-				                (workArray[wi + wof2] * 0.25000) +
-				                (workArray[wi + wof3] * 0.06250);
+				var paddedIndex = index + padding;
+				output[index] = (workArray[paddedIndex + offsetMinus2] * 0.06250) +
+				                (workArray[paddedIndex + offsetMinus1] * 0.25000) +
+				                (workArray[paddedIndex] * 0.37500) +
+				                (workArray[paddedIndex + offsetPlus1] * 0.25000) +
+				                (workArray[paddedIndex + offsetPlus2] * 0.06250);
 			}
 
 			return output;
