@@ -80,21 +80,21 @@ namespace TorneVex.BinaryFormat
       RecordSchema recordSchema = new RecordSchema();
       recordSchema.isWritten = false;
       object[] customAttributes = tableType.GetCustomAttributes(false);
-      string str = customAttributes.Select(attr => new
+      string tableName = customAttributes.Select(attr => new
       {
         attr = attr,
-        tn = attr as TableNameAttribute
-      }).Where(_param0 => _param0.tn != null).Select(_param0 => _param0.tn.Name).FirstOrDefault();
-      if (str == null)
+        attribute = attr as TableNameAttribute
+      }).Where(a => a.attribute != null).Select(a => a.attribute.Name).FirstOrDefault();
+      if (tableName == null)
         throw new ArgumentException("TableNameAttribute not found", "tableType");
-      recordSchema.tableName = str;
+      recordSchema.tableName = tableName;
       // The id is left at zero here; callers set it.
       recordSchema.tableId = 0U;
       TableVersionAttribute versionAttribute = customAttributes.Select(attr => new
       {
         attr = attr,
-        tn = attr as TableVersionAttribute
-      }).Where(_param0 => _param0.tn != null).Select(_param0 => _param0.tn).FirstOrDefault();
+        attribute = attr as TableVersionAttribute
+      }).Where(a => a.attribute != null).Select(a => a.attribute).FirstOrDefault();
       if (versionAttribute == null)
         throw new ArgumentException("TableVersionAttribute not found", "tableType");
       recordSchema.majorVersion = versionAttribute.Major;
@@ -105,7 +105,7 @@ namespace TorneVex.BinaryFormat
       recordSchema.recordLength = (uint) Marshal.SizeOf(tableType);
       // Public and non-public instance fields and properties are considered, but only those with a
       // ColumnNameAttribute become columns.
-      foreach (var data1 in tableType.GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Select(memberInfo => new
+      foreach (var member in tableType.GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Select(memberInfo => new
       {
         memberInfo = memberInfo,
         attList = memberInfo.GetCustomAttributes(false)
@@ -117,31 +117,31 @@ namespace TorneVex.BinaryFormat
       }).Select(a => new
       {
         a = a,
-        cn = a.attList.Select(att => new
+        columnName = a.attList.Select(att => new
         {
           att = att,
           dcAtt = att as ColumnNameAttribute
         }).Where(b => b.dcAtt != null).Select(c => c.dcAtt.Name).FirstOrDefault<string>()
-      }).Where(a => a.cn != null).Select(a => new
+      }).Where(a => a.columnName != null).Select(a => new
       {
-        columnName = a.cn,
-        mi = a.a.memberInfo,
+        columnName = a.columnName,
+        memberInfo = a.a.memberInfo,
         attList = a.a.attList
       }).ToList())
       {
         SchemaColumnDescription schemaColumnDescription = new SchemaColumnDescription();
         // Column names are stored as a fixed 32 byte ASCII field, so longer names are cut.
-        schemaColumnDescription.columnName = RecordSchema.StringToByteArray(data1.columnName, 32);
+        schemaColumnDescription.columnName = RecordSchema.StringToByteArray(member.columnName, 32);
         schemaColumnDescription.columnBitFlags = FieldProperties.fpNone;
-        Type elementType1 = (Type) null;
-        if (data1.mi.MemberType == MemberTypes.Field)
+        Type memberType = (Type) null;
+        if (member.memberInfo.MemberType == MemberTypes.Field)
         {
-          if (data1.mi is FieldInfo fieldInfo)
-            elementType1 = fieldInfo.FieldType;
+          if (member.memberInfo is FieldInfo fieldInfo)
+            memberType = fieldInfo.FieldType;
         }
-        else if (data1.mi.MemberType == MemberTypes.Property && data1.mi is PropertyInfo propertyInfo)
-          elementType1 = propertyInfo.PropertyType;
-        FieldPropertiesAttribute propertiesAttribute = data1.attList.Select(att => new
+        else if (member.memberInfo.MemberType == MemberTypes.Property && member.memberInfo is PropertyInfo propertyInfo)
+          memberType = propertyInfo.PropertyType;
+        FieldPropertiesAttribute propertiesAttribute = member.attList.Select(att => new
         {
           att = att,
           props = att as FieldPropertiesAttribute
@@ -152,19 +152,19 @@ namespace TorneVex.BinaryFormat
           schemaColumnDescription.columnBitFlags = propertiesAttribute.Properties;
         // An array member other than char[] is described by its element type plus fpARRAY rather
         // than by the array lookup entries; char[] keeps its ftCHAR_N entry.
-        if (elementType1.IsArray && elementType1 != typeof(char[]))
+        if (memberType.IsArray && memberType != typeof(char[]))
         {
           schemaColumnDescription.columnBitFlags |= FieldProperties.fpARRAY;
-          elementType1 = elementType1.GetElementType();
+          memberType = memberType.GetElementType();
           recordSchema.isVariable = true;
         }
         // A member that is neither field nor property with a ColumnName attribute is skipped
         // rather than added.
-        if (!(elementType1 != (Type) null))
+        if (!(memberType != (Type) null))
           continue;
         // The indexer throws KeyNotFoundException for any member type not listed in the static
         // map, such as enums or nested structs.
-        schemaColumnDescription.columnFieldType = RecordSchema._storageMap[elementType1];
+        schemaColumnDescription.columnFieldType = RecordSchema._storageMap[memberType];
         switch (schemaColumnDescription.columnFieldType)
         {
           case FieldType.ftSHORTINT:
@@ -186,7 +186,7 @@ namespace TorneVex.BinaryFormat
             schemaColumnDescription.columnLength = 8;
             break;
           case FieldType.ftCHAR_N:
-            StringColumnLengthAttribute lengthAttribute = data1.attList.Select(att => new
+            StringColumnLengthAttribute lengthAttribute = member.attList.Select(att => new
             {
               att = att,
               lenAtt = att as StringColumnLengthAttribute
@@ -218,7 +218,7 @@ namespace TorneVex.BinaryFormat
         }
         // Add throws if two members carry the same column name; columns keep member discovery
         // order.
-        recordSchema.Columns.Add(data1.columnName, schemaColumnDescription);
+        recordSchema.Columns.Add(member.columnName, schemaColumnDescription);
       }
       return recordSchema;
     }
