@@ -81,13 +81,13 @@ namespace DalroVoService
             var saturated = new bool[spectrum.Count];
             var lower = new float[spectrum.Count];
             var higher = new float[spectrum.Count];
-            for (var scan = 0; scan < spectrum.Count; ++scan)
+            for (var peakIndex = 0; peakIndex < spectrum.Count; ++peakIndex)
             {
-                var pk = spectrum[scan];
-                masses[scan] = pk.MZ;
-                intensities[scan] = pk.Intensity;
-                lower[scan] = pk.LowerArea;
-                higher[scan] = pk.HigherArea;
+                var peak = spectrum[peakIndex];
+                masses[peakIndex] = peak.MZ;
+                intensities[peakIndex] = peak.Intensity;
+                lower[peakIndex] = peak.LowerArea;
+                higher[peakIndex] = peak.HigherArea;
             }
 
             var corrected = deadTime.ProcessMS(masses, intensities, saturated, 
