@@ -76,9 +76,9 @@ namespace SyreVik
                                              CultureInfo.InvariantCulture);
                 var site = (ModificationSite) Enum.Parse(typeof (ModificationSite),
                                                          element.Attribute(siteAttribute).Value);
-                var appliesToAttribute = element.Attribute(UserDefinedPostTranslationalModifications.appliesToAttribute).Value;
+                var appliesTo = element.Attribute(appliesToAttribute).Value;
                 yield return new PostTranslationalModificationViewModel(name, quantitationReagent,
-                                                                        deltaMass, site, appliesToAttribute);
+                                                                        deltaMass, site, appliesTo);
             }
         }
 
