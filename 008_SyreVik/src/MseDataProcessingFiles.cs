@@ -41,13 +41,13 @@ namespace SyreVik
         {
             // Expects one invariant-culture integer per line; a non-numeric line makes int.Parse
             // throw rather than count as a mismatch.
-            var skipFirstLineIfMissing = File.ReadAllLines(OutputFolder.CreateChildFileInfo(Apex3DFlagFilename).FullName)
-                                             .Select(s => int.Parse(s, CultureInfo.InvariantCulture))
-                                             .ToList();
+            var recordedThresholds = File.ReadAllLines(OutputFolder.CreateChildFileInfo(Apex3DFlagFilename).FullName)
+                                         .Select(s => int.Parse(s, CultureInfo.InvariantCulture))
+                                         .ToList();
             // Any line count other than two counts as a mismatch, so the step reruns.
-            return skipFirstLineIfMissing.Count == 2 &&
-                   skipFirstLineIfMissing[0] == thresholds.LowEnergyThreshold &&
-                   skipFirstLineIfMissing[1] == thresholds.ElevatedEnergyThreshold;
+            return recordedThresholds.Count == 2 &&
+                   recordedThresholds[0] == thresholds.LowEnergyThreshold &&
+                   recordedThresholds[1] == thresholds.ElevatedEnergyThreshold;
         }
 
         public void UpdateThresholdsInApexFlagFile(ThresholdPair thresholds)
