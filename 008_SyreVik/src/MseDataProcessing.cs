@@ -202,9 +202,9 @@ namespace SyreVik {
                     // Run.
                     peptide3DRunner.SetProcessMonitor(p => Peptide3DMonitor(MseDataProcessingFiles.OutputFolder, p, thresholds, ref peakWorkingSet, ref callCount), TimeSpan.FromSeconds(30));
 
-                    var memoryMonitorSucceeded = peptide3DRunner.Run(rawFolder, MseDataProcessingFiles.Apex3DOutput, MseDataProcessingFiles.OutputFolder);
+                    var peptide3DSucceeded = peptide3DRunner.Run(rawFolder, MseDataProcessingFiles.Apex3DOutput, MseDataProcessingFiles.OutputFolder);
                     // The Peptide3D output is compressed only after a successful run.
-                    if (memoryMonitorSucceeded) {
+                    if (peptide3DSucceeded) {
                         MseDataProcessingFiles.Peptide3DOutput.FileSystemCompress();
                     }
                 }
