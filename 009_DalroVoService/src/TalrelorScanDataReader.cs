@@ -248,9 +248,9 @@ namespace DalroVoService
 			// function and marks the reader as needing background processing.
 			if (msFunctionCount++ < 1)
 			{
-				PrecursorCalibrationDiagnosticInfo errorText;
-				precursorMzCalibration = precursorCalibrationParser.CreateCalibrator(functionInfo, out errorText);
-				precursorCalibrationDiagnosticInfo = errorText;
+				PrecursorCalibrationDiagnosticInfo diagnosticInfo;
+				precursorMzCalibration = precursorCalibrationParser.CreateCalibrator(functionInfo, out diagnosticInfo);
+				precursorCalibrationDiagnosticInfo = diagnosticInfo;
 				return new TalrelorMSFunction(functionInfo, lockMassCorrection, instrumentInformation, polarityParser);
 			}
 			RequiresBackgroundProcessing = true;
