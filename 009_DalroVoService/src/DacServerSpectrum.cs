@@ -74,18 +74,18 @@ namespace DalroVoService {
 
 		public float PrecursorMz { get {
 			// Extended stats are queried anew on every access, not cached.
-			DACExScanStats twoScanStats = new DACExScanStats();
-			twoScanStats.GetExScanStats(rawFolder.FullName, functionNumber, 0, spectrumNumber);
-			return twoScanStats.SetMass;
+			DACExScanStats extendedScanStats = new DACExScanStats();
+			extendedScanStats.GetExScanStats(rawFolder.FullName, functionNumber, 0, spectrumNumber);
+			return extendedScanStats.SetMass;
 		} }
 
 		/// <summary>
 		/// Gets either the precursor StepWave Rf value or 0 if the transport Rf wasn't found. Used in CCS.
 		/// </summary>
 		public short TransportRf { get {
-			DACExScanStats scanStats = new DACExScanStats();
-			scanStats.GetExScanStats(rawFolder.FullName, functionNumber, 0, spectrumNumber);
-			return scanStats.TransportRF;
+			DACExScanStats extendedScanStats = new DACExScanStats();
+			extendedScanStats.GetExScanStats(rawFolder.FullName, functionNumber, 0, spectrumNumber);
+			return extendedScanStats.TransportRF;
 		} }
 
 		public bool RealTimeLockMassCalibrationAlreadyApplied {
