@@ -57,12 +57,12 @@ namespace Nonlinear.Darlington.Parser
         {
             for (var i = 0; i < count; i++)
             {
-                var atom = reader.ReadInt(4, "the index of an atom in this Sgroup");
-                if (atom < 1 || atom > numAtoms)
+                var atomNumber = reader.ReadInt(4, "the index of an atom in this Sgroup");
+                if (atomNumber < 1 || atomNumber > numAtoms)
                 {
                     throw new CompoundException(string.Format("Atom number must be between 1 and {0}.", numAtoms), reader.Position - 4, 4) { Line = lineNo };
                 }
-                groupAtoms.Add(atom-1);
+                groupAtoms.Add(atomNumber-1);
             }
         }
         /// <summary>
@@ -78,13 +78,13 @@ namespace Nonlinear.Darlington.Parser
             }
             // Indices were range-checked on read, but atoms must be the list they were checked
             // against.
-            var ints = groupAtoms.Select(atom =>
-                atoms[atom]).ToList();
+            var groupAtomModels = groupAtoms.Select(atomIndex =>
+                atoms[atomIndex]).ToList();
             var pts = Points.Select(pt =>
             {
                 return new Point(pt.X, pt.Y);
             }).ToList();
-            return new StructuredGroupModel(type,pts,ints,Subscript);
+            return new StructuredGroupModel(type,pts,groupAtomModels,Subscript);
         }
     }
 }
