@@ -110,17 +110,17 @@ namespace Nonlinear.Darlington.Parser
             }
             // Buffer(8) caps each property line at eight entries, e.g. ten charged atoms give one
             // line with 8 and one with 2.
-            foreach(var groups in info.Atoms.Where(a => a.Charge != 0).Buffer(8))
+            foreach(var atomBatch in info.Atoms.Where(a => a.Charge != 0).Buffer(8))
             {
-                sw.WriteLine("M  CHG{0,3}{1}",groups.Count,string.Join("", groups.Select(a => string.Format(CultureInfo.InvariantCulture," {0,3} {1,3}", a.OriginalIndex+1, a.Charge))));
+                sw.WriteLine("M  CHG{0,3}{1}",atomBatch.Count,string.Join("", atomBatch.Select(a => string.Format(CultureInfo.InvariantCulture," {0,3} {1,3}", a.OriginalIndex+1, a.Charge))));
             }
-            foreach (var groups in info.Atoms.Where(a => (a.Radical != 0)).Buffer(8))
+            foreach (var atomBatch in info.Atoms.Where(a => (a.Radical != 0)).Buffer(8))
             {
-                sw.WriteLine("M  RAD{0,3}{1}", groups.Count, string.Join("", groups.Select(a => string.Format(CultureInfo.InvariantCulture, " {0,3} {1,3}", a.OriginalIndex + 1, a.Radical))));
+                sw.WriteLine("M  RAD{0,3}{1}", atomBatch.Count, string.Join("", atomBatch.Select(a => string.Format(CultureInfo.InvariantCulture, " {0,3} {1,3}", a.OriginalIndex + 1, a.Radical))));
             }
-            foreach (var groups in info.Atoms.Where(a => a.MassDifference != 0).Buffer(8))
+            foreach (var atomBatch in info.Atoms.Where(a => a.MassDifference != 0).Buffer(8))
             {
-                sw.WriteLine("M  ISO{0,3}{1}", groups.Count, string.Join("", groups.Select(a => string.Format(CultureInfo.InvariantCulture, " {0,3} {1,3}", a.OriginalIndex+1, a.MassDifference + a.AtomicMassNumber))));
+                sw.WriteLine("M  ISO{0,3}{1}", atomBatch.Count, string.Join("", atomBatch.Select(a => string.Format(CultureInfo.InvariantCulture, " {0,3} {1,3}", a.OriginalIndex+1, a.MassDifference + a.AtomicMassNumber))));
             }
             string curLine;
             do
@@ -133,8 +133,8 @@ namespace Nonlinear.Darlington.Parser
                 if (new[] { "M  CHG", "M  RAD", "M  ISO" }.Any(curLine.StartsWith)) continue;
                 sw.WriteLine(curLine);
             } while (!curLine.Equals("M  END"));
-            var desc = false;
-            var url = false;
+            var descriptionWritten = false;
+            var urlWritten = false;
             // Only lines after "M  END" stay in the cache; this snapshot is scanned for the
             // original header of each data field.
             var cacheCopy = cache.Select(s => s).ToList();
@@ -143,13 +143,13 @@ namespace Nonlinear.Darlington.Parser
                 if (pair.Key == StandardSdfFormatter.PreferredDescriptionFieldName)
                 {
                     ExportData(cacheCopy,sw,StandardSdfFormatter.PreferredDescriptionFieldName, compound.Identification.Description);
-                    desc = true;
+                    descriptionWritten = true;
                     continue;
                 }
                 if (pair.Key == StandardSdfFormatter.PreferredUrlFieldName)
                 {
                     ExportData(cacheCopy, sw, StandardSdfFormatter.PreferredUrlFieldName, compound.Identification.Url);
-                    url = true;
+                    urlWritten = true;
                     continue;
                 }
                 if (pair.Key == "{name}")
@@ -160,11 +160,11 @@ namespace Nonlinear.Darlington.Parser
             }
             // Description and link are added as new fields only when edited and not already
             // written from the data dictionary.
-            if (!desc && compound.Identification.Description != compound.Identification.OriginalDescription)
+            if (!descriptionWritten && compound.Identification.Description != compound.Identification.OriginalDescription)
             {
                 ExportData(cacheCopy, sw, StandardSdfFormatter.PreferredDescriptionFieldName, compound.Identification.Description);
             }
-            if (!url && compound.Identification.Url != compound.Identification.OriginalUrl)
+            if (!urlWritten && compound.Identification.Url != compound.Identification.OriginalUrl)
             {
                 ExportData(cacheCopy, sw, StandardSdfFormatter.PreferredUrlFieldName, compound.Identification.Url);
             }
@@ -175,8 +175,8 @@ namespace Nonlinear.Darlington.Parser
         {
             // Reuses the original header line of a field with this name so its extra text is kept,
             // or builds a plain "> <name>" header.
-            var saveTo = dataCache.Select(line => dataLineHeader.Match(line)).Where(match => match.Success && match.Groups["header"].Value.Equals(fieldName)).Select(m => m.Value).FirstOrDefault()??string.Format(CultureInfo.InvariantCulture,"> <{0}>",fieldName);
-            sw.WriteLine(saveTo);
+            var headerLine = dataCache.Select(line => dataLineHeader.Match(line)).Where(match => match.Success && match.Groups["header"].Value.Equals(fieldName)).Select(m => m.Value).FirstOrDefault()??string.Format(CultureInfo.InvariantCulture,"> <{0}>",fieldName);
+            sw.WriteLine(headerLine);
             sw.WriteLine(value);
             sw.WriteLine();
         }
