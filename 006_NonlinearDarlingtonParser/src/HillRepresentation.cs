@@ -111,9 +111,9 @@ namespace Nonlinear.Darlington.Parser
 			if (charge != 0)
 			{
 				key.Append(charge > 0 ? "+" : "-");
-				int charge2 = Math.Abs(charge);
-				if (charge2 > 1)
-					key.Append(charge2);
+				int chargeMagnitude = Math.Abs(charge);
+				if (chargeMagnitude > 1)
+					key.Append(chargeMagnitude);
 			}
 
 			return key.ToString();
