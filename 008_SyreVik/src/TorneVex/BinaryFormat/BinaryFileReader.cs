@@ -1064,7 +1064,7 @@ namespace TorneVex.BinaryFormat
                                 return
                                     (RecordReader reader, T outObj) =>
                                     {
-                                        var val = fieldReader(reader).Select(val1 => ConvertToDateTime(val1)).ToArray();
+                                        var val = fieldReader(reader).Select(seconds => ConvertToDateTime(seconds)).ToArray();
                                         curField.SetValue(outObj, val);
                                     };
                             }
@@ -1304,7 +1304,7 @@ namespace TorneVex.BinaryFormat
                                 return
                                     (RecordReader reader, T outObj) =>
                                     {
-                                        var val = fieldReader(reader).Select(val1 => ConvertToDateTime(val1)).ToArray();
+                                        var val = fieldReader(reader).Select(seconds => ConvertToDateTime(seconds)).ToArray();
                                         curProperty.SetValue(outObj, val, null);
                                     };
                             }
@@ -2140,10 +2140,12 @@ namespace TorneVex.BinaryFormat
                         return values;
                     }
                     case FieldType.ftLONGINTEGER:
-                        var values1 = new long[elems];
-                        Buffer.BlockCopy(_buffer, offset, values1, 0, elems * length);
+                    {
+                        var values = new long[elems];
+                        Buffer.BlockCopy(_buffer, offset, values, 0, elems * length);
 
-                        return values1;
+                        return values;
+                    }
                     case FieldType.ftGUID:
                     {
                         var guidBytes = new byte[16];
