@@ -14,9 +14,9 @@ namespace SyreVik
             get
             {
                 // Contains the BIN_INTEN threshold parameter.
-                var binInten = "IonAccountingRollback-DBD484CF-940B-4B21-830A-392CBC2DF483";
+                var rollbackSwitchKey = "IonAccountingRollback-DBD484CF-940B-4B21-830A-392CBC2DF483";
 
-                return AppConfigHelper.IsFeatureEnabledInAppConfig(binInten);
+                return AppConfigHelper.IsFeatureEnabledInAppConfig(rollbackSwitchKey);
             }
         }
     }
