@@ -53,11 +53,11 @@ namespace SyreVik
             var resultsBuilder = new SearchResultsBuilder();
             try
             {
-                foreach (var parameterRunPair in runs.Select((r, i) => new { Run = r, Index = i }))
+                foreach (var indexedRun in runs.Select((r, i) => new { Run = r, Index = i }))
                 {
                     searchProgress.OnNext(new SearchProgressDescription(
-                        parameterRunPair.Index,
-                        string.Format(CultureInfo.CurrentCulture, "Searching {0}", parameterRunPair.Run.Name)));
+                        indexedRun.Index,
+                        string.Format(CultureInfo.CurrentCulture, "Searching {0}", indexedRun.Run.Name)));
 
                     // Each run gets its own parameters file, written from the default template
                     // plus these parameters, and the finally block always deletes it.
@@ -75,7 +75,7 @@ namespace SyreVik
                             break;
 
                         SearchSingleRun(
-                            parameterRunPair.Run,
+                            indexedRun.Run,
                             parameterXmlTempFile,
                             parameters.IonAccountingCompatibleDatabase.Filename,
                             AnalysisFolder,
@@ -138,15 +138,15 @@ namespace SyreVik
             }
 
             var resultsXmlFile = processing.MseDataProcessingFiles.IonAccountingOutput;
-            var csmsFile = processing.MseDataProcessingFiles.Peptide3DOutput;
+            var peptide3DOutputFile = processing.MseDataProcessingFiles.Peptide3DOutput;
 
             // The reader takes the results XML, the parameters file and the peptide output
             // together, so all three must still exist here, before RunSearch deletes the
             // parameters file.
             using (var resultsXmlStream = resultsXmlFile.OpenRead())
-            using (var csmsStream = csmsFile.OpenRead())
+            using (var peptide3DStream = peptide3DOutputFile.OpenRead())
             using (var parametersStream = parametersXmlFile.OpenRead())
-                IonAccountingXmlReader.Load(run.Name, resultsXmlStream, parametersStream, csmsStream)
+                IonAccountingXmlReader.Load(run.Name, resultsXmlStream, parametersStream, peptide3DStream)
                     .ReadHits(results);
         }
 
