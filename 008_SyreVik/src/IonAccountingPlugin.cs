@@ -267,7 +267,7 @@ namespace SyreVik
                     foreach (var resultsForPrecursor in groupedResults)
                     {
                         IPrecursorToIdentify progenesisPrecursor = resultsForPrecursor.Key;
-                        foreach (var peakAreaWithResults in resultsForPrecursor
+                        foreach (var result in resultsForPrecursor
                             .GroupBy(result => result.run)
                             .OrderByDescending(resultsForRun => progenesisPrecursor.NormalizedAbundance(resultsForRun.Key))
                             .Take(viewModel.MaxRuns.Value)
@@ -275,10 +275,10 @@ namespace SyreVik
                         {
                             WriteEntry(
                                 writer, 
-                                peakAreaWithResults.run, 
-                                peakAreaWithResults.progenesisPrecursor, 
-                                peakAreaWithResults.peptide3DPrecursor, 
-                                peakAreaWithResults.productSpectrum);
+                                result.run, 
+                                result.progenesisPrecursor, 
+                                result.peptide3DPrecursor, 
+                                result.productSpectrum);
                         }
                         finalBranch.Step();
                     }
