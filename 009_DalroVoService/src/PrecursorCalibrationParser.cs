@@ -49,9 +49,9 @@ namespace DalroVoService
             bool hasRealTimeLockMassCalibrationApplied = ms1FunctionInfo.RealTimeLockMassCalibrationAlreadyApplied;
             bool functionHasDriftTimeData = rawFolder.FunctionHasDriftTimeData((int)ms1FunctionInfo.FunctionNumber);
             using (var stream = rawFolder.OpenExternDotInf())
-            using (var StreamReader = new StreamReader(stream))
+            using (var externInfReader = new StreamReader(stream))
             {
-                bool isFastDda = IsFastDda(StreamReader, ms1FunctionInfo);
+                bool isFastDda = IsFastDda(externInfReader, ms1FunctionInfo);
 
                 bool precursorWeightedMeanCalibrationOption =
                     !hasRealTimeLockMassCalibrationApplied && !functionHasDriftTimeData && isFastDda;
@@ -62,11 +62,11 @@ namespace DalroVoService
                     // IsFastDda has already consumed part of the stream. Both the position and the
                     // reader's buffer must be reset before re-reading from the start.
                     stream.Position = 0;
-                    StreamReader.DiscardBufferedData();
+                    externInfReader.DiscardBufferedData();
 
                     int? scn;
                     int? build;
-                    FindScnAndBuildNumbers(StreamReader, out scn, out build);
+                    FindScnAndBuildNumbers(externInfReader, out scn, out build);
 
                     // SCN 923 and later, or a Xevo G2-XS, need no calibration. SCN 902 build 70
                     // does. Any other version is left undecided (null).
@@ -148,11 +148,11 @@ namespace DalroVoService
         {
             bool isFromXevoG2Xs = false;
             using (var stream = rawFolder.OpenHeaderFile())
-            using (var StreamReader = new StreamReader(stream))
+            using (var headerReader = new StreamReader(stream))
             {
                 string line = null;
                 string foundLine = null;
-                while (foundLine == null && (line = StreamReader.ReadLine()) != null)
+                while (foundLine == null && (line = headerReader.ReadLine()) != null)
                 {
                     if (line.StartsWith("$$ Instrument: ", StringComparison.OrdinalIgnoreCase))
                     {
