@@ -29,12 +29,12 @@ namespace DalroVoService
                 {
                     return new PrecursorCalibrator(MassLynxMzCalibration.NoCalibration());
                 }
-                return new PrecursorCalibrator(MassLynxMzCalibration.FromHeaderFile(rawFolder, (int)ms1FunctionInfo.FunctionNumber));
+                return new PrecursorCalibrator(MassLynxMzCalibration.FromHeaderFile(rawFolder, ms1FunctionInfo.FunctionNumber));
             }
             return new ChooseBestPrecursorCalibration(new IntensityLookupFactory(new ScanLookup(ms1FunctionInfo)),
                                                       new Tuple<string, IMassLynxMzCalibration>(
                                                           "MassLynxMzCalibration.FromHeaderFile",
-                                                          MassLynxMzCalibration.FromHeaderFile(rawFolder, (int)ms1FunctionInfo.FunctionNumber)),
+                                                          MassLynxMzCalibration.FromHeaderFile(rawFolder, ms1FunctionInfo.FunctionNumber)),
                                                       new Tuple<string, IMassLynxMzCalibration>(
                                                           "MassLynxMzCalibration.NoCalibration",
                                                           MassLynxMzCalibration.NoCalibration()));
@@ -47,7 +47,7 @@ namespace DalroVoService
         private bool? DoPrecurorsNeedCalibration(IDataAccessFunction ms1FunctionInfo, out PrecursorCalibrationDiagnosticInfo diagnosticInfo)
         {
             bool hasRealTimeLockMassCalibrationApplied = ms1FunctionInfo.RealTimeLockMassCalibrationAlreadyApplied;
-            bool functionHasDriftTimeData = rawFolder.FunctionHasDriftTimeData((int)ms1FunctionInfo.FunctionNumber);
+            bool functionHasDriftTimeData = rawFolder.FunctionHasDriftTimeData(ms1FunctionInfo.FunctionNumber);
             using (var stream = rawFolder.OpenExternDotInf())
             using (var externInfReader = new StreamReader(stream))
             {
