@@ -127,17 +127,17 @@ namespace DalroVoService
 	        // Scaled by 10000 so weak peaks show: any cell above 1/10000 of the maximum saturates
 	        // to black, and 0 stays white.
 	        double magnificationFactor = 255.0 / maximumValue * 10000;
-			using (var termBitmap = new Bitmap(10000, numBins, PixelFormat.Format32bppArgb))
+			using (var image = new Bitmap(10000, numBins, PixelFormat.Format32bppArgb))
 			{
 				for (int x = 0; x < 10000; ++x)
 				{
 					for (int y = 0; y < numBins; ++y)
 					{
 						int c = Math.Max(0, 255 - (int)Math.Round(bitmap[x, y] * magnificationFactor));
-						termBitmap.SetPixel(x, y, Color.FromArgb(c, c, c));
+						image.SetPixel(x, y, Color.FromArgb(c, c, c));
 					}
 				}
-				termBitmap.Save(snapshotFileName, ImageFormat.Tiff);
+				image.Save(snapshotFileName, ImageFormat.Tiff);
 			}
 		}
         }
