@@ -19,8 +19,7 @@ namespace SyreVik
 
         public override string MethodIdentifierOfSingleBinEquivalent
         {
-            // Must equal CoMetSingleBinReaderApi.Identifier.
-            get { return "4E65433A-745D-4430-B4E4-BD3972D667A3"; }
+            get { return CoMetSingleBinReaderApi.Identifier; }
         }
 
         protected override double CentroidScanFilterStrengthMultiplier

@@ -26,8 +26,7 @@ namespace SyreVik
 
         public override string MethodIdentifierOfSingleBinEquivalent
         {
-            // Must equal LcmsSingleBinReaderApi.Identifier.
-            get { return "3D61AF57-977B-4427-B2C2-E1DB99BED546"; }
+            get { return LcmsSingleBinReaderApi.Identifier; }
         }
 
         protected override double CentroidScanFilterStrengthMultiplier
