@@ -152,7 +152,7 @@ namespace Nonlinear.Darlington.Parser
                     urlWritten = true;
                     continue;
                 }
-                if (pair.Key == "{name}")
+                if (pair.Key == MolAndSdFileReader.FirstLineAsFieldName)
                 {//this guy's in the wrong format -- don't export, and things'll be better
                     continue;
                 }
