@@ -247,7 +247,7 @@ namespace Nonlinear.Darlington.Parser
 			string fieldName = string.Empty;
 			var currentField = new StringBuilder();
 			// Data lines may end at "$$$$" or at end of stream.
-			while (line != null && !line.Trim().Equals("$$$$"))
+			while (line != null && !line.Trim().Equals(SdfFormat.RecordSeparator))
 			{
 				var dataLine = SdfFormat.DataLineHeaderFormat.Match(line);
 				// A header counts only after a blank line or at the start; otherwise it is kept as

@@ -82,9 +82,9 @@ namespace Nonlinear.Darlington.Parser
             {
                 var t = data.TrimEnd();
                 sw.WriteLine(t);
-                if (!t.EndsWith("$$$$", StringComparison.Ordinal))
+                if (!t.EndsWith(SdfFormat.RecordSeparator, StringComparison.Ordinal))
                 {
-                    sw.WriteLine("$$$$");
+                    sw.WriteLine(SdfFormat.RecordSeparator);
                 }
                 return;
             }
@@ -168,7 +168,7 @@ namespace Nonlinear.Darlington.Parser
             {
                 ExportData(cacheCopy, sw, StandardSdfFormatter.PreferredUrlFieldName, compound.Identification.Url);
             }
-            sw.WriteLine("$$$$");
+            sw.WriteLine(SdfFormat.RecordSeparator);
         }
 
         private void ExportData(IEnumerable<string> dataCache, TextWriter sw, string fieldName, string value)
