@@ -141,7 +141,7 @@ namespace DalroVoService
 			try
 			{
 				var functionInformation = Enumerable.Range(1, functionCount).Select(
-					functionNumber => (IDataAccessFunction) (dacServer.Function((short) functionNumber, conversionDetails)))
+					functionNumber => dacServer.Function((short) functionNumber, conversionDetails))
 				                                    .ToList();
 				// When HD-DDA is treated as TOF-DDA and fewer than two MS functions exist, each
 				// function is replaced by its DacServerReader before any function objects are
