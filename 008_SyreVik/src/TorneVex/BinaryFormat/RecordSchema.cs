@@ -67,7 +67,7 @@ namespace TorneVex.BinaryFormat
     {
       byte[] array = new byte[arrayLength];
       byte[] bytes = Encoding.ASCII.GetBytes(strIn);
-      Array.Copy((Array) bytes, (Array) array, Math.Min(arrayLength, bytes.Length));
+      Array.Copy(bytes, array, Math.Min(arrayLength, bytes.Length));
       return array;
     }
 
@@ -133,7 +133,7 @@ namespace TorneVex.BinaryFormat
         // Column names are stored as a fixed 32 byte ASCII field, so longer names are cut.
         schemaColumnDescription.columnName = RecordSchema.StringToByteArray(member.columnName, 32);
         schemaColumnDescription.columnBitFlags = FieldProperties.fpNone;
-        Type memberType = (Type) null;
+        Type memberType = null;
         if (member.memberInfo.MemberType == MemberTypes.Field)
         {
           if (member.memberInfo is FieldInfo fieldInfo)
@@ -160,7 +160,7 @@ namespace TorneVex.BinaryFormat
         }
         // A member that is neither field nor property with a ColumnName attribute is skipped
         // rather than added.
-        if (!(memberType != (Type) null))
+        if (memberType == null)
           continue;
         // The indexer throws KeyNotFoundException for any member type not listed in the static
         // map, such as enums or nested structs.
