@@ -569,7 +569,7 @@ namespace TorneVex.BinaryFormat
                     case FieldType.ftTINYINT:
                         return reader => (float) reader._buffer[reader._columnOffsets[colIndex]];
                     case FieldType.ftFLOAT:
-                        return reader => (float) BitConverter.ToSingle(reader._buffer, reader._columnOffsets[colIndex]);
+                        return reader => BitConverter.ToSingle(reader._buffer, reader._columnOffsets[colIndex]);
                     case FieldType.ftDOUBLE:
                         return reader => (float) BitConverter.ToDouble(reader._buffer, reader._columnOffsets[colIndex]);
                     case FieldType.ftLONGINTEGER:
@@ -696,7 +696,7 @@ namespace TorneVex.BinaryFormat
                     case FieldType.ftFLOAT:
                         return reader => (double) BitConverter.ToSingle(reader._buffer, reader._columnOffsets[colIndex]);
                     case FieldType.ftDOUBLE:
-                        return reader => (double) BitConverter.ToDouble(reader._buffer, reader._columnOffsets[colIndex]);
+                        return reader => BitConverter.ToDouble(reader._buffer, reader._columnOffsets[colIndex]);
                     case FieldType.ftLONGINTEGER:
                         return reader => (double) BitConverter.ToInt64(reader._buffer, reader._columnOffsets[colIndex]);
                     default:
@@ -2298,7 +2298,7 @@ namespace TorneVex.BinaryFormat
 
                 if (info != null)
                 {
-                    colType = ((PropertyInfo)memInfo).PropertyType;
+                    colType = info.PropertyType;
 
                     val = GetValue(colType, colDes, offset);
 
