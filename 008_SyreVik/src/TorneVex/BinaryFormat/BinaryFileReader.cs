@@ -1542,8 +1542,6 @@ namespace TorneVex.BinaryFormat
 
         private void ReadStructByDescriptor<T>(out T structToRead, int majorVersion)
         {
-            var infile = _stream;
-
             StructDescriptor structDesc;
             ReadStruct(out structDesc);
 
@@ -1894,7 +1892,6 @@ namespace TorneVex.BinaryFormat
 
         private void ReadStruct<T>(out T data)
         {
-            var infile = _stream;
             var len = Marshal.SizeOf(typeof (T ));
 
             ReadStruct(out data, len);
@@ -2196,8 +2193,7 @@ namespace TorneVex.BinaryFormat
 
             private void ReadValue<T>(SchemaColumnDescription colDesc, int offset, out T val)
             {
-                var outobj = ReadValue(colDesc, offset);
-                val = (T) outobj;
+                val = (T)ReadValue(colDesc, offset);
             }
 
             
