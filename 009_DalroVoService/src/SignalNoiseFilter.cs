@@ -228,9 +228,7 @@ namespace DalroVoService
             double noise_est = upper_limit;
             double est_snapshot = upper_limit;
             atrousWavelet.SetWaveletNoiseEstimate(noise_est);
-            double newest = noise_est;
             double[] est_snapshots = new double[31];
-            est_snapshots[0] = newest;
             int snapshot_count = 0;
             est_snapshots[snapshot_count] = noise_est;
             bool keepOn = true;
