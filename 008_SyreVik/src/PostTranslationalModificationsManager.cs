@@ -39,17 +39,16 @@ namespace SyreVik
                 // Update Mods
                 foreach (var viewModel in updated)
                 {
-                    var vm = viewModel;
                     // SingleOrDefault throws if two modifications share a name, so names must be
                     // unique across hard-coded and user-defined entries.
-                    var matching = Modifications.SingleOrDefault(x => x.Name == vm.Name.Value);
+                    var matching = Modifications.SingleOrDefault(x => x.Name == viewModel.Name.Value);
                     if (matching == null) // New Modification
                     {
-                        Modifications.Add(vm.ConvertToModel()); 
+                        Modifications.Add(viewModel.ConvertToModel()); 
                     }
                     else // Pre-existing modifciation
                     {
-                        matching.UpdateFrom(vm);
+                        matching.UpdateFrom(viewModel);
                     }
                 }
 
