@@ -26,8 +26,7 @@ namespace Nonlinear.Darlington.Parser
             if (!fields.TryGetValue(key, out values))
                 return Enumerable.Empty<string>();
             // Callers get the live list typed as a sequence, so values added later are seen.
-            IEnumerable<string> result = values;
-            return result;
+            return values;
         }
 
         public bool HasField(string key)
