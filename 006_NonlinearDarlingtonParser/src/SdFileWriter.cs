@@ -137,7 +137,7 @@ namespace Nonlinear.Darlington.Parser
             var urlWritten = false;
             // Only lines after "M  END" stay in the cache; this snapshot is scanned for the
             // original header of each data field.
-            var cacheCopy = cache.Select(s => s).ToList();
+            var cacheCopy = cache.ToList();
             foreach (var pair in compound.Data)
             {
                 if (pair.Key == StandardSdfFormatter.PreferredDescriptionFieldName)

@@ -80,10 +80,7 @@ namespace Nonlinear.Darlington.Parser
             // against.
             var groupAtomModels = groupAtoms.Select(atomIndex =>
                 atoms[atomIndex]).ToList();
-            var pts = Points.Select(pt =>
-            {
-                return new Point(pt.X, pt.Y);
-            }).ToList();
+            var pts = Points.ToList();
             return new StructuredGroupModel(type,pts,groupAtomModels,Subscript);
         }
     }
