@@ -385,17 +385,17 @@ namespace Talrelor.GarviLia
                 return;
             }
 
-            var min = dataFormat["MASS"]-1;
+            var iMass = dataFormat["MASS"]-1;
             var rt = dataFormat["RT"]-1;
-            var fieldcount = System.Math.Max(min, rt);
-            var it = dataFormat["INTENSITY"]-1;
-            fieldcount = System.Math.Max(fieldcount, it);
+            var fieldcount = System.Math.Max(iMass, rt);
+            var iIntensity = dataFormat["INTENSITY"]-1;
+            fieldcount = System.Math.Max(fieldcount, iIntensity);
             var adc = 0;
             dataFormat.TryGetValue("ADCRESPONSE", out adc);
             adc--;
             fieldcount = System.Math.Max(fieldcount, adc);
-            var counts = dataFormat["AVERAGECHARGE"]-1;
-            fieldcount = System.Math.Max(fieldcount, counts);
+            var iAveCharge = dataFormat["AVERAGECHARGE"]-1;
+            fieldcount = System.Math.Max(fieldcount, iAveCharge);
             int id = 0;
             dataFormat.TryGetValue("LE_ID", out id);
             if (id == 0)
@@ -486,13 +486,13 @@ namespace Talrelor.GarviLia
                 if (pieces.Length > fieldcount)
                 {
                     double m;
-                    double.TryParse(pieces[min], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out m);
+                    double.TryParse(pieces[iMass], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out m);
                     float r;
                     float.TryParse(pieces[rt], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r);
                     int c;
-                    int.TryParse(pieces[it], out c);
+                    int.TryParse(pieces[iIntensity], out c);
                     float i;
-                    float.TryParse(pieces[counts], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out i);
+                    float.TryParse(pieces[iAveCharge], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out i);
                     float ity;
                     float.TryParse(pieces[iITYsd], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ity);
                     float rts;
