@@ -489,10 +489,10 @@ namespace Talrelor.GarviLia
                     double.TryParse(pieces[iMass], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out m);
                     float r;
                     float.TryParse(pieces[rt], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r);
-                    int c;
-                    int.TryParse(pieces[iIntensity], out c);
-                    float i;
-                    float.TryParse(pieces[iAveCharge], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out i);
+                    int counts;
+                    int.TryParse(pieces[iIntensity], out counts);
+                    float aveCharge;
+                    float.TryParse(pieces[iAveCharge], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out aveCharge);
                     float ity;
                     float.TryParse(pieces[iITYsd], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ity);
                     float rts;
@@ -512,18 +512,18 @@ namespace Talrelor.GarviLia
                     }
                     else
                     {
-                        var mass = (int)(i * 100) / 100f;
-                        ch = (int)((0.5+ 1000f * (i - mass)));
+                        var truncatedCharge = (int)(aveCharge * 100) / 100f;
+                        ch = (int)((0.5+ 1000f * (aveCharge - truncatedCharge)));
                         if (ch == 0)
                         {
-                            ch = (int)(mass + 0.5);
+                            ch = (int)(truncatedCharge + 0.5);
                         }
                     }
                     
-                    var frac = c;
-                    if (adc >= 0 && !int.TryParse(pieces[adc], out frac))
+                    var response = counts;
+                    if (adc >= 0 && !int.TryParse(pieces[adc], out response))
                     {
-                        frac = c;
+                        response = counts;
                     }
 
                     var fw = 0f;
@@ -559,7 +559,7 @@ namespace Talrelor.GarviLia
                         int.TryParse(pieces[iFractions], out iFractions2);
                     }
 
-                    var amrt = new AmrtData(identifier, m, r, c, frac, i, ch, fw, liftOffRT, infUpRT, infDownRT, touchDownRT, iFraction2, iFractions2)
+                    var amrt = new AmrtData(identifier, m, r, counts, response, aveCharge, ch, fw, liftOffRT, infUpRT, infDownRT, touchDownRT, iFraction2, iFractions2)
                         {
                             Mobility = mobility,
                             MobilitySD = mobilitySD,
