@@ -329,10 +329,10 @@ namespace Talrelor.GarviLia
 
             public IEnumerable<string> Lines()
             {
-                string chuck;
-                while ((chuck = GetNextChunk()) != null)
+                string chunk;
+                while ((chunk = GetNextChunk()) != null)
                 {
-                    var lines = chuck.Split( new char[]{'\n', '\r'}, StringSplitOptions.RemoveEmptyEntries );
+                    var lines = chunk.Split( new char[]{'\n', '\r'}, StringSplitOptions.RemoveEmptyEntries );
                     foreach(var line in lines)
                     {
                         yield return line;
@@ -347,10 +347,10 @@ namespace Talrelor.GarviLia
                     return null;
                 }
 
-                var num = _reader.ReadValueChunk(_buffer, _bufferOffset, _buffer.Length - _bufferOffset);
-                var length = _bufferOffset + num;
+                var charsRead = _reader.ReadValueChunk(_buffer, _bufferOffset, _buffer.Length - _bufferOffset);
+                var length = _bufferOffset + charsRead;
                 _bufferOffset = 0;
-                if (num == 0)
+                if (charsRead == 0)
                 {
                     return length == 0 ? null : new string(_buffer, 0, length);
                 }
@@ -369,9 +369,9 @@ namespace Talrelor.GarviLia
                     return new string(_buffer, 0, length);
                 }
                 var ret = new string(_buffer, 0, i);
-                var num2 = length - i;
-                Array.Copy(_buffer, i, _buffer, 0, num2);
-                _bufferOffset = num2;
+                var carryLength = length - i;
+                Array.Copy(_buffer, i, _buffer, 0, carryLength);
+                _bufferOffset = carryLength;
 
                 return ret;
             }
