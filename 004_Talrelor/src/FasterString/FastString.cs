@@ -12,17 +12,17 @@ namespace FasterString
             int max = str.Length - value.Length;
             if (max < 0) return -1;
             max++;
-            int num = 0;
+            int index = 0;
             while (true)
             {
-                num = str.IndexOf(value[0], num, max - num);
+                index = str.IndexOf(value[0], index, max - index);
                 // Only the first character is found by IndexOf; the remaining Length - 1
                 // characters are compared ordinally from offset 1, and a single-character value
                 // compares zero characters and matches at once.
-                if (num == -1 || String.CompareOrdinal(str, (1 + num), value, 1, value.Length - 1) == 0) break;
-                num++;
+                if (index == -1 || String.CompareOrdinal(str, (1 + index), value, 1, value.Length - 1) == 0) break;
+                index++;
             }
-            return num;
+            return index;
         }
 
         public static int FastIndexOf(this string str, ProteinData.SubSequence value)
@@ -30,15 +30,15 @@ namespace FasterString
             int max = str.Length - value.Length;
             if (max < 0) return -1;
             max++;
-            int num = 0;
+            int index = 0;
             while (true)
             {
-                num = str.IndexOf(value[0], num, max - num);
-                if (num == -1 ||
-                    String.CompareOrdinal(str, (1 + num), value.Protein.Sequence, (1 + value.Start), value.Length - 1) == 0) break;
-                num++;
+                index = str.IndexOf(value[0], index, max - index);
+                if (index == -1 ||
+                    String.CompareOrdinal(str, (1 + index), value.Protein.Sequence, (1 + value.Start), value.Length - 1) == 0) break;
+                index++;
             }
-            return num;
+            return index;
         }
     }
 }

@@ -165,20 +165,20 @@ namespace Talrelor.GarviLia
 
         private IEnumerable<int> CsvToInts(string line)
         {
-            var num = 0;
+            var value = 0;
             foreach (var c in line)
             {
                 if (c == ',')
                 {
-                    yield return num;
-                    num = 0;
+                    yield return value;
+                    value = 0;
                 }
                 else
                 {
-                    num = num*10 + c - '0';
+                    value = value*10 + c - '0';
                 }
             }
-            yield return num;
+            yield return value;
         }
 
         public ParentChild[] Bins
