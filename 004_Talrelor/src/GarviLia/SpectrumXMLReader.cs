@@ -244,13 +244,13 @@ namespace Talrelor.GarviLia
                             }
                             if (children.Count > 0)
                             {
-                                Set<int> precursor;
-                                if (!parent2children.TryGetValue(parentId, out precursor))
+                                Set<int> childSet;
+                                if (!parent2children.TryGetValue(parentId, out childSet))
                                 {
-                                    precursor = new Set<int>();
-                                    parent2children[parentId] = precursor;
+                                    childSet = new Set<int>();
+                                    parent2children[parentId] = childSet;
                                 }
-                                precursor.AddMany(children);
+                                childSet.AddMany(children);
                             }
                         }
                     }
@@ -258,7 +258,7 @@ namespace Talrelor.GarviLia
                 }
             }
 
-            var cCount = new int[_he.Count];
+            var parentCounts = new int[_he.Count];
             _bins = new ParentChild[parent2children.Count];
             var bin = 0;
             foreach (var kvp in parent2children)
@@ -276,13 +276,13 @@ namespace Talrelor.GarviLia
                 foreach (var cid in kvp.Value)
                 {
                     buffer.Add(_he[cid]);
-                    cCount[cid]++;
+                    parentCounts[cid]++;
                 }
                 pc.SetChildren(buffer);
                 Array.Sort(pc.Children, sorter);
             }
 
-            var remaining = new int[_he.Count];
+            var filled = new int[_he.Count];
             foreach (var pc in _bins)
             {
                 foreach (var he in pc.Children)
@@ -291,11 +291,11 @@ namespace Talrelor.GarviLia
                     if (cp == null)
                     {
                         cp = new ChildParent(he);
-                        cp.Parents = new AmrtData[cCount[he.ID]];
+                        cp.Parents = new AmrtData[parentCounts[he.ID]];
                         _childParentTable[he.ID] = cp;
                         _binnedHECount++;
                     }
-                    cp.Parents[remaining[he.ID]++] = pc.Parent;
+                    cp.Parents[filled[he.ID]++] = pc.Parent;
                 }
             }
             Array.Sort(_bins, new SortParentChildLEMass());
