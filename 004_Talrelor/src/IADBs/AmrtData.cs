@@ -334,7 +334,7 @@ namespace Talrelor.IADBs
 			BinaryFileReader.FieldReaderHandler<bool> isLEReader = reader.GetBoolFieldReader("AMRT", "IsPrecursor");
 			BinaryFileReader.FieldReaderHandler<float> avgChargeReader = reader.GetFloatFieldReader("AMRT", "AverageCharge");
 			BinaryFileReader.FieldReaderHandler<float> countReader = reader.GetFloatFieldReader("AMRT", "Counts");
-			BinaryFileReader.FieldReaderHandler<double> mass = reader.GetDoubleFieldReader("AMRT", "MHPlus");
+			BinaryFileReader.FieldReaderHandler<double> massReader = reader.GetDoubleFieldReader("AMRT", "MHPlus");
 			BinaryFileReader.FieldReaderHandler<float> retReader = reader.GetFloatFieldReader("AMRT", "RetentionTime");
 			BinaryFileReader.FieldReaderHandler<double> driftReader = reader.GetDoubleFieldReader("AMRT", "FidDrift");
 			BinaryFileReader.FieldReaderHandler<double> errDriftReader = reader.GetDoubleFieldReader("AMRT", "ErrDrift");
@@ -367,7 +367,7 @@ namespace Talrelor.IADBs
 				spec.Response = intensityReader(rr);				// integrated intensity
 				spec.errCounts = errCountsReader(rr);
 				spec.errResponse = errResponseReader(rr);
-				spec.MassOrig = spec.MassCal = mass(rr);
+				spec.MassOrig = spec.MassCal = massReader(rr);
 				spec.errMHPlus = errMHPlusReader(rr);
 				spec.RetT = retReader(rr);
 				spec.errRetT = errRetTReader(rr);
