@@ -329,16 +329,16 @@ namespace BinaryFormat
                             throw new ArgumentOutOfRangeException();
                     }
 
-                    // Despite its name, this variable holds the ForeignKey attribute. Its target
-                    // is recorded by record name and resolved later in SetForeignTables.
-                    var tableVersionAttribute = (from att in cur.attList
-                                                 select new { att = att, fIdAtt = att as ForeignKeyAttribute }
+                    // The ForeignKey target is recorded by record name and resolved later in
+                    // SetForeignTables.
+                    var foreignKeyAttribute = (from att in cur.attList
+                                               select new { att = att, fIdAtt = att as ForeignKeyAttribute }
                         into a
                         where a.fIdAtt != null
                         select a.fIdAtt).FirstOrDefault();
-                    if (tableVersionAttribute != null)
+                    if (foreignKeyAttribute != null)
                     {
-                        var fRecordName = tableVersionAttribute.RecordName;
+                        var fRecordName = foreignKeyAttribute.RecordName;
                         Dictionary<string, string> dict;
                         // Foreign keys are stored under the table name before the table itself is
                         // added. If AddTableSchema later throws on a duplicate name, the entry
