@@ -89,13 +89,13 @@ namespace BinaryFormat
 
             foreach (var col in schema.Columns)
             {
-                var tmp = col.Value;
-                if ((tmp.columnBitFlags & FieldProperties.fpFOREIGN_KEY) != 0)
+                var column = col.Value;
+                if ((column.columnBitFlags & FieldProperties.fpFOREIGN_KEY) != 0)
                 {
                     // The reader's table id is turned into a name now, because ids in the source
                     // file may differ from the ids given here. SetForeignTables later turns the
                     // name back into a position in this schema.
-                    var foreignTable = reader.GetTableNameByTableID(tmp.columnReferenceTable);
+                    var foreignTable = reader.GetTableNameByTableID(column.columnReferenceTable);
                     Dictionary<string, string> list;
                     if (!_foreignTables.TryGetValue(tableName, out list))
                     {
@@ -121,8 +121,8 @@ namespace BinaryFormat
         /// </summary>
         private RecordSchema GetSchema(System.Type tableType)
         {
-            RecordSchema it = new RecordSchema();
-            it.isWritten = false;
+            RecordSchema schema = new RecordSchema();
+            schema.isWritten = false;
             var attributeList = tableType.GetCustomAttributes(false);
 
             var tableName = (from attr in attributeList
@@ -134,13 +134,13 @@ namespace BinaryFormat
             {
                 throw new ArgumentException("TableNameAttribute not found", "tableType");
             }
-            it.tableName = tableName;
+            schema.tableName = tableName;
             Int32 maxId = -1;
             if (RecordSchemas.Count > 0)
             {
                 maxId = RecordSchemas.Max(x => (Int32)x.Value.tableId);
             }
-            it.tableId = (UInt32)(maxId + 1);
+            schema.tableId = (UInt32)(maxId + 1);
 
             var tableVersion = (from attr in attributeList
                                 select new { att = attr, tn = attr as TableVersionAttribute }
@@ -151,13 +151,13 @@ namespace BinaryFormat
             {
                 throw new ArgumentException("TableVersionAttribute not found", "tableType");
             }
-            it.majorVersion = tableVersion.Major;
-            it.minorVersion = tableVersion.Minor;
-            it.isVariable = false;
+            schema.majorVersion = tableVersion.Major;
+            schema.minorVersion = tableVersion.Minor;
+            schema.isVariable = false;
 
             // The record length is the unmanaged size of the whole type. Marshal.SizeOf throws for
             // types it cannot marshal, such as generic types.
-            it.recordLength = (uint)(Marshal.SizeOf(tableType));
+            schema.recordLength = (uint)(Marshal.SizeOf(tableType));
 
             var columnNames = (from memberInfo in tableType.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                                select new { memberInfo = memberInfo, attList = memberInfo.GetCustomAttributes(false) }
@@ -222,7 +222,7 @@ namespace BinaryFormat
                         // For arrays and collections, the element type decides the field type and
                         // length. The fpARRAY flag marks the column as repeated.
                         mType = mType.GetElementType();
-                        it.isVariable = true;
+                        schema.isVariable = true;
                     }
                     else if (mType.IsGenericType)
                     {
@@ -254,7 +254,7 @@ namespace BinaryFormat
                             {
                                 desc.columnBitFlags |= FieldProperties.fpARRAY;
                                 mType = fargs[0];
-                                it.isVariable = true;
+                                schema.isVariable = true;
                             }
                             else
                             {
@@ -311,7 +311,7 @@ namespace BinaryFormat
                                     desc.columnLength = 0;
                                     desc.columnFieldType = FieldType.ftCHAR_N;
                                     desc.columnBitFlags |= FieldProperties.fpVAR_LENGTH;
-                                    it.isVariable = true;
+                                    schema.isVariable = true;
                                 }
                             }
                             break;
@@ -352,10 +352,10 @@ namespace BinaryFormat
                     }
                     // Columns keep the order that reflection returns members in. That order is not
                     // guaranteed to match the field layout.
-                    it.Columns.Add(cur.Name, desc);
+                    schema.Columns.Add(cur.Name, desc);
                 }
             }
-            return it;
+            return schema;
         }
 
         public void SetForeignTables()
