@@ -360,10 +360,10 @@ namespace BinaryFormat
 
             public FieldProperties GetColProperties(string colName)
             {
-                SchemaColumnDescription colType;
-                if (_columns.TryGetValue(colName, out colType))
+                SchemaColumnDescription colDesc;
+                if (_columns.TryGetValue(colName, out colDesc))
                 {
-                    return colType.columnBitFlags;   
+                    return colDesc.columnBitFlags;   
                 }
                 else
                 {
