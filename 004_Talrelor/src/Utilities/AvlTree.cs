@@ -301,31 +301,31 @@ namespace Talrelor.Utilities
 			}
 			else
 			{
-				AvlTreeNode returnNode = _head;
+				AvlTreeNode currNode = _head;
 				while (true)
 				{
 					// Equal values (comparison 0) go to the right. Duplicates are therefore kept,
 					// and each one lands after the existing equal values in in-order.
-					int comparison = _comparer(addNode.Value, returnNode.Value);
+					int comparison = _comparer(addNode.Value, currNode.Value);
 					if (comparison < 0)
 					{
-						if (returnNode.Left == null)
+						if (currNode.Left == null)
 						{
-							returnNode.Left = addNode;
-							addNode.Parent = returnNode;
+							currNode.Left = addNode;
+							addNode.Parent = currNode;
 							break;
 						}
-						returnNode = returnNode.Left;
+						currNode = currNode.Left;
 					}
 					else
 					{
-						if (returnNode.Right == null)
+						if (currNode.Right == null)
 						{
-							returnNode.Right = addNode;
-							addNode.Parent = returnNode;
+							currNode.Right = addNode;
+							addNode.Parent = currNode;
 							break;
 						}
-						returnNode = returnNode.Right;
+						currNode = currNode.Right;
 					}
 				}
 				// Retraces from the new node's parent up toward the root. It stops at the first
