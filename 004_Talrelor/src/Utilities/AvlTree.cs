@@ -1011,8 +1011,7 @@ namespace Talrelor.Utilities
 				if (stack.Count > 0)
 				{
 					curNode = stack.Pop();
-					var value = curNode;
-					yield return value;
+					yield return curNode;
 					curNode = curNode.Right;
 				}
 			}
@@ -1029,8 +1028,7 @@ namespace Talrelor.Utilities
 				{
 					curNode = stack.Pop();
 				}
-				var value = curNode;
-				yield return value;
+				yield return curNode;
 				if (curNode.Right != null)
 				{
 					stack.Push(curNode.Right);
@@ -1054,8 +1052,7 @@ namespace Talrelor.Utilities
 				if (stack.Count > 0)
 				{
 					curNode = stack.Pop();
-					var value = curNode;
-					yield return value;
+					yield return curNode;
 					curNode = curNode.Right;
 				}
 			}
