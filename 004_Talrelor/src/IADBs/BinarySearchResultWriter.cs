@@ -323,24 +323,24 @@ namespace Talrelor.IADBs
             // PrecursorMatch
             int precursorKey = 0;
             var precursors = matched.SelectMany(prot => prot.matches, (prot, pep) => new { prot, pep })
-                .Select(pm => new { dmi = pm, curKey = precursorKey++ }).Select(a =>
+                .Select(pm => new { pm, curKey = precursorKey++ }).Select(a =>
                     new PrecursorMatch()
                     {
                         PrecursorMatchID = a.curKey,
-                        Score = a.dmi.pep.statistics.pepScore,
-                        PepMatchType = (byte)a.dmi.pep.pepMatchType, // PepPrecursorProductMatch.MatchType 
-                        IsPTM = a.dmi.pep.statistics.isPTM,
-                        CuratedType = a.dmi.pep.statistics.autoCurate,
-                        AmrtID = a.dmi.pep.parentChild.Parent.ID,
+                        Score = a.pm.pep.statistics.pepScore,
+                        PepMatchType = (byte)a.pm.pep.pepMatchType, // PepPrecursorProductMatch.MatchType 
+                        IsPTM = a.pm.pep.statistics.isPTM,
+                        CuratedType = a.pm.pep.statistics.autoCurate,
+                        AmrtID = a.pm.pep.parentChild.Parent.ID,
                         DeIsotopeResultID = 0, // This table is no longer mandatory - or at all used.
-                        MassErrorDa = a.dmi.pep.statistics.massErrDA,
-                        MassErrorPPM = a.dmi.pep.statistics.massErrPPM,
-                        RTError = a.dmi.pep.statistics.rtError,
-                        RmsRTError = (float)a.dmi.pep.statistics.rmsRTErr,
-                        RmsMassError = (float)a.dmi.pep.statistics.rmsMassErr,
-                        RmsFWHMDelta = (float)a.dmi.pep.statistics.rmsFWHMDelta,
-                        PercentIntenProdPrec = a.dmi.pep.statistics.ratioIntenProdPrec > 1.0 ? 100.0f : a.dmi.pep.statistics.ratioIntenProdPrec * 100.0f,
-                        FragmentString = a.dmi.pep.statistics.fragmentStr
+                        MassErrorDa = a.pm.pep.statistics.massErrDA,
+                        MassErrorPPM = a.pm.pep.statistics.massErrPPM,
+                        RTError = a.pm.pep.statistics.rtError,
+                        RmsRTError = (float)a.pm.pep.statistics.rmsRTErr,
+                        RmsMassError = (float)a.pm.pep.statistics.rmsMassErr,
+                        RmsFWHMDelta = (float)a.pm.pep.statistics.rmsFWHMDelta,
+                        PercentIntenProdPrec = a.pm.pep.statistics.ratioIntenProdPrec > 1.0 ? 100.0f : a.pm.pep.statistics.ratioIntenProdPrec * 100.0f,
+                        FragmentString = a.pm.pep.statistics.fragmentStr
                     }).Select(prec => prec.ToBinary());
             writer.AddTable<PrecursorMatch>(precursors, (uint)numPeptideMatches);
 
@@ -353,12 +353,12 @@ namespace Talrelor.IADBs
             // walks it, matching the keys used in the Peptide and PrecursorMatch tables.
             peptideKey = 0;
             var fragments = matched.SelectMany(prot => prot.matches, (prot, pep) => new { prot, pep })
-                .Select(pm => new { dmk = pm, curKey = precursorKey++ }).SelectMany(dmk => dmk.dmk.pep.products, (dmk, prod) => new { dmk, prod })
+                .Select(pm => new { pm, curKey = precursorKey++ }).SelectMany(numbered => numbered.pm.pep.products, (numbered, prod) => new { numbered, prod })
                 .Where(a => a.prod.Status == PepPrecursorProductMatch.State.Matched)
                 .Select(a => new Talrelor.Schema.Fragment()
                 {
                     FragmentID = fragmentKey++,
-                    ComponentID = a.dmk.dmk.pep.componentID,
+                    ComponentID = a.numbered.pm.pep.componentID,
                     DbMHPlus = a.prod.fragment.Mass,
                     LossType = (byte)a.prod.fragment.Loss,
                     FragmentType = (byte)a.prod.fragment.Kind,
@@ -376,7 +376,7 @@ namespace Talrelor.IADBs
             // sequence twice would keep counting from where it stopped. The writer must walk it
             // only once.
             var productMatches = matched.SelectMany(prot => prot.matches, (prot, pep) => new { prot, pep })
-                .Select(a => new { dmi = a, curPrecId = precursorKey++ }).SelectMany(prec => prec.dmi.pep.products, (prec, prod) => new { prec, prod })
+                .Select(a => new { pm = a, curPrecId = precursorKey++ }).SelectMany(prec => prec.pm.pep.products, (prec, prod) => new { prec, prod })
                 .Where(a => a.prod.Status == PepPrecursorProductMatch.State.Matched)
                 .Select(pm => new { match = pm, curKey = productKey++ }).Select(a => new Talrelor.Schema.ProductMatch()
                 {

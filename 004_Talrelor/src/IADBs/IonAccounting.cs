@@ -27,13 +27,13 @@ namespace Talrelor.IADBs
             // Every free parent/free child pair, sorted ascending by parent mass minus child mass,
             // which is the key FindMatchingByDeltaMass is searched on. The parent mass is read
             // from _le by ID rather than from pc.Parent.
-            var list = (from dmo in (from pc in parentChildren
+            var list = (from pair in (from pc in parentChildren
                                  from child in pc.Children
                                  select new { pc, child })
-                        where dmo.child.Status == AmrtData.State.Free
-                        let deltaMass = _le[dmo.pc.Parent.ID].MassCal - dmo.child.MassCal
+                        where pair.child.Status == AmrtData.State.Free
+                        let deltaMass = _le[pair.pc.Parent.ID].MassCal - pair.child.MassCal
                         orderby deltaMass
-                        select new DeltaMassPair() { ParentChild = dmo.pc, HEAmrt = dmo.child, DeltaMass = deltaMass }).ToList();
+                        select new DeltaMassPair() { ParentChild = pair.pc, HEAmrt = pair.child, DeltaMass = deltaMass }).ToList();
 
                 // The product tolerance is widened to 1.5 times the configured ppm window for this
                 // pass.

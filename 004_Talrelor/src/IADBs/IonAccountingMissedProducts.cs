@@ -531,8 +531,8 @@ namespace Talrelor.IADBs
             // forward. High edges are not in order when widths differ, so end is moved both ways
             // below.
             var sortedHEs = _heByMass.Select(prod => new { prod = prod, fwhm = Math.Max(prod.Fwhm, _processingParams.ChromFWHMMin)})
-                                     .Select(a => new { dmq = a, lowRT = a.prod.RetT - 2.5f * a.fwhm})
-                                     .OrderBy(a => a.lowRT).Select(a => a.dmq.prod).ToList();
+                                     .Select(a => new { item = a, lowRT = a.prod.RetT - 2.5f * a.fwhm})
+                                     .OrderBy(a => a.lowRT).Select(a => a.item.prod).ToList();
 
             int start = 0;
             int end = parentChildByTime.Count;

@@ -289,11 +289,11 @@ namespace Talrelor.IADBs
                                         && match.ParentMatch == null).FirstOrDefault()
             }).Select(a => new
             {
-                dmp = a,
+                entry = a,
                 bMissing = a.first == null
             })
             .Where(a => a.bMissing)
-            .Select(a => a.dmp.prot)
+            .Select(a => a.entry.prot)
             ;
 
             // count how many peptides per protein are matched

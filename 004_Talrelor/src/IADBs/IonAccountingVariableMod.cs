@@ -114,10 +114,10 @@ namespace Talrelor.IADBs
             int seqLen = pppMatch.pepData.sequence.Length;
 
             // Non-fixed mods with their positions un-complemented, sorted by position.
-            var unfixedModsOrderedbyPosition = pppMatch.pepData.Modifications.Select(mod => { return new { mod, descrip = ModificationDescription.GetMod(mod.iModDescription) }; }).Select(a => { return new { dmr = a, pos = (a.mod.position < 0) ? ~a.mod.position : a.mod.position }; })
-                                                                                                    .Where(a => !a.dmr.descrip.IsFixed)
+            var unfixedModsOrderedbyPosition = pppMatch.pepData.Modifications.Select(mod => { return new { mod, descrip = ModificationDescription.GetMod(mod.iModDescription) }; }).Select(a => { return new { entry = a, pos = (a.mod.position < 0) ? ~a.mod.position : a.mod.position }; })
+                                                                                                    .Where(a => !a.entry.descrip.IsFixed)
                                                                                                     .OrderBy(a => a.pos)
-                                                                                                    .Select(a => new { dmr = a.dmr.descrip, pos = a.pos });
+                                                                                                    .Select(a => new { descrip = a.entry.descrip, pos = a.pos });
             var unfixedModsArray = unfixedModsOrderedbyPosition.ToArray();
 
             // With no variable mods, there is nothing to check beyond the pass-2 rules.
