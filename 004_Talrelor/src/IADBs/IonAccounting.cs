@@ -266,10 +266,10 @@ namespace Talrelor.IADBs
                     if (pepResult == null)
                         continue;
 
-                    var ProductCount = this.ProductCount(pepResult);
+                    var productCount = ProductCount(pepResult);
 
                     // Results with too few products are skipped but stay in the list.
-                    if (ProductCount < _processingParams.NumBYLMin)
+                    if (productCount < _processingParams.NumBYLMin)
                         continue;
 
                     if (!this._protDictionary.TryGetValue(pepResult.pepData.sequence.Protein.Key, out ProteinMatched protMatched))
