@@ -96,7 +96,7 @@ namespace Talrelor.IADBs
                         }
 
                         PepPrecursorProductMatch bestMatch = null;
-                        var bestMass = double.MaxValue;
+                        var bestMeanSqError = double.MaxValue;
 
                         foreach (var varMod in varMods)
                         {
@@ -181,7 +181,7 @@ namespace Talrelor.IADBs
                                 // NumBYLMin 3 requires at least 6.
                                 if (parentProduct.Value.Count > _processingParams.NumBYLMin + 2)
                                 {
-                                    double resisdualSqMass = 0.0;
+                                    double meanSqMassError = 0.0;
                                     // The residual is computed only when this parent can tie or
                                     // beat the current best. Otherwise it stays 0, and the test
                                     // below still rejects the parent on count.
@@ -204,18 +204,18 @@ namespace Talrelor.IADBs
                                                 error = prodMatch.fragment.Mass - (_le[parentProduct.Key].MassCal - prodMatch.product.MassCal);
                                             }
 
-                                            resisdualSqMass += error * error;
+                                            meanSqMassError += error * error;
                                         }
 
                                         // Mean squared mass error. It only breaks ties between
                                         // candidates with equal product counts.
-                                        resisdualSqMass /= parentProduct.Value.Count;
+                                        meanSqMassError /= parentProduct.Value.Count;
                                     }
 
                                     // More matched products wins. On equal counts, the lower mean
                                     // squared error wins. One best match is kept per digest across
                                     // all variable-mod options and parents.
-                                    if (bestMatch == null || parentProduct.Value.Count > bestMatch.products.Count || (parentProduct.Value.Count == bestMatch.products.Count && resisdualSqMass < bestMass))
+                                    if (bestMatch == null || parentProduct.Value.Count > bestMatch.products.Count || (parentProduct.Value.Count == bestMatch.products.Count && meanSqMassError < bestMeanSqError))
                                     {
                                         var newMatch = new PepPrecursorProductMatch
                                         {
@@ -226,7 +226,7 @@ namespace Talrelor.IADBs
                                         };
 
                                         bestMatch = newMatch;
-                                        bestMass = resisdualSqMass;
+                                        bestMeanSqError = meanSqMassError;
                                     }
                                 }
                             }
