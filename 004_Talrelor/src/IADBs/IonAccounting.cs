@@ -27,7 +27,7 @@ namespace Talrelor.IADBs
             // Every free parent/free child pair, sorted ascending by parent mass minus child mass,
             // which is the key FindMatchingByDeltaMass is searched on. The parent mass is read
             // from _le by ID rather than from pc.Parent.
-            var list = (from pair in (from pc in parentChildren
+            var deltaMassPairs = (from pair in (from pc in parentChildren
                                  from child in pc.Children
                                  select new { pc, child })
                         where pair.child.Status == AmrtData.State.Free
@@ -152,9 +152,9 @@ namespace Talrelor.IADBs
                         // differences. A child whose loss from its parent equals a complement
                         // therefore counts as support for that parent.
                         GetPrimeFragments(peptide.Mass, seq.Length, primaryFragments, fragments);
-                        foreach (var primePrecursor in fragments)
+                        foreach (var primeFragment in fragments)
                             {
-                                foreach (var match in FindMatchingByDeltaMass(list, primePrecursor.Mass, tolerance))
+                                foreach (var match in FindMatchingByDeltaMass(deltaMassPairs, primeFragment.Mass, tolerance))
                                 {
                                     if (!parentProductMatches.TryGetValue(match.ParentChild.Parent.ID, out List<PepPrecursorProductMatch.ProductMatch> matches))
                                     {
@@ -162,7 +162,7 @@ namespace Talrelor.IADBs
                                         parentProductMatches[match.ParentChild.Parent.ID] = matches;
                                     }
 
-                                    matches.Add(new PepPrecursorProductMatch.ProductMatch() { product = match.HEAmrt, fragment = primePrecursor });
+                                    matches.Add(new PepPrecursorProductMatch.ProductMatch() { product = match.HEAmrt, fragment = primeFragment });
                                 }
                             }
 
