@@ -575,19 +575,19 @@ namespace Talrelor.IADBs
             {
                 // Each error factor is 1 + K(1 − x)² for x < 1, otherwise 1. For example, 5 ppm in
                 // a 20 ppm window gives 1 + 0.5625·D.
-                var frag = match.statistics.rmsMassErr / (_processingParams.ProdMuWindowPPM);
+                var massErrFraction = match.statistics.rmsMassErr / (_processingParams.ProdMuWindowPPM);
 
-                if (frag < 1)
-                    score *= (float)(1.0 + D * (1.0 - frag) * (1.0 - frag));
+                if (massErrFraction < 1)
+                    score *= (float)(1.0 + D * (1.0 - massErrFraction) * (1.0 - massErrFraction));
             }
 
             {
 
                 var fwhm = match.parentChild.Parent.Fwhm;
-                var frag = match.statistics.rmsRTErr / (fwhm * _processingParams.BinFractionFWHM);
+                var rtErrFraction = match.statistics.rmsRTErr / (fwhm * _processingParams.BinFractionFWHM);
 
-                if (frag < 1)
-                    score *= (float)(1.0 + E * (1.0 - frag) * (1.0 - frag));
+                if (rtErrFraction < 1)
+                    score *= (float)(1.0 + E * (1.0 - rtErrFraction) * (1.0 - rtErrFraction));
             }
 
             var massDelta = Math.Abs(parentPrecursor.MassCal - match.pepData.Mass);
@@ -602,11 +602,11 @@ namespace Talrelor.IADBs
             {
                 // The window is five median spreads. For example, spread 0.4 and model 1.0 away
                 // give x = 0.5 and 1 + 0.25·G.
-                var frac1 = (match.statistics.modelRT - elutionTime) / (match.statistics.medianDeltaT*5);
-                var frag = (float)Math.Abs(frac1);
+                var rtOffset = (match.statistics.modelRT - elutionTime) / (match.statistics.medianDeltaT*5);
+                var absRtOffset = (float)Math.Abs(rtOffset);
 
-                if (frag < 1)
-                    score *= 1.0F + G * (float)((1.0F - frag) * (1.0F - frag));
+                if (absRtOffset < 1)
+                    score *= 1.0F + G * (float)((1.0F - absRtOffset) * (1.0F - absRtOffset));
                 medianDeltaT = G;
             }
 
@@ -621,10 +621,10 @@ namespace Talrelor.IADBs
                 {
                     // This is the relative shortfall from theory; an excess also counts because of
                     // the absolute value. For example, 7 of 10 gives 1 + 0.49·H.
-                    var fracBY = (match.statistics.byTheoretical - (match.statistics.numFragsBNonRedundant + match.statistics.numFragsYNonRedundant)) / match.statistics.byTheoretical;
-                    var fractBY = (float) Math.Abs(fracBY);
-                    if (fractBY < 1)
-                        score *= 1.0f + H*(float) ((1.0f - fractBY)*(1.0f - fractBY));
+                    var byShortfall = (match.statistics.byTheoretical - (match.statistics.numFragsBNonRedundant + match.statistics.numFragsYNonRedundant)) / match.statistics.byTheoretical;
+                    var absByShortfall = (float) Math.Abs(byShortfall);
+                    if (absByShortfall < 1)
+                        score *= 1.0f + H*(float) ((1.0f - absByShortfall)*(1.0f - absByShortfall));
                     byScoreAdj = H;
                 }
             }
