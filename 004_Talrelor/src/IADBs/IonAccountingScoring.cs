@@ -596,7 +596,7 @@ namespace Talrelor.IADBs
             if (frac < 1)
                 score *= (float)(1.0 + F * (1.0 - frac) * (1.0 - frac));
 
-            float medianDeltaT = 0.0f;
+            float gWeight = 0.0f;
             float elutionTime = parentPrecursor.RetT;
             if (match.statistics.medianDeltaT != 0.0f)
             {
@@ -607,7 +607,7 @@ namespace Talrelor.IADBs
 
                 if (absRtOffset < 1)
                     score *= 1.0F + G * (float)((1.0F - absRtOffset) * (1.0F - absRtOffset));
-                medianDeltaT = G;
+                gWeight = G;
             }
 
             // Skip by score adjustment for Var and Glyco peps
@@ -634,7 +634,7 @@ namespace Talrelor.IADBs
             // skipped because its error reached the window. It counts B only for non-glyco
             // matches, G only when a median RT spread exists, and H only when a theoretical b/y
             // count is above zero.
-            float sumOrderFactors = ScoreNormalizationFactor / (A + Bfactor + C + D + E + F + medianDeltaT + byScoreAdj);
+            float sumOrderFactors = ScoreNormalizationFactor / (A + Bfactor + C + D + E + F + gWeight + byScoreAdj);
             float res = score * sumOrderFactors;
             match.statistics.rawPepScore = res;                                
         }
