@@ -674,19 +674,19 @@ namespace Talrelor.IADBs
                     stopFI = MaxFragmentationModelLen;
                 }
                 // Sites before the first basic residue use the acidic model and the rest use the
-                // basic one. With no basic residue, temp becomes Int32.MaxValue and every site is
-                // acidic.
-                var temp = DBConstants.basicAminoAcidsSearcher.IndexOfAny(match.pepData.sequence);
-                if (temp < 0)
+                // basic one. With no basic residue, acidicSiteCount becomes Int32.MaxValue and
+                // every site is acidic.
+                var acidicSiteCount = DBConstants.basicAminoAcidsSearcher.IndexOfAny(match.pepData.sequence);
+                if (acidicSiteCount < 0)
                 {
-                    temp = Int32.MaxValue;
+                    acidicSiteCount = Int32.MaxValue;
                 }
                 double probab = 0.0;
                 // Slot i holds the fragment of i+1 residues, cleaved between sequence[i] and
                 // sequence[i+1], so stopFI must stay below the peptide length.
                 for (int i = startFI - 1; i < stopFI; i++)
                 {
-                    if (i < temp)
+                    if (i < acidicSiteCount)
                     {
                         probab = _calibration.FragModel.GetBFragAcidicProbability(match.pepData.sequence[i], match.pepData.sequence[i + 1]);
                     }
@@ -713,14 +713,14 @@ namespace Talrelor.IADBs
                 {
                     basicCterm = Cterm + 1;
                 }
-                // temp counts residues from the last basic residue to the C-terminus. For example,
-                // length 10 with the last basic residue at index 6 gives 4, so i from 0 to 3 uses
-                // the acidic model. With no basic residue, basicCterm equals the length, temp is 0
-                // and then Int32.MaxValue, so every site is acidic.
-                int temp = Cterm - basicCterm + 1;
-                if (temp <= 0)
+                // acidicSiteCount counts residues from the last basic residue to the C-terminus.
+                // For example, length 10 with the last basic residue at index 6 gives 4, so i from
+                // 0 to 3 uses the acidic model. With no basic residue, basicCterm equals the
+                // length, acidicSiteCount is 0 and then Int32.MaxValue, so every site is acidic.
+                int acidicSiteCount = Cterm - basicCterm + 1;
+                if (acidicSiteCount <= 0)
                 {
-                    temp = Int32.MaxValue;
+                    acidicSiteCount = Int32.MaxValue;
                 }
                 double probab = 0.0;
                 for (int i = startFI - 1; i < stopFI; i++)
@@ -729,7 +729,7 @@ namespace Talrelor.IADBs
                     // residues. For example, length 10 and i = 0 gives j = 8, the bond between the
                     // last two residues.
                     int j = arrayLen - 1 - i - 1;
-                    if (i < temp)
+                    if (i < acidicSiteCount)
                     {
                         probab = _calibration.FragModel.GetYFragAcidicProbability(match.pepData.sequence[j], match.pepData.sequence[j + 1]);
                     }
