@@ -329,8 +329,8 @@ namespace Talrelor.IADBs
         /// </summary>
         void PickBestSecondaryMatch(Digest.DigestResult linkedPep, int linkedProteinKey, PepPrecursorProductMatch matched, float prodMuWindowPPM, out PepPrecursorProductMatch bestMatch)
         {
-            int maxWins = 0;
-            bool sameWindows = false;
+            int maxProductCount = 0;
+            bool isTied = false;
             bestMatch = null;
             float highestProdInts = default(float);
 
@@ -348,11 +348,11 @@ namespace Talrelor.IADBs
                 int nBnonred, nYs, nMatches, nGpModFragments, nBYL; 
                 MatchFragments(matched.parentChild, pep, modCollection, _processingParams.EnabledFragmentTypes, prodMuWindowPPM, _fragLimits, ref productMatches, out nBnonred, out nYs, out nBYL, out nGpModFragments, out nMatches);
 
-                int wins = productMatches.Count;
+                int productCount = productMatches.Count;
 
-                // Candidates with fewer products than the best so far are dropped. maxWins starts
-                // at 0, so the first candidate always enters.
-                if (wins >= maxWins)
+                // Candidates with fewer products than the best so far are dropped. maxProductCount
+                // starts at 0, so the first candidate always enters.
+                if (productCount >= maxProductCount)
                 {
                     List<Modification> modifications = new List<Modification>(modCollection);
                     PepPrecursorProductMatch.PepDescription secondaryPep = new PepPrecursorProductMatch.PepDescription();
@@ -365,12 +365,12 @@ namespace Talrelor.IADBs
                     match.pepData = secondaryPep;
                     match.products = productMatches;
 
-                    if (wins > maxWins || bestMatch == null)
+                    if (productCount > maxProductCount || bestMatch == null)
                     {
-                        maxWins = wins;
+                        maxProductCount = productCount;
                         bestMatch = match;
 
-                        sameWindows = false;
+                        isTied = false;
                         highestProdInts = 0f;
                         foreach (var pp in match.products)
                             highestProdInts += pp.product.Counts;
@@ -386,39 +386,39 @@ namespace Talrelor.IADBs
                         {
                             bestMatch = match;
 
-                            sameWindows = false;
+                            isTied = false;
                             highestProdInts = prodInts;
                         }
                         else if (prodInts == highestProdInts)
                         {
                             // On equal counts and equal intensity, product IDs are compared in
                             // order. If they are the same, the candidates cannot be told apart.
-                            var wins1Wins2 = bestMatch.products.GetEnumerator();
-                            var wins1Wins3 = match.products.GetEnumerator();
+                            var bestProducts = bestMatch.products.GetEnumerator();
+                            var candidateProducts = match.products.GetEnumerator();
 
-                            bool sameWinsSoFar = true;
+                            bool sameProductsSoFar = true;
 
-                            while (wins1Wins2.MoveNext() && wins1Wins3.MoveNext())
+                            while (bestProducts.MoveNext() && candidateProducts.MoveNext())
                             {
-                                if (wins1Wins2.Current.product.ID != wins1Wins3.Current.product.ID)
+                                if (bestProducts.Current.product.ID != candidateProducts.Current.product.ID)
                                 {
-                                    sameWinsSoFar = false;
+                                    sameProductsSoFar = false;
                                     break;
                                 }
                             }
 
-                            if (sameWinsSoFar)
-                                sameWindows = true;
+                            if (sameProductsSoFar)
+                                isTied = true;
                         }
                     }
 
-                    maxWins = match.products.Count;
+                    maxProductCount = match.products.Count;
                 }
             }
 
             // When the winner ties with another candidate on the same products, its variable-mod
             // positions are complemented to mark them ambiguous.
-            if (bestMatch != null && sameWindows == true)
+            if (bestMatch != null && isTied == true)
             {
                 foreach (var ptm in bestMatch.pepData.Modifications)
                 {
