@@ -146,7 +146,7 @@ namespace Talrelor.IADBs
 														List<ParentChild> parentChildByTime,
 														Dictionary<int, Tuple<int, int>> possibleGlycosPerHeID)
 		{
-			const int sh = 3;
+			const int maxMultiAALen = 3;
 			// Product and precursor windows are widened by 1.5x, and the sugar window never goes
 			// below 10 ppm. Example: PrecMuWindowPPM 4 gives 6, which is raised to 10;
 			// PrecMuWindowPPM 10 gives 15.
@@ -155,7 +155,7 @@ namespace Talrelor.IADBs
 			sugarPPM = (sugarPPM < 10f) ? 10f : sugarPPM;	// Make sure its at least 10 PPM wide...
 			var isNLinked = glycoType == GlycoDB.GlycoType.N_LINKED;
 
-			var deltaMassSearch = new DeltaMassSearch(prodMuWindowPPM, _aaDB, glycoDB, sh, _processingParams.VariableModifications);
+			var deltaMassSearch = new DeltaMassSearch(prodMuWindowPPM, _aaDB, glycoDB, maxMultiAALen, _processingParams.VariableModifications);
 			// Compares polysaccharides by mass alone.
 			var glycoComparer = new ListHelper.Comparison2Comparer<PolySaccharide>(
 				(x, y) => Math.Sign(x.Mass - y.Mass)
