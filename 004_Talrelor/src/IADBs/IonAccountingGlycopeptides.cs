@@ -310,8 +310,8 @@ namespace Talrelor.IADBs
 								double deltaPrecursorMass = parentChild.Parent.MassCal - peptideMass;
 								var foundGP = FindMatchingGlyco(glycoDB.PolySaccharides, deltaPrecursorMass, parentChild.Parent.MassCal, sugarPPM, glycoComparer);
 								// Only the first mass match is used as the glycan.
-								var _basePolySaccharide = foundGP.FirstOrDefault();  // there should only be one matching, so just take the first.
-								if (_basePolySaccharide != null)
+								var polySaccharide = foundGP.FirstOrDefault();  // there should only be one matching, so just take the first.
+								if (polySaccharide != null)
 								{
 									// The RT window is ±2.5 × max(Fwhm, ChromFWHMMin). Example:
 									// RetT 20.0, Fwhm 0.1, minimum 0.2 gives 19.5 to 20.5.
@@ -324,7 +324,7 @@ namespace Talrelor.IADBs
 									bool bNoVarMods = nVarMod == 0;
 									// Mutates the digest result. The stored match mass is
 									// therefore peptide plus glycan.
-									pepList.MHPlus = peptideMass + _basePolySaccharide.Mass;
+									pepList.MHPlus = peptideMass + polySaccharide.Mass;
 									// Runs once with only the fixed mods when there are no
 									// variable mods. Otherwise it runs once per variable-mod set.
 									for (int iVarMod = 0; iVarMod < nVarMod || (bNoVarMods && iVarMod == 0); ++iVarMod)
@@ -479,7 +479,7 @@ namespace Talrelor.IADBs
 													use_NLinkedMod ? PepPrecursorProductMatch.MatchType.N_GlycoPeptide : PepPrecursorProductMatch.MatchType.O_GlycoPeptide;
 												// Glycosylation modifications.  These are added so the result can be viewed like any other mod in Result viewer.
 												match.pepData.Modifications.Add(new Modification() { iModDescription = use_iGlycoMod, position = use_iPos });
-												match.glycan = _basePolySaccharide.Name;
+												match.glycan = polySaccharide.Name;
 												match.countTells = countGP;
 												match.rawPepMass = peptideMass;
 												pepCandidates.Add(match);
