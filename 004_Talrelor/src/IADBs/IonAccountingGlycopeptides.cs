@@ -244,15 +244,15 @@ namespace Talrelor.IADBs
 					} while (m.Success);
 
 					// Continue only if peptide digests is detected to have a Motif
-					foreach (var pepList in digests)
+					foreach (var digestResult in digests)
 					{
-						if (!_homologMatch.IsFirstMatch(pepList.Sequence))
+						if (!_homologMatch.IsFirstMatch(digestResult.Sequence))
 							continue;
 
 						// Create Peptide from digest filtered list of residues 
 						// - avoids any modifications not allowed for the peptide.
 						int iPos = 0;
-						bool hasMotifPos = HasMotif(pepList, motifPositions, ref iPos);
+						bool hasMotifPos = HasMotif(digestResult, motifPositions, ref iPos);
 						if (hasMotifPos)
 						{
 							// The initial state are the default values, usually no change will be needed...
@@ -262,7 +262,7 @@ namespace Talrelor.IADBs
 							if (!use_NLinkedMod)
 							{
 								int nLinkedPos = 0;
-								bool hasNLinkedMotifPos = HasMotif(pepList, nLinkedMotifPositions, ref nLinkedPos);
+								bool hasNLinkedMotifPos = HasMotif(digestResult, nLinkedMotifPositions, ref nLinkedPos);
 								if (hasNLinkedMotifPos)
 								{
 									// An N-linked site with no N-linked mod index causes the whole
@@ -279,7 +279,7 @@ namespace Talrelor.IADBs
 
 							// Captured before the MH+ is overwritten with the glycan-added mass
 							// below. Later tells and deltas use this unmodified value.
-							double peptideMass = pepList.MHPlus;
+							double peptideMass = digestResult.MHPlus;
 							// Only precursors at least 203.0794 above the peptide are searched.
 							// Example: MH+ 1000.5 gives a floor of 1203.5794.
 							double minMass = 203.0794 + peptideMass;
@@ -320,22 +320,22 @@ namespace Talrelor.IADBs
 									float hiRT = parentChild.Parent.RetT + (2.5f * watchRange);
 
 									// Cycle thru each possible var mod location - skip if no varMods
-									int nVarMod = pepList.VarMods.Count;
+									int nVarMod = digestResult.VarMods.Count;
 									bool bNoVarMods = nVarMod == 0;
 									// Mutates the digest result. The stored match mass is
 									// therefore peptide plus glycan.
-									pepList.MHPlus = peptideMass + polySaccharide.Mass;
+									digestResult.MHPlus = peptideMass + polySaccharide.Mass;
 									// Runs once with only the fixed mods when there are no
 									// variable mods. Otherwise it runs once per variable-mod set.
 									for (int iVarMod = 0; iVarMod < nVarMod || (bNoVarMods && iVarMod == 0); ++iVarMod)
 									{
 										IEnumerable<Modification> useMods;
 										if (bNoVarMods)
-											useMods = pepList.FixedMods;
+											useMods = digestResult.FixedMods;
 										else
-											useMods = pepList.FixedMods.Concat(pepList.VarMods[iVarMod]);
+											useMods = digestResult.FixedMods.Concat(digestResult.VarMods[iVarMod]);
 
-										ProteinData.SubSequence seq = pepList.Sequence;
+										ProteinData.SubSequence seq = digestResult.Sequence;
 										// Compute and compare product ions incl. CHG and TNO.
 										var products = new List<PepPrecursorProductMatch.ProductMatch>();
 										int countFrags;
@@ -417,14 +417,14 @@ namespace Talrelor.IADBs
 										{
 											if (_homologMatch.AddMatch(seq))
 											{
-												var mods = new List<Modification>(pepList.FixedMods);
+												var mods = new List<Modification>(digestResult.FixedMods);
 												if (!bNoVarMods)
-													mods.AddRange(pepList.VarMods[iVarMod]);
+													mods.AddRange(digestResult.VarMods[iVarMod]);
 
 												PepPrecursorProductMatch.PepDescription pepDescript = new PepPrecursorProductMatch.PepDescription()
 												{
-													sequence = pepList.Sequence,
-													Mass = pepList.MHPlus,
+													sequence = digestResult.Sequence,
+													Mass = digestResult.MHPlus,
 													Modifications = mods
 												};
 
@@ -522,22 +522,22 @@ namespace Talrelor.IADBs
 		/// peptide start is considered, and iPos gets its zero-based offset. iPos is left unchanged
 		/// when the result is false. An empty list returns false.
 		/// </summary>
-		bool HasMotif(Digest.DigestResult pepList, List<int> motifPositions, ref int iPos)
+		bool HasMotif(Digest.DigestResult digestResult, List<int> motifPositions, ref int iPos)
 		{
 			bool hasMotif = false;
 			// check for valid peptide residues in an optimized search
 			// Find a motif position that is within the range of this peptide digest
-			int idx = motifPositions.BinarySearch(pepList.Sequence.Start);
+			int idx = motifPositions.BinarySearch(digestResult.Sequence.Start);
 			if (idx < 0)
 				idx = ~idx;
 			if (idx < motifPositions.Count)
 			{
 				int nextmPos = motifPositions[idx];
 				// Toss motif positions that are past this peptide
-				if (nextmPos >= pepList.Sequence.Start && nextmPos < pepList.Sequence.Start + pepList.Sequence.Length)
+				if (nextmPos >= digestResult.Sequence.Start && nextmPos < digestResult.Sequence.Start + digestResult.Sequence.Length)
 				{
 					hasMotif = true;
-					iPos = nextmPos - pepList.Sequence.Start;
+					iPos = nextmPos - digestResult.Sequence.Start;
 				}
 			}
 
