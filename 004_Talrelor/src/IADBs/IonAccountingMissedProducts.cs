@@ -587,8 +587,8 @@ namespace Talrelor.IADBs
             if (_processingParams.FindNGlycoIons)
             {
                 MarkPossibleGlycoAmrts(_processingParams.NLinkedParams);
-                var defLeX = _parentChildren.Where(pc => pc.Parent.Status == AmrtData.State.Free && pc.IsPossibleGlycoIon).OrderBy(pc => pc.Parent.RetT).ToList();
-                if (defLeX.Count == 0)
+                var glycoCandidateParents = _parentChildren.Where(pc => pc.Parent.Status == AmrtData.State.Free && pc.IsPossibleGlycoIon).OrderBy(pc => pc.Parent.RetT).ToList();
+                if (glycoCandidateParents.Count == 0)
                 {
                     _progReporter.LogOutputMessage("NLinked Glycosylation: No amrts with the minmum fragment tells");
                 }
@@ -596,10 +596,10 @@ namespace Talrelor.IADBs
                 {
                     Stopwatch fwSW = new Stopwatch();
                     fwSW.Start();
-                    var possHes = FindPossibleGlycosPerHeID(defLeX);
+                    var possibleGlycosPerHeID = FindPossibleGlycosPerHeID(glycoCandidateParents);
                     fwSW.Stop();
                     _progReporter.LogOutputMessage(string.Format("FindPossibleGlycosPerHeID: {0} seconds", fwSW.Elapsed.TotalSeconds));
-                    FindNLinkedGlycoAmrts(sortedProts, allMatches, defLeX, possHes);
+                    FindNLinkedGlycoAmrts(sortedProts, allMatches, glycoCandidateParents, possibleGlycosPerHeID);
                 }
             }
 
@@ -610,16 +610,16 @@ namespace Talrelor.IADBs
                     ClearPossibleGlycoAmrts();
 
                 MarkPossibleGlycoAmrts(_processingParams.OLinkedParams);
-                var defLeX = _parentChildren.Where(pc => pc.Parent.Status == AmrtData.State.Free && pc.IsPossibleGlycoIon).OrderBy(pc => pc.Parent.RetT).ToList();
+                var glycoCandidateParents = _parentChildren.Where(pc => pc.Parent.Status == AmrtData.State.Free && pc.IsPossibleGlycoIon).OrderBy(pc => pc.Parent.RetT).ToList();
 
-                if (defLeX.Count == 0)
+                if (glycoCandidateParents.Count == 0)
                 {
                     _progReporter.LogOutputMessage("OLinked Glycosylation: No amrts with the minmum fragment tells");
                 }
                 else
                 {
-                    var possHes = FindPossibleGlycosPerHeID(defLeX);
-                    FindOLinkedGlycoAmrts(sortedProts, allMatches, defLeX, possHes);
+                    var possibleGlycosPerHeID = FindPossibleGlycosPerHeID(glycoCandidateParents);
+                    FindOLinkedGlycoAmrts(sortedProts, allMatches, glycoCandidateParents, possibleGlycosPerHeID);
                 }
             }
 
