@@ -144,7 +144,7 @@ namespace Talrelor.IADBs
             var massTol = _processingParams.ProdMuWindowPPM * 1; //! multiplier to add play for this operation
             // Only free LE amrts are used, sorted by retention time for the GetRTMatch range
             // lookup.
-            var lightEPnotOT = _le.Where(leDE => leDE.Value.Status == AmrtData.State.Free)
+            var freeLeByRT = _le.Where(leDE => leDE.Value.Status == AmrtData.State.Free)
                 .OrderBy(leDE => leDE.Value.RetT).Select(leDE => leDE.Value).ToList();
             foreach (var tell in gParams.FragmentTells.Where(tell => tell.Extend))
             { // add he amrt to the children of free le amrts eluting nearby, if no child of that mass exists yet
@@ -157,7 +157,7 @@ namespace Talrelor.IADBs
                     var heMinWdith = 2.5f * Math.Max(_processingParams.ChromFWHMMin, heAmrt.Fwhm);
                     var low = heAmrt.LoRT - heMinWdith;
                     var high = heAmrt.TdRT + heMinWdith;
-                    foreach (var leMatch in lightEPnotOT.GetRTMatch(low, high))
+                    foreach (var leMatch in freeLeByRT.GetRTMatch(low, high))
                     {
                         var pc = _leIDToPC[leMatch.ID];
                         if (pc == null)
