@@ -626,9 +626,9 @@ namespace Talrelor.IADBs
             // median onward, so the 85th percentile can be found by partitioning just that upper
             // range. With 100 scores, the median is index 50 and the 85th percentile is index 85.
             ListHelper.nth_element(randomScores, median, nthIndex, lenList, (x, y) => { return x < y; });
-            var find85 = randomScores[nthIndex];
+            var score85thPercentile = randomScores[nthIndex];
             //this will just get the upper 85% and assume that belonged to a gaussian... stdev of our measurment
-            randScoreStd = (find85 - medianRandScore) / 1.0364f;
+            randScoreStd = (score85thPercentile - medianRandScore) / 1.0364f;
         }
 
         private void CorrectMatchedHomologs()

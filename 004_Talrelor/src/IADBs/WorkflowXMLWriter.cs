@@ -472,17 +472,17 @@ namespace Talrelor.IADBs
 
                     // Highest protScore wins, and ties go to the lower key. For example, scores
                     // {7: 5.0, 3: 5.0, 9: 4.0} pick 3.
-                    float max34 = 0.0f;
+                    float bestProtScore = 0.0f;
                     foreach ( int curGroupMember in representativesToUse )
                     {
                         ProteinMatched curMatch = protDictionary[curGroupMember];
                         float curProtScore = curMatch.stats.protScore;
-                        if ( curProtScore > max34 )
+                        if ( curProtScore > bestProtScore )
                         {
-                            max34 = curProtScore;
+                            bestProtScore = curProtScore;
                             groupRepresentative = curGroupMember;
                         }
-                        else if ( curProtScore == max34 
+                        else if ( curProtScore == bestProtScore 
                             && curGroupMember < groupRepresentative )
                         {
                             groupRepresentative = curGroupMember; // should match group member with lower entry number.
