@@ -142,9 +142,9 @@ namespace Talrelor.IADBs
             double targetIonMz, double muWindowPPM, float rtBinWidth,
             float driftBinWidth, double targetRatio)
         {
-            double masssError = (ion.MassCal - targetIonMz);
-            double pMasssError = 1.0e6 * masssError / targetIonMz; //PPM error
-            double muMassError = pMasssError / muWindowPPM;
+            double massError = (ion.MassCal - targetIonMz);
+            double ppmMassError = 1.0e6 * massError / targetIonMz; //PPM error
+            double muMassError = ppmMassError / muWindowPPM;
             if (muMassError >= 1.0 || muMassError <= -1.0)
                 muMassError = 1.0;
 
@@ -207,7 +207,7 @@ namespace Talrelor.IADBs
             var isotopePattern = _isotopeModel.GetIsotopePatternByAminoAcidSequence(sequence);
             bool isRetentionModelReady = false;
             // Retention window is the predicted time plus or minus five median deviations.
-            const float kill = 5f;
+            const float rtWindowMedians = 5f;
             var response = _processingParameters.LeIonThreshold;
 
             var isotopeCount = isotopePattern.Count;
@@ -220,16 +220,16 @@ namespace Talrelor.IADBs
                 {
                     float median = _calibration.RtModel.MedianDetaT((float)predictedRT);
                     isRetentionModelReady = true;
-                    lowRT = (predictedRT.Value - kill * median);
-                    highRT = (predictedRT.Value + kill * median);
+                    lowRT = (predictedRT.Value - rtWindowMedians * median);
+                    highRT = (predictedRT.Value + rtWindowMedians * median);
                 }
             }
 
             bool isDriftModelReady = false;
             double lowDrift = 0.0;
             double highDrift = float.MaxValue;
-            var ironFiducialIonIsotope = isotopePattern.ModelFiducialIonIsotope();
-            var ironFiducialIonIsotopeIntensity = isotopePattern.ModelIsotopeRatio(0, ironFiducialIonIsotope);
+            var fiducialIonIsotope = isotopePattern.ModelFiducialIonIsotope();
+            var fiducialIsotopeRatio = isotopePattern.ModelIsotopeRatio(0, fiducialIonIsotope);
             var numberOfBasicAminoAcid = DBConstants.basicAminoAcidsSearcher.IndexesOf(sequence).Count();
             // Highest charge tried is one per basic residue, plus one, plus one per twelve
             // residues. Example: 2 basic residues in 25 residues gives 2 + 1 + 2 = 5.
@@ -263,7 +263,7 @@ namespace Talrelor.IADBs
                 else if (isDriftModelReady)
                     ionSelectionForFidus = x => x.Mobility >= lowDrift && x.Mobility <= highDrift;
 
-                var fiduIonMz = MHPlusToMz(MHPlus, charge, ironFiducialIonIsotope);
+                var fiduIonMz = MHPlusToMz(MHPlus, charge, fiducialIonIsotope);
                 List<AutoGrowList<IonData>> ionChromPeaksPerCharge = new List<AutoGrowList<IonData>>();
 
                 var fiduIons = GetMatchedIons(fiduIonMz, muWindowPPM, ionSelectionForFidus);
@@ -284,10 +284,10 @@ namespace Talrelor.IADBs
 
                     // The fiducial slot is filled first so the cluster keeps its anchor even if
                     // isotope 0 is not found.
-                    ionChromPeaksOfDifferentIsotope[ironFiducialIonIsotope] = fiduIon;
+                    ionChromPeaksOfDifferentIsotope[fiducialIonIsotope] = fiduIon;
 
                     IonData fidusIon = null;
-                    if (ironFiducialIonIsotope == 0)
+                    if (fiducialIonIsotope == 0)
                     {
                         fidusIon = fiduIon;
                     }
@@ -295,7 +295,7 @@ namespace Talrelor.IADBs
                     {
                         var fidusIonMz = MHPlusToMz(MHPlus, charge, 0);
                         var extendedIons = GetMatchedIons(fidusIonMz, muWindowPPM, ionSelection).ToList();
-                        var targetRatio = isotopePattern.ModelIsotopeRatio(0, ironFiducialIonIsotope);
+                        var targetRatio = isotopePattern.ModelIsotopeRatio(0, fiducialIonIsotope);
                         IonData closestFidusIon = null;
                         double costOfClosestFidusIon = double.MaxValue;
                         foreach (var extendIon in extendedIons)
@@ -315,7 +315,7 @@ namespace Talrelor.IADBs
                     // seen; weaker expected peaks are allowed to be absent.
                     if (fidusIon == null)
                     {
-                        var refIntensity = (float)(fiduIon.Response * ironFiducialIonIsotopeIntensity);
+                        var refIntensity = (float)(fiduIon.Response * fiducialIsotopeRatio);
                         if (refIntensity > 2 * response)
                             break;
                     }
@@ -323,11 +323,11 @@ namespace Talrelor.IADBs
 
                     // Isotopes between 0 and the fiducial are filled in order; the first gap stops
                     // the walk.
-                    for (int isotopeIndex = 1; isotopeIndex < ironFiducialIonIsotope; isotopeIndex++)
+                    for (int isotopeIndex = 1; isotopeIndex < fiducialIonIsotope; isotopeIndex++)
                     {
                         var targetIonMz = MHPlusToMz(MHPlus, charge, isotopeIndex);
                         var extendedIons = GetMatchedIons(targetIonMz, muWindowPPM, ionSelection).ToList();
-                        var targetRatio = isotopePattern.ModelIsotopeRatio(isotopeIndex, ironFiducialIonIsotope);
+                        var targetRatio = isotopePattern.ModelIsotopeRatio(isotopeIndex, fiducialIonIsotope);
 
                         IonData closestIonChromPeaks = null;
                         double costOfClosestIonChromPeaks = double.MaxValue;
@@ -347,11 +347,11 @@ namespace Talrelor.IADBs
                     }
                     // Walks upward from the fiducial through isotopeCount inclusive, stopping at
                     // the first missing isotope.
-                    for (int isotopeIndex = ironFiducialIonIsotope + 1; isotopeIndex <= isotopeCount; isotopeIndex++)
+                    for (int isotopeIndex = fiducialIonIsotope + 1; isotopeIndex <= isotopeCount; isotopeIndex++)
                     {
                         var targetIonMz = MHPlusToMz(MHPlus, charge, isotopeIndex);
                         var extendedIons = GetMatchedIons(targetIonMz, muWindowPPM, ionSelection).ToList();
-                        var targetRatio = isotopePattern.ModelIsotopeRatio(isotopeIndex, ironFiducialIonIsotope);
+                        var targetRatio = isotopePattern.ModelIsotopeRatio(isotopeIndex, fiducialIonIsotope);
 
                         IonData closestIonChromPeaks = null;
                         double costOfClosestIonChromPeaks = double.MaxValue;
