@@ -318,13 +318,13 @@ namespace Talrelor.IADBs
                     string name1 = reader.LocalName;
                     switch (name1) {
                         case "Charge":
-                            string smaz = reader.GetAttribute("Z");
+                            string zText = reader.GetAttribute("Z");
                             int z;
                             // A Charge with Z above MaxZ throws IndexOutOfRangeException. A charge
                             // index that no Charge element fills keeps a null coefficient array.
-                            if (int.TryParse(smaz, out z)) {
-                                int Z = z - 1;
-                                if (Z >= 0) {
+                            if (int.TryParse(zText, out z)) {
+                                int zIndex = z - 1;
+                                if (zIndex >= 0) {
                                     goodbit = reader.GetAttribute("IsGood");
                                     string sscale = reader.GetAttribute("Scale");
                                     string soffset = reader.GetAttribute("Offset");
@@ -341,8 +341,8 @@ namespace Talrelor.IADBs
                                             offset = 0.0;
                                         }
                                     }
-                                    _bCalGoodPerZ[Z] = isGood;
-                                    _ppmCoefficientsPerZ[Z] = new double[] { scale, offset };
+                                    _bCalGoodPerZ[zIndex] = isGood;
+                                    _ppmCoefficientsPerZ[zIndex] = new double[] { scale, offset };
                                 }
                             }
                             reader.Read();
