@@ -419,10 +419,10 @@ namespace Talrelor.IADBs
             }
 
             LinkedList<Pair<int, int>> peptideSaveList = new LinkedList<Pair<int, int>>();
-            // a holds the residue before the current one. It starts as '\0', so a C-terminal-side
-            // exclusion can never match at the first residue.
-            char b = '\0';
-            char a = b;
+            // prevResidue holds the residue before the current one. It starts as '\0', so a
+            // C-terminal-side exclusion can never match at the first residue.
+            char noResidue = '\0';
+            char prevResidue = noResidue;
             int start = 0;
             for (int i = 0; i < length; ++i)
             {
@@ -436,44 +436,44 @@ namespace Talrelor.IADBs
                 }
                 else
                 {
-                    char c = b;
+                    char nextResidue = noResidue;
                     // The last residue is not tested against cleavage rules; it always closes the
                     // final piece in the else branch.
                     if (i < length - 1)
                     {
-                        c = sequence[i + 1];
-                        foreach (CleavageDescription canClave in digestion.Cleavages)
+                        nextResidue = sequence[i + 1];
+                        foreach (CleavageDescription cleavage in digestion.Cleavages)
                         {
-                            if (current != canClave.CleaveAAcid.AAcid)
+                            if (current != cleavage.CleaveAAcid.AAcid)
                                 continue;
-                            bool bNoClave = false;
+                            bool isExcluded = false;
                             // A CTERM-side exclusion is compared with the residue before the
                             // cleavage residue, and any other side with the residue after it.
-                            foreach (InputParams.AAcidPosition ex in canClave.ExcludeAAcids)
+                            foreach (InputParams.AAcidPosition ex in cleavage.ExcludeAAcids)
                             {
                                 if (ex.Side == InputParams.AAcidPosition.TermSide.CTERM)
                                 {
-                                    if (ex.AAcid == a)
+                                    if (ex.AAcid == prevResidue)
                                     {
-                                        bNoClave = true;
+                                        isExcluded = true;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    if (ex.AAcid == c)
+                                    if (ex.AAcid == nextResidue)
                                     {
-                                        bNoClave = true;
+                                        isExcluded = true;
                                         break;
                                     }
                                 }
                             }
-                            if (bNoClave)
+                            if (isExcluded)
                                 continue;
                             int end;
                             // An N-terminal cleavage cuts before the residue, so the piece ends
                             // one earlier. At the first residue there is nothing before it to cut.
-                            if (canClave.CleaveAAcid.Side == InputParams.AAcidPosition.TermSide.NTERM)
+                            if (cleavage.CleaveAAcid.Side == InputParams.AAcidPosition.TermSide.NTERM)
                             {
                                 if (i == 0)
                                     continue; //no clavage for NTERM if first AA
@@ -568,7 +568,7 @@ namespace Talrelor.IADBs
                         // A later unknown residue or further loop work starts from past the end.
                         start = end2 + 1;
                     }
-                    a = current;
+                    prevResidue = current;
                 }
             }
         }
