@@ -850,12 +850,12 @@ namespace Talrelor.IADBs
 
                 foreach (var trial in trialMods)
                 {
-                    var trialThing = trial.ToList();
+                    var trialPositions = trial.ToList();
                     int coefficient = 0;
                     List<Modification> modList =
                         new List<Modification>(numberOfVarMods);
 
-                    foreach (var trialTuple in trialThing)
+                    foreach (var trialTuple in trialPositions)
                     {
                         coefficient += pathCostList[trialTuple.Item1];
                         modList.Add(
@@ -873,9 +873,9 @@ namespace Talrelor.IADBs
                     combinations[coefficient].Add(modList);
                 }
 
-                foreach (List<List<Modification>> lol in combinations.Values)
+                foreach (List<List<Modification>> modSets in combinations.Values)
                 {
-                    yield return lol;
+                    yield return modSets;
                 }
             }
         }
