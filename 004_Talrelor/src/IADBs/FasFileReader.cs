@@ -961,25 +961,25 @@ namespace Talrelor.IADBs
                 }
                 else
                 {
-                    StringTokenizer columbonTokens = new StringTokenizer( st.NextToken(), new char[] { '|' } );
-                    int tokenCount = columbonTokens.Count;
+                    StringTokenizer barTokens = new StringTokenizer( st.NextToken(), new char[] { '|' } );
+                    int tokenCount = barTokens.Count;
                     // When the first word has no '|', the second word is split instead, for
                     // headers that begin with a plain word.
                     if ( tokenCount == 1 )
                     {
-                        columbonTokens = new StringTokenizer( st.NextToken(), new char[] { '|' } );
-                        tokenCount = columbonTokens.Count;
+                        barTokens = new StringTokenizer( st.NextToken(), new char[] { '|' } );
+                        tokenCount = barTokens.Count;
                     }
                     if ( tokenCount > 0 )
                     {
                         prot.Description = GenerateDescription( st );
                     }
-                    string dbKey = columbonTokens[ 0 ];
+                    string dbKey = barTokens[ 0 ];
                     // For example, "gi|123|ref|NP_1|" gives entry 123 and accession NP_1.
                     if ( dbKey.EndsWith( "gi", true, CultureInfo.InvariantCulture ) )
                     {
-                        prot.Entry = columbonTokens[ 1 ];
-                        prot.Accession = columbonTokens[ 3 ];
+                        prot.Entry = barTokens[ 1 ];
+                        prot.Accession = barTokens[ 3 ];
                     }
                     else if ( string.Compare( dbKey, "pir", true ) == 0
                     || string.Compare( dbKey, "prf", true ) == 0
@@ -991,50 +991,50 @@ namespace Talrelor.IADBs
                     || string.Compare( dbKey, "tpd", true ) == 0
                     || string.Compare( dbKey, "gim", true ) == 0
                     || string.Compare( dbKey, "dbj", true ) == 0
-                    || ( string.Compare( dbKey, "gnl", true ) == 0 && string.Compare( columbonTokens[ 1 ], "db", true ) != 0 )
+                    || ( string.Compare( dbKey, "gnl", true ) == 0 && string.Compare( barTokens[ 1 ], "db", true ) != 0 )
                     || string.Compare( dbKey, "gb", true ) == 0
                     || string.Compare( dbKey, "emb", true ) == 0
                     || string.Compare( dbKey, "lcl", true ) == 0
                    )
                     {
-                        prot.Accession = columbonTokens[ 1 ];
-                        prot.Entry = columbonTokens[ 2 ];
+                        prot.Accession = barTokens[ 1 ];
+                        prot.Entry = barTokens[ 2 ];
                     }
                     else if ( string.Compare( dbKey, "pdb", true ) == 0
                     || string.Compare( dbKey, "pat", true ) == 0
                    )
                     {
-                        prot.Entry = columbonTokens[ 1 ];
-                        prot.Accession = columbonTokens[ 2 ];
+                        prot.Entry = barTokens[ 1 ];
+                        prot.Accession = barTokens[ 2 ];
                     }
-                    else if ( string.Compare( dbKey, "gnl", true ) == 0 && string.Compare( columbonTokens[ 1 ], "db", true ) == 0 )
+                    else if ( string.Compare( dbKey, "gnl", true ) == 0 && string.Compare( barTokens[ 1 ], "db", true ) == 0 )
                     {
-                        prot.Accession = columbonTokens[ 2 ];
+                        prot.Accession = barTokens[ 2 ];
                         st = new StringTokenizer( prot.Description );
                         prot.Entry = st.NextToken();
                         prot.Description = GenerateDescription( st );
                     }
                     else if ( string.Compare( dbKey, "sp", true ) == 0 )
                     {
-                        prot.Accession = columbonTokens[ 1 ];
-                        prot.Entry = columbonTokens[ 2 ];
-                        st = new StringTokenizer( columbonTokens[ 3 ] );
+                        prot.Accession = barTokens[ 1 ];
+                        prot.Entry = barTokens[ 2 ];
+                        st = new StringTokenizer( barTokens[ 3 ] );
                         prot.Description = GenerateDescription( st );
                     }
                     else if ( dbKey.StartsWith( "IPI" ) )
                     {
-                        StringTokenizer idAccnSym = new StringTokenizer( columbonTokens.NextToken(), new char[] { ':' } );
+                        StringTokenizer idAccnSym = new StringTokenizer( barTokens.NextToken(), new char[] { ':' } );
                         idAccnSym.NextToken();
                         prot.Accession = prot.Entry = idAccnSym.NextToken();
-                        StringTokenizer protEqNames = new StringTokenizer( columbonTokens[ columbonTokens.Count - 1 ], new char[] { '=' } );
+                        StringTokenizer protEqNames = new StringTokenizer( barTokens[ barTokens.Count - 1 ], new char[] { '=' } );
                         st = new StringTokenizer( protEqNames[ protEqNames.Count - 1 ] );
                         st.NextToken();
                         prot.Description = GenerateDescription( st );
                     }
                     else
                     {
-                        prot.Entry = columbonTokens[ 1 ];
-                        prot.Accession = columbonTokens[ 2 ];
+                        prot.Entry = barTokens[ 1 ];
+                        prot.Accession = barTokens[ 2 ];
                     }
                     // Whichever field came out empty copies the other, so a header with one usable
                     // field still fills both.
