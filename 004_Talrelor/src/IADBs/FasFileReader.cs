@@ -456,11 +456,11 @@ namespace Talrelor.IADBs
                     if ( shuffleProtCount > 0 )
                     {
                         // cleanup previously misenterpreted distraction protein types. 
-                        IEnumerable<ProteinData> regProteins = _proteins.Where( ( prot ) =>
+                        IEnumerable<ProteinData> distractionProteins = _proteins.Where( ( prot ) =>
                         {
                             return prot.Type != ProteinData.DBType.Regular;
                         } );
-                        foreach ( ProteinData prot in regProteins )
+                        foreach ( ProteinData prot in distractionProteins )
                         {
                             prot.Type = ProteinData.DBType.Regular;
                         }
