@@ -146,7 +146,7 @@ namespace Talrelor.IADBs
 
                 // The object initializer replaces the constructor's default ranges and tells.
                 // BaseName and BaseMass keep their type defaults.
-                GlycosylationParameters glyoslaytionParams = new GlycosylationParameters(glyType)
+                GlycosylationParameters glycosylationParams = new GlycosylationParameters(glyType)
                 {
                     MaxDeOxyHexose = maxDeOxyHexose,
                     MaxHexA = maxHexA,
@@ -177,9 +177,9 @@ namespace Talrelor.IADBs
                     // An element with no POLY_SACCHARIDE children leaves CustomPolySaccharideDB
                     // null, so CalcPolySaccharides enumerates as usual.
                     if (psacchs.HasElements())
-                        glyoslaytionParams.CustomPolySaccharideDB = new List<PolySaccharide>(psacchs);
+                        glycosylationParams.CustomPolySaccharideDB = new List<PolySaccharide>(psacchs);
                 }
-                glycosylationParamList.Add(glyoslaytionParams);
+                glycosylationParamList.Add(glycosylationParams);
             }
 
             return glycosylationParamList;
@@ -311,9 +311,9 @@ namespace Talrelor.IADBs
         {
             try
             {
-                XmlWriterSettings settingsR2R = new XmlWriterSettings() { Indent = true, Encoding = Encoding.Default };
+                XmlWriterSettings settings = new XmlWriterSettings() { Indent = true, Encoding = Encoding.Default };
                 using (var writer = new StreamWriter(path, false, Encoding.Default, 4096))
-                using (var xmlWriter = XmlWriter.Create(writer, settingsR2R))
+                using (var xmlWriter = XmlWriter.Create(writer, settings))
                 {
                     xmlWriter.WriteStartElement("GLYCOSYLATION_MODIFIERS");
                     foreach (var glyParam in new[] { nLinked, olinked })
