@@ -22,7 +22,7 @@ namespace Talrelor.IADBs
             var schema = CreateSchema(reader);
             using (var writer = new BinaryFileWriter(filename, schema))
             {
-                List<ProcessingProgram> prograns;
+                List<ProcessingProgram> programs;
                 if (reader != null)
                 {
                     foreach (var name in reader.TableNames)
@@ -42,11 +42,11 @@ namespace Talrelor.IADBs
                             }
                         }
                     }
-                    prograns = new List<ProcessingProgram>(reader.GetRecords<ProcessingProgram>());
+                    programs = new List<ProcessingProgram>(reader.GetRecords<ProcessingProgram>());
                 }
                 else
                 {
-                    prograns = new List<ProcessingProgram>();
+                    programs = new List<ProcessingProgram>();
                 }
 
                 var buildDateTime = _inParams.BuildDateTime;
@@ -54,7 +54,7 @@ namespace Talrelor.IADBs
                 // linking the results to the run that produced them.
                 var procId = Guid.NewGuid();
 
-                prograns.Add(new ProcessingProgram
+                programs.Add(new ProcessingProgram
                 {
                     program = "IADBs",
                     version = _inParams.Version,
@@ -65,8 +65,8 @@ namespace Talrelor.IADBs
                     ProcessorID = procId
                 });
 
-                var programsBinary = prograns.Select(program => program.ToBinary());
-                writer.AddTable<ProcessingProgram>(programsBinary, (uint)prograns.Count);
+                var programsBinary = programs.Select(program => program.ToBinary());
+                writer.AddTable<ProcessingProgram>(programsBinary, (uint)programs.Count);
 
                 WriteEnumTables(writer);
                 WriteParams(writer, matched);
