@@ -321,14 +321,14 @@ namespace Talrelor.IADBs {
             foreach (PepPrecursorProductMatch.ProductMatch prod in parent.products) {
                 Fragment prodFrag = prod.fragment;
                 int iDeltaStart;
-                int iDeltaEnd;
+                int iDeltaLength;
                 Fragment.Type func1Types, func2Types;
                 switch (prodFrag.Kind) {
                     case Fragment.Type.A:
                     case Fragment.Type.B:
                     case Fragment.Type.C:
                         iDeltaStart = 0;
-                        iDeltaEnd = prodFrag.position;
+                        iDeltaLength = prodFrag.position;
                         func1Types = allowedFragmentTypes;
                         func2Types = allowedPrecursorTypes;
                         break;
@@ -338,7 +338,7 @@ namespace Talrelor.IADBs {
                         // C-terminal kinds cover the last position residues. Example: length 12
                         // and y4 give start 8 and length 4, which is residues 8–11.
                         iDeltaStart = iPepLength - prodFrag.position;
-                        iDeltaEnd = prodFrag.position;
+                        iDeltaLength = prodFrag.position;
                         func1Types = allowedPrecursorTypes;
                         func2Types = allowedFragmentTypes;
                         break;
@@ -348,9 +348,9 @@ namespace Talrelor.IADBs {
                 int iModStart = iDeltaStart;
                 // The end is inclusive, so a mod counts when start <= position <= start + length -
                 // 1.
-                int iModEnd = iDeltaStart + iDeltaEnd - 1;
+                int iModEnd = iDeltaStart + iDeltaLength - 1;
                 double massFunc1Fragment = prodFrag.Mass;
-                Peptide func2Peptide = new Peptide(matchPeptide.Sequence.GetSubSequence(iDeltaStart, iDeltaEnd), _aaDB, false);
+                Peptide func2Peptide = new Peptide(matchPeptide.Sequence.GetSubSequence(iDeltaStart, iDeltaLength), _aaDB, false);
                 modsInRange.Clear();
                 bool bHasLabelMod = false;
                 foreach (Modification mod in parent.pepData.Modifications) {
@@ -382,7 +382,7 @@ namespace Talrelor.IADBs {
                     continue;
                 }
                 var pepDescr = new PepPrecursorProductMatch.PepDescription {
-                        sequence = parent.pepData.sequence.GetSubSequence(iDeltaStart, iDeltaEnd),
+                        sequence = parent.pepData.sequence.GetSubSequence(iDeltaStart, iDeltaLength),
                         Mass = massFunc1Fragment,
                         Modifications = func2Peptide.Modifications
                 };
@@ -413,7 +413,7 @@ namespace Talrelor.IADBs {
                     // The byte casts wrap above 255. DeltaLength is the number of parent residues
                     // not in the fragment, e.g. 12 - 4 = 8.
                     bestPeptidePrecursor.inSourceFragParentDeltaStart = (byte) iDeltaStart;
-                    bestPeptidePrecursor.inSourceFragParentDeltaLength = (byte) (iPepLength - iDeltaEnd);
+                    bestPeptidePrecursor.inSourceFragParentDeltaLength = (byte) (iPepLength - iDeltaLength);
                     bestPeptidePrecursor.SecondaryPep = parent.SecondaryPep;
                     bestPeptidePrecursor.ParentMatch = parent;
                     bestPeptidePrecursor.LabelDesc = parent.LabelDesc;
@@ -422,7 +422,7 @@ namespace Talrelor.IADBs {
                         // A parent product is copied only if it has an allowed kind, lies within
                         // the fragment and is a child ion of the chosen precursor.
                         if ((parentProd.fragment.Kind & func2Types) != 0 &&
-                            parentProd.fragment.position <= iDeltaEnd && bestPeptidePrecursor.parentChild.Children.Contains(parentProd.product, idComparer)) {
+                            parentProd.fragment.position <= iDeltaLength && bestPeptidePrecursor.parentChild.Children.Contains(parentProd.product, idComparer)) {
                             bestPeptidePrecursor.products.Add(parentProd);
                         }
                     }
