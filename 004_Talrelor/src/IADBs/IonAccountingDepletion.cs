@@ -305,7 +305,7 @@ namespace Talrelor.IADBs {
         /// Each product fragment of parent is treated as a possible in-source fragment. The
         /// matching sub-sequence is searched for as a precursor of its own.
         /// </summary>
-        private void FindInSourceFragments(PepPrecursorProductMatch parent, float precWindow, float procWindow,
+        private void FindInSourceFragments(PepPrecursorProductMatch parent, float precWindow, float prodWindow,
                                            List<PepPrecursorProductMatch> additionalIds) {
             float precursorRT = parent.parentChild.Parent.RetT;
             int iPepLength = parent.pepData.sequence.Length;
@@ -394,7 +394,7 @@ namespace Talrelor.IADBs {
                 // comparison.
                 float bestMatchCount = Int32.MinValue;
                 int bestMatchProductCount = Int32.MinValue;
-                foreach (PepPrecursorProductMatch isfragMatch in FindPrecursorMasses(massFunc1Fragment, precursorRT, precWindow, procWindow, true,
+                foreach (PepPrecursorProductMatch isfragMatch in FindPrecursorMasses(massFunc1Fragment, precursorRT, precWindow, prodWindow, true,
                                                                                      prefBinWidth, pepDescr, func1Types)) {
                     float iMatchCount = isfragMatch.parentChild.Parent.Counts;
                     int productCount = isfragMatch.products.Count;
