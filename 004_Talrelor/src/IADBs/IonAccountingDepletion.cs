@@ -314,9 +314,9 @@ namespace Talrelor.IADBs {
             float matchedFWHM = parent.parentChild.Parent.Fwhm;
             float prefBinWidth = matchedFWHM * _processingParams.BinFractionFWHM;
             Fragment.Type allowedPrecursorTypes =
-                    (Fragment.Type) ((byte) _processingParams.EnabledFragmentTypes & (byte) (Fragment.Type.A | Fragment.Type.B | Fragment.Type.C));
+                    _processingParams.EnabledFragmentTypes & Fragment.Type.B_type;
             Fragment.Type allowedFragmentTypes =
-                    (Fragment.Type) ((byte) _processingParams.EnabledFragmentTypes & (byte) (Fragment.Type.X | Fragment.Type.Y | Fragment.Type.Z));
+                    _processingParams.EnabledFragmentTypes & Fragment.Type.All_Y_type;
             var modsInRange = new List<Modification>();
             foreach (PepPrecursorProductMatch.ProductMatch prod in parent.products) {
                 Fragment prodFrag = prod.fragment;
