@@ -170,7 +170,7 @@ namespace Talrelor.IADBs
                                                     }
 
                                                     // Each dehydrated variant subtracts one or two
-                                                    // talrelor (18.0106 each). Example: one HexNAc-18
+                                                    // water molecules (18.0106 each). Example: one HexNAc-18
                                                     // gives 203.0794 - 18.0106 = 185.0688.
                                                     double dMass = iPen * _saccharideMasses[0] + iDoHex * _saccharideMasses[1] 
                                                         + iMan * _saccharideMasses[2] + iHexA * _saccharideMasses[3]
