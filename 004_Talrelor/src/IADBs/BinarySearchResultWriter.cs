@@ -590,7 +590,7 @@ namespace Talrelor.IADBs
                 new ParsingTypeEnum { ParsingType = (int)pt, Name = pt.ToString() });
             // The count is fixed rather than taken from the sequence, so it must equal the number
             // of header types GetFastAHeaderTypes returns.
-            writer.AddFixedTable(parsingTypeEnum, 22);
+            writer.AddFixedTable(parsingTypeEnum, (uint)FasFileReader.FastAHeaderType.COUNT);
 
             var distractTypeEnum = ((ProteinData.DBType[])Enum.GetValues(typeof(ProteinData.DBType))).Select(dt =>
                 new DistractionTypeEnum { DistractionType = (int)dt, Name = dt.ToString() }).ToList();
@@ -608,8 +608,8 @@ namespace Talrelor.IADBs
 
             // Names come from casting 0–18 to MatchType. The range and the count of 19 must follow
             // that enum.
-            var pepMatchTypeEnum = Enumerable.Range(0, 19).Select(i => new PepMatchTypeEnum { PepMatchType = i, Name = ((PepPrecursorProductMatch.MatchType)(byte)i).ToString() });
-            writer.AddFixedTable(pepMatchTypeEnum, 19);
+            var pepMatchTypeEnum = Enumerable.Range(0, (int)PepPrecursorProductMatch.MatchType.Count).Select(i => new PepMatchTypeEnum { PepMatchType = i, Name = ((PepPrecursorProductMatch.MatchType)(byte)i).ToString() });
+            writer.AddFixedTable(pepMatchTypeEnum, (uint)PepPrecursorProductMatch.MatchType.Count);
 
             var peptideTypeEnum = new List<PeptideTypeEnum>
             {
