@@ -46,8 +46,8 @@ namespace BinaryFormat
             int tocHeaderSize = Marshal.SizeOf(tocHeader);
             // first write out a descriptor
             StructDescriptor tocHeaderDescriptor = new StructDescriptor();
-            tocHeaderDescriptor.majorVersion = 1;
-            tocHeaderDescriptor.minorVersion = 0;
+            tocHeaderDescriptor.majorVersion = BinaryFormat.TOC_MAJOR;
+            tocHeaderDescriptor.minorVersion = BinaryFormat.TOC_MINOR;
             tocHeaderDescriptor.structLen = (uint)tocHeaderSize;
             int tocDescriptorSize = Marshal.SizeOf(tocHeaderDescriptor);
             _outFile.Write(StructToByteArray(tocHeaderDescriptor, tocDescriptorSize), 0, tocDescriptorSize);
@@ -83,8 +83,8 @@ namespace BinaryFormat
 
             // descriptor for the schema header
             StructDescriptor schemaHeaderDescriptor = new StructDescriptor();
-            schemaHeaderDescriptor.majorVersion = 1;
-            schemaHeaderDescriptor.minorVersion = 0;
+            schemaHeaderDescriptor.majorVersion = BinaryFormat.SCHEMA_MAJOR;
+            schemaHeaderDescriptor.minorVersion = BinaryFormat.SCHEMA_MINOR;
             schemaHeaderDescriptor.structLen = (uint)schemaHeaderSize;
 
             // Jumps past the reserved TOC lines; the gap is filled later by WriteTocLine as tables
@@ -286,8 +286,8 @@ namespace BinaryFormat
             _outFile.Seek(_currentDataOffset, SeekOrigin.Begin);
             int dataHeaderSize = Marshal.SizeOf(tableHeader);
             StructDescriptor dataHeaderDescriptor = new StructDescriptor();
-            dataHeaderDescriptor.majorVersion = 1;
-            dataHeaderDescriptor.minorVersion = 0;
+            dataHeaderDescriptor.majorVersion = BinaryFormat.DATA_MAJOR;
+            dataHeaderDescriptor.minorVersion = BinaryFormat.DATA_MINOR;
             dataHeaderDescriptor.structLen = (uint)dataHeaderSize;
             int dataDescriptorSize = Marshal.SizeOf(dataHeaderDescriptor);
 
@@ -412,8 +412,8 @@ namespace BinaryFormat
 
             int indexHeaderSize = Marshal.SizeOf(indexTableHeader);
             StructDescriptor indexHeaderDescriptor = new StructDescriptor();
-            indexHeaderDescriptor.majorVersion = 1;
-            indexHeaderDescriptor.minorVersion = 0;
+            indexHeaderDescriptor.majorVersion = BinaryFormat.INDEX_MAJOR;
+            indexHeaderDescriptor.minorVersion = BinaryFormat.INDEX_MINOR;
             indexHeaderDescriptor.structLen = (uint)indexHeaderSize;
             int indexDescriptorSize = Marshal.SizeOf(indexHeaderDescriptor);
 
