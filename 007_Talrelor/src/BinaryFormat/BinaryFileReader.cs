@@ -1918,7 +1918,7 @@ namespace BinaryFormat
                         // Read Index Table Header
                         inFile.Seek(inSchema.indexTableOffset, SeekOrigin.Begin);
                         IndexTableHeader itHeader;
-                        ReadStructByDescriptor(inFile, out itHeader, 1);
+                        ReadStructByDescriptor(inFile, out itHeader, BinaryFormat.INDEX_MAJOR);
                         byte[] indexTable = new byte[itHeader.indexLineLength * inSchema.recordCount];
                         inFile.Read(indexTable, 0, indexTable.Length);
                         long[] recordOffsets = new long[inSchema.recordCount];
@@ -1978,7 +1978,7 @@ namespace BinaryFormat
                         // Read Index Table Header
                         inFile.Seek(inSchema.indexTableOffset, SeekOrigin.Begin);
                         IndexTableHeader itHeader;
-                        ReadStructByDescriptor(inFile, out itHeader, 1);
+                        ReadStructByDescriptor(inFile, out itHeader, BinaryFormat.INDEX_MAJOR);
                         byte[] indexTable = new byte[itHeader.indexLineLength * inSchema.recordCount];
                         inFile.Read(indexTable, 0, indexTable.Length);
                         long[] recordOffsets = new long[inSchema.recordCount];
@@ -2037,7 +2037,7 @@ namespace BinaryFormat
 
 // Read TOC Header
 				TocHeader th;
-                ReadStructByDescriptor(inFile, out th, 1);
+                ReadStructByDescriptor(inFile, out th, BinaryFormat.TOC_MAJOR);
                 string bufferStr = Encoding.ASCII.GetString(th.dbName);
                 DbName = bufferStr.TrimEnd(new[]{'\0'});
 
@@ -2056,7 +2056,7 @@ namespace BinaryFormat
                 SchemaColumnDescription[][] schemas = new SchemaColumnDescription[tocLines.Length][];
 
                 SchemaHeader sh;
-                ReadStructByDescriptor(inFile, out sh, 1);
+                ReadStructByDescriptor(inFile, out sh, BinaryFormat.SCHEMA_MAJOR);
                 for (int i = 0; i < tocLines.Length; ++i)
                 {
                     inFile.Seek(tocLines[i].schemaOffset, SeekOrigin.Begin);
@@ -2084,7 +2084,7 @@ namespace BinaryFormat
                 for (int i = 0; i < tocLines.Length; ++i)
                 {
                     inFile.Seek(tocLines[i].dataOffset, SeekOrigin.Begin);
-                    ReadStructByDescriptor(inFile, out dataHeaders[i], 1);
+                    ReadStructByDescriptor(inFile, out dataHeaders[i], BinaryFormat.DATA_MAJOR);
                     this._tableData[i].recordLength = dataHeaders[i].recordLength;
                     this._tableData[i].recordCount = dataHeaders[i].numberOfRecords;
                     this._tableData[i].indexTableOffset = dataHeaders[i].indexTableOffset;
