@@ -279,10 +279,10 @@ namespace Talrelor.IADBs
                 }
             }
 
-            writer.AddFixedTable(homologList.Select(m => m), (uint)homologList.Count);
+            writer.AddFixedTable(homologList, (uint)homologList.Count);
 
             var pepsInProtein = GetPepsInProtein(matched).ToList();
-            writer.AddFixedTable(pepsInProtein.Select(m => m), (uint)pepsInProtein.Count);
+            writer.AddFixedTable(pepsInProtein, (uint)pepsInProtein.Count);
 
 
             // Component
@@ -303,7 +303,7 @@ namespace Talrelor.IADBs
                        ModificationTypeID = mod.iModDescription
                    }).ToList();
 
-            writer.AddFixedTable(mods.Select(m => m), (uint)mods.Count);
+            writer.AddFixedTable(mods, (uint)mods.Count);
 
             // Peptide and ProteinPeptides
             int numPeptideMatches = matched.SelectMany(prot => prot.matches, (prot, pep) => pep).Count();

@@ -249,7 +249,6 @@ namespace Talrelor.IADBs
 
                 var allProducts = from match in peptideResults from prod in match.products select new { match, prod };
                 var productMatches = allProducts.GroupBy(a => a.prod.product.ID, a => a.match).
-                    Select(g => g).
                     ToDictionary(x => x.Key);
 
                 //now curate list to remove conflicts as we go, going from high to low quality

@@ -103,7 +103,6 @@ namespace Talrelor.IADBs
             // Rebuilt so the dictionary holds only the kept proteins; ToDictionary throws if two
             // kept proteins share a key.
             _protDictionary = _sortedProts
-                .Select(p => p)
                 .ToDictionary(p => p.protein.Key, p => p);
         }
 
@@ -454,7 +453,6 @@ namespace Talrelor.IADBs
             }
             // Rebuilt so the dictionary matches the list after distraction proteins are removed.
             _protDictionary = _sortedProts
-                .Select(p => p)
                 .ToDictionary(p => p.protein.Key, p => p);
 
             // If we are over-riding the FDR, set the stats back again

@@ -27,7 +27,6 @@ namespace Talrelor.IADBs
 			int initialCount = rawMatchesTree.Count;
 			float lastProgress = 0;
 			var pepMassDict = rawMatchesTree.GroupBy(match => match.pepData.Mass)
-				.Select(g => g)
 				.ToDictionary(k => k.Key, k => k.ToList());
 
 			ScoreTemp tmp = new ScoreTemp();

@@ -371,7 +371,6 @@ namespace Talrelor.IADBs
                                         matchedPep.pepData.sequence.Start == potentialMatch.pepData.sequence.Start &&
                                         matchedPep.pepData.sequence.Length == potentialMatch.pepData.sequence.Length &&
                                         matchedPep.pepData.Mass == potentialMatch.pepData.Mass).GroupBy(matchedPep => matchedPep.parentChild.Parent.ID).
-                                            Select(g => g).
                                                 ToDictionary(p => p.Key);
 
                         // Example: if the protein already holds a match of this peptide to parent
