@@ -918,7 +918,7 @@ namespace BinaryFormat
                         case FieldType.ftTINYINT:
                             return delegate(RecordReader reader) { return (float)reader._buffer[reader._columnOffsets[colIndex]]; };
                         case FieldType.ftFLOAT:
-                            return delegate(RecordReader reader) { return (float)BitConverter.ToSingle(reader._buffer, reader._columnOffsets[colIndex]); };
+                            return delegate(RecordReader reader) { return BitConverter.ToSingle(reader._buffer, reader._columnOffsets[colIndex]); };
                         case FieldType.ftDOUBLE:
                             return delegate(RecordReader reader) { return (float)BitConverter.ToDouble(reader._buffer, reader._columnOffsets[colIndex]); };
                         case FieldType.ftLONGINTEGER:
@@ -1045,7 +1045,7 @@ namespace BinaryFormat
                         case FieldType.ftFLOAT:
                             return delegate(RecordReader reader) { return BitConverter.ToSingle(reader._buffer, reader._columnOffsets[colIndex]); };
                         case FieldType.ftDOUBLE:
-                            return delegate(RecordReader reader) { return (double)BitConverter.ToDouble(reader._buffer, reader._columnOffsets[colIndex]); };
+                            return delegate(RecordReader reader) { return BitConverter.ToDouble(reader._buffer, reader._columnOffsets[colIndex]); };
                         case FieldType.ftLONGINTEGER:
                             return delegate(RecordReader reader) { return (double)BitConverter.ToInt64(reader._buffer, reader._columnOffsets[colIndex]); };
 
