@@ -42,7 +42,7 @@ namespace Talrelor.IADBs
             match.statistics.hasPhosphoTell = hasPhosphoTell;
             match.statistics.numGpFragments = nGpFragments;
             match.statistics.prodIntensitySum = prodIntensitySum;
-            match.statistics.ratioIntenProdPrec = (float)ratioIntenProdPrec;
+            match.statistics.ratioIntenProdPrec = ratioIntenProdPrec;
         }
     }
 }

@@ -457,7 +457,7 @@ namespace Talrelor.IADBs
 
             private float BoundChrFwhm(float amrtFWHM)
             {
-              return Math.Max((float)_nominalChromFWHM, amrtFWHM);
+              return Math.Max(_nominalChromFWHM, amrtFWHM);
             }
 
             public bool Equals(PepPrecursorProductMatch x, PepPrecursorProductMatch y)
@@ -481,7 +481,7 @@ namespace Talrelor.IADBs
                     // The threshold is the largest of the nominal and the two parent FWHMs, times
                     // the bin fraction. For example, 0.2, 0.15 and 0.3 with a fraction of 0.5 give
                     // 0.15.
-                    var threshold = Math.Max((float)_nominalChromFWHM, Math.Max(x.parentChild.Parent.Fwhm, y.parentChild.Parent.Fwhm)) * _binFractionFWHM;
+                    var threshold = Math.Max(_nominalChromFWHM, Math.Max(x.parentChild.Parent.Fwhm, y.parentChild.Parent.Fwhm)) * _binFractionFWHM;
                     if (diffRt > threshold)
                         return false;
 
