@@ -571,7 +571,7 @@ namespace Talrelor.GarviLia
                     if (identifier >= amrts.Count)
                     {
                         var pad = (int)System.Math.Min((long)identifier + 50000, int.MaxValue) - amrts.Count;
-                        var padding = (AmrtData[])Array.CreateInstance(typeof(AmrtData), pad);
+                        var padding = new AmrtData[pad];
                         amrts.AddRange(padding);
                     }
                     if (identifier > maxId)
