@@ -231,7 +231,7 @@ namespace Talrelor.IADBs
                 var protKey = pm.protein.Key;
 
                 // if this protein does not contain unique peptides then check if it is contained within other proteins
-                if (!(pm.stats.hasUniquePeptides == true))
+                if (!pm.stats.hasUniquePeptides)
                 {
                     if (homologListPerProteinKey.TryGetValue(protKey, out var homologous))
                     {
@@ -246,7 +246,7 @@ namespace Talrelor.IADBs
                                 // homolog has a smaller key. Of a group that all lack unique
                                 // peptides, only the lowest key is kept as the lead. For example,
                                 // keys 5 and 3 sharing all peptides give one entry, for 3.
-                                if ((protLarger.stats.hasUniquePeptides == true) || (otherProtKey < protKey))
+                                if (protLarger.stats.hasUniquePeptides || (otherProtKey < protKey))
                                 {
                                     isSubsumed = true;
                                     break;
@@ -254,7 +254,7 @@ namespace Talrelor.IADBs
                             }
                         }
 
-                        if (isSubsumed == true)
+                        if (isSubsumed)
                             continue;
                     }
                 }
@@ -271,7 +271,7 @@ namespace Talrelor.IADBs
                         {
                             if (protResDict.TryGetValue(otherProtKey, out var protHom))
                             {
-                                if (protHom.stats.hasUniquePeptides != true)
+                                if (!protHom.stats.hasUniquePeptides)
                                     homologList.Add(new HomologMatch() { HomologMatchID = homKey - 1, SearchResultID = 0, ProteinMatchID = protHom.protein.Key });
                             }
                         }

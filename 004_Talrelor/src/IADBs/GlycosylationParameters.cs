@@ -132,7 +132,7 @@ namespace Talrelor.IADBs
                     select new Tell
                     {
                         Mass = (double)fragTell.Attribute("MASS"),
-                        Required = (fragTell.Attribute("REQUIRED").Value == "TRUE" ? true : false),
+                        Required = (fragTell.Attribute("REQUIRED").Value == "TRUE"),
                         Extend = true
                     };
 
@@ -141,7 +141,7 @@ namespace Talrelor.IADBs
                    select new Tell
                    {
                        Mass = (double)pepTell.Attribute("DELTA_MASS"),
-                       Required = (pepTell.Attribute("REQUIRED").Value == "TRUE" ? true : false)
+                       Required = (pepTell.Attribute("REQUIRED").Value == "TRUE")
                    };
 
                 // The object initializer replaces the constructor's default ranges and tells.

@@ -418,7 +418,7 @@ namespace Talrelor.IADBs
 
             // When the winner ties with another candidate on the same products, its variable-mod
             // positions are complemented to mark them ambiguous.
-            if (bestMatch != null && isTied == true)
+            if (bestMatch != null && isTied)
             {
                 foreach (var ptm in bestMatch.pepData.Modifications)
                 {
