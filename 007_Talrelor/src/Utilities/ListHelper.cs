@@ -194,42 +194,42 @@ namespace Talrelor.Utilities
         /// </summary>
         public static int BinarySearch<T, M>(this IList<T> array, int index, int length, M value, Func<T, M> mapper, IComparer<M> comparer)
         {
-            int min = index;
-            int num1 = index + length - 1;
-            while (min <= num1)
+            int lo = index;
+            int hi = index + length - 1;
+            while (lo <= hi)
             {
-                // Takes the midpoint as min + half the width instead of (min + max) / 2, so large
+                // Takes the midpoint as lo + half the width instead of (lo + hi) / 2, so large
                 // indices cannot overflow int.
-                int index1 = min + (num1 - min >> 1);
+                int mid = lo + (hi - lo >> 1);
                 
-                int num2 = comparer.Compare(mapper(array[index1]), value);
+                int order = comparer.Compare(mapper(array[mid]), value);
          
-                if (num2 == 0)
-                    return index1;
-                if (num2 < 0)
-                    min = index1 + 1;
+                if (order == 0)
+                    return mid;
+                if (order < 0)
+                    lo = mid + 1;
                 else
-                    num1 = index1 - 1;
+                    hi = mid - 1;
             }
-            return ~min;
+            return ~lo;
         }
 
         public static int BinarySearch<T>(this IList<T> array, int index, int length, T value, IComparer<T> comparer)
         {
-            int min = index;
-            int num1 = index + length - 1;
-            while (min <= num1)
+            int lo = index;
+            int hi = index + length - 1;
+            while (lo <= hi)
             {
-                int index1 = min + (num1 - min >> 1);
-                int num2 = comparer.Compare(array[index1], value);
-                if (num2 == 0)
-                    return index1;
-                if (num2 < 0)
-                    min = index1 + 1;
+                int mid = lo + (hi - lo >> 1);
+                int order = comparer.Compare(array[mid], value);
+                if (order == 0)
+                    return mid;
+                if (order < 0)
+                    lo = mid + 1;
                 else
-                    num1 = index1 - 1;
+                    hi = mid - 1;
             }
-            return ~min;
+            return ~lo;
         }
 
         /// <summary>
@@ -239,30 +239,28 @@ namespace Talrelor.Utilities
         /// </summary>
         public static int LowerBound<T, M>(this IList<T> array, int index, int length, M searchElement, Func<T, M> mapper, IComparer<M> comparer)
         {
-            int num1 = array.BinarySearch<T,M>(index, length, searchElement, mapper, comparer);
-            if (num1 < 0)
+            int pos = array.BinarySearch<T,M>(index, length, searchElement, mapper, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
             // The walk back is linear in the number of equal keys, so a long run of duplicates
             // costs O(n).
-            while (num1 > index && comparer.Compare(searchElement, mapper(array[num1 - 1])) == 0)
-                --num1;
-            return num1;
+            while (pos > index && comparer.Compare(searchElement, mapper(array[pos - 1])) == 0)
+                --pos;
+            return pos;
         }
 
         public static int LowerBound<T>(this IList<T> array, int index, int length, T searchElement, IComparer<T> comparer)
         {
-            int num1 = array.BinarySearch(index, length, searchElement, comparer);
-            if (num1 < 0)
+            int pos = array.BinarySearch(index, length, searchElement, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
-            while (num1 > index && comparer.Compare(searchElement, array[num1 - 1]) == 0)
-                --num1;
-            return num1;
+            while (pos > index && comparer.Compare(searchElement, array[pos - 1]) == 0)
+                --pos;
+            return pos;
         }
 
 
@@ -301,34 +299,32 @@ namespace Talrelor.Utilities
         /// </summary>
         public static int UpperBound<T, M>(this IList<T> array, int index, int count, M searchElement, Func<T, M> mapper, IComparer<M> comparer)
         {
-            int num = index + count;
-            if (num > array.Count)
-                num = array.Count;
-            int num1 = array.BinarySearch<T, M>(index, num - index, searchElement, mapper, comparer);
-            if (num1 < 0)
+            int end = index + count;
+            if (end > array.Count)
+                end = array.Count;
+            int pos = array.BinarySearch<T, M>(index, end - index, searchElement, mapper, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
-            while (num1 < num - 1 && comparer.Compare(searchElement, mapper(array[num1 + 1])) == 0)
-                ++num1;
-            return num1;
+            while (pos < end - 1 && comparer.Compare(searchElement, mapper(array[pos + 1])) == 0)
+                ++pos;
+            return pos;
         }
 
         public static int UpperBound<T>(this IList<T> array, int index, int count, T searchElement, IComparer<T> comparer)
         {
-            int num = index + count;
-            if (num > array.Count)
-                num = array.Count;
-            int num1 = array.BinarySearch<T>(index, num - index, searchElement, comparer);
-            if (num1 < 0)
+            int end = index + count;
+            if (end > array.Count)
+                end = array.Count;
+            int pos = array.BinarySearch<T>(index, end - index, searchElement, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
-            while (num1 < num - 1 && comparer.Compare(searchElement, array[num1 + 1]) == 0)
-                ++num1;
-            return num1;
+            while (pos < end - 1 && comparer.Compare(searchElement, array[pos + 1]) == 0)
+                ++pos;
+            return pos;
         }
 
         public static int UpperBound<T>(this IList<T> array, T searchElement)
@@ -349,15 +345,14 @@ namespace Talrelor.Utilities
         /// </summary>
         public static int LowerBound<T>(this List<T> list, T searchElement, IComparer<T> comparer)
         {
-            int num1 = list.BinarySearch(searchElement, comparer);
-            if (num1 < 0)
+            int pos = list.BinarySearch(searchElement, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
-            while (num1 > 0 && comparer.Compare(searchElement, list[num1 - 1]) == 0)
-                --num1;
-            return num1;
+            while (pos > 0 && comparer.Compare(searchElement, list[pos - 1]) == 0)
+                --pos;
+            return pos;
         }
 
         public static int LowerBound<T>(this List<T> list, int offset, int count, T searchElement, Comparison<T> comparison)
@@ -369,15 +364,14 @@ namespace Talrelor.Utilities
         public static int LowerBound<T, M>(this List<T> list, int offset, int count, M searchElement, Func<T, M> mapper)
         {
             IComparer<M> comparer = Comparer<M>.Default;
-            int num1 = ((IList<T>)list).BinarySearch<T,M>(offset, count, searchElement, mapper, comparer);
-            if (num1 < 0)
+            int pos = ((IList<T>)list).BinarySearch<T,M>(offset, count, searchElement, mapper, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
-            while (num1 > offset && comparer.Compare(searchElement, mapper(list[num1 - 1])) == 0)
-                --num1;
-            return num1;
+            while (pos > offset && comparer.Compare(searchElement, mapper(list[pos - 1])) == 0)
+                --pos;
+            return pos;
         }
 
         public static int LowerBound<T>(this IList<T> list, T searchElement)
@@ -387,15 +381,14 @@ namespace Talrelor.Utilities
 
         public static int LowerBound<T>(this List<T> list, int offset, int count, T searchElement, IComparer<T> comparer)
         {
-            int num1 = list.BinarySearch(offset, count, searchElement, comparer);
-            if (num1 < 0)
+            int pos = list.BinarySearch(offset, count, searchElement, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
-            while (num1 > offset && comparer.Compare(searchElement, list[num1 - 1]) == 0)
-                --num1;
-            return num1;
+            while (pos > offset && comparer.Compare(searchElement, list[pos - 1]) == 0)
+                --pos;
+            return pos;
         }
 
         public static int UpperBound<T>(this List<T> list, T searchElement, IComparer<T> comparer)
@@ -412,15 +405,14 @@ namespace Talrelor.Utilities
         {
             if (upperIndex > list.Count)
                 upperIndex = list.Count;
-            int num1 = list.BinarySearch(lowIndex, Math.Max(0, upperIndex - lowIndex), searchElement, comparer);
-            if (num1 < 0)
+            int pos = list.BinarySearch(lowIndex, Math.Max(0, upperIndex - lowIndex), searchElement, comparer);
+            if (pos < 0)
             {
-                num1 = ~num1;
-                return num1;
+                return ~pos;
             }
-            while (num1 < upperIndex - 1 && comparer.Compare(searchElement, list[num1 + 1]) == 0)
-                ++num1;
-            return num1;
+            while (pos < upperIndex - 1 && comparer.Compare(searchElement, list[pos + 1]) == 0)
+                ++pos;
+            return pos;
         }
         public static IEnumerable<int> Range(int startIndex, int lastIndex)
         {
@@ -455,8 +447,8 @@ namespace Talrelor.Utilities
                 if (newSize > list.Capacity)
                     list.Capacity = newSize;
                 int length = newSize - list.Count;
-                T[] objArray = (T[])Array.CreateInstance(typeof(T), length);
-                list.AddRange((IEnumerable<T>)objArray);
+                T[] padding = (T[])Array.CreateInstance(typeof(T), length);
+                list.AddRange(padding);
             }
         }
 
