@@ -26,36 +26,36 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// </summary>
         private double CoreCalibration(double dMass, double C1Coefficient)
         {
-            double num;
+            double result;
             switch (_calOrder)
             {
                 case 6:
-                    num =
+                    result =
                         ((((((this._C6 * dMass) + this._C5) * dMass + this._C4) * dMass + this._C3) * dMass + this._C2) *
                         dMass + C1Coefficient) * dMass + this._C0;
                     break;
                 case 5:
-                    num = (((((this._C5 * dMass) + this._C4) * dMass + this._C3) * dMass + this._C2) * dMass +
+                    result = (((((this._C5 * dMass) + this._C4) * dMass + this._C3) * dMass + this._C2) * dMass +
                           C1Coefficient) * dMass +
                           this._C0;
                     break;
                 case 4:
-                    num = ((((this._C4 * dMass) + this._C3) * dMass + this._C2) * dMass + C1Coefficient) * dMass + this._C0;
+                    result = ((((this._C4 * dMass) + this._C3) * dMass + this._C2) * dMass + C1Coefficient) * dMass + this._C0;
                     break;
                 case 3:
-                    num = (((this._C3 * dMass) + this._C2) * dMass + C1Coefficient) * dMass + this._C0;
+                    result = (((this._C3 * dMass) + this._C2) * dMass + C1Coefficient) * dMass + this._C0;
                     break;
                 case 2:
-                    num = ((this._C2 * dMass) + C1Coefficient) * dMass + this._C0;
+                    result = ((this._C2 * dMass) + C1Coefficient) * dMass + this._C0;
                     break;
                 case 1:
-                    num = C1Coefficient * dMass + this._C0;
+                    result = C1Coefficient * dMass + this._C0;
                     break;
                 default:
-                    num = dMass * C1Coefficient;
+                    result = dMass * C1Coefficient;
                     break;
             }
-            return num;
+            return result;
         }
 
         /// <summary>
@@ -69,8 +69,8 @@ namespace Talrelor.Processing.Math.Isotope3D
             // the result squared. Example: order 1, C0 0, C1 1.0001, mass 400: √400 = 20, 20 ×
             // 1.0001 = 20.002, squared 400.080004.
             double dUncalMass = System.Math.Sqrt(uncalMass);
-            double i = CalibrateSqrtOfMass(dUncalMass);
-            return i * i;
+            double calibratedSqrt = CalibrateSqrtOfMass(dUncalMass);
+            return calibratedSqrt * calibratedSqrt;
         }
 
         private double CalibrateSqrtOfMass(double uncalMassSqrt)
@@ -98,8 +98,8 @@ namespace Talrelor.Processing.Math.Isotope3D
         public double CalibrateMass(double uncalMass, double cfactor)
         {
             double dUncalMass = System.Math.Sqrt(uncalMass);
-            double i = CalibrateSqrtOfMass(dUncalMass, cfactor);
-            return i * i;
+            double calibratedSqrt = CalibrateSqrtOfMass(dUncalMass, cfactor);
+            return calibratedSqrt * calibratedSqrt;
         }
 
         /// <summary>
@@ -137,18 +137,17 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             double delta = 0;
 
-            int nCounter = 0;
+            int iteration = 0;
             // The residual tolerance shrinks as the value grows: fCalMass 20 gives 0.1 / 20 × 1e-6
             // = 5e-9.
-            double closescape = 0.1 / fCalMass * 1e-6;
+            double tolerance = 0.1 / fCalMass * 1e-6;
             double x1;
             double x0 = fCalMass;
-            int i_temp;
             do
             {
                 double y = CoreCalibration(x0, cFactor);
                 delta = y - fCalMass;
-                if (System.Math.Abs(delta) < closescape)
+                if (System.Math.Abs(delta) < tolerance)
                     break;
 
                 double y0p = FirstDerivCal(x0, cFactor);
@@ -160,10 +159,9 @@ namespace Talrelor.Processing.Math.Isotope3D
                 if (x0 == x1)
                     break;
                 x0 = x1;
-                i_temp = nCounter + 1;
-                nCounter = i_temp;
+                iteration++;
             }
-            while (i_temp < 20);
+            while (iteration < 20);
 
             return x0;
         }
@@ -174,35 +172,35 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// </summary>
         private double FirstDerivCal(double dMass, double cFactor)
         {
-            double num;
+            double result;
             switch (this._calOrder)
             {
                 case 6:
-                    num =
+                    result =
                         ((((((6.0 * this._C6) * dMass) + 5.0 * this._C5) * dMass + 4.0 * this._C4) * dMass +
                           3.0 * this._C3) * dMass + 2.0 * this._C2) * dMass + cFactor;
                     break;
                 case 5:
-                    num = (((((5.0 * this._C5) * dMass) + 4.0 * this._C4) * dMass + 3.0 * this._C3) * dMass +
+                    result = (((((5.0 * this._C5) * dMass) + 4.0 * this._C4) * dMass + 3.0 * this._C3) * dMass +
                            2.0 * this._C2) * dMass + cFactor;
                     break;
                 case 4:
-                    num = ((((4.0 * this._C4) * dMass) + 3.0 * this._C3) * dMass + 2.0 * this._C2) * dMass + cFactor;
+                    result = ((((4.0 * this._C4) * dMass) + 3.0 * this._C3) * dMass + 2.0 * this._C2) * dMass + cFactor;
                     break;
                 case 3:
-                    num = (((3.0 * this._C3) * dMass) + 2.0 * this._C2) * dMass + cFactor;
+                    result = (((3.0 * this._C3) * dMass) + 2.0 * this._C2) * dMass + cFactor;
                     break;
                 case 2:
-                    num = ((2.0 * this._C2) * dMass) + cFactor;
+                    result = ((2.0 * this._C2) * dMass) + cFactor;
                     break;
                 case 1:
-                    num = cFactor;
+                    result = cFactor;
                     break;
                 default:
-                    num = 0.0;
+                    result = 0.0;
                     break;
             }
-            return num;
+            return result;
         }
 
         private double CalibrateSqrtOfMass(double uncalMassSqrt, double cfactor)
