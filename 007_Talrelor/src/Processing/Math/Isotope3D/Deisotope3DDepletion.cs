@@ -222,7 +222,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// <param name="charge">charge</param>
         /// <param name="isotope">the isotope being tagged</param>
         /// <returns>the fiducial (M+H)+ of the isotope, m/z</returns>
-        private static double M_HPlusFromMzIso(double mhPlus, int charge, int isotope)
+        private static double MzFromMHPlus(double mhPlus, int charge, int isotope)
         {
             // 1.007276466 is the proton mass and 1.0033548378 is the 13C-12C spacing. With mhPlus
             // 1001.0073, charge 2 and isotope 1: (1000 + 1.0034) / 2 + 1.0073 = 501.5090.
@@ -238,7 +238,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// <param name="charge">the charge</param>
         /// <param name="isotope">The actual isotope number of a peptide</param>
         /// <returns>The m/z of the isotope</returns>
-        private static double Fiducial2Mz(double m_z, int charge, int isotope)
+        private static double MHPlusFromMz(double m_z, int charge, int isotope)
         {
             // This reverses the charge division. m/z 501.0073 at charge 2 and isotope 0 gives 500
             // * 2 + 1.0073 = 1001.0073.
@@ -256,7 +256,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// <returns>The fiducial value</returns>
         private static double NeuMilliMass2Fiducial(double mhPlus, int charge, int isotope)
         {
-            // The proton is subtracted after the charge division, unlike in M_HPlusFromMzIso,
+            // The proton is subtracted after the charge division, unlike in MzFromMHPlus,
             // which adds it back. For the same inputs the two results differ by 2 * 1.007276466.
             double preliminaryResult = (mhPlus - 1.007276466 + (double)isotope * 1.0033548378) / (double)charge;
             double result = preliminaryResult - 1.007276466;
@@ -273,7 +273,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// <returns>The mass</returns>
         private static double Fiducial2NeuMilliMass(double m_z, int charge, int isotope)
         {
-            // The proton mass is added before multiplying by the charge, where Fiducial2Mz
+            // The proton mass is added before multiplying by the charge, where MHPlusFromMz
             // subtracts it, so for the same m/z the two results differ by 2 * charge *
             // 1.007276466.
             double massM = (m_z + 1.007276466) * charge;
