@@ -192,13 +192,13 @@ namespace Talrelor.Processing.Math.Isotope3D
                                 // Only ID -1 counts as unbinned here. Any other negative ID still
                                 // gets AMRT-level values, but only when writeAllIonsToCSV lets it
                                 // through.
-                                bool isFID = (amrt.amrtID != -1);
+                                bool isBinnedAmrt = (amrt.amrtID != -1);
                                 // Rows for unbinned ions always get isFid = 1, since each such ion
                                 // stands alone.
-                                bool isFIFollo = (isFID ? massPeak.MassPeakID == AMRT_Base_MassPeakID : true);
+                                bool isFidRow = (isBinnedAmrt ? massPeak.MassPeakID == AMRT_Base_MassPeakID : true);
 
                                 double deltaPPM = 0;
-                                if (isFID)
+                                if (isBinnedAmrt)
                                 {
                                     // For binned AMRTs the ppm error is the AMRT mass error
                                     // relative to its mass. For example, 0.005 error on 1000.0
@@ -214,32 +214,32 @@ namespace Talrelor.Processing.Math.Isotope3D
                                 sb.AppendFormat(
                                     "{0},{1},{2},{3:F4},{4:F4},{5:F4},{6:F4},{7:F2},{8:F0},{9:F0},{10:F1},{11},{12}",
                                     function + 1,
-                                    isFID ? amrt.amrtID : -1,
-                                    isFID ? (amrt.isBinned ? 1 : 0) : 0,
-                                    isFID ? amrt.retTime : massPeak.RetentionTime,
-                                    isFID ? amrt.errorRetTime : massPeak.RetentionTimeSD,
-                                    isFID ? amrt.MHPlus : massPeak.Mass,
+                                    isBinnedAmrt ? amrt.amrtID : -1,
+                                    isBinnedAmrt ? (amrt.isBinned ? 1 : 0) : 0,
+                                    isBinnedAmrt ? amrt.retTime : massPeak.RetentionTime,
+                                    isBinnedAmrt ? amrt.errorRetTime : massPeak.RetentionTimeSD,
+                                    isBinnedAmrt ? amrt.MHPlus : massPeak.Mass,
                                     deltaPPM,
-                                    isFID ? amrt.averageCharge : 1,
-                                    isFID ? System.Math.Round((double)amrt.intensity) : System.Math.Round((double) massPeak.Intensity),
-                                    isFID ? System.Math.Round((double)amrt.counts) : System.Math.Round((double)massPeak.Counts),
-                                    isFID ? System.Math.Round((double)amrt.errorCounts) : System.Math.Round((double)massPeak.IntensitySD),
-                                    isFID ? num_ions : 1,
-                                    isFID ? (int)cc.chargeClusterID : -1);
+                                    isBinnedAmrt ? amrt.averageCharge : 1,
+                                    isBinnedAmrt ? System.Math.Round((double)amrt.intensity) : System.Math.Round((double) massPeak.Intensity),
+                                    isBinnedAmrt ? System.Math.Round((double)amrt.counts) : System.Math.Round((double)massPeak.Counts),
+                                    isBinnedAmrt ? System.Math.Round((double)amrt.errorCounts) : System.Math.Round((double)massPeak.IntensitySD),
+                                    isBinnedAmrt ? num_ions : 1,
+                                    isBinnedAmrt ? (int)cc.chargeClusterID : -1);
                                 if (_params.HasMobility)
                                 {
                                     sb.AppendFormat(",{0},{1}",
-                                        (isFID ? cc.Mobility : massPeak.DriftTime).ToString("F3"),
-                                        (isFID ? cc.errorMobility : massPeak.DriftTimeSD).ToString("F3"));
+                                        (isBinnedAmrt ? cc.Mobility : massPeak.DriftTime).ToString("F3"),
+                                        (isBinnedAmrt ? cc.errorMobility : massPeak.DriftTimeSD).ToString("F3"));
                                 }
                                 sb.AppendFormat(",{0}",
-                                    (isFID ? cc.isotopes.Count : 1));
+                                    (isBinnedAmrt ? cc.isotopes.Count : 1));
                                 sb.AppendFormat(@",{0},{1},{2},{3},{4:F4},{5:F4},{6:F4},{7:F4}",
-                                    isFIFollo ? 1 : 0,
+                                    isFidRow ? 1 : 0,
                                     massPeak.MassPeakID,
-                                    (isFID ? cc.charge : 1),
-                                    isFID ? ion.isotopeNumber : 0, // Ion_Iso_number
-                                    isFID ? mh_plus_avg : massPeak.Mass, // Ion_charge_mwHPlusAvgPPM
+                                    (isBinnedAmrt ? cc.charge : 1),
+                                    isBinnedAmrt ? ion.isotopeNumber : 0, // Ion_Iso_number
+                                    isBinnedAmrt ? mh_plus_avg : massPeak.Mass, // Ion_charge_mwHPlusAvgPPM
                                     massPeak.RetentionTime,
                                     massPeak.RetentionTimeSD,
                                     massPeak.RetentionTimeFWHM);
