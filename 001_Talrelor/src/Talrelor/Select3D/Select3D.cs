@@ -1509,13 +1509,13 @@ namespace Talrelor.Select3D
         #region removeLeakies
         private void RemoveLeakies(IEnumerable<PeakHolder> peakHolders, int binThreshold, string description)
         {
-            var tmp = "Searching for " + description + " leakies...";
-            _reporter.ReportProgress(tmp, 0);
+            var message = "Searching for " + description + " leakies...";
+            _reporter.ReportProgress(message, 0);
             _reporter.LogOutputMessage(string.Empty);
-            _reporter.LogOutputMessage(tmp);
+            _reporter.LogOutputMessage(message);
 
             // Form mass and drift bins
-            var temp = peakHolders.Select((x, i) => new
+            var binnedPeaks = peakHolders.Select((x, i) => new
             {
                 i = i,
                 x = x,
@@ -1523,54 +1523,54 @@ namespace Talrelor.Select3D
                 driftBin = (int)(Math.Round(x.Peak.drift))
             }).ToList();
 
-            var huge = new List<Tuple<int, int, int, int, List<PeakHolder>>>();
+            var bins = new List<Tuple<int, int, int, int, List<PeakHolder>>>();
 
-            _reporter.SetupProgressIteration(.1f, temp.Count);
-            foreach (var leaky in temp)
+            _reporter.SetupProgressIteration(.1f, binnedPeaks.Count);
+            foreach (var binnedPeak in binnedPeaks)
             {
                 var foundBin = false;
                 // First fit: a peak joins the first existing bin whose ±1 mass and ±1 drift window
                 // contains it. Bin windows are fixed by the peak that created them and never move.
                 // The cost grows with peaks times bins.
-                foreach (var tuple in huge)
+                foreach (var tuple in bins)
                 {
-                    if ((leaky.massBin >= tuple.Item1) &&
-                        (leaky.massBin <= tuple.Item2) &&
-                        (leaky.driftBin >= tuple.Item3) &&
-                        (leaky.driftBin <= tuple.Item4))
+                    if ((binnedPeak.massBin >= tuple.Item1) &&
+                        (binnedPeak.massBin <= tuple.Item2) &&
+                        (binnedPeak.driftBin >= tuple.Item3) &&
+                        (binnedPeak.driftBin <= tuple.Item4))
                     {
-                        tuple.Item5.Add(leaky.x);
+                        tuple.Item5.Add(binnedPeak.x);
                         foundBin = true;
                         break;
                     }
                 }
                 if (!foundBin)
                 {
-                    var lowMassBin = leaky.massBin - 1;
-                    var highMassBin = leaky.massBin + 1;
-                    var lowDriftBin = leaky.driftBin - 1;
-                    var highDriftBin = leaky.driftBin + 1;
-                    var tmp2 = new Tuple<int, int, int, int, List<PeakHolder>>(lowMassBin, highMassBin, lowDriftBin, highDriftBin, new List<PeakHolder>());
-                    tmp2.Item5.Add(leaky.x);
-                    huge.Add(tmp2);
+                    var lowMassBin = binnedPeak.massBin - 1;
+                    var highMassBin = binnedPeak.massBin + 1;
+                    var lowDriftBin = binnedPeak.driftBin - 1;
+                    var highDriftBin = binnedPeak.driftBin + 1;
+                    var newBin = new Tuple<int, int, int, int, List<PeakHolder>>(lowMassBin, highMassBin, lowDriftBin, highDriftBin, new List<PeakHolder>());
+                    newBin.Item5.Add(binnedPeak.x);
+                    bins.Add(newBin);
                 }
                 _reporter.IncrementProgress();
 
             }
 
             // The key is the number of peaks in a bin; the value holds all bins of that size.
-            var binsBySize = huge.GroupBy(x => x.Item5.Count)
+            var binsBySize = bins.GroupBy(x => x.Item5.Count)
                                  .Select(g => g)
                                  .ToDictionary(x => x.Key, x => x.ToList());
 
-            tmp = "Removing " + description + " leakies...";
-            _reporter.ReportProgress(tmp, 0);
-            _reporter.LogOutputMessage(tmp);
+            message = "Removing " + description + " leakies...";
+            _reporter.ReportProgress(message, 0);
+            _reporter.LogOutputMessage(message);
 
             // A size group is removed when its size divided by its bin count, using integer
             // division, is at least binThreshold. For example, bins of 30 peaks occurring 3 times
             // give 10.
-            var peaksToDelete = binsBySize.Select(h => new { h = h, aveRepeatCount = h.Key / h.Value.Count })
+            var binsToRemove = binsBySize.Select(h => new { h = h, aveRepeatCount = h.Key / h.Value.Count })
                                           .Where(d => d.aveRepeatCount >= binThreshold)
                                           .Select(d => d.h)
                                           .SelectMany(x => x.Value)
@@ -1578,8 +1578,8 @@ namespace Talrelor.Select3D
 
             _reporter.SetupProgressIteration(.1f, binsBySize.Count);
             var totalPeaks = 0;
-            var numPeaksToDelete = 0;
-            foreach (var tuple in peaksToDelete)
+            var numBinsRemoved = 0;
+            foreach (var tuple in binsToRemove)
             {
                 var forRemoval = tuple.Item5;
                 foreach (var peak in forRemoval)
@@ -1598,20 +1598,20 @@ namespace Talrelor.Select3D
                 var minTime = forRemoval.Min(rt => rt.Peak.retTime);
                 var maxTime = forRemoval.Max(rt => rt.Peak.retTime);
                 _reporter.LogOutputMessage("bin: ave m/z: {0} ave drift: {1} ions: {2:N0} retTime: {3} to {4} min", aveMass.ToString("F3"), aveDrift.ToString("F2"), forRemoval.Count, minTime.ToString("F1"), maxTime.ToString("F1"));
-                numPeaksToDelete++;
+                numBinsRemoved++;
             }
-            _reporter.LogOutputMessage("Removed {0:N0} bins with a total of {1:N0} repeating ions", numPeaksToDelete, totalPeaks);
+            _reporter.LogOutputMessage("Removed {0:N0} bins with a total of {1:N0} repeating ions", numBinsRemoved, totalPeaks);
         }
 
         private void RemoveLeakies2(ICollection<PeakHolder> peakHolders, int binThreshold, string description)
         {
-            var tmp = "Searching for " + description + " leakies...";
-            _reporter.ReportProgress(tmp, 0);
-            _reporter.LogOutputMessage(tmp);
+            var message = "Searching for " + description + " leakies...";
+            _reporter.ReportProgress(message, 0);
+            _reporter.LogOutputMessage(message);
             _reporter.SetupProgressIteration(1f, peakHolders.Count);
 
             // Form mass and drift bins
-            var hash = new Dictionary<int, List<PeakHolder>>();
+            var binsById = new Dictionary<int, List<PeakHolder>>();
             var maxMassBin = _params.MobilityNumChannels * 10;
             foreach (var x in peakHolders)
             {
@@ -1622,32 +1622,32 @@ namespace Talrelor.Select3D
                 // For example, with 200 channels, m/z 523.47 and drift 57.4 give 523.5 * 2000 + 57
                 // = 1047057.
                 var binId = (int)(Math.Round(mass, 1) * maxMassBin) + (int)Math.Round(drift);
-                List<PeakHolder> outerList;
-                if (!hash.TryGetValue(binId, out outerList))
+                List<PeakHolder> bin;
+                if (!binsById.TryGetValue(binId, out bin))
                 {
-                    outerList = new List<PeakHolder>();
-                    hash[binId] = outerList;
+                    bin = new List<PeakHolder>();
+                    binsById[binId] = bin;
                 }
-                outerList.Add(x);
+                bin.Add(x);
                 _reporter.IncrementProgress();
             }
 
             // Bins are grouped by how many peaks they hold. The key is the bin size and the value
             // lists every bin of that size, ordered by size ascending.
-            var binsBySize = hash.GroupBy(x => x.Value.Count).Select(g => g)
+            var binsBySize = binsById.GroupBy(x => x.Value.Count).Select(g => g)
                                  .ToDictionary(x => x.Key, x => x.ToList())
                                  .OrderBy(x => x.Key)
                                  .Select(g => g)
                                  .ToDictionary(x => x.Key, x => x.Value);
 
-            tmp = "Removing " + description + " leakies...";
-            _reporter.ReportProgress(tmp, 0);
-            _reporter.LogOutputMessage(tmp);
+            message = "Removing " + description + " leakies...";
+            _reporter.ReportProgress(message, 0);
+            _reporter.LogOutputMessage(message);
 
             // A size group is removed when its size divided by the number of bins of that size,
             // using integer division, reaches binThreshold. For example, size 40 with 2 bins gives
             // 20.
-            var peaksToDelete = binsBySize.Select(h => new { h = h, aveRepeatCount = h.Key / h.Value.Count })
+            var binsToRemove = binsBySize.Select(h => new { h = h, aveRepeatCount = h.Key / h.Value.Count })
                                           .Where(d => d.aveRepeatCount >= binThreshold)
                                           .Select(d => d.h)
                                           .SelectMany(x => x.Value)
@@ -1655,8 +1655,8 @@ namespace Talrelor.Select3D
 
             _reporter.SetupProgressIteration(.1f, binsBySize.Count);
             var totalPeaks = 0;
-            var numPeaksToDelete = 0;
-            foreach (var tuple in peaksToDelete)
+            var numBinsRemoved = 0;
+            foreach (var tuple in binsToRemove)
             {
                 var forRemoval = tuple.Value;
                 foreach (var peak in forRemoval)
@@ -1673,9 +1673,9 @@ namespace Talrelor.Select3D
                 var minTime = forRemoval.Min(rt => rt.Peak.retTime);
                 var maxTime = forRemoval.Max(rt => rt.Peak.retTime);
                 _reporter.LogOutputMessage("bin: ave m/z: {0} ave drift: {1} ions: {2:N0} retTime: {3} to {4} min", aveMass.ToString("F3"), aveDrift.ToString("F2"), forRemoval.Count, minTime.ToString("F1"), maxTime.ToString("F1"));
-                numPeaksToDelete++;
+                numBinsRemoved++;
             }
-            _reporter.LogOutputMessage("Removed {0:N0} bins with a total of {1:N0} repeating ions", numPeaksToDelete, totalPeaks);
+            _reporter.LogOutputMessage("Removed {0:N0} bins with a total of {1:N0} repeating ions", numBinsRemoved, totalPeaks);
         }
         #endregion
 
