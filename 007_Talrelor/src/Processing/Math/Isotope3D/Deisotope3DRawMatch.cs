@@ -93,7 +93,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             // rawPeptides is not deterministic between runs.
             Parallel.For(0, _rtSortedIons.Count, _parallelOptions,
                 () => new List<Peptide>(), //Task init, create list
-                    (index, paralelLoopState, taskPeptides) => //body
+                    (index, loopState, taskPeptides) => //body
                     {
                         IonData ion = _rtSortedIons[index];
                         // Progress is incremented from many threads at once; the reporter is
@@ -142,7 +142,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     {
                         var mcIsoPattern = _isotopeModel.GetIsotopePatternByMass(pep.MHPlus);
                         IsotopeString isoString = pep.LowestCharge;
-                        IsotopeString fidDesoString = pep.FiducialCharge;
+                        IsotopeString fidIsoString = pep.FiducialCharge;
                         for (; isoString != null; isoString = isoString.NextCharge)
                         {
                             double mobility = isoString.Mobility;
@@ -153,7 +153,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                             {
                                 strBuilder.Clear();
 
-                                var deltaDr = DeltaMobility(fidDesoString.Mobility, fidDesoString.MobilityFWHM);
+                                var deltaDr = DeltaMobility(fidIsoString.Mobility, fidIsoString.MobilityFWHM);
                                 float deltaRtMin = DeltaRetTimeMin(iso.ParentString.FiducialIsotope.Ion.Fwhm);
                                 double mhplusDelta = isoString.MHPlus * PpmThreshold() / 1e6;
 
@@ -687,8 +687,8 @@ namespace Talrelor.Processing.Math.Isotope3D
             double responseCounts = 0;
 
             //track the FWHMs for peptide mass calculation using Adist style protonMass
-            float drGuess = float.MinValue;
-            float fwhmGuess = float.MinValue;
+            float maxIonCounts = float.MinValue;
+            float maxFwhm = float.MinValue;
 
             //Values for Peptide
             double mhplus = lowestCharge.MHPlus;
@@ -708,32 +708,32 @@ namespace Talrelor.Processing.Math.Isotope3D
                     mhplus = curIsoString.MHPlus;
                 }
 
-                var counts1 = 0d;
-                var responseSum1 = 0d;
+                var stringCounts = 0d;
+                var stringResponseSum = 0d;
 
                 for (var iso = curIsoString.FirstIsotope; iso != null; iso = iso.NextIsotope)
                 {
                     ++numIons;
-                    var counts2 = ResponseToCounts(iso.Ion.Response, iso.Ion.M_z, curIsoString.ZNum);
-                    counts1 += counts2;
-                    responseSum1 += iso.Ion.Response;
+                    var ionCounts = ResponseToCounts(iso.Ion.Response, iso.Ion.M_z, curIsoString.ZNum);
+                    stringCounts += ionCounts;
+                    stringResponseSum += iso.Ion.Response;
 
                     // The ion with the largest count becomes the new fiducial; it is written back
                     // to its string once the loop ends.
-                    if (counts2 > drGuess)
+                    if (ionCounts > maxIonCounts)
                     {
-                        drGuess = (float)counts2;
+                        maxIonCounts = (float)ionCounts;
                         fidIsoStringNew = curIsoString;
                         fidIso = iso;
                     }
 
-                    if (iso.Ion.Fwhm > fwhmGuess)
-                        fwhmGuess = iso.Ion.Fwhm;
+                    if (iso.Ion.Fwhm > maxFwhm)
+                        maxFwhm = iso.Ion.Fwhm;
                 }
 
-                counts += counts1;
-                responseSum += responseSum1;
-                responseCounts += counts1 * curIsoString.ZNum;
+                counts += stringCounts;
+                responseSum += stringResponseSum;
+                responseCounts += stringCounts * curIsoString.ZNum;
             }
 
             fidIsoString = fidIsoStringNew;
