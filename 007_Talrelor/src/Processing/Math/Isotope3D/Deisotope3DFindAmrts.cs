@@ -110,21 +110,18 @@ namespace Talrelor.Processing.Math.Isotope3D
                                                    interceptZ2.ToString("F4")));
 
           // Residuals are sorted so the quartiles can be read by index, e.g. 400 standards take
-          // indices 100, 200 and 300.
+          // indices 100 and 300.
           var residuals = standardsZ2.Select(a => new {a, res = DistanceFuncRt(slopeZ2, interceptZ2)(a)}).OrderBy(a => a.res).Select(a => a.res).ToList();
-          var mid = numZ2 / 2;
           var lowerQuartile = numZ2 / 4;
           var upperQuartile = 3 * numZ2 / 4;
-          var median = residuals[mid];
           var residual25 = residuals[lowerQuartile];
           var residual75 = residuals[upperQuartile];
-          // This is the interquartile range of the residuals, despite the name.
-          var residual50 = residual75 - residual25;
+          var interquartileRange = residual75 - residual25;
           // The upper z2 slope is the fitted slope plus three interquartile ranges.
-          var residualRange = 3.0 * residual50;
+          var residualRange = 3.0 * interquartileRange;
           var maxZ2Slope = slopeZ2 + residualRange;
 
-          var residualMedianRange = residual50 * 0.25;
+          var residualMedianRange = interquartileRange * 0.25;
 
           // First calibration: z2 and z1 meet at maxZ2Slope with a small overlap of ±IQR/4; z1
           // stays unbounded above until z1 itself is fitted.
@@ -149,7 +146,7 @@ namespace Talrelor.Processing.Math.Isotope3D
               .Where(a => a.a.a.a.hasGoodFid)
               .Where(a => a.a.massDefect < 0.070)
               .Where(a => a.defectAngle >= _params.minPosMassDefectAngle || a.defectAngle <= _params.maxNegMassDefectAngle)
-              .Where(a => a.a.a.a.a.distance > 0 && a.a.a.a.a.distance <= 10.0 * residual50)
+              .Where(a => a.a.a.a.a.distance > 0 && a.a.a.a.a.distance <= 10.0 * interquartileRange)
               .Select(a => a.a.a.a.a.a.cc).ToList();
 
           var numZ1 = standardsZ1.Count();
@@ -161,19 +158,18 @@ namespace Talrelor.Processing.Math.Isotope3D
                                                      interceptZ1.ToString("F4")));
 
             var residualsZ1 = standardsZ1.Select(a => new {a, res = DistanceFuncRt(slopeZ1, interceptZ1)(a)}).OrderBy(a => a.res).Select(a => a.res).ToList();
-            var mid1 = numZ1 / 2;
             var lowerQuartile1 = numZ1 / 4;
             var upperQuartile1 = 3 * numZ1 / 4;
-            var residual251 = residualsZ1[lowerQuartile1];
-            var residual751 = residualsZ1[upperQuartile1];
-            var residual501 = residual751 - residual251;
-            var residualRange1 = 3.0 * residual501;
+            var lowerQuartileZ1 = residualsZ1[lowerQuartile1];
+            var upperQuartileZ1 = residualsZ1[upperQuartile1];
+            var interquartileRangeZ1 = upperQuartileZ1 - lowerQuartileZ1;
+            var residualRange1 = 3.0 * interquartileRangeZ1;
             var minZ1Slope = slopeZ1 - residualRange1;
             var maxZ1Slope = slopeZ1 + residualRange1;
 
             // Multiplying by 1.0 makes the upper z1 margin a full IQR, against the quarter IQR
             // used for z2.
-            var residualMedianRange1 = residual501 * 1.0;
+            var residualMedianRange1 = interquartileRangeZ1 * 1.0;
 
             // When the z2 upper bound meets or passes the z1 lower bound, it is pulled down to
             // that bound so the bands do not overlap.
