@@ -219,35 +219,35 @@ namespace Talrelor.Processing.Math.Isotope3D
       if (_params.reportExcludedPeptides || _params.allowSingleIons)
       {
         var noMatches = _rtSortedIons.Where(ion => !ion.IsMatched);
-        foreach (var mz in noMatches)
+        foreach (var ion in noMatches)
         {
           for (var z = 1; z <= 3; z++)
           {
-            var lowestCharge = 0;
-            if (ValidMassDefect(z, mz))
+            var fiducialIsotopeIndex = 0;
+            if (ValidMassDefect(z, ion))
             {
-              var mHPlus = MzToMHPlus(mz.M_z, z, 0);
+              var mHPlus = MzToMHPlus(ion.M_z, z, 0);
               var pattern = _isotopeModel.GetIsotopePatternByMass(mHPlus);
               // The fiducial isotope index comes from the model pattern at the mass seen for
               // isotope 0; the mass is then computed again as if the ion were that isotope.
-              lowestCharge = pattern.ModelFiducialIonIsotope();
-              mHPlus = MzToMHPlus(mz.M_z, z, lowestCharge);
-              var isotope = new Peptide3Dv2.Isotope(null, mz, lowestCharge);
+              fiducialIsotopeIndex = pattern.ModelFiducialIonIsotope();
+              mHPlus = MzToMHPlus(ion.M_z, z, fiducialIsotopeIndex);
+              var isotope = new Peptide3Dv2.Isotope(null, ion, fiducialIsotopeIndex);
               var newCharge = new IsotopeString(z)
               {
                 FiducialIsotope = isotope,
                 FirstIsotope = isotope,
-                TopTwoIntensity = mz.Response,
-                Mobility = mz.Mobility,
-                MobilityFWHM = mz.MobilityFWHM,
-                RetTime = mz.RetTime,
+                TopTwoIntensity = ion.Response,
+                Mobility = ion.Mobility,
+                MobilityFWHM = ion.MobilityFWHM,
+                RetTime = ion.RetTime,
                 MHPlus = mHPlus,
-                ErrMHPlus = mz.ErrMz,
-                ErrRetTime = mz.ErrRetTime,
-                ErrMobility = mz.ErrMobility,
-                ErrInten = mz.ErrIntensity,
-                MassSigmaWidth = mz.MSPeakWidth * z,
-                Fwhm = mz.Fwhm,
+                ErrMHPlus = ion.ErrMz,
+                ErrRetTime = ion.ErrRetTime,
+                ErrMobility = ion.ErrMobility,
+                ErrInten = ion.ErrIntensity,
+                MassSigmaWidth = ion.MSPeakWidth * z,
+                Fwhm = ion.Fwhm,
                 ZNum = z
               };
               var peptide = new Peptide
