@@ -298,8 +298,8 @@ namespace Talrelor.Processing.Math.Isotope3D
         picked[pIndex] = null;
         var amrt = new AMRT();
 
-        double totIntensity = 0, totIntensityZ1 = 0, massChargeTotIntensity = 0, totIntensityError = 0;
-        var theFWHM = float.MinValue;
+        double totCounts = 0, totResponse = 0, massChargeTotIntensity = 0, totIntensityError = 0;
+        var maxFwhm = float.MinValue;
         // The reported mass and errors come from the charge state with the highest
         // TopTwoIntensity, starting from the lowest charge.
         var peptideMHPlus = peptide.LowestCharge.MHPlus;
@@ -319,31 +319,31 @@ namespace Talrelor.Processing.Math.Isotope3D
             errorRT = charge.ErrRetTime;
           }
 
-          double intensitySum = 0, totalIntensity = 0, intensityError = 0;
+          double stringCounts = 0, stringResponse = 0, intensityError = 0;
           for (var isotope = charge.FirstIsotope; isotope != null; isotope = isotope.NextIsotope)
           {
             var intenCorrected = ResponseToCounts(isotope.Ion.Response, isotope.Ion.M_z, charge.ZNum);
-            intensitySum += intenCorrected;
-            totalIntensity += isotope.Ion.Response;
+            stringCounts += intenCorrected;
+            stringResponse += isotope.Ion.Response;
             intensityError += isotope.Ion.ErrIntensity;
-            if (isotope.Ion.Fwhm > theFWHM)
+            if (isotope.Ion.Fwhm > maxFwhm)
             {
-              theFWHM = isotope.Ion.Fwhm;
+              maxFwhm = isotope.Ion.Fwhm;
             }
           }
           charge.ErrInten = (float) intensityError;
-          totIntensity += intensitySum;
-          totIntensityZ1 += totalIntensity;
+          totCounts += stringCounts;
+          totResponse += stringResponse;
           // Weighting counts by charge gives the average charge, e.g. 300 counts at z2 and 100 at
           // z1 give 700/400 = 1.75. When counts are zero the result is NaN.
-          massChargeTotIntensity += intensitySum * charge.ZNum;
+          massChargeTotIntensity += stringCounts * charge.ZNum;
           totIntensityError += intensityError;
         }
-        var averageCharge = (float) (massChargeTotIntensity / totIntensity);
+        var averageCharge = (float) (massChargeTotIntensity / totCounts);
 
         var fid = peptide.FiducialCharge;
         amrt.retTime = fid.RetTime;
-        amrt.fwhm = theFWHM;
+        amrt.fwhm = maxFwhm;
         var fidIsotope = fid.FiducialIsotope;
         amrt.infDownRT = fidIsotope.Ion.InfDownRT;
         amrt.infUpRT = fidIsotope.Ion.InfUpRT;
@@ -354,8 +354,8 @@ namespace Talrelor.Processing.Math.Isotope3D
         amrt.MHPlus = peptideMHPlus;
         // intensity holds the raw response sum; counts holds the sum after conversion by
         // ResponseToCounts.
-        amrt.intensity = (float) totIntensityZ1;
-        amrt.counts = (float) totIntensity;
+        amrt.intensity = (float) totResponse;
+        amrt.counts = (float) totCounts;
         amrt.sigmaAMU = fid.MassSigmaWidth;
 
         var errorMH = CorrectError(errorMHPlus, peptide.FiducialCharge.ZNum);
