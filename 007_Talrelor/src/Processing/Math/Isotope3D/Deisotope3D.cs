@@ -373,15 +373,15 @@ namespace Talrelor.Processing.Math.Isotope3D
                     // The window is centred on the AMRT retention time and uses the widest bin
                     // window of any of its clusters, paired with the highest charge. A retTime of
                     // 30.0 with a widest window of 0.2 gives [29.8, 30.2].
-                    float rtReportBlindnessWindow = amrt.retTime - maxRtBinWindow;
-                    float rtReportOpennessWindow = amrt.retTime + maxRtBinWindow;
+                    float rtWindowStart = amrt.retTime - maxRtBinWindow;
+                    float rtWindowEnd = amrt.retTime + maxRtBinWindow;
 
                     chargeRanges.Add(
                         new ChargeRange()
                         {
                             Charge      = maxCharge,
-                            StartRT     = rtReportBlindnessWindow,
-                            EndRT       = rtReportOpennessWindow
+                            StartRT     = rtWindowStart,
+                            EndRT       = rtWindowEnd
                         }
                         );
                 }
