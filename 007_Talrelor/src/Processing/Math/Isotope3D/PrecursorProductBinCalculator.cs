@@ -243,7 +243,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             //Create Comparers to help sort the products and twins
             ListHelper.Comparison2Comparer<AMRT> massComparer = new ListHelper.Comparison2Comparer<AMRT>((x, y) => { return Math.Sign(x.MHPlus - y.MHPlus); });
 
-            ListHelper.Comparison2Comparer<EEAMRT> decoyComparer = new ListHelper.Comparison2Comparer<EEAMRT>((x, y) => { return Math.Sign(x.Product.MHPlus - y.Product.MHPlus); });
+            ListHelper.Comparison2Comparer<EEAMRT> productMassComparer = new ListHelper.Comparison2Comparer<EEAMRT>((x, y) => { return Math.Sign(x.Product.MHPlus - y.Product.MHPlus); });
 
             AMRT[] emptyArray = new AMRT[] { };
 
@@ -255,7 +255,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 // Duplicate product IDs across charge clusters are merged, keeping the first one
                 // seen.
                 List<EEAMRT> uniqueProducts = amrtTable.CCProducts.SelectMany(cc => cc.Products, (cc, prod) => prod).Unique(x => x.Product.amrtID).ToList();
-                uniqueProducts.Sort(decoyComparer);
+                uniqueProducts.Sort(productMassComparer);
 
                 if (uniqueProducts.Count > 0)
                 {
@@ -495,7 +495,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
 
             //Comparer to use to sort EEAMRT by MHPlus
-            ListHelper.Comparison2Comparer<EEAMRT> decoyComparer = new ListHelper.Comparison2Comparer<EEAMRT>((x, y) => { return Math.Sign(x.Product.MHPlus - y.Product.MHPlus); });
+            ListHelper.Comparison2Comparer<EEAMRT> productMassComparer = new ListHelper.Comparison2Comparer<EEAMRT>((x, y) => { return Math.Sign(x.Product.MHPlus - y.Product.MHPlus); });
 
             //Find the bin sizes
             CalculateBinParameters(precursors, products);
@@ -511,7 +511,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             prodByRT.AddRange(targetProducts);
             prodByRT.Sort(retTimeComparer);
 
-            Dictionary<int, List<EEAMRT>> decoyHash = new Dictionary<int, List<EEAMRT>>();
+            Dictionary<int, List<EEAMRT>> twinsByProductId = new Dictionary<int, List<EEAMRT>>();
 
             Tuple<double, double> fracMass = FracMass();
 
@@ -662,10 +662,10 @@ namespace Talrelor.Processing.Math.Isotope3D
 
                             List<EEAMRT> twins;
                             // Check the hash to see if we already have this product
-                            if (!decoyHash.TryGetValue(match.amrt.amrtID, out twins))
+                            if (!twinsByProductId.TryGetValue(match.amrt.amrtID, out twins))
                             {
                                 twins = new List<EEAMRT>();
-                                decoyHash.Add(match.amrt.amrtID, twins);
+                                twinsByProductId.Add(match.amrt.amrtID, twins);
                             }
                             curMatch.Twins = twins;
 
@@ -692,10 +692,10 @@ namespace Talrelor.Processing.Math.Isotope3D
                     foreach (EEAMRT curMatch in curProducts)
                     {
                         List<EEAMRT> twins;
-                        if (!decoyHash.TryGetValue(curMatch.Product.amrtID, out twins))
+                        if (!twinsByProductId.TryGetValue(curMatch.Product.amrtID, out twins))
                         {
                             twins = new List<EEAMRT>();
-                            decoyHash.Add(curMatch.Product.amrtID, twins);
+                            twinsByProductId.Add(curMatch.Product.amrtID, twins);
                         }
                         curMatch.Twins = twins;
                         twins.Add(curMatch);
@@ -744,7 +744,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 {
                     // Twin and anchor lookups use binary search over MH+, so the product arrays
                     // must be sorted first.
-                    Array.Sort(tmpBin.Products, decoyComparer);
+                    Array.Sort(tmpBin.Products, productMassComparer);
                 }
             }
 
