@@ -530,18 +530,18 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         private float FwhmBounded(float ionChromFWHM)
         {
-            float c = _params.chroFWHMInMin;
-            float f = ionChromFWHM;
+            float minFwhm = _params.chroFWHMInMin;
+            float fwhm = ionChromFWHM;
             // Clamps a chromatographic FWHM to between the configured minimum and five times it.
-            if (f < c)
+            if (fwhm < minFwhm)
             {
-                f = c;
+                fwhm = minFwhm;
             }
-            else if (f > 5.0f * c)
+            else if (fwhm > 5.0f * minFwhm)
             {
-                f = 5.0f * c;
+                fwhm = 5.0f * minFwhm;
             }
-            return f;
+            return fwhm;
         }
 
         private float DeltaRetTimeMin(float ionChromFWHM)

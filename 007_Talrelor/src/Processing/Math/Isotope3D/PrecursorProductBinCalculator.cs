@@ -158,20 +158,20 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// <returns>Bounded value</returns>
         public float FwhmBounded(float ionChromFWHM)
         {
-            float lowBound = _params.chroFWHMInMin;
-            float high = ionChromFWHM;
+            float minFwhm = _params.chroFWHMInMin;
+            float fwhm = ionChromFWHM;
 
             // Clamps the FWHM to the range from the configured minimum up to five times that
             // minimum. Example: a minimum of 0.1 clamps 0.02 to 0.1 and 0.9 to 0.5.
-            if (high < lowBound)
+            if (fwhm < minFwhm)
             {
-                high = lowBound;
+                fwhm = minFwhm;
             }
-            else if (high > 5 * lowBound)
+            else if (fwhm > 5 * minFwhm)
             {
-                high = 5 * lowBound;
+                fwhm = 5 * minFwhm;
             }
-            return high;
+            return fwhm;
         }
 
         /// <summary>
@@ -185,10 +185,10 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             // The window is a configured fraction of the clamped FWHM, used as a half-width on
             // either side of the retention time.
-            float kbnd = FwhmBounded(ionChromFWHM);
-            float bw = kbnd * _params.binFractionChrFWHM;
+            float boundedFwhm = FwhmBounded(ionChromFWHM);
+            float binWindow = boundedFwhm * _params.binFractionChrFWHM;
 
-            return bw;
+            return binWindow;
         }
 
         /// <summary>
@@ -545,9 +545,9 @@ namespace Talrelor.Processing.Math.Isotope3D
                     continue;
                 }
 
-                float ionChromFWHMInSecs = (float)precursor.chargeClusters.Select(cluster => cluster.fwhm).Max();
+                float ionChromFwhm = (float)precursor.chargeClusters.Select(cluster => cluster.fwhm).Max();
 
-                float curBinWindow = BinWindow(ionChromFWHMInSecs);
+                float curBinWindow = BinWindow(ionChromFwhm);
                 float lowRetTime = (float)precursor.retTime - curBinWindow;
                 float hiRetTime = (float)precursor.retTime + curBinWindow;
 
@@ -1424,8 +1424,8 @@ namespace Talrelor.Processing.Math.Isotope3D
                 double loMhPlus = precursor.MHPlus * fracMass.Item1;
                 double hiMhPlus = precursor.MHPlus * fracMass.Item2;
 
-                float ionChromFWHMInSecs = (float)precursor.chargeClusters.Select(cluster => cluster.fwhm).Max();
-                float curBinWindow = BinWindow(ionChromFWHMInSecs);
+                float ionChromFwhm = (float)precursor.chargeClusters.Select(cluster => cluster.fwhm).Max();
+                float curBinWindow = BinWindow(ionChromFwhm);
                 float lowRetTime = precursor.retTime - curBinWindow;
                 float hiRetTime = precursor.retTime + curBinWindow;
 
