@@ -141,7 +141,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             /// <summary>
             /// Caches the peeked value so that repeated peeks do not advance the child cursors.
             /// </summary>
-            Peptide topNode; //use the peekNext to cache the next to pop off top of the stack so to not mess up the depth logic
+            Peptide peeked; //use the peekNext to cache the next to pop off top of the stack so to not mess up the depth logic
 
             //We keep track of the version of the node that the cursor was built from. When a list is merged into the node
             //while we're enumerating, the version changes and cursors for the new subtrees are created.
@@ -171,7 +171,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     index = index,
                     current = current,
                     nodeVersion = nodeVersion,
-                    topNode = topNode,
+                    peeked = peeked,
                     position = position,
                 };
             }
@@ -183,7 +183,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 // on the new left child, which now holds that list.
                 if (nodeVersion != curNode.version)
                 {
-                    topNode = null;
+                    peeked = null;
                     //only create new cursors if we don't have one already and a new version arrives
                     if (LeftCursor == null)
                     {
@@ -194,7 +194,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     }
                 }
 
-                if (topNode == null)
+                if (peeked == null)
                 {
                     // A cursor already at its end is looked at again only if the node changed,
                     // because a merge may have added peptides.
@@ -204,7 +204,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                         {
                             if (index < curNode.curList.Count)
                             {
-                                topNode = curNode.curList[index];
+                                peeked = curNode.curList[index];
                                 position = TopNodePosition.CENTER;
                             }
                         }
@@ -217,12 +217,12 @@ namespace Talrelor.Processing.Math.Isotope3D
                             // greater.
                             if (IsGreaterThan(leftVal, rightVal))
                             {
-                                topNode = leftVal;
+                                peeked = leftVal;
                                 position = TopNodePosition.LEFT;
                             }
                             else
                             {
-                                topNode = rightVal;
+                                peeked = rightVal;
                                 position = TopNodePosition.RIGHT;
                             }
                         }
@@ -233,12 +233,12 @@ namespace Talrelor.Processing.Math.Isotope3D
                 // handled once.
                 nodeVersion = curNode.version;
 
-                if (topNode == null)
+                if (peeked == null)
                 {
                     position = TopNodePosition.EMPTY;
                 }
 
-                return topNode;
+                return peeked;
             }
 
             public bool MoveNext()
@@ -250,8 +250,8 @@ namespace Talrelor.Processing.Math.Isotope3D
 
                 // Only the side that supplied the value advances. The other side keeps its cached
                 // peek for the next comparison.
-                current = topNode;
-                topNode = null;
+                current = peeked;
+                peeked = null;
 
                 switch (position)
                 {
