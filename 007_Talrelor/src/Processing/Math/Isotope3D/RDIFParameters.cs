@@ -538,7 +538,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             /// <summary>
             /// The last index, indicates where this delta mass belongs in the list
             /// </summary>
-            private LinkedListNode<DeltaMassRange> _lastIndex;
+            private LinkedListNode<DeltaMassRange> _cursor;
 
             /// <summary>
             /// Finds the lower bound range such that the new range's minimum is greater than or equal to the range's
@@ -548,40 +548,40 @@ namespace Talrelor.Processing.Math.Isotope3D
             /// <returns>the node in the linked list where the range is located</returns>
             private LinkedListNode<DeltaMassRange> FindLowerBound(DeltaMassRange range)
             {
-                if (_lastIndex == null)
+                if (_cursor == null)
                 {
-                    _lastIndex = _list.First;
+                    _cursor = _list.First;
                 }
 
-                if (_lastIndex == null)
+                if (_cursor == null)
                 {
                     return null;
                 }
 
                 // The result is the last node whose minimum is less than or equal to the new
                 // minimum. It is null when every node starts above the new range.
-                if (range.minMass >= _lastIndex.Value.minMass)
+                if (range.minMass >= _cursor.Value.minMass)
                 {
-                    while (_lastIndex.Next != null && range.minMass >= _lastIndex.Next.Value.minMass)
+                    while (_cursor.Next != null && range.minMass >= _cursor.Next.Value.minMass)
                     {
-                        _lastIndex = _lastIndex.Next;
+                        _cursor = _cursor.Next;
                     }
 
-                    return _lastIndex;
+                    return _cursor;
                 }
 
-                while (_lastIndex.Previous != null && range.minMass <= _lastIndex.Previous.Value.minMass)
+                while (_cursor.Previous != null && range.minMass <= _cursor.Previous.Value.minMass)
                 {
-                    _lastIndex = _lastIndex.Previous;
+                    _cursor = _cursor.Previous;
                 }
 
                 // The loop stops on the first node whose predecessor's minimum is below the
                 // target, and stepping back once lands on that predecessor. When no predecessor
                 // exists, the cursor becomes null and FindLowerBound re-seeds it from First on the
                 // next call.
-                _lastIndex = _lastIndex.Previous;
+                _cursor = _cursor.Previous;
 
-                return _lastIndex;
+                return _cursor;
             }
 
             /// <summary>
@@ -593,7 +593,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             {
                 if (_list.Count == 0)
                 {
-                    _lastIndex = _list.AddFirst(newRange);
+                    _cursor = _list.AddFirst(newRange);
                     return;
                 }
 
@@ -604,7 +604,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 if (node == null)
                 {
                     node = _list.AddFirst(newRange);
-                    _lastIndex = node;
+                    _cursor = node;
                 }
                 else if (node.Value.Overlaps(newRange))
                 {
@@ -617,7 +617,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     // add after this node to assure list is ordered
                     // by minimum.
                     node = _list.AddAfter(node, newRange);
-                    _lastIndex = node;
+                    _cursor = node;
                 }
 
                 // Merging or inserting can widen node past its successors' minimums. Removing each
