@@ -82,18 +82,18 @@ namespace Talrelor.Processing.Math.Isotope3D
             _reporter.SetupProgressIteration(1, precursors.Count + products.Count);
             _reporter.ReportDescription("Calculate Charge Offset");
 
-            foreach (AMRT mw in precursors.Concat(products))
+            foreach (AMRT amrt in precursors.Concat(products))
             {
                 _reporter.IncrementProgress();
                 ChargeCluster zCluster = null;
 
                 // 2 ==> Zcluster
-                foreach (ChargeCluster z in mw.chargeClusters)
+                foreach (ChargeCluster cluster in amrt.chargeClusters)
                 {
                     // Only the first cluster with the reference charge is used.
-                    if (z.charge == chargeToCalc)
+                    if (cluster.charge == chargeToCalc)
                     {
-                        zCluster = z; //Zcluster
+                        zCluster = cluster; //Zcluster
                         break;
                     }
                 }
@@ -101,31 +101,31 @@ namespace Talrelor.Processing.Math.Isotope3D
                 {
                     // isotopeNumber is used as an array index here, so it must be non-negative.
                     int max = zCluster.isotopes.Select(iso => iso.isotopeNumber).Max();
-                    IsotopeWrapper[] iso2 = new IsotopeWrapper[max + 1];
+                    IsotopeWrapper[] refIsotopesByNumber = new IsotopeWrapper[max + 1];
                     foreach (IsotopeWrapper isotope in zCluster.isotopes)
                     {
-                        iso2[isotope.isotopeNumber] = isotope;
+                        refIsotopesByNumber[isotope.isotopeNumber] = isotope;
                     }
-                    foreach (ChargeCluster ucharge in mw.chargeClusters)
+                    foreach (ChargeCluster otherCluster in amrt.chargeClusters)
                     {
-                        if (ucharge.charge != chargeToCalc)
+                        if (otherCluster.charge != chargeToCalc)
                         {
-                            foreach (IsotopeWrapper iso in ucharge.isotopes)
+                            foreach (IsotopeWrapper iso in otherCluster.isotopes)
                             {
                                 int isoNum = iso.isotopeNumber;
-                                if (isoNum <= max && iso2[isoNum] != null)
+                                if (isoNum <= max && refIsotopesByNumber[isoNum] != null)
                                 {
-                                    IsotopeWrapper iso1 = iso2[isoNum];
+                                    IsotopeWrapper iso1 = refIsotopesByNumber[isoNum];
                                     // Converts m/z to the singly protonated mass, e.g. z 2, m/z
                                     // 500.5: 1001 - 1.007276467 = 999.9927.
                                     double m_1 = iso1.peakProperties.Mass * chargeToCalc - ((chargeToCalc - 1) * ProtonMass);
-                                    double m_2 = iso.peakProperties.Mass * ucharge.charge - ((ucharge.charge - 1) * ProtonMass);
+                                    double m_2 = iso.peakProperties.Mass * otherCluster.charge - ((otherCluster.charge - 1) * ProtonMass);
                                     // 10e5 is 1,000,000, so this is parts per million relative to
                                     // the reference charge.
                                     double offset = 10e5 * (m_2 - m_1) / m_1;
                                     // Each pair is ranked by the weaker of its two peak
                                     // intensities.
-                                    offsetsByCharge[ucharge.charge].Add(PairUtil.MakePair<float, double>(System.Math.Min(iso1.intenCorrected, iso.intenCorrected), offset));
+                                    offsetsByCharge[otherCluster.charge].Add(PairUtil.MakePair<float, double>(System.Math.Min(iso1.intenCorrected, iso.intenCorrected), offset));
                                 }
                             }
                         }
@@ -139,7 +139,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     // 100 strongest.
                     list.Sort((x, y) => System.Math.Sign(y.First - x.First));
                 });
-            int i2 = 0;
+            int charge = 0;
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("{0,7} {1,7} {2,7}", "Charge", "Count", "Offset(ppm)\n");
             _reporter.LogOutputMessage(sb.ToString());
@@ -150,25 +150,23 @@ namespace Talrelor.Processing.Math.Isotope3D
                     sb.Length = 0;
                     List<Pair<float, double>> tmplist = list.Take(100).ToList();
                     tmplist.Sort((x, y) => System.Math.Sign(y.Second - x.Second));
-                    // Median of up to 100 offsets. E.g. offsets 1, 2, 3, 4 give i3 = 1 and (2 + 3)
+                    // Median of up to 100 offsets. E.g. offsets 1, 2, 3, 4 give medianIndex = 1 and (2 + 3)
                     // / 2 = 2.5; with an odd count the middle one is taken.
-                    int i3 = (tmplist.Count - 1) / 2;
+                    int medianIndex = (tmplist.Count - 1) / 2;
                     double chargeoffset = 0;
                     if (tmplist.Count % 2 == 1)
                     {
-                        chargeoffset = tmplist[i3].Second;
+                        chargeoffset = tmplist[medianIndex].Second;
                     }
                     else
                     {
-                        chargeoffset = (tmplist[i3].Second + tmplist[i3 + 1].Second) / 2;
+                        chargeoffset = (tmplist[medianIndex].Second + tmplist[medianIndex + 1].Second) / 2;
                     }
-                    _chargeOffset[i2] = chargeoffset;
-                    // i2 equals the charge, since the lists and the result array are both indexed
-                    // by charge.
-                    sb.AppendFormat("{0,7} {1,7} {2,7}\n", i2, list.Count, chargeoffset.ToString("F1"));
+                    _chargeOffset[charge] = chargeoffset;
+                    sb.AppendFormat("{0,7} {1,7} {2,7}\n", charge, list.Count, chargeoffset.ToString("F1"));
                     _reporter.LogOutputMessage(sb.ToString());
                 }
-                ++i2;
+                ++charge;
             }
 
             _reporter.ReportProgress(100);
@@ -196,8 +194,8 @@ namespace Talrelor.Processing.Math.Isotope3D
             if (iso2 != null)
             {
                 double MHPlus2 = MzToMHPlus(iso2.peakProperties.Mass, Znum, isoIndex2);
-                double weightedMH = iso1.intenCorrected + iso2.intenCorrected;
-                double pkZAvgMHPlus = ((iso1.intenCorrected * MHPlus1) + (iso2.intenCorrected * MHPlus2)) / weightedMH;
+                double totalIntensity = iso1.intenCorrected + iso2.intenCorrected;
+                double pkZAvgMHPlus = ((iso1.intenCorrected * MHPlus1) + (iso2.intenCorrected * MHPlus2)) / totalIntensity;
                 return pkZAvgMHPlus;
             }
             return MHPlus1;
@@ -237,16 +235,16 @@ namespace Talrelor.Processing.Math.Isotope3D
             _reporter.SetupProgressIteration(1, precursors.Count + products.Count);
             _reporter.ReportDescription("Apply Charge Offset");
 
-            foreach (AMRT mw in precursors.Concat(products))
+            foreach (AMRT amrt in precursors.Concat(products))
             {
                 _reporter.IncrementProgress();
                 ChargeCluster MHPlusChargeCluster = null;
                 // Across all clusters of the compound, the one holding the most intense isotope
                 // supplies the compound's MH+. Ties keep the earlier cluster.
                 float maxPkZ = float.MinValue;
-                foreach (ChargeCluster charge in mw.chargeClusters)
+                foreach (ChargeCluster cluster in amrt.chargeClusters)
                 {
-                    int charge_val = charge.charge;
+                    int charge_val = cluster.charge;
                     // Charges with no offset entry are not rescaled and keep their existing
                     // MHPlus, but still compete for the most intense isotope.
                     if (charge_val < chargeOffsets.Length)
@@ -260,7 +258,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                             int minIsotopeNum = int.MaxValue;
                             int minIsotopeNum2 = int.MaxValue;
 
-                            foreach (IsotopeWrapper isotope in charge.isotopes)
+                            foreach (IsotopeWrapper isotope in cluster.isotopes)
                             {
                                 // Scales in place, so each further call to ApplyOffsets scales
                                 // again.
@@ -293,31 +291,31 @@ namespace Talrelor.Processing.Math.Isotope3D
                                 if (isotope.intenCorrected > maxPkZ)
                                 {
                                     maxPkZ = isotope.intenCorrected;
-                                    MHPlusChargeCluster = charge;
+                                    MHPlusChargeCluster = cluster;
                                 }
                             }
-                            charge.MHPlus = CalcMWHPlusAvg(minIsoFromCharge, next_iso, charge_val);
+                            cluster.MHPlus = CalcMWHPlusAvg(minIsoFromCharge, next_iso, charge_val);
                         }
                         else
                         {
-                            foreach (IsotopeWrapper isotope in charge.isotopes)
+                            foreach (IsotopeWrapper isotope in cluster.isotopes)
                             {
                                 if (isotope.intenCorrected > maxPkZ)
                                 {
                                     maxPkZ = isotope.intenCorrected;
-                                    MHPlusChargeCluster = charge;
+                                    MHPlusChargeCluster = cluster;
                                 }
                             }
                         }
                     }
                     else
                     {
-                        foreach (IsotopeWrapper isotope in charge.isotopes)
+                        foreach (IsotopeWrapper isotope in cluster.isotopes)
                         {
                             if (isotope.intenCorrected > maxPkZ)
                             {
                                 maxPkZ = isotope.intenCorrected;
-                                MHPlusChargeCluster = charge;
+                                MHPlusChargeCluster = cluster;
                             }
                         }
                     }
@@ -325,7 +323,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 // When no cluster has any isotopes, the compound's MHPlus is left unchanged.
                 if (MHPlusChargeCluster != null)
                 {
-                    mw.MHPlus = MHPlusChargeCluster.MHPlus;
+                    amrt.MHPlus = MHPlusChargeCluster.MHPlus;
                 }
             }
             _reporter.ReportProgress(100);
