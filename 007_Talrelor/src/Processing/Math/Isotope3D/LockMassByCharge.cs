@@ -23,7 +23,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             
         }
 
-        public void ApplyAdditionalLockMass(List<AMRT> precursor, List<AMRT> products)
+        public void ApplyAdditionalLockMass(List<AMRT> precursors, List<AMRT> products)
         {
             List<int> chargeList = _accurateChargeMassMapper.AvailableLockMassCharges();
             // Flags are indexed by charge state, and the fill delegate makes any unset charge read
@@ -31,19 +31,19 @@ namespace Talrelor.Processing.Math.Isotope3D
             AutoGrowList<Boolean> chargeFlags = new AutoGrowList<Boolean>(2, delegate { return false; });
             // Counts distinct positive charges with the default included. The default flag is
             // cleared afterwards, so default-charge clusters are not corrected here.
-            int nUniqueCase = 0;
+            int numDistinctCharges = 0;
             int defaultLM = _accurateChargeMassMapper.DefaultLMChargeState();
             if (defaultLM > 0)
             {
                 chargeFlags[defaultLM] = true;
-                nUniqueCase++;
+                numDistinctCharges++;
             }
             foreach (int curCharge in chargeList)
             {
                 if (curCharge > 0 && chargeFlags[curCharge] == false)
                 {
                     chargeFlags[curCharge] = true;
-                    nUniqueCase++;
+                    numDistinctCharges++;
                 }
             }
             if (defaultLM > 0)
@@ -52,14 +52,14 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
 
             // With fewer than two distinct charges, nothing is changed.
-            if (nUniqueCase > 1)
+            if (numDistinctCharges > 1)
             {
-                foreach (AMRT curAMRT in precursor.Concat(products))
+                foreach (AMRT curAMRT in precursors.Concat(products))
                 {
                     // The best cluster is picked by its single most intense isotope, over
                     // corrected and uncorrected clusters alike. Each AMRT needs at least one
                     // cluster with an isotope, or this stays null at the MH+ assignment.
-                    ChargeCluster dbgBest = null;
+                    ChargeCluster bestCluster = null;
                     float curBestInten = float.MinValue;
                     foreach (ChargeCluster curCluster in curAMRT.chargeClusters)
                     {
@@ -74,7 +74,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                                 if (iso.intenCorrected > curBestInten)
                                 {
                                     curBestInten = iso.intenCorrected;
-                                    dbgBest = curCluster;
+                                    bestCluster = curCluster;
                                 }
                             }
                             // MH+ is recomputed from the corrected m/z, so isotopes[0] must exist.
@@ -87,12 +87,12 @@ namespace Talrelor.Processing.Math.Isotope3D
                                 if (iso.intenCorrected > curBestInten)
                                 {
                                     curBestInten = iso.intenCorrected;
-                                    dbgBest = curCluster;
+                                    bestCluster = curCluster;
                                 }
                             }
                         }
                     }
-                    curAMRT.MHPlus = dbgBest.MHPlus;
+                    curAMRT.MHPlus = bestCluster.MHPlus;
                 }
             }
         }
