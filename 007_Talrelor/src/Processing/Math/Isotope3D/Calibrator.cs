@@ -207,15 +207,15 @@ namespace Talrelor.Processing.Math.Isotope3D
                         double nextCF = _newCorrection ? _scans[indexCal].NewCorrectionFactor : _scans[indexCal].CorrectionFactor;
 
                         double diffTime = nextTime - oldTime;
-                        double diffCorFac = time - oldTime;
-                        double CorFac = nextCF - oldCF;
+                        double elapsedTime = time - oldTime;
+                        double diffCF = nextCF - oldCF;
                         // Two scans at the same time would divide by zero, so the earlier scan's
                         // factor is used.
                         if (diffTime > 0)
                         {
                             // E.g. scans at 10 and 20 with factors 0.002 and 0.004, time 15: 0.5 *
                             // 0.002 + 0.002 = 0.003.
-                            correctionFactor = ((diffCorFac / diffTime) * CorFac) + oldCF;
+                            correctionFactor = ((elapsedTime / diffTime) * diffCF) + oldCF;
                         }
                         else
                         {
