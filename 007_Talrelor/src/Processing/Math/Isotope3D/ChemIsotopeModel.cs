@@ -284,13 +284,13 @@ namespace Talrelor.Processing.Math.Isotope3D
                 // Frequencies are divided by the first entry's frequency, so the first peak
                 // becomes 1.0 and the other peaks are relative to it. The pattern is stored in
                 // this form.
-                double maxFrequency = unshiftedIsotopes[0].Frequency;
+                double firstFrequency = unshiftedIsotopes[0].Frequency;
 
                 // For cache to be usefu the Frequency should be normalized, otherwise it will be 
                 // recalculated everytime
                 foreach (MassInfo mass in unshiftedIsotopes)
                 {
-                    mass.Frequency /= maxFrequency;
+                    mass.Frequency /= firstFrequency;
                 }
 
                 this._isotopeModelsByMassBin[massBin] = unshiftedIsotopes;
@@ -356,13 +356,13 @@ namespace Talrelor.Processing.Math.Isotope3D
             double monoMass = elementCounts.Sum(e => ElementDB.GetElement((int)e.Key).Isotopes[0].Mass * e.Value);
             var unshiftedIsotopes = this.CalculateIsotopes(elementCounts);
             // As in the mass-based path, frequencies are made relative to the first peak.
-            double maxFrequency = unshiftedIsotopes[0].Frequency;
+            double firstFrequency = unshiftedIsotopes[0].Frequency;
 
             // For cache to be usefu the Frequency should be normalized, otherwise it will be 
             // recalculated everytime
             foreach (MassInfo mass in unshiftedIsotopes)
             {
-                mass.Frequency /= maxFrequency;
+                mass.Frequency /= firstFrequency;
             }
 
             double unshiftedMonoMass = unshiftedIsotopes[0].Mass;
@@ -454,11 +454,11 @@ namespace Talrelor.Processing.Math.Isotope3D
 
             for (var n = 2; n <= elemCount; n <<= 1)
             {
-                var n1 = elementLists[n];
+                var cachedPattern = elementLists[n];
 
-                if (n1 != null)
+                if (cachedPattern != null)
                 {
-                    cacheElem = n1;
+                    cacheElem = cachedPattern;
                 }
                 else
                 {
@@ -490,12 +490,12 @@ namespace Talrelor.Processing.Math.Isotope3D
         private IEnumerable<MassInfo> AverageCloseMasses(IEnumerable<MassInfo> massesIn)
         {
             // ensure that masses for the same peak are grouped together (ambigous case because of double arithmetic)
-            double lastMonoisotope = -10.0;
-            double largestFrequency = 0;
+            double groupMass = -10.0;
+            double groupFrequency = 0;
 
             foreach (MassInfo val in massesIn)
             {
-                double massDiff = val.Mass - lastMonoisotope;
+                double massDiff = val.Mass - groupMass;
                 // Entries closer than this threshold count as one peak. This only works because
                 // the input arrives sorted by increasing mass, as MergeSort produces, so each
                 // entry is compared with the running group just before it. A close entry folds
@@ -508,35 +508,35 @@ namespace Talrelor.Processing.Math.Isotope3D
                     if (massDiff == 0)
                     {
                         // here the peaks are exactly the same so just add their abundances
-                        largestFrequency += val.Frequency;
+                        groupFrequency += val.Frequency;
                         continue;
                     }
 
-                    double totalFrequency = val.Frequency + largestFrequency;
-                    lastMonoisotope = ((val.Mass * val.Frequency) + (lastMonoisotope * largestFrequency)) / totalFrequency;
-                    largestFrequency = totalFrequency;
+                    double totalFrequency = val.Frequency + groupFrequency;
+                    groupMass = ((val.Mass * val.Frequency) + (groupMass * groupFrequency)) / totalFrequency;
+                    groupFrequency = totalFrequency;
                 }
                 else
                 {
                     // A group is emitted only when a new group starts. Groups whose total
                     // frequency is at or below MinFrequency are dropped. The first entry always
-                    // lands here because of the -10.0 start value, and since largestFrequency is
+                    // lands here because of the -10.0 start value, and since groupFrequency is
                     // still 0 nothing is emitted for it.
-                    if (largestFrequency > this.MinFrequency)
+                    if (groupFrequency > this.MinFrequency)
                     {
-                        yield return new MassInfo(lastMonoisotope, largestFrequency);
+                        yield return new MassInfo(groupMass, groupFrequency);
                     }
                     
-                    lastMonoisotope = val.Mass;
-                    largestFrequency = val.Frequency;
+                    groupMass = val.Mass;
+                    groupFrequency = val.Frequency;
                 }
             }
 
             // The last group has no following entry to close it, so it is flushed here under the
             // same MinFrequency cutoff.
-            if (largestFrequency > this.MinFrequency)
+            if (groupFrequency > this.MinFrequency)
             {
-                yield return new MassInfo(lastMonoisotope, largestFrequency);
+                yield return new MassInfo(groupMass, groupFrequency);
             }
         }
 

@@ -115,10 +115,10 @@ namespace Talrelor.Processing.Math.Isotope3D
             // Peaks are scaled by the frequency of the first entry, not by the largest one. The
             // first peak becomes 1.0, and a later peak of frequency 0.3 against a first of 0.6
             // becomes 0.5. An empty result list would throw here.
-            double inverseMaxFrequency = massFreqList[0].Frequency;
+            double firstFrequency = massFreqList[0].Frequency;
             foreach (MassInfo info in massFreqList)
             {
-                reducedList.Add(new MassInfo(info.Mass, info.Frequency / inverseMaxFrequency));
+                reducedList.Add(new MassInfo(info.Mass, info.Frequency / firstFrequency));
             }
 
             return reducedList;
