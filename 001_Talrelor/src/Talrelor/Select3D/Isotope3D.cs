@@ -319,10 +319,10 @@ namespace Talrelor.Select3D
                         PeakHolder bestProduct = null;
                         int k;
 
-                        var x = new PeakHolder {Peak = new Peak {m_z = minMass}};
+                        var lowerBoundKey = new PeakHolder {Peak = new Peak {m_z = minMass}};
                         // A negative result is the bitwise complement of the insertion point, so
                         // ~iStart gives the first index at or above minMass.
-                        int iStart = ListHelper.LowerBound(ionsSortedByMass, x, mphMassSorter);
+                        int iStart = ListHelper.LowerBound(ionsSortedByMass, lowerBoundKey, mphMassSorter);
                         if (iStart >= 0)
                         {
                             k = iStart;
@@ -334,19 +334,19 @@ namespace Talrelor.Select3D
 
                         while (k < ionsSortedByMass.Count)
                         {
-                            var t1 = ionsSortedByMass[k];
+                            var candidate = ionsSortedByMass[k];
                             ++k;
                             // Ions already claimed by an earlier cluster are skipped rather than
                             // ending the scan, so a claimed peak does not hide an unclaimed one at
                             // a nearby m/z.
-                            if (t1.IsMassMatched) continue;
-                            if (t1.Peak.m_z > maxMass) break; //stop looking if the peak m/z is greater than our range
+                            if (candidate.IsMassMatched) continue;
+                            if (candidate.Peak.m_z > maxMass) break; //stop looking if the peak m/z is greater than our range
 
-                            if (t1.Peak.retTime < minExpRet || t1.Peak.retTime > maxExpRet) continue;
-                            if (t1.Peak.drift < minExpDrift || t1.Peak.drift > maxExpDrift) continue;
+                            if (candidate.Peak.retTime < minExpRet || candidate.Peak.retTime > maxExpRet) continue;
+                            if (candidate.Peak.drift < minExpDrift || candidate.Peak.drift > maxExpDrift) continue;
                             // The first in-window candidate in mass order is taken, not the
                             // closest one.
-                            bestProduct = t1;
+                            bestProduct = candidate;
                             break;
                         }
 
@@ -503,13 +503,13 @@ namespace Talrelor.Select3D
                             double sigma = 0;
                             double fwhm = 0; // could replace with expected fwhm by scan mode
                             double driftFwhm = 0;
-                            double maxRel = 0;
+                            double totalResponse = 0;
                             foreach (var isotope in isoList)
                             {
                                 sigma += isotope.Ph.Peak.response * isotope.Ph.Peak.sigmaAmu / intensity;
                                 fwhm += isotope.Ph.Peak.response * isotope.Ph.Peak.fwhm  / intensity;
                                 driftFwhm += isotope.Ph.Peak.response * isotope.Ph.Peak.driftFwhm / intensity;
-                                maxRel += isotope.Ph.Peak.response;
+                                totalResponse += isotope.Ph.Peak.response;
                             }
 
                             double mzFwhm = FwhmPerSigma*sigma;
@@ -521,7 +521,7 @@ namespace Talrelor.Select3D
                             {
                                 Z = chargeState,
                                 MHPlus = MzToMhplus(matchList[0].Peak.m_z, chargeState),
-                                Intensity = maxRel,
+                                Intensity = totalResponse,
                                 Counts = totalCounts,
                                 Isotopes = isoList,
                                 MzFWHM = mzFwhm,
@@ -691,8 +691,8 @@ namespace Talrelor.Select3D
                             double maxMass = targetMz + massTolerance; //bounds for the upper m/z we can match
 
                             stillMatching = false;
-                            var x = new MatchedPeakHolder(new PeakHolder {Peak = new Peak {m_z = minMass}});
-                            int iStart = ListHelper.LowerBound(ionsRtDriftMatched, x, mphMassSorterForMatch);
+                            var lowerBoundKey = new MatchedPeakHolder(new PeakHolder {Peak = new Peak {m_z = minMass}});
+                            int iStart = ListHelper.LowerBound(ionsRtDriftMatched, lowerBoundKey, mphMassSorterForMatch);
                             int k;
                             if (iStart >= 0)
                             {
@@ -705,14 +705,14 @@ namespace Talrelor.Select3D
 
                             while (k < ionsRtDriftMatched.Count)
                             {
-                                var t1 = ionsRtDriftMatched[k];
+                                var candidate = ionsRtDriftMatched[k];
                                 ++k;
-                                if (t1.IsMatched) continue;
-                                if (t1.Ph.Peak.m_z > maxMass) break;
+                                if (candidate.IsMatched) continue;
+                                if (candidate.Ph.Peak.m_z > maxMass) break;
 
                                 stillMatching = true;
-                                matchedIons.Add(t1);
-                                targetMz = t1.Ph.Peak.m_z + massSpacing;
+                                matchedIons.Add(candidate);
+                                targetMz = candidate.Ph.Peak.m_z + massSpacing;
                                 break;
                             }
                         }
@@ -825,8 +825,8 @@ namespace Talrelor.Select3D
 
                             stillMatching = false;
 
-                            var x = new MatchedPeakHolder(new PeakHolder {Peak = new Peak {m_z = minMass}});
-                            int iStart = ListHelper.LowerBound(ionsRtDriftMatched, x, mphMassSorterForMatch);
+                            var lowerBoundKey = new MatchedPeakHolder(new PeakHolder {Peak = new Peak {m_z = minMass}});
+                            int iStart = ListHelper.LowerBound(ionsRtDriftMatched, lowerBoundKey, mphMassSorterForMatch);
                             int k;
                             if (iStart >= 0)
                             {
@@ -839,14 +839,14 @@ namespace Talrelor.Select3D
 
                             while (k < ionsRtDriftMatched.Count)
                             {
-                                var t1 = ionsRtDriftMatched[k];
+                                var candidate = ionsRtDriftMatched[k];
                                 ++k;
-                                if (t1.IsMatched) continue;
-                                if (t1.Ph.Peak.m_z > maxMass) break; //stop looking if the peak m/z is greater than our range
+                                if (candidate.IsMatched) continue;
+                                if (candidate.Ph.Peak.m_z > maxMass) break; //stop looking if the peak m/z is greater than our range
 
                                 stillMatching = true;
-                                matchedIons.Add(t1);
-                                targetMz = t1.Ph.Peak.m_z + massSpacing;
+                                matchedIons.Add(candidate);
+                                targetMz = candidate.Ph.Peak.m_z + massSpacing;
                                 break;
                             }
                         }
@@ -1040,13 +1040,13 @@ namespace Talrelor.Select3D
                 double sigma = 0;
                 double fwhm = 0; // could replace with expected fwhm by scan mode
                 double driftFwhm = 0;
-                double maxRel = 0;
+                double totalResponse = 0;
                 foreach (var isotope in isotopeList)
                 {
                     sigma += isotope.Ph.Peak.response*isotope.Ph.Peak.sigmaAmu/intensity;
                     fwhm += isotope.Ph.Peak.response*isotope.Ph.Peak.fwhm/intensity;
                     driftFwhm += isotope.Ph.Peak.response * isotope.Ph.Peak.driftFwhm / intensity;
-                    maxRel += isotope.Ph.Peak.response;
+                    totalResponse += isotope.Ph.Peak.response;
                 }
 
                 double mzFwhm = FwhmPerSigma*sigma;
@@ -1055,7 +1055,7 @@ namespace Talrelor.Select3D
                 {
                     Z = z,
                     MHPlus = MzToMhplus(cluster[0].Ph.Peak.m_z, z),
-                    Intensity = maxRel,
+                    Intensity = totalResponse,
                     Counts = totalCounts,
                     Isotopes = isotopeList,
                     MzFWHM = mzFwhm,
