@@ -638,19 +638,19 @@ namespace Talrelor.Processing.Math.Isotope3D.Peptide3Dv2
 			if( allCharges )
 			{
 				// Find fist ...
-				var last = src;
+				var first = src;
 
 				// Rewinds to the lowest charge so that every charge state linked to src is copied,
 				// not only the higher ones.
-				while( last.PrevCharge != null )
+				while( first.PrevCharge != null )
 				{
-					last = last.PrevCharge;
+					first = first.PrevCharge;
 				}
 
 				// Work from the lowest to the highest ..
 				IsotopeString prior = null;
 
-				for( IsotopeString curr = last ; curr != null ; curr = curr.NextCharge )
+				for( IsotopeString curr = first ; curr != null ; curr = curr.NextCharge )
 				{
 					// Each other charge is copied with allCharges false so that the copy does not
 					// recurse. The entry for src's own charge is this instance, so its PrevCharge
@@ -862,19 +862,19 @@ namespace Talrelor.Processing.Math.Isotope3D.Peptide3Dv2
 			if( copyAll )
 			{
 				// Find first ...
-				var last = src;
+				var first = src;
 
 				// Rewinds to the lowest isotope so that the copy covers the whole chain, whatever
 				// position src holds in it.
-				while( last.PrevIsotope != null )
+				while( first.PrevIsotope != null )
 				{
-					last = last.PrevIsotope;
+					first = first.PrevIsotope;
 				}
 
 				// Work from the lowest to the higest ..
 				Isotope prior = null;
 
-				for( Isotope curr = last ; curr != null ; curr = curr.NextIsotope )
+				for( Isotope curr = first ; curr != null ; curr = curr.NextIsotope )
 				{
 					// The source isotope is replaced by this instance rather than copied again, so
 					// the new chain contains the object being built. Every other node is copied
