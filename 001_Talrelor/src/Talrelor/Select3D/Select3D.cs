@@ -353,10 +353,10 @@ namespace Talrelor.Select3D
                             return true;
                         // The pixel limit is read when the predicate runs, not captured when it is
                         // added.
-                        var bin = _params.MinLeCenterPixels;
-                        var x = ((double)bin) / ph.PeakEx.innerElementCount;
-                        var maxNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(-x)));
-                        return ph.PeakEx.nonZeroElementCount >= maxNonZeros;
+                        var minCenterPixels = _params.MinLeCenterPixels;
+                        var x = ((double)minCenterPixels) / ph.PeakEx.innerElementCount;
+                        var minNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(-x)));
+                        return ph.PeakEx.nonZeroElementCount >= minNonZeros;
                     });
                 }
                 if (_params.MinHeCenterPixels != -1)
@@ -366,10 +366,10 @@ namespace Talrelor.Select3D
                     {
                         if (ph.Peak.isLE)
                             return true;
-                        var bin = _params.MinHeCenterPixels;
-                        var x = ((double)bin) / ph.PeakEx.innerElementCount;
-                        var maxNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(-x)));
-                        return (ph.PeakEx.nonZeroElementCount >= maxNonZeros);
+                        var minCenterPixels = _params.MinHeCenterPixels;
+                        var x = ((double)minCenterPixels) / ph.PeakEx.innerElementCount;
+                        var minNonZeros = (int)Math.Round(ph.PeakEx.innerElementCount * (1.0 - Math.Exp(-x)));
+                        return (ph.PeakEx.nonZeroElementCount >= minNonZeros);
                     });
                 }
                 if (_params.MinLeSumCenterCounts != -1)
@@ -1038,7 +1038,7 @@ namespace Talrelor.Select3D
             sb.Append(" Da");
             _reporter.LogOutputMessage(sb.ToString());
 
-            bool csvHasIMSData = _params.HasIMS;
+            bool matchByDrift = _params.HasIMS;
 
             for (int leFirst = 1; leFirst <= 2; leFirst++)
             {
@@ -1066,7 +1066,7 @@ namespace Talrelor.Select3D
                 }
 
                 var filteredList = peakHolders.Where(peak => peak.Peak.isLE == isLe && !peak.Exclude).ToList();
-                MatchMassesPairs(filteredList, ref deltaMassVector, true, csvHasIMSData);
+                MatchMassesPairs(filteredList, ref deltaMassVector, true, matchByDrift);
             }
         }
 
@@ -1461,7 +1461,7 @@ namespace Talrelor.Select3D
 
             if (_params.OutputMgf)
             {
-                OuputMgf(precursorProducts);
+                OutputMgf(precursorProducts);
             }
             // This is reached only after the PKL and MGF files have already been written.
             if (_params.OutputMzMl)
@@ -1681,7 +1681,7 @@ namespace Talrelor.Select3D
 
         #region OutputMgf
 
-        private void OuputMgf(List<PrecursorProduct<ChargeCluster>> precursorProducts)
+        private void OutputMgf(List<PrecursorProduct<ChargeCluster>> precursorProducts)
         {
             var fileName = Path.Combine(_params.OutputDir, _params.BaseFileName + ".mgf");
             var queryComment = new StringBuilder();
