@@ -121,8 +121,8 @@ namespace Talrelor.Processing.Math.Isotope3D
             // we setup id numbering in a two dimensional way so we can easily renumber when we filter out AMRTs
             // Item1 is the amrt id number / Item2 is the chargecluster id number,
             Tuple<uint, uint> idNumberings = new Tuple<uint, uint>(1, 1);
-            bool HECcBinning = true;
-            bool HeAmrtsFound = true;
+            bool hasLePeaks = true;
+            bool hasHePeaks = true;
             List<AMRT>[] amrts;
             {
                 amrts = new List<AMRT>[] { new List<AMRT>(), new List<AMRT>() };
@@ -159,7 +159,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                         // carries on from the previous pass.
                         idNumberings = new Tuple<uint, uint>(1, idNumberings.Item2);
                         // if LE amrts have been found run HE against them
-                        if ((func != 0) && HECcBinning)
+                        if ((func != 0) && hasLePeaks)
                         {
                             amrts[func] = isotope3D.FindHeAmrts(reporter, peaks, amrts[0], tpwm, _isotopeModel, _params.ChromFWHM, configurationXML);
                         }
@@ -178,12 +178,12 @@ namespace Talrelor.Processing.Math.Isotope3D
                         if (func == 0)
                         {
                             //LE did not find amrts, Never finding AMRTs again
-                            HECcBinning = false;
+                            hasLePeaks = false;
                         }
                         else
                         {
                             //HE did not find amrts
-                            HeAmrtsFound = false;
+                            hasHePeaks = false;
                         }
                     }
                 }
@@ -222,7 +222,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 
                 // Binning needs both LE and HE AMRTs; otherwise ppList and ppChargeClusters stay
                 // empty, and the binary, PKL and MGF outputs receive no product spectra.
-                if (HECcBinning && HeAmrtsFound)
+                if (hasLePeaks && hasHePeaks)
                 {
                     _reporter.OutputMessage("Binning AMRTs");
 
@@ -439,13 +439,13 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// <summary>
         /// Renumber amrt list when ones are filtered out
         /// </summary>
-        private Tuple<uint, uint> Renumber(IEnumerable<AMRT> amrtList, Tuple<uint, uint> startIDs, Predicate<AMRT> Included)
+        private Tuple<uint, uint> Renumber(IEnumerable<AMRT> amrtList, Tuple<uint, uint> startIDs, Predicate<AMRT> isIncluded)
         {
             uint amrtID = startIDs.Item1;
             uint clusterID = startIDs.Item2;
             foreach (AMRT amrt in amrtList)
             {
-                if (Included(amrt))
+                if (isIncluded(amrt))
                 {
                     amrt.amrtID = (int)amrtID;
                     amrtID++; // increment
