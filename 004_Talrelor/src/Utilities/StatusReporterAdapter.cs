@@ -227,11 +227,11 @@ namespace Talrelor.Utilities
         {
             // Interlocked allows calls from several threads. The returned value decides whether
             // this call reports.
-            int mod = Interlocked.Increment(ref _iterationCount);
-            if (mod % _moduloReportCount == 0)
+            int iteration = Interlocked.Increment(ref _iterationCount);
+            if (iteration % _moduloReportCount == 0)
             {
                 // This reads the shared counter again, which other threads may have moved past
-                // mod. The clamp keeps the value within 0..100 when calls run past total.
+                // iteration. The clamp keeps the value within 0..100 when calls run past total.
                 float pctComplete = ((float)_iterationCount * 100) / _totalReportCount;
                 if (pctComplete < 0.0F)
                     pctComplete = 0.0F;
