@@ -119,7 +119,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 
             // This query is lazy and runs in the foreach below. MassSD turns ppm into m/z units: 5
             // ppm at m/z 1000 gives 0.005.
-            var products = _reader.ReadTable<Peak>()
+            var peaksWithFunction = _reader.ReadTable<Peak>()
                 .Where(peak => IsInRange(peak))
                 .Select(peak => Tuple.Create(peak.function, new MassPeak()
                 {
@@ -157,24 +157,24 @@ namespace Talrelor.Processing.Math.Isotope3D
             // Function 1 goes to the low-energy lists and 2 to the high-energy lists. Any other
             // value throws and ends construction. Only peaks with zero filterFlags go to the main
             // lists.
-            foreach (var product in products)
+            foreach (var peakWithFunction in peaksWithFunction)
             {
-                if (product.Item1 == 1)
+                if (peakWithFunction.Item1 == 1)
                 {
-                    if (product.Item2.filterFlags == 0)
-                        _le.Add(product.Item2);
+                    if (peakWithFunction.Item2.filterFlags == 0)
+                        _le.Add(peakWithFunction.Item2);
                     else
-                        _leFiltered.Add(product.Item2);
+                        _leFiltered.Add(peakWithFunction.Item2);
                 }
-                else if (product.Item1 == 2)
+                else if (peakWithFunction.Item1 == 2)
                 {
-                    if (product.Item2.filterFlags == 0)
-                        _he.Add(product.Item2);
+                    if (peakWithFunction.Item2.filterFlags == 0)
+                        _he.Add(peakWithFunction.Item2);
                     else
-                        _heFiltered.Add(product.Item2);
+                        _heFiltered.Add(peakWithFunction.Item2);
                 }
                 else
-                    throw new ArgumentOutOfRangeException("function", product.Item1,
+                    throw new ArgumentOutOfRangeException("function", peakWithFunction.Item1,
                                                           "invalid energy function");
             }
             
