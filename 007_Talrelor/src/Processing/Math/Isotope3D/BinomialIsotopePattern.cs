@@ -104,8 +104,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         public void GetIsotopeFrequency(int k, out double frequency, out double mass)
         {
             frequency = ModelIsotopeRatio(k, 0);
-            // 1.0033548378 Da is the 13C−12C mass difference per isotope step.
-            mass = _mhPlus + k * 1.0033548378;
+            mass = _mhPlus + k * Constants.C13_MINUS_C12_MASS_AMU;
         }
 
         /// <summary>

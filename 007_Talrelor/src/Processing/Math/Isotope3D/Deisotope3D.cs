@@ -77,15 +77,15 @@ namespace Talrelor.Processing.Math.Isotope3D
                 // added back. MH+ 1000.0 at z=2 and isotope 0 gives (1000 - 1.007276) / 2 +
                 // 1.007276 = 500.5036. MzToMHPlus below is the exact inverse for the same charge
                 // and isotope.
-                MHPlusToMz = (mhPlus, charge, isotope) => (mhPlus - 1.007276466 + 1.0033548378 * isotope) / charge + 1.007276466;
-                MzToMHPlus = (m_z, charge, isotope) => (m_z - 1.007276466) * charge - 1.0033548378 * isotope + 1.007276466;
+                MHPlusToMz = (mhPlus, charge, isotope) => (mhPlus - 1.007276466 + Constants.C13_MINUS_C12_MASS_AMU * isotope) / charge + 1.007276466;
+                MzToMHPlus = (m_z, charge, isotope) => (m_z - 1.007276466) * charge - Constants.C13_MINUS_C12_MASS_AMU * isotope + 1.007276466;
             }
             else
             {
                 // In negative mode a proton is subtracted from the m/z instead of added. The
                 // inverse adds it back before multiplying by the charge.
-                MHPlusToMz = (mhPlus, charge, isotope) => (mhPlus - 1.007276466 + 1.0033548378 * isotope) / charge - 1.007276466;
-                MzToMHPlus = (m_z, charge, isotope) => (m_z + 1.007276466) * charge - 1.0033548378 * isotope + 1.007276466;
+                MHPlusToMz = (mhPlus, charge, isotope) => (mhPlus - 1.007276466 + Constants.C13_MINUS_C12_MASS_AMU * isotope) / charge - 1.007276466;
+                MzToMHPlus = (m_z, charge, isotope) => (m_z + 1.007276466) * charge - Constants.C13_MINUS_C12_MASS_AMU * isotope + 1.007276466;
             }
         }
         #endregion

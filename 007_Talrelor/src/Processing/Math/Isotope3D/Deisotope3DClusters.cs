@@ -367,7 +367,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 mobilityFWHM += lastIsotope.Ion.MobilityFWHM * lastIsotope.Ion.Counts;
                 // The neighbour isotopes' m/z values are shifted by one 13C-12C spacing over the
                 // charge, so all three terms estimate the fiducial isotope's m/z before weighting.
-                var correctedMzAbove = lastIsotope.Ion.M_z - 1.0033548378 / isotopeString.ZNum;
+                var correctedMzAbove = lastIsotope.Ion.M_z - Constants.C13_MINUS_C12_MASS_AMU / isotopeString.ZNum;
                 m_z += correctedMzAbove * lastIsotope.Ion.Counts;
                 isotopeString.RetTime = System.Math.Min(isotopeString.RetTime, lastIsotope.Ion.RetTime);
                 isotopeString.FwhmMax = System.Math.Max(isotopeString.FwhmMax, lastIsotope.Ion.Fwhm);
@@ -379,7 +379,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 rt += firstIsotope.Ion.RetTime * firstIsotope.Ion.Counts;
                 mobility += firstIsotope.Ion.Mobility * firstIsotope.Ion.Counts;
                 mobilityFWHM += firstIsotope.Ion.MobilityFWHM * firstIsotope.Ion.Counts;
-                var correctedMzBelow = firstIsotope.Ion.M_z + 1.0033548378 / isotopeString.ZNum;
+                var correctedMzBelow = firstIsotope.Ion.M_z + Constants.C13_MINUS_C12_MASS_AMU / isotopeString.ZNum;
                 m_z += correctedMzBelow * firstIsotope.Ion.Counts;
                 isotopeString.FwhmMax = System.Math.Max(isotopeString.FwhmMax, firstIsotope.Ion.Fwhm);
             }

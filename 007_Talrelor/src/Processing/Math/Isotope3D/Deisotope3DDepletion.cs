@@ -226,7 +226,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             // 1.007276466 is the proton mass and 1.0033548378 is the 13C-12C spacing. With mhPlus
             // 1001.0073, charge 2 and isotope 1: (1000 + 1.0034) / 2 + 1.0073 = 501.5090.
-            double resultHPlus = (mhPlus - 1.007276466 + isotope * 1.0033548378) / (double)charge + 1.007276466;
+            double resultHPlus = (mhPlus - 1.007276466 + isotope * Constants.C13_MINUS_C12_MASS_AMU) / (double)charge + 1.007276466;
             return resultHPlus;
         }
 
@@ -242,7 +242,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             // This reverses the charge division. m/z 501.0073 at charge 2 and isotope 0 gives 500
             // * 2 + 1.0073 = 1001.0073.
-            double result = (m_z - 1.007276466) * (double)charge - 1.0033548378 * isotope + 1.007276466;
+            double result = (m_z - 1.007276466) * (double)charge - Constants.C13_MINUS_C12_MASS_AMU * isotope + 1.007276466;
             return result;
         }
 
@@ -258,7 +258,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             // The proton is subtracted after the charge division, unlike in MzFromMHPlus,
             // which adds it back. For the same inputs the two results differ by 2 * 1.007276466.
-            double preliminaryResult = (mhPlus - 1.007276466 + (double)isotope * 1.0033548378) / (double)charge;
+            double preliminaryResult = (mhPlus - 1.007276466 + (double)isotope * Constants.C13_MINUS_C12_MASS_AMU) / (double)charge;
             double result = preliminaryResult - 1.007276466;
             return result;
         }
@@ -277,7 +277,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             // subtracts it, so for the same m/z the two results differ by 2 * charge *
             // 1.007276466.
             double massM = (m_z + 1.007276466) * charge;
-            massM -= 1.0033548378 * isotope;
+            massM -= Constants.C13_MINUS_C12_MASS_AMU * isotope;
             massM += 1.007276466;
             return massM;
         }

@@ -122,8 +122,8 @@ namespace Talrelor.Processing.Math.Isotope3D
 
 
             //Self isotope cluster
-            var minM_target = m_z + isotope * 1.0033548378 / zNum - deltaTh;
-            var maxM_target = m_z + isotope * 1.0033548378 / zNum + deltaTh;
+            var minM_target = m_z + isotope * Constants.C13_MINUS_C12_MASS_AMU / zNum - deltaTh;
+            var maxM_target = m_z + isotope * Constants.C13_MINUS_C12_MASS_AMU / zNum + deltaTh;
             for (var pn = iMin_target; pn <= iMax_target; pn++)
             {
                 var countIon = _mzSortedIons[pn].Count;

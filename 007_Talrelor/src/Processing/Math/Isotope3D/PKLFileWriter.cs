@@ -67,7 +67,7 @@ namespace Talrelor.Processing.Math.Isotope3D
     /// </summary>
     private double MHPlusToMz(double mhPlus, int charge, int isotope)
     {
-      var result = (mhPlus - 1.007276466 + 1.0033548378 * isotope) / charge + 1.007276466;
+      var result = (mhPlus - 1.007276466 + Constants.C13_MINUS_C12_MASS_AMU * isotope) / charge + 1.007276466;
       return result;
     }
 

@@ -1879,7 +1879,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             // Converts an isotope's m/z to the singly protonated monoisotopic mass: strip the
             // proton, scale by charge, remove the isotope spacing, add one proton back. Example:
             // m/z 500.5 at charge 2, isotope 0 gives (500.5 - 1.00728) * 2 + 1.00728 = 999.99.
-            return (m_z - 1.007276467) * charge - 1.0033548378 * isotope + 1.007276467;
+            return (m_z - Constants.PROTON_MASS_AMU) * charge - Constants.C13_MINUS_C12_MASS_AMU * isotope + Constants.PROTON_MASS_AMU;
         }
 
         private double MHPlusToMz(double mhPlus, int charge, int isotope)
@@ -1887,7 +1887,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             // Inverse of MzToMHPlus for the same charge and isotope. Example: MH+ 999.99 at charge
             // 2, isotope 0 gives (999.99 - 1.00728) / 2 + 1.00728 = 500.5. A zero charge divides
             // by zero.
-            return (mhPlus - 1.007276467 + 1.0033548378 * isotope) / charge + 1.007276467;
+            return (mhPlus - Constants.PROTON_MASS_AMU + Constants.C13_MINUS_C12_MASS_AMU * isotope) / charge + Constants.PROTON_MASS_AMU;
         }
 
         /// <summary>
