@@ -260,7 +260,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                                 }
                                 // 2.35482 is the Gaussian factor from sigma to full width at half
                                 // maximum. For example, sigma 0.01 gives an FWHM of about 0.0235.
-                                double full_width_half_maximum_mz = 2.35482 * massPeak.MSPeakWidth;
+                                double full_width_half_maximum_mz = Constants.FWHMPerSigma * massPeak.MSPeakWidth;
                                 sb.AppendFormat(",{0},{1},{2},{3},{4}",
                                     massPeak.Mass.ToString("F4"),
                                     massPeak.uncalibratedM_z.ToString("F4"),
@@ -512,7 +512,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                                     ccprod.PrecursorCC.retTime.ToString("F4"),
                                     ccprod.PrecursorCC.fwhm.ToString("F2"),
                                     ccprod.PrecursorCC.MHPlus.ToString("F4"),
-                                    (2.35482 * ccprod.PrecursorCC.sigmaAMU).ToString("F4"),
+                                    (Constants.FWHMPerSigma * ccprod.PrecursorCC.sigmaAMU).ToString("F4"),
                                     ccprod.PrecursorCC.Mobility.ToString("F2"),
                                     ccprod.PrecursorCC.MobilityFWHM.ToString("F1"),
                                     ccprod.PrecursorCC.counts);
@@ -576,7 +576,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                                     product.retTime.ToString("F4"),
                                     product.fwhm.ToString("F2"),
                                     product.MHPlus.ToString("F4"),
-                                    (2.35482 * product.sigmaAMU).ToString("F4"),
+                                    (Constants.FWHMPerSigma * product.sigmaAMU).ToString("F4"),
                                     product.mobilityMostIntenseIon.ToString("F2"),
                                     product.counts);
                                 // The sign convention is LE minus HE for retention time and HE
