@@ -38,12 +38,12 @@ namespace Talrelor.Processing.Math.Isotope3D
       public float clusMzFwhmFraction = 0.5f;
       public float amrtMzFwhmFraction = 1.5f;
       public float clusDrFwhmFraction = 0.5f;
-      public float binFractionChrFWHM = 1.0f / 7;
+      public float binFractionChrFWHM = 1.0f / FWHM_CHR_BIN_SCALE;
       /// <summary>
       /// Matches FWHM_DR_BIN_SCALE: 1/2 of the drift FWHM per bin, as binFractionChrFWHM is 1/7 for
       /// chromatography.
       /// </summary>
-      public float binFractionDrFWHM = 1.0f / 2;
+      public float binFractionDrFWHM = 1.0f / FWHM_DR_BIN_SCALE;
       public bool useLeMaxCharge = true;
       #region mass defect
       public double massDefectFactor = 0.99952;

@@ -9,11 +9,11 @@ namespace Talrelor.Processing.Math.Isotope3D
         /// <summary>
         /// A bin covers 1/7 of the chromatographic FWHM, matching FWHM_CHR_BIN_SCALE.
         /// </summary>
-        public float binFractionChrFWHM = 0.14285715f;
+        public float binFractionChrFWHM = 1f / FWHM_CHR_BIN_SCALE;
         /// <summary>
         /// A bin covers half of the drift FWHM, matching FWHM_DR_BIN_SCALE.
         /// </summary>
-        public float binFractionDrFWHM = 0.5f;
+        public float binFractionDrFWHM = 1f / FWHM_DR_BIN_SCALE;
         public float chroFWHMInMin;
         public bool hasMobility;
         public bool binByCharge;
