@@ -17,12 +17,12 @@ namespace Talrelor.Select3D
 
         public double MaxMHPlus
         {
-            get { return 7500; }
+            get { return IsotopeDistributionTable.MaxMHPlus; }
         }
 
         public double MinMHPlus
         {
-            get { return 45; }
+            get { return IsotopeDistributionTable.MinMHPlus; }
         }
 
         private const double ProtonMassAmu = 1.007276466812;
