@@ -359,8 +359,8 @@ namespace Talrelor.Select3D
             }
             writer.WriteLine( " Effective LE threshold:         {0} counts", EffectiveLeThreshold );
             writer.WriteLine( " Effective HE threshold:         {0} counts", EffectiveHeThreshold );
-            writer.WriteLine( " RemoveLeakies:                  {0}", RemoveLeakies != 0 ? "Yes" : "No" );
-            if (RemoveLeakies != 0)
+            writer.WriteLine( " RemoveLeakies:                  {0}", RemoveLeakies != LeakyRemovalMethod.None ? "Yes" : "No" );
+            if (RemoveLeakies != LeakyRemovalMethod.None)
             {
                 writer.WriteLine( " LeakiesLeBinThreshold:          {0} counts", LeakiesLeBinThreshold );
                 writer.WriteLine( " LeakiesHeBinThreshold:          {0} counts", LeakiesHeBinThreshold );
@@ -1780,7 +1780,7 @@ namespace Talrelor.Select3D
             ADCCalZ = -1;
             HasIMS = false;
 
-            RemoveLeakies = 0;
+            RemoveLeakies = LeakyRemovalMethod.None;
             LeakiesLeBinThreshold = 10;
             LeakiesHeBinThreshold = 10;
             StartingRTMin = -1.0f;
