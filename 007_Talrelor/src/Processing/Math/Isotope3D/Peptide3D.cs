@@ -236,7 +236,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     // Binning reports the windows it actually used, and these are stored back into
                     // the parameters so that WriteSpectrumBinary records them.
                     _params.BinFractionChrFWHM = (float)frFWHM;
-                    _params.DriftLowHighOffset = (double)drLoHiOffset;
+                    _params.DriftLowHighOffset = drLoHiOffset;
 
                     // Binning may change which AMRTs are marked good, so they are renumbered
                     // before the per-charge-cluster writers read their IDs.
@@ -716,7 +716,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     // The row count passed here comes from the tally loop above, which uses the
                     // same amrtID >= 0 and isGood filter as this query; the two filters must stay
                     // identical or the declared count will not match the rows enumerated.
-                    writer.AddTable<Talrelor.Schema.ChargeCluster>(ChargeClusterList, (uint)clusterCount);
+                    writer.AddTable<Talrelor.Schema.ChargeCluster>(ChargeClusterList, clusterCount);
                     this._reporter.ReportProgress(50);
 
                     var myAMRTList =  Enumerable.Range(0, amrts.Count()).SelectMany(func => amrts[func], (func, amrt) => new { func, amrt }).
@@ -728,13 +728,13 @@ namespace Talrelor.Processing.Math.Isotope3D
                             aveCharge = a.amrt.averageCharge,
                             counts = (float)System.Math.Round(a.amrt.counts),
                             response = (float)System.Math.Round(a.amrt.intensity),
-                            errCounts = (float)(a.amrt.errorCounts),
-                            errResponse = (float)(a.amrt.errorIntensity),
+                            errCounts = a.amrt.errorCounts,
+                            errResponse = a.amrt.errorIntensity,
 
                             mhPlus = a.amrt.MHPlus,
                             errMHPlus = a.amrt.errorMHPlus,
-                            rt = (float)a.amrt.retTime,
-                            errRt = (float)a.amrt.errorRetTime,
+                            rt = a.amrt.retTime,
+                            errRt = a.amrt.errorRetTime,
                             fidDrift = a.amrt.mobilityMostIntenseIon,
                             fidCharge = (byte)a.amrt.chargeMostIntenseIon,
                             errDrift = a.amrt.errorMobilityMostIntenseIon,
@@ -749,7 +749,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                         });
                     // amrtCount must equal the number of AMRTs this query yields, for the same
                     // reason as the charge cluster table; both depend on the same filter.
-                    writer.AddFixedTable<Talrelor.Schema.AMRT>(myAMRTList, (uint)amrtCount);
+                    writer.AddFixedTable<Talrelor.Schema.AMRT>(myAMRTList, amrtCount);
 
                     this._reporter.ReportProgress(75);
 
