@@ -548,17 +548,17 @@ namespace Talrelor.Processing.Math.Isotope3D
                 float ionChromFwhm = (float)precursor.chargeClusters.Select(cluster => cluster.fwhm).Max();
 
                 float curBinWindow = BinWindow(ionChromFwhm);
-                float lowRetTime = (float)precursor.retTime - curBinWindow;
-                float hiRetTime = (float)precursor.retTime + curBinWindow;
+                float lowRetTime = precursor.retTime - curBinWindow;
+                float hiRetTime = precursor.retTime + curBinWindow;
 
                 // Products must be weaker than 1.5 times the precursor. When a ratio is set they
                 // must also be at least the precursor's counts divided by it. Example: counts 1000
                 // and ratio 100 give the range 10..1500.
-                float maxIntensity = (float)precursor.counts * 1.5f;
+                float maxIntensity = precursor.counts * 1.5f;
                 float minIntensity = 0;
                 if (_params.maxPrecProductRatio > 0)
                 {
-                    minIntensity = (float)precursor.counts / _params.maxPrecProductRatio;
+                    minIntensity = precursor.counts / _params.maxPrecProductRatio;
                 }
 
                 //used to limit the charge / precursor combinations to determine where product searching will start
