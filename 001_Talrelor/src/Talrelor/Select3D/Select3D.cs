@@ -1125,10 +1125,8 @@ namespace Talrelor.Select3D
                 // Deltas come from positive masses, so a peak does not match itself.
                 var massTargets = deltaMassVec.Select(deltaMass => new { deltaMass = deltaMass, targetMass = peakHolder.Peak.m_z + deltaMass }).Select(d => d.targetMass);
 
-                foreach (var tm in massTargets)
+                foreach (var targetMass in massTargets)
                 {
-                    var targetMass = (double)tm;
-
                     for (var curChargeState = _params.MatchMassMaxZ; curChargeState >= 1; curChargeState--)
                     {
                         // The neutral mass delta is divided by each charge from MatchMassMaxZ down
@@ -1748,8 +1746,7 @@ namespace Talrelor.Select3D
             Console.WriteLine("AAAAA+2");
             foreach (var iso in isoDist)
             {
-                var a = (double)iso;
-                Console.WriteLine("A{0} {1:F4}", i++, a);
+                Console.WriteLine("A{0} {1:F4}", i++, iso);
             }
 
             isoDist = ipc.CalcIsotopicDistributionFromChemFormula("HC15H25N5O5OH", 2);
@@ -1758,8 +1755,7 @@ namespace Talrelor.Select3D
             Console.WriteLine("H C15H25N5O5 OH+2");
             foreach (var iso in isoDist)
             {
-                var a = (double)iso;
-                Console.WriteLine("A{0} {1:F4}", i++, a);
+                Console.WriteLine("A{0} {1:F4}", i++, iso);
             }
 
             isoDist = ipc.CalcIsotopicDistributionFromChemFormula("C15H25N5O5", 2);
@@ -1768,8 +1764,7 @@ namespace Talrelor.Select3D
             Console.WriteLine("C15H25N5O5");
             foreach (var iso in isoDist)
             {
-                var a = (double)iso;
-                Console.WriteLine("A{0} {1:F4}", i++, a);
+                Console.WriteLine("A{0} {1:F4}", i++, iso);
             }
 
             var chemFormula = IsotopePatternCalc.CalcPeptideElementalComposition(373.1961, 0, true);
@@ -1780,8 +1775,7 @@ namespace Talrelor.Select3D
             Console.WriteLine();
             foreach (var iso in isoDist)
             {
-                var a = (double)iso;
-                Console.WriteLine("A{0} {1:F4}", i++, a);
+                Console.WriteLine("A{0} {1:F4}", i++, iso);
             }
 
             chemFormula = IsotopePatternCalc.CalcPeptideElementalComposition(187.6053, 2, true);
@@ -1792,8 +1786,7 @@ namespace Talrelor.Select3D
             Console.WriteLine();
             foreach (var iso in isoDist)
             {
-                var a = (double)iso;
-                Console.WriteLine("A{0} {1:F4}", i++, a);
+                Console.WriteLine("A{0} {1:F4}", i++, iso);
             }
 
             ipc.Normalization = IsotopePatternCalc.NormalizationMode.RelativeAbundance;
@@ -1809,8 +1802,7 @@ namespace Talrelor.Select3D
                 Console.WriteLine();
                 foreach (var iso in isoDist)
                 {
-                    var a = (double)iso;
-                    Console.WriteLine("A{0} {1:F4}", i++, a);
+                    Console.WriteLine("A{0} {1:F4}", i++, iso);
                 }
             }
         }
