@@ -421,7 +421,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     {
                         var fidCounts = fidIso.Ion.Counts;
                         var curIsoCounts = curIso.Ion.Counts;
-                        var countRatio = (float)curIsoCounts / fidCounts;
+                        var countRatio = curIsoCounts / fidCounts;
                         curIntensity = countRatio * curIsotopeString.FirstIsotope.Ion.Counts;
                     }
                 }
@@ -512,7 +512,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     var checkInten = fractionOccupied * height;
                     var pCj = (float)isoPattern.ModelIsotopeRatio(isoIndex, 0);
                     var checkRatio = pCj / pC12;
-                    var checkNormInten = (float)checkInten / (float)candidate.FiducialIsotope.Ion.Counts;
+                    var checkNormInten = (float)checkInten / candidate.FiducialIsotope.Ion.Counts;
                     // The missing isotope counts as found when its normalized intensity lies
                     // within the lower and upper ratio factors of the modelled ratio to 12C.
                     if (checkNormInten >= checkRatio / _params.lowerC13_C12RatioFactor && checkNormInten <= _params.upperC13_C12RatioFactor * checkRatio)

@@ -119,7 +119,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 fiducialIsotopeIndex = fiducialIsoString.FiducialIsotope.IsotopeIndex;
                 // An existing string's retention time replaces the ion's own, so the neighbour
                 // search is centred on the string rather than on this one peak.
-                retTime = (float)fiducialIsoString.RetTime;
+                retTime = fiducialIsoString.RetTime;
             }
 
             // Look for the next isotope up...

@@ -54,7 +54,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                         // it.
                         if (bA0Established && (fidIso.IsotopeIndex + isoIndex) < 0)
                             break;
-                        List<IonData> candIons = FindMatch(isotopeString.m_zFid, (float)isotopeString.RetTime, isotopeString.FwhmMax, isotopeString.Mobility, isotopeString.MobilityFWHM, false, zNum, isoIndex).ToList();
+                        List<IonData> candIons = FindMatch(isotopeString.m_zFid, isotopeString.RetTime, isotopeString.FwhmMax, isotopeString.Mobility, isotopeString.MobilityFWHM, false, zNum, isoIndex).ToList();
                         bSearchBackwards = (candIons.Count > 0);
                         if (bSearchBackwards)
                         {
@@ -124,7 +124,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 bool bSearchForwards = true;
                 for (int isoIndex = 2; bSearchForwards && isoIndex < numIsotopes; isoIndex++)
                 {
-                    List<IonData> candIons = FindMatch(isotopeString.m_zFid, (float)isotopeString.RetTime, isotopeString.FwhmMax, isotopeString.Mobility, isotopeString.MobilityFWHM, false, zNum, isoIndex).ToList();
+                    List<IonData> candIons = FindMatch(isotopeString.m_zFid, isotopeString.RetTime, isotopeString.FwhmMax, isotopeString.Mobility, isotopeString.MobilityFWHM, false, zNum, isoIndex).ToList();
                     bSearchForwards = (candIons.Count > 0);
                     if (bSearchForwards)
                     {
@@ -269,7 +269,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                             {
                                 // Relative to A0, M+1 is always the next ion...
                                 float prop = (float)isoPattern.ModelIsotopeRatio(shifter + 1, shifter);
-                                float eprop = (float)firstIso.NextIsotope.Ion.Counts / firstIso.Ion.Counts;
+                                float eprop = firstIso.NextIsotope.Ion.Counts / firstIso.Ion.Counts;
 
                                 float testerHigh = prop * _params.upperC13_C12RatioFactor;
                                 float testerLow = prop / _params.lowerC13_C12RatioFactor;
@@ -454,7 +454,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             double newFidMZ = MHPlusToMz(fidIsoString.MHPlus, zNum, fidIsoString.FiducialIsotope.IsotopeIndex);
             // The search is for ions at the fiducial's A0 m/z (offset 0) that are weaker than
             // maxIntensity.
-            var candIons = from ions in FindMatch(newFidMZ, (float)fidIsoString.RetTime, fidIsoString.FwhmMax, fidIsoString.Mobility, fidIsoString.MobilityFWHM, true, zNum, 0) where ions.Counts < maxIntensity select ions;
+            var candIons = from ions in FindMatch(newFidMZ, fidIsoString.RetTime, fidIsoString.FwhmMax, fidIsoString.Mobility, fidIsoString.MobilityFWHM, true, zNum, 0) where ions.Counts < maxIntensity select ions;
             foreach (IonData cIon in candIons)
             {
                 foreach (IsotopeString newIso in CreateIsotopeString(fidIsoString, cIon, maxIntensity, zNum))

@@ -722,7 +722,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                     // to its string once the loop ends.
                     if (ionCounts > maxIonCounts)
                     {
-                        maxIonCounts = (float)ionCounts;
+                        maxIonCounts = ionCounts;
                         fidIsoStringNew = curIsoString;
                         fidIso = iso;
                     }
