@@ -74,7 +74,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                         select new { a.p, att = a.att as OptionAttribute };
 
           var ops = ops_att.Where(a => a.att != null).Select(
-            a => new OptionBinding { Attribute = a.att as OptionAttribute, Instance = obj, Property = a.p });
+            a => new OptionBinding { Attribute = a.att, Instance = obj, Property = a.p });
 
           _options.AddRange(ops);
         }
