@@ -82,9 +82,9 @@ namespace Talrelor.IADBs
       if (inputChar <= 0x7f)
       {
         builder.Append('%');
-        byte b = (byte)((byte)inputChar & 0x7f);
+        byte b = (byte)(inputChar & 0x7f);
         builder.Append(toHexChar((byte)((b >> 4) & 0x0F)));
-        builder.Append(toHexChar((byte)((b & 0x0F) &  0x0f)));
+        builder.Append(toHexChar((byte)(b & 0x0F)));
       }
       else if (inputChar <= 0x7ff)
       {
@@ -93,11 +93,11 @@ namespace Talrelor.IADBs
         // 0x7FF. For example, 'é' (0xE9) gives C3, then A9, so the output is "%C3%A9".
         byte b1 = (byte)(0xc0 | ((inputChar>>6) & 0x1f));
         builder.Append(toHexChar((byte)((b1 >> 4) & 0x0F)));
-        builder.Append(toHexChar((byte)((b1 & 0x0F) & 0x0f)));
+        builder.Append(toHexChar((byte)(b1 & 0x0F)));
         byte b2 = (byte)(0x80 | (inputChar & 0x3f));
         builder.Append('%');
         builder.Append(toHexChar((byte)((b2 >> 4) & 0x0F)));
-        builder.Append(toHexChar((byte)((b2 & 0x0F) & 0x0f)));
+        builder.Append(toHexChar((byte)(b2 & 0x0F)));
       }
       else
       {
