@@ -431,7 +431,7 @@ namespace Talrelor.Select3D
             writer.WriteLine( "Raw file info:" );
 
             var instrumentInfo = _binaryFileReader.GetRecords<InstrumentInfo>()
-                                .Select(record => record).FirstOrDefault();
+                                .FirstOrDefault();
             if (instrumentInfo != null)
             {
                 string instrumentModel = instrumentInfo.Model;
@@ -447,7 +447,7 @@ namespace Talrelor.Select3D
             }
 
             var acquisitionParam = _binaryFileReader.GetRecords<AcquistionParameters>()
-                                    .Select(record => record).FirstOrDefault();
+                                    .FirstOrDefault();
             if (acquisitionParam != null)
             {
                 // The stored time is treated as UTC without conversion, so it prints exactly as
@@ -464,7 +464,7 @@ namespace Talrelor.Select3D
             }
 
             var processingPrograms = _binaryFileReader.ReadTable<ProcessingProgram>()
-                                    .Select(pp => pp).ToList();
+                                    .ToList();
 
             if (processingPrograms.Count > 0)
             {
@@ -1409,7 +1409,7 @@ namespace Talrelor.Select3D
                         // Check ProcessingProgram table to see if the Apex3D version run was proper
                         ProcessedByApexVer3 = false;
                         var processingProgram = _binaryFileReader.ReadTable<ProcessingProgram>()
-                                        .Select(pp => pp).FirstOrDefault();
+                                        .FirstOrDefault();
                         if (processingProgram != null)
                         {
                             string programName = processingProgram.program;
@@ -1424,7 +1424,7 @@ namespace Talrelor.Select3D
                         }
 
                         var acquisitionParams = _binaryFileReader.GetRecords<AcquistionParameters>()
-                                                .Select(record => record).FirstOrDefault();
+                                                .FirstOrDefault();
                         if (acquisitionParams != null)
                         {
                             _rawfile = acquisitionParams.inputFile;
@@ -1538,7 +1538,7 @@ namespace Talrelor.Select3D
                         {
                             // read the peak detect results table:
                             var peakDetectResult = _binaryFileReader.GetRecords<PeakDetectResult>()
-                                                .Select(record => record).FirstOrDefault();
+                                                .FirstOrDefault();
                             if (peakDetectResult != null)
                             {
 
@@ -1570,7 +1570,7 @@ namespace Talrelor.Select3D
                         {
                             // read the bin parameters table:
                             var binParameter = _binaryFileReader.GetRecords<BinParameter>()
-                                                .Select(record => record).FirstOrDefault();
+                                                .FirstOrDefault();
                             if (binParameter != null)
                             {
                                 float threshold = binParameter.binIntensityThreshold;
@@ -1595,7 +1595,7 @@ namespace Talrelor.Select3D
                         {
                             // read the function parameters table:
                             var funcParam = _binaryFileReader.GetRecords<FunctionParameter>()
-                                                .Select(record => record).FirstOrDefault();
+                                                .FirstOrDefault();
                             if (funcParam != null)
                             {
                                 MobilityNumChannels = funcParam.driftChannelCount;

@@ -1558,7 +1558,6 @@ namespace Talrelor.Select3D
 
             // The key is the number of peaks in a bin; the value holds all bins of that size.
             var binsBySize = bins.GroupBy(x => x.Item5.Count)
-                                 .Select(g => g)
                                  .ToDictionary(x => x.Key, x => x.ToList());
 
             message = "Removing " + description + " leakies...";
@@ -1632,10 +1631,9 @@ namespace Talrelor.Select3D
 
             // Bins are grouped by how many peaks they hold. The key is the bin size and the value
             // lists every bin of that size, ordered by size ascending.
-            var binsBySize = binsById.GroupBy(x => x.Value.Count).Select(g => g)
+            var binsBySize = binsById.GroupBy(x => x.Value.Count)
                                  .ToDictionary(x => x.Key, x => x.ToList())
                                  .OrderBy(x => x.Key)
-                                 .Select(g => g)
                                  .ToDictionary(x => x.Key, x => x.Value);
 
             message = "Removing " + description + " leakies...";
@@ -1689,7 +1687,7 @@ namespace Talrelor.Select3D
             queryComment.AppendFormat("{0}. All rights reserved.", _params.Copyright);
             queryComment.AppendLine();
 
-            var programs = _params.Reader.ReadTable<ProcessingProgram>().Select(pp => pp).ToList();
+            var programs = _params.Reader.ReadTable<ProcessingProgram>().ToList();
             programs.Add(new ProcessingProgram
             {
                 program = Path.GetFileNameWithoutExtension(_params.Progname),

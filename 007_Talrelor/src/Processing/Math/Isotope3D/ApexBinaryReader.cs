@@ -86,7 +86,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             _reader = new BinaryFileReader(_filename);
 
 		    // Processing Programs
-		    ProcessingPrograms = _reader.ReadTable<ProcessingProgram>().Select(pp => pp).ToList();
+		    ProcessingPrograms = _reader.ReadTable<ProcessingProgram>().ToList();
 
             // Figure out what function to use to filter the results
             Func<Peak, bool> IsInRange;

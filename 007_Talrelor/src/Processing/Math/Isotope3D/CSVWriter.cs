@@ -431,7 +431,6 @@ namespace Talrelor.Processing.Math.Isotope3D
                     (precprod, cc) => new { precprod, cc })
                 .SelectMany(a => a.cc.Products, (a, prod) => new { a, prod })
                 .GroupBy(a => a.prod.Product.amrtID, a => a.a.precprod.Precursor.amrtID)
-                .Select(g => g)
                 .ToDictionary(g => g.Key, g => g.Count());
 
             StringBuilder sb = new StringBuilder(2048);

@@ -793,7 +793,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             var reader = new BinaryFormat.BinaryFileReader(filename);
 
-            var peakDetectResult = reader.GetRecords<Schema.PeakDetectResult>().Select(record => record).FirstOrDefault();
+            var peakDetectResult = reader.GetRecords<Schema.PeakDetectResult>().FirstOrDefault();
             if (peakDetectResult != null)
             {
                 _chromFWHM = peakDetectResult.nominalChromFWHM;
@@ -811,7 +811,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             }
 
             _adcInResponseUnits = true;
-            var acquistionParameters = reader.GetRecords<Schema.AcquistionParameters>().Select(record => record).FirstOrDefault();
+            var acquistionParameters = reader.GetRecords<Schema.AcquistionParameters>().FirstOrDefault();
             if (acquistionParameters != null)
             {
                 _rawFile = acquistionParameters.inputFile;
@@ -836,7 +836,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 _isValid = false;
             }
 
-            var instrumentInfo = reader.GetRecords<Schema.InstrumentInfo>().Select(record => record).FirstOrDefault();
+            var instrumentInfo = reader.GetRecords<Schema.InstrumentInfo>().FirstOrDefault();
             if (instrumentInfo != null)
             {
                 InstrumentModel = instrumentInfo.Model;
@@ -856,7 +856,7 @@ namespace Talrelor.Processing.Math.Isotope3D
 
             _deadTimeChannels = 14;
 
-            var funcParams = reader.GetRecords<Schema.FunctionParameter>().Select(record => record).FirstOrDefault();
+            var funcParams = reader.GetRecords<Schema.FunctionParameter>().FirstOrDefault();
             if (funcParams != null)
             {
                 _scanTimeSeconds = funcParams.scanTimeSeconds;
@@ -874,7 +874,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 _isValid = false;
             }
 
-            var binParams = reader.GetRecords<Schema.BinParameter>().Select(record => record).FirstOrDefault();
+            var binParams = reader.GetRecords<Schema.BinParameter>().FirstOrDefault();
             if (binParams != null)
             {
                 // A value of 0 or less in the file leaves the command-line or default fraction in

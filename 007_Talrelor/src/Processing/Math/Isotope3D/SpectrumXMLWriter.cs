@@ -389,7 +389,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             if (useInputFile)
             {
                 var reader = new BinaryFormat.BinaryFileReader(_params.InputBinaryFile);
-                var param = reader.GetRecords<PeakDetectParameter>().Select ( record => record ).FirstOrDefault();
+                var param = reader.GetRecords<PeakDetectParameter>().FirstOrDefault();
                 if (param != null)
                 {
                     value = param.chromFWHMMin > 0f ? param.chromFWHMMin.ToString("F4") : "Automatic";
