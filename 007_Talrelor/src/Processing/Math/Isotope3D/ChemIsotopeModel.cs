@@ -185,7 +185,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             // create a big enough bin storage to hold the peptides expected.
             // For the mass of interest, we'll use a 1 Da wide mass range, for a total of 
             // 20,000 containers, one for each bin.
-            this._isotopeModelsByMassBin.Capacity = (int)System.Math.Ceiling(20000.00);
+            this._isotopeModelsByMassBin.Capacity = 20000;
 
             // Only after this point does GetIsotopePatternByMass return a pattern. The
             // parameterless constructor never sets this flag.
@@ -746,8 +746,7 @@ namespace Talrelor.Processing.Math.Isotope3D
             // null here.
             if (this._initializedWithMassDistribution)
             {
-                var isotopePattern = new IsotopePattern(this.CreateIsotopeModel(mhPlus));
-                return isotopePattern;
+                return new IsotopePattern(this.CreateIsotopeModel(mhPlus));
             }
             else
             {
@@ -764,8 +763,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             // An unparsable formula makes CreateIsotopeModel return null, and that null is passed
             // into the IsotopePattern constructor.
-            var isotopePattern = new IsotopePattern(this.CreateIsotopeModel(compoundFormula));
-            return isotopePattern;
+            return new IsotopePattern(this.CreateIsotopeModel(compoundFormula));
         }
         
         /// <summary>
