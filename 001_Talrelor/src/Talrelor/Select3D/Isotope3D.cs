@@ -376,7 +376,7 @@ namespace Talrelor.Select3D
                             // doubly charged ion. The cluster is then kept as one z=2 isotope,
                             // with no pattern check.
                             double ratio = peak.Peak.m_z/peak.Peak.drift;
-                            if (ratio > 0x09)
+                            if (ratio > 9)
                             {
                                 isZ1Saturated = true;
 

@@ -137,8 +137,7 @@ namespace Talrelor.Select3D
             if (charge > 0)
                 sb.AppendFormat(" -z {0}", charge);
             var result = LaunchCommandLineApp("java.exe", sb.ToString());
-            var vals = ParseIpcResult(result, Normalization);
-            return vals;
+            return ParseIpcResult(result, Normalization);
         }
 
         public double[] CalcIsotopicDistributionFromAminoAcids(string aminoAcidString,
@@ -157,8 +156,7 @@ namespace Talrelor.Select3D
             if (FixCystene)
                 sb.Append(" -fc");
             var result = LaunchCommandLineApp("java.exe", sb.ToString());
-            var vals = ParseIpcResult(result, Normalization);
-            return vals;
+            return ParseIpcResult(result, Normalization);
         }
 
         private static string QuoteArgument(string value)

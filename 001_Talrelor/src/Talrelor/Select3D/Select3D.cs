@@ -1485,8 +1485,7 @@ namespace Talrelor.Select3D
                 //       amp = ADC response
                 //       N is calibrated mass
                 //       M is the actual m (mz) of the ion
-                double counts = (adcResponse * Math.Sqrt(mz)) / _adcConvertMzK;
-                return counts;
+                return (adcResponse * Math.Sqrt(mz)) / _adcConvertMzK;
             }
             return adcResponse;
         }
@@ -1499,8 +1498,7 @@ namespace Talrelor.Select3D
         {
             if (_params.IsADC)
             {
-                var adcResponse = ((double)counts * _adcConvertMzK) / Math.Sqrt(mz);
-                return adcResponse;
+                return ((double)counts * _adcConvertMzK) / Math.Sqrt(mz);
             }
             return counts;
         }
