@@ -411,7 +411,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
           try
           {
-            var di = Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(dir);
           }
           catch
           {
