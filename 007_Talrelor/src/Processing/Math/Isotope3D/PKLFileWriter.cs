@@ -67,8 +67,7 @@ namespace Talrelor.Processing.Math.Isotope3D
     /// </summary>
     private double MHPlusToMz(double mhPlus, int charge, int isotope)
     {
-      var result = (mhPlus - 1.007276466 + Constants.C13_MINUS_C12_MASS_AMU * isotope) / charge + 1.007276466;
-      return result;
+      return (mhPlus - 1.007276466 + Constants.C13_MINUS_C12_MASS_AMU * isotope) / charge + 1.007276466;
     }
 
     /// <summary>
@@ -102,8 +101,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                 writer.WriteLine("{0:F4} {1:F0} {2:F0}", MHPlusToMz(ppcc.Precursor.MHPlus, cc.PrecursorCC.charge, 0), System.Math.Round(cc.PrecursorCC.intensity), cc.PrecursorCC.charge);
                 foreach (var p in products)
                 {
-                  var intensity = p.Product.intensity;
-                  writer.WriteLine("{0:F4} {1:F0}", p.Product.MHPlus, System.Math.Round(intensity));
+                  writer.WriteLine("{0:F4} {1:F0}", p.Product.MHPlus, System.Math.Round(p.Product.intensity));
                 }
                 writer.WriteLine();
               }
