@@ -226,8 +226,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             // 1.007276466 is the proton mass and 1.0033548378 is the 13C-12C spacing. With mhPlus
             // 1001.0073, charge 2 and isotope 1: (1000 + 1.0034) / 2 + 1.0073 = 501.5090.
-            double resultHPlus = (mhPlus - 1.007276466 + isotope * Constants.C13_MINUS_C12_MASS_AMU) / (double)charge + 1.007276466;
-            return resultHPlus;
+            return (mhPlus - 1.007276466 + isotope * Constants.C13_MINUS_C12_MASS_AMU) / (double)charge + 1.007276466;
         }
 
 
@@ -242,8 +241,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         {
             // This reverses the charge division. m/z 501.0073 at charge 2 and isotope 0 gives 500
             // * 2 + 1.0073 = 1001.0073.
-            double result = (m_z - 1.007276466) * (double)charge - Constants.C13_MINUS_C12_MASS_AMU * isotope + 1.007276466;
-            return result;
+            return (m_z - 1.007276466) * (double)charge - Constants.C13_MINUS_C12_MASS_AMU * isotope + 1.007276466;
         }
 
 
