@@ -316,7 +316,6 @@ namespace Talrelor.Processing.Math.Isotope3D
                 double errMz2Odds = 1 / (C13.Ion.ErrMz * C13.Ion.ErrMz);
                 isoString.ErrMHPlus = System.Math.Sqrt(1 / (errMz1Odds + errMz2Odds));
 
-                isoString.TopTwoIntensity = C13AndA0;
                 isoString.ErrInten = C12.Ion.ErrIntensity + C13.Ion.ErrIntensity;
             }
             else
@@ -394,7 +393,6 @@ namespace Talrelor.Processing.Math.Isotope3D
             // weighted values worked out above.
             if (fiducialIsoString != null)
             {
-                isotopeString.RetTime = fiducialIsoString.RetTime;
                 isotopeString.RetTime = fiducialIsoString.RetTime;
                 isotopeString.FwhmMax = fiducialIsoString.FwhmMax;
             }
