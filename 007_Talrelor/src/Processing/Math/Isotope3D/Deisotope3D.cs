@@ -23,7 +23,7 @@ namespace Talrelor.Processing.Math.Isotope3D
         private ParallelOptions _parallelOptions;
         private ConvertMass MHPlusToMz;
         private ConvertMass MzToMHPlus;
-        private string _processString = ""; // NOTE: Used to determine what parameter is being looked at when trying to find bug.
+        private string _processString = ""; // Progress-description prefix ("Calibrate Z1 Drift: " or "Process: "), set by FindAmrts.
         private List<IonData> _rtSortedIons;
         /// <summary>
         /// This holds one m/z-sorted list per RT bin, so RtBins fixes the array length at 10.
