@@ -468,8 +468,7 @@ namespace Talrelor.Select3D
                             {
                                 if (j > 0)
                                 {
-                                    // There was only one peak that was a monoisotope...perhaps parity of the charge...
-                                    // Short-term fix to ignore any match that is only one peak...degenerate
+                                    // A single accepted isotope is degenerate, so the cluster is emptied.
                                     isoList.RemoveAll(x => true);
                                 }
                                 degenerateClusterCount += 1;
