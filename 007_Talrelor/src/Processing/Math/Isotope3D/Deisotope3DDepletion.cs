@@ -216,12 +216,12 @@ namespace Talrelor.Processing.Math.Isotope3D
 
         #region Private Static Methods
         /// <summary>
-        /// Calculates Fiducial (M+H)+ from m/z, charge and isotope
+        /// Calculate the measured m/z from a fiducial (M+H)+, isotope and charge
         /// </summary>
         /// <param name="mhPlus">(M+H)+, the fiducial M+H</param>
         /// <param name="charge">charge</param>
         /// <param name="isotope">the isotope being tagged</param>
-        /// <returns>the fiducial (M+H)+ of the isotope, m/z</returns>
+        /// <returns>The m/z of the isotope</returns>
         private static double MzFromMHPlus(double mhPlus, int charge, int isotope)
         {
             // 1.007276466 is the proton mass and 1.0033548378 is the 13C-12C spacing. With mhPlus
@@ -231,12 +231,12 @@ namespace Talrelor.Processing.Math.Isotope3D
 
 
         /// <summary>
-        /// Calculate the measured m/z from a fiducial (M+H)+, isotope and charge
+        /// Calculates Fiducial (M+H)+ from m/z, charge and isotope
         /// </summary>
         /// <param name="m_z">m/z of the fiducial</param>
         /// <param name="charge">the charge</param>
         /// <param name="isotope">The actual isotope number of a peptide</param>
-        /// <returns>The m/z of the isotope</returns>
+        /// <returns>the fiducial (M+H)+</returns>
         private static double MHPlusFromMz(double m_z, int charge, int isotope)
         {
             // This reverses the charge division. m/z 501.0073 at charge 2 and isotope 0 gives 500
