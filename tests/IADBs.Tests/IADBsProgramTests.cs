@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using BinaryFormat;
 using Talrelor.Schema;
@@ -61,8 +63,8 @@ namespace IADBs.Tests
         {
             var sample = new SearchSample("xml_culture", iaParams: "<PLGS_EXPORT VALUE=\"1\" />");
             var exported = Path.Combine(sample.Dir, "exported", "run_Pep3D_Spectrum.xml");
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
             try
             {
                 Assert.Equal(0, sample.Run(sample.Xml));
@@ -79,7 +81,7 @@ namespace IADBs.Tests
             }
             finally
             {
-                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

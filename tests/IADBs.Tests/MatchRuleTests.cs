@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using BinaryFormat;
 using Talrelor.Schema;
@@ -25,7 +26,7 @@ namespace IADBs.Tests
         public void ProteinsBelowTheProteinFragmentMinimumAreNotReported()
         {
             var sample = new SearchSample("protein_minimum");
-            System.IO.File.WriteAllText(sample.Params, System.IO.File.ReadAllText(sample.Params)
+            File.WriteAllText(sample.Params, File.ReadAllText(sample.Params)
                 .Replace("NUM_BY_MATCH_FOR_PROTEIN_MINIMUM VALUE=\"7\"", "NUM_BY_MATCH_FOR_PROTEIN_MINIMUM VALUE=\"1000\""));
             Assert.Equal(0, sample.Run(sample.Binary));
             Assert.Empty(sample.ProteinsFound());
@@ -52,7 +53,7 @@ namespace IADBs.Tests
         public void HomologWithoutOwnPeptidesSharesItsLeadsHomologMatchID()
         {
             var sample = new SearchSample("homolog_binary");
-            System.IO.File.WriteAllText(sample.Fasta, ">ALPHAPART Part of alpha\n" + SearchSample.AlphaPart + "\n" + System.IO.File.ReadAllText(sample.Fasta));
+            File.WriteAllText(sample.Fasta, ">ALPHAPART Part of alpha\n" + SearchSample.AlphaPart + "\n" + File.ReadAllText(sample.Fasta));
             Assert.Equal(0, sample.Run(sample.Binary, "1"));
 
             var reader = new BinaryFileReader(sample.Output("_IA_workflow.bin"));
