@@ -120,6 +120,29 @@ namespace Peptide3D.Tests
         }
 
         /// <summary>
+        /// A peptide whose monoisotopic ion lies outside the isotope tolerance but inside its m/z
+        /// width, and peaks just before the cluster, still gets its monoisotopic mass.
+        /// </summary>
+        [Fact]
+        public void MonoisotopeJustBeforeTheClusterKeepsTheMonoisotopicMass()
+        {
+            const string sequence = "EGIPPDQQRLIYAGKQLEDGR";
+            double mh = PeptideIons.MHPlus(sequence);
+            double[] isotopes = PeptideIons.Isotopes(mh, 4);
+            var peaks = new List<Peak>();
+            for (int k = 0; k < isotopes.Length; k++)
+            {
+                double mz = ((mh - PeptideIons.Proton + k * PeptideIons.C13) / 3 + PeptideIons.Proton) * (k == 0 ? 1 + 20e-6 : 1);
+                peaks.Add(Select3D.Tests.ApexFile.Ion(k + 1, true, mz, k == 0 ? 23.99f : 24f, 60, (float)(200000 * isotopes[k])));
+            }
+
+            Assert.Equal(0, Run(PluginArgs(Select3D.Tests.ApexFile.Write(_dir, peaks))));
+
+            var precursor = new BinaryFileReader(Path.Combine(_outDir, "run_Pep3D_Spectrum.bin")).GetRecords<AMRT>().Single(a => a.isPrecursor);
+            Assert.Equal(mh, precursor.mhPlus, 2);
+        }
+
+        /// <summary>
         /// The fields, rows and bins the IADBs spectrum reader takes from the XML.
         /// </summary>
         [Fact]

@@ -304,8 +304,8 @@ namespace Talrelor.IADBs
         }
 
         /// <summary>
-        /// Writes both sets under one root in the order N then O. Any exception is swallowed, so a
-        /// failed write can leave a partial or missing file with no signal.
+        /// Writes both sets under one root in the order N then O. A failed write is thrown to the
+        /// caller.
         /// </summary>
         public static void ToXML(string path, GlycosylationParameters nLinked, GlycosylationParameters olinked)
         {
@@ -410,6 +410,7 @@ namespace Talrelor.IADBs
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }

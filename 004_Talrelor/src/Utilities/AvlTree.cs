@@ -434,7 +434,7 @@ namespace Talrelor.Utilities
 		public T LowerBound(T value)
 		{
 			AvlTreeNode currNode = _head;
-			AvlTreeNode retNode = _head;
+			AvlTreeNode retNode = null;
 			while (currNode != null)
 			{
 				int comparison = _comparer(value, currNode.Value);
@@ -451,11 +451,9 @@ namespace Talrelor.Utilities
 				else
 				{
 					currNode = currNode.Right;
-					if (currNode != null && currNode.Right != null)
-						retNode = currNode.Right;
 				}
 			}
-			return retNode.Value;
+			return retNode == null ? default(T) : retNode.Value;
 		}
 
 		public bool RemoveNode(INode removeNodeIn)

@@ -488,7 +488,7 @@ namespace Talrelor.Processing.Math.Isotope3D
                         }
                         else
                         {
-                            fractionOccupied = 1f + (retTime - RetTimeL) / (RetTimeL - ionValue.RetTime);
+                            fractionOccupied = 1f + (RetTimeL - retTime) / (RetTimeL - ionValue.RetTime);
                         }
                     }
                     else
